@@ -1,0 +1,11 @@
+namespace dorviTor
+{
+    /// <summary>
+    /// Selects how the bottom dock is sized.
+    /// </summary>
+    public enum BottomDockMode
+    {
+        Auto,
+        Splitter
+    }
+}

@@ -1,0 +1,75 @@
+using System.Windows;
+using System.Windows.Controls;
+using fmWPFBase.Interfaces;
+
+namespace dorviTor.Controls
+{
+    public sealed partial class EnvironmentControl : IDestroyable
+    {
+        #region Construction and Destruction
+
+        public EnvironmentControl()
+        {
+            InitializeComponent();
+
+            // Set data context.
+            DataContext = new EnvironmentViewModel();
+
+            Loaded += OnLoaded;
+        }
+
+        #endregion
+
+        #region Event handling
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // Unsubscribing first makes the view model's load step run only once, even if the
+            // control is loaded again after being moved in the tree.
+            Loaded -= OnLoaded;
+
+            ViewModel?.OnLoaded();
+        }
+
+        #endregion
+
+        #region ViewModel
+
+        public EnvironmentViewModel ViewModel
+            => DataContext as EnvironmentViewModel;
+
+        #endregion
+
+        #region Operations
+
+        public void Initialize()
+        {
+            ViewModel?.Initialize();
+        }
+
+        public void SetEnabled(bool enabled)
+        {
+            // The edit button is touched only when machining selection is on; otherwise its
+            // enabled state is left unchanged.
+            if ((ViewModel?.UseSelectMachining ?? false) && editMachiningButton != null)
+            {
+                editMachiningButton.IsEnabled = enabled;
+            }
+        }
+
+        #endregion
+
+        #region IDestroyable
+
+        public void Destroy()
+        {
+            // Also covers the case where the control was never loaded, so the handler is still
+            // attached.
+            Loaded -= OnLoaded;
+
+            ViewModel?.OnClosing();
+        }
+
+        #endregion
+    }
+}
