@@ -5,7 +5,7 @@ namespace dorviTor {
 
 	using fmUtilities;
 
-	using Followme.Dental;
+	using Sylenix.Dental;
 	using bridaLia.AppLogic;
 
 	#endregion

@@ -118,7 +118,7 @@ namespace dorviTor {
       // before the scene is ready.
       controller.SceneReady -= OnSceneReady;
 
-      Followme.Dental.ModelScene3d scene = controller?.Scene;
+      Sylenix.Dental.ModelScene3d scene = controller?.Scene;
       if(scene != null) {
         int widthFocusBeginOffset		= 0;
 				int heightFocusBeginOffset	= 0;
@@ -185,8 +185,8 @@ namespace dorviTor {
 		
 		public double ViewsSplitterSize {
 			get {
-				if(Followme.Dental.AppGlobals.Instance() != null) {
-					object enableTouchManipulation = Followme.Dental.AppGlobals.Instance().GetValue("enableTouchManipulation");
+				if(Sylenix.Dental.AppGlobals.Instance() != null) {
+					object enableTouchManipulation = Sylenix.Dental.AppGlobals.Instance().GetValue("enableTouchManipulation");
 					// If the setting is missing, the smaller non-touch size is used; a value that
 					// is not a bool throws on the cast.
 					if((enableTouchManipulation != null) && ((bool) enableTouchManipulation)) {
@@ -199,8 +199,8 @@ namespace dorviTor {
 		
 		public double ExpanderThumbWidth {
 			get {
-				if(Followme.Dental.AppGlobals.Instance() != null) {
-					object enableTouchManipulation = Followme.Dental.AppGlobals.Instance().GetValue("enableTouchManipulation");
+				if(Sylenix.Dental.AppGlobals.Instance() != null) {
+					object enableTouchManipulation = Sylenix.Dental.AppGlobals.Instance().GetValue("enableTouchManipulation");
 					if((enableTouchManipulation != null) && ((bool) enableTouchManipulation)) {
 						return 20;
 					}
@@ -210,8 +210,8 @@ namespace dorviTor {
 		}
 		public double ExpanderThumbHeight {
 			get {
-				if(Followme.Dental.AppGlobals.Instance() != null) {
-					object enableTouchManipulation = Followme.Dental.AppGlobals.Instance().GetValue("enableTouchManipulation");
+				if(Sylenix.Dental.AppGlobals.Instance() != null) {
+					object enableTouchManipulation = Sylenix.Dental.AppGlobals.Instance().GetValue("enableTouchManipulation");
 					if((enableTouchManipulation != null) && ((bool) enableTouchManipulation)) {
 						return 48;
 					}
@@ -243,7 +243,7 @@ namespace dorviTor {
       get {
         if(!mIsHeaderLogoShown.HasValue) {
           // The setting is read once and cached; OnHeaderLogoChanged clears the cache.
-          object isHeaderLogoShown = Followme.Dental.AppGlobals.Instance()?.GetValue("useheaderlogo");
+          object isHeaderLogoShown = Sylenix.Dental.AppGlobals.Instance()?.GetValue("useheaderlogo");
           mIsHeaderLogoShown = ((isHeaderLogoShown != null) && (bool) isHeaderLogoShown);
         }
         return mIsHeaderLogoShown.Value;

@@ -12,9 +12,9 @@ namespace dorviTor {
 	using bridaLia.Controls;
   using bridaLia.AppLogic;
 
-	using Followme.Dental;
+	using Sylenix.Dental;
 
-	using Followme.Graphics.VSG.Manipulations;
+	using Sylenix.Graphics.VSG.Manipulations;
   using fmInterfaceBase.Interaction.Controls;
 
 	#endregion

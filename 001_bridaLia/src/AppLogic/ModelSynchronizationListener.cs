@@ -1,5 +1,5 @@
 using System;
-using Followme.Dental;
+using Sylenix.Dental;
 
 namespace bridaLia.AppLogic
 {
@@ -83,13 +83,13 @@ namespace bridaLia.AppLogic
         /// </summary>
         private void DomainModel_OnObjectAdded(object sender, object obj)
         {   //  a nestedpart added via a nesting history - make sure it is not already in the prepare model via an older part revision
-            var nestedPart = obj as Followme.Dental.NestedPart;
+            var nestedPart = obj as Sylenix.Dental.NestedPart;
             if (nestedPart != null)
             {
                 if (PrepareModel != null && nestedPart.Part != null)
                 {
-                    Followme.Dental.NestedPart nestedPartInPrepareModel = null;
-                    Followme.Dental.NestedPart[] nestedPartsPrepareModel = PrepareModel.GetParts();
+                    Sylenix.Dental.NestedPart nestedPartInPrepareModel = null;
+                    Sylenix.Dental.NestedPart[] nestedPartsPrepareModel = PrepareModel.GetParts();
                     if (nestedPartsPrepareModel != null && nestedPartsPrepareModel.Length > 0)
                     {
                         foreach (var nestedPartPM in nestedPartsPrepareModel)

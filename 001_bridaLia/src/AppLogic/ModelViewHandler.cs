@@ -140,7 +140,7 @@ namespace bridaLia.AppLogic
 
         public void UsePrepareView()
         {
-            new Followme.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UsePrepareView").Log_Trace("UsePrepareView", "ModelViewHandler.cs", 139, "bridaLia.AppLogic.ModelViewHandler.UsePrepareView");
+            new Sylenix.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UsePrepareView").Log_Trace("UsePrepareView", "ModelViewHandler.cs", 139, "bridaLia.AppLogic.ModelViewHandler.UsePrepareView");
             // The early return applies only after the first prepare view since initialization.
             // After that, a repeat request for the current tray view does nothing.
             if (IsInitialized && !mFirstPrepareView)
@@ -174,7 +174,7 @@ namespace bridaLia.AppLogic
         /// </summary>
         public void UsePrepareCollectionView(List<object> featureDataObjects)
         {
-            new Followme.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UsePrepareCollectionView").Log_Trace("UsePrepareCollectionView", "ModelViewHandler.cs", 170, "bridaLia.AppLogic.ModelViewHandler.UsePrepareCollectionView");
+            new Sylenix.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UsePrepareCollectionView").Log_Trace("UsePrepareCollectionView", "ModelViewHandler.cs", 170, "bridaLia.AppLogic.ModelViewHandler.UsePrepareCollectionView");
             if (CurrentSceneView != null)
                 CurrentSceneView.Unload();
             if (PrepareCollectionSceneView == null)
@@ -195,7 +195,7 @@ namespace bridaLia.AppLogic
         /// </summary>
         public void UsePreparePartView()
         {
-            new Followme.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UsePreparePartView").Log_Trace("UsePreparePartView", "ModelViewHandler.cs", 200, "bridaLia.AppLogic.ModelViewHandler.UsePreparePartView");
+            new Sylenix.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UsePreparePartView").Log_Trace("UsePreparePartView", "ModelViewHandler.cs", 200, "bridaLia.AppLogic.ModelViewHandler.UsePreparePartView");
             if (CurrentSceneView != null)
                 CurrentSceneView.Unload();
             if (PreparePartSceneView == null)
@@ -236,7 +236,7 @@ namespace bridaLia.AppLogic
 
         public void UseBlankView()
         {
-            new Followme.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UseBlankView").Log_Trace("UseBlankView", "ModelViewHandler.cs", 249, "bridaLia.AppLogic.ModelViewHandler.UseBlankView");
+            new Sylenix.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UseBlankView").Log_Trace("UseBlankView", "ModelViewHandler.cs", 249, "bridaLia.AppLogic.ModelViewHandler.UseBlankView");
             bool isFirstUse = false;
             if (BlankSceneView == null)
             {
@@ -266,7 +266,7 @@ namespace bridaLia.AppLogic
 
         public void UseNestingView()
         {
-            new Followme.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UseNestingView").Log_Trace("UseNestingView", "ModelViewHandler.cs", 297, "bridaLia.AppLogic.ModelViewHandler.UseNestingView");
+            new Sylenix.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UseNestingView").Log_Trace("UseNestingView", "ModelViewHandler.cs", 297, "bridaLia.AppLogic.ModelViewHandler.UseNestingView");
             bool isFirstUse = false;
             if (NestingSceneView == null)
             {
@@ -285,7 +285,7 @@ namespace bridaLia.AppLogic
 
         public void UseConnectorView()
         {
-            new Followme.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UseConnectorView").Log_Trace("UseConnectorView", "ModelViewHandler.cs", 328, "bridaLia.AppLogic.ModelViewHandler.UseConnectorView");
+            new Sylenix.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UseConnectorView").Log_Trace("UseConnectorView", "ModelViewHandler.cs", 328, "bridaLia.AppLogic.ModelViewHandler.UseConnectorView");
             bool isFirstUse = false;
             if (ConnectorSceneView == null)
             {
@@ -308,7 +308,7 @@ namespace bridaLia.AppLogic
 
         public void UseLoadPartView()
         {
-            new Followme.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UseLoadPartView").Log_Trace("UseLoadPartView", "ModelViewHandler.cs", 385, "bridaLia.AppLogic.ModelViewHandler.UseLoadPartView");
+            new Sylenix.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UseLoadPartView").Log_Trace("UseLoadPartView", "ModelViewHandler.cs", 385, "bridaLia.AppLogic.ModelViewHandler.UseLoadPartView");
             bool isFirstUse = false;
             if (LoadPartSceneView == null)
             {
@@ -333,7 +333,7 @@ namespace bridaLia.AppLogic
 
         public void UseCheckUpView()
         {
-            new Followme.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UseCheckUpView").Log_Trace("UseCheckUpView", "ModelViewHandler.cs", 382, "bridaLia.AppLogic.ModelViewHandler.UseCheckUpView");
+            new Sylenix.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UseCheckUpView").Log_Trace("UseCheckUpView", "ModelViewHandler.cs", 382, "bridaLia.AppLogic.ModelViewHandler.UseCheckUpView");
             bool isFirstUse = false;
             if (CheckUpSceneView == null)
             {
@@ -359,7 +359,7 @@ namespace bridaLia.AppLogic
 
         public void UseCalculationView()
         {
-            new Followme.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UseCalculationView").Log_Trace("UseCalculationView", "ModelViewHandler.cs", 364, "bridaLia.AppLogic.ModelViewHandler.UseCalculationView");
+            new Sylenix.Utils.Logger("bridaLia.AppLogic.ModelViewHandler.UseCalculationView").Log_Trace("UseCalculationView", "ModelViewHandler.cs", 364, "bridaLia.AppLogic.ModelViewHandler.UseCalculationView");
             bool isFirstUse = false;
             if (CalculationSceneView == null)
             {

@@ -1,6 +1,6 @@
-using Followme.Compute;
-using Followme.Dental;
-using Followme.Utils;
+using Sylenix.Compute;
+using Sylenix.Dental;
+using Sylenix.Utils;
 using InfoBox;
 using System;
 using System.Drawing.Imaging;
@@ -216,7 +216,7 @@ namespace bridaLia.AppLogic
             object oGLShaderActivated = AppGlobals.Instance().GetValue("useoglshader");
             if (oGLShaderActivated != null)
                 bEnableOGLShader = (bool)oGLShaderActivated;
-            Followme.Graphics.Globals.EnableOGLShader(bEnableOGLShader);
+            Sylenix.Graphics.Globals.EnableOGLShader(bEnableOGLShader);
         }
 
         protected virtual void SetComputeSetup()
@@ -224,7 +224,7 @@ namespace bridaLia.AppLogic
             object computeApiSelection = AppGlobals.Instance()?.GetValue("computeapiselection");
             // The compute API selection defaults to 1 when unset. Like the shader switch, it is
             // global.
-            Followme.Compute.Globals.ComputeApiSelection(computeApiSelection != null ? (int)computeApiSelection : 1);
+            Sylenix.Compute.Globals.ComputeApiSelection(computeApiSelection != null ? (int)computeApiSelection : 1);
         }
 
         protected virtual void SetNavigationBindings()

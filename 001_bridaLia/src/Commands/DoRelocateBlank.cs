@@ -39,8 +39,8 @@ namespace bridaLia.Commands
 			// MessageType None means no message unless Execute or the slot callback sets success
 			// or error.
 			commandMessage.UpdateImmediately = false;
-			commandMessage.ErrorMessage = fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Command_RelocateBlank_ErrorMessage", "Blank could not be relocated.");
-			commandMessage.SuccessMessage = fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Command_RelocateBlank_MainMessage", "Blank relocated.");
+			commandMessage.ErrorMessage = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Command_RelocateBlank_ErrorMessage", "Blank could not be relocated.");
+			commandMessage.SuccessMessage = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Command_RelocateBlank_MainMessage", "Blank relocated.");
 
 			commandMessage.MessageType = CommandMessage.MessageTypeEnum.None;
 		}

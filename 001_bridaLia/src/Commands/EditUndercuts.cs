@@ -974,7 +974,7 @@ namespace bridaLia.Commands
 				else
 				{
 					Globals.ShowMessageBox(
-						fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Command_Delete_Msg_NotPossible", "Deleting is not possible."),
+						fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Command_Delete_Msg_NotPossible", "Deleting is not possible."),
 						"hyperDENT", InformationBoxButtons.OK, InformationBoxIcon.Warning);
 					proceed = false;
 				}

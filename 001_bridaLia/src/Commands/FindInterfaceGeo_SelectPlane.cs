@@ -38,7 +38,7 @@ namespace bridaLia.Commands
         private void InitCommandMessages()
         {
             mShowObjectToolTipInformation = true;
-            commandMessage.UserInteractionMessage = fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Command_FindScrewChannel_PlaneBoundary_Select", "Edit plane parameter of selected milling boundary.");
+            commandMessage.UserInteractionMessage = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Command_FindScrewChannel_PlaneBoundary_Select", "Edit plane parameter of selected milling boundary.");
         }
 
         public static LocString GetLabel(CommandContext cc)

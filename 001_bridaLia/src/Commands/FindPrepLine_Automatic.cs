@@ -48,7 +48,7 @@ namespace bridaLia.Commands
 
 		private void InitCommandMessages()
 		{
-			commandMessage.UserInteractionMessage = fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Command_FindPrepLines_MainMessage", "Click in cavities to set preparation curves automatically on object.");
+			commandMessage.UserInteractionMessage = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Command_FindPrepLines_MainMessage", "Click in cavities to set preparation curves automatically on object.");
 		}
 
 		public static Sylenix.Utils.LocString GetLabel(CommandContext cc)

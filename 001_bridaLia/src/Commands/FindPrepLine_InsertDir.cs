@@ -129,7 +129,7 @@ namespace bridaLia.Commands
 		private void InitCommandMessages()
 		{
 			mShowObjectToolTipInformation = true;
-			commandMessage.UserInteractionMessage = fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Command_FindPrepLine_InsertDir_MainMessage", "Edit parameters and insertion direction for selected preparation line.");
+			commandMessage.UserInteractionMessage = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Command_FindPrepLine_InsertDir_MainMessage", "Edit parameters and insertion direction for selected preparation line.");
 		}
 
 		public static Sylenix.Utils.LocString GetLabel(CommandContext cc)

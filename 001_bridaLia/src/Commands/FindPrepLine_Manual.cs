@@ -62,11 +62,11 @@ namespace bridaLia.Commands
 
         void InitCommandMessages()
         {
-            commandMessage.SuccessMessage = fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Command_DrawPrepLine_SuccessMessage"
+            commandMessage.SuccessMessage = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Command_DrawPrepLine_SuccessMessage"
                                                                                                        , "Edit parameters for selected preparation line - Double click to activate manual edit mode.");
-            commandMessage.SupportMessage = fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Command_DrawPrepLine_SupportMessage"
+            commandMessage.SupportMessage = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Command_DrawPrepLine_SupportMessage"
                                                                                                        , "Click on preperation curve, hold and move for refinement - Click middle mouse button to delete point.");
-            commandMessage.UserInteractionMessage = fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Command_DrawPrepLine_MainMessage"
+            commandMessage.UserInteractionMessage = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Command_DrawPrepLine_MainMessage"
                                                                                                                   , "Click multiple times on cavity edge at a certain distance to fulfill a closed preperation curve. Press 'Backspace' to delete the last point. Hold 'Ctrl' key to interrupt automatic edge detection.");
         }
 

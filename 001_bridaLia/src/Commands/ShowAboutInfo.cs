@@ -62,7 +62,7 @@ namespace bridaLia.Commands
               sb.AppendLine((string)predeccessor);
             }
             sb.AppendLine(AppGlobals.Instance().AppName());
-            sb.Append(fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Form_Dialog_About_Version", "Version"));
+            sb.Append(fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Form_Dialog_About_Version", "Version"));
             sb.Append(": ");
             sb.Append(AppGlobals.Instance().AppVersion());
             sb.AppendLine();

@@ -1,4 +1,4 @@
-using Followme.Dental;
+using Sylenix.Dental;
 using bridaLia.Resources.Language;
 using fmWPFBase.Utilities;
 using System;

@@ -1,6 +1,6 @@
 using System.ComponentModel;
-using Followme.Dental;
-using Followme.GUI.Auxiliary;
+using Sylenix.Dental;
+using Sylenix.GUI.Auxiliary;
 using fmWPFBase.Utilities;
 using bridaLia.Resources.Language;
 
@@ -14,7 +14,7 @@ namespace bridaLia.Controls
 	{
 		private string mHeader;
 		private string mButtonLabel;
-		private Followme.Dental.Blank mCurrentBlank;
+		private Sylenix.Dental.Blank mCurrentBlank;
 
 		public BlankButtonViewModel()
 		{
@@ -51,7 +51,7 @@ namespace bridaLia.Controls
 		/// Every derived property is raised here because none of them has its own setter; a new
 		/// derived property must be added to this list.
 		/// </summary>
-		public Followme.Dental.Blank CurrentBlank
+		public Sylenix.Dental.Blank CurrentBlank
 		{
 			get { return mCurrentBlank; }
 			set

@@ -1,6 +1,6 @@
 using System.ComponentModel;
-using Followme.Dental;
-using Followme.GUI.Auxiliary;
+using Sylenix.Dental;
+using Sylenix.GUI.Auxiliary;
 using fmWPFBase.Utilities;
 using System;
 using bridaLia;
@@ -13,7 +13,7 @@ namespace bridaLia.Controls
 	public class BlankChoiceViewModel : INotifyPropertyChanged
 	{
 		private string mHeader;
-		private Followme.Dental.Blank mCurrentBlank;
+		private Sylenix.Dental.Blank mCurrentBlank;
 
 		public BlankChoiceViewModel()
 		{
@@ -36,7 +36,7 @@ namespace bridaLia.Controls
 		/// <summary>
 		/// ScalingRequired is derived and is raised along with the other display values.
 		/// </summary>
-		public Followme.Dental.Blank CurrentBlank
+		public Sylenix.Dental.Blank CurrentBlank
 		{
 			get { return mCurrentBlank; }
 			set

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Followme.Dental;
+using Sylenix.Dental;
 using fmInterfaceBase.UserControls;
 using fmInterfaceBase.PropertyGridPanelFiltering;
 

@@ -2285,7 +2285,7 @@ namespace bridaLia.Controls
                         materialNames[i] = materials[i].Name;
                     }
 
-                    mComboboxMaterials = (ComboBox)formProfile.DataPanel.CreateDataRow(fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("General_Material", "Material"), "",
+                    mComboboxMaterials = (ComboBox)formProfile.DataPanel.CreateDataRow(fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("General_Material", "Material"), "",
                                                                                                typeof(System.Windows.Forms.ComboBox), materialNames,
                                                                                                 fmInterfaceBase.Globals.StandardCustomTableLayoutPanelRowHeight, true);
 

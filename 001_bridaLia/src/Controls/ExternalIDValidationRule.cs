@@ -47,7 +47,7 @@ namespace bridaLia.Controls
         }
       }
 
-      return new ValidationResult(false, fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Form_Dialog_NewBlank_ExtIDNeeded", "External ID can't be empty."));
+      return new ValidationResult(false, fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Form_Dialog_NewBlank_ExtIDNeeded", "External ID can't be empty."));
     }
   }
 }

@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using CustomControls.Controls;
 using fmDental.Forms;
 using fmGeo;
-using qualaRen;
+using fmHyperDent;
 using bridaLia.Controls;
 using fmInterfaceBase;
 using fmInterfaceBase.AppLogic;

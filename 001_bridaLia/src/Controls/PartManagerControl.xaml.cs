@@ -225,7 +225,7 @@ namespace bridaLia.Controls
             var itemTemplateSelector = this.TryFindResource("PartTypeItemTemplateSelector") as DataTemplateSelector;
 
             this.filterPanel.AddFilter(
-                "parttype", fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("General_PartType", "Part type"), "",
+                "parttype", fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("General_PartType", "Part type"), "",
                 allItem, allItem, items, itemTemplateSelector, false);
 
             // Initialize material filter
@@ -242,7 +242,7 @@ namespace bridaLia.Controls
             DataBinding.MaterialHierarchyManager.BuildMaterialHierarchies(materials, materialProfile, false, out materialHierarchies, out selectedMaterialHierarchy);
 
             this.filterPanel.AddFilterComboTree(
-                "material", fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("General_Material", "Material"), "",
+                "material", fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("General_Material", "Material"), "",
                 selectedMaterialHierarchy, null, materialHierarchies, this.FindResource("materialTreeViewDataTemplate") as HierarchicalDataTemplate, true);
 
             // register event

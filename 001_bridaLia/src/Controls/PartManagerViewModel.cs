@@ -676,14 +676,14 @@ namespace bridaLia.Controls
                     case MeasureDimension.None:
                         return MultiLanguageUtil.TranslateStringID("General_Filter_None", "-");
                     case MeasureDimension.PartWidth:
-                        return fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(this.NestedPart.BoundingBox.Width, fmHyperDent.Globals.NrDecimalDigits()) + " " +
-                                fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
+                        return fmWPFBase.Utilities.MultiLanguageUtil.FormatDecimalNumber(this.NestedPart.BoundingBox.Width, fmHyperDent.Globals.NrDecimalDigits()) + " " +
+                                fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
                     case MeasureDimension.PartDepth:
-                        return fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(this.NestedPart.BoundingBox.Depth, fmHyperDent.Globals.NrDecimalDigits()) + " " +
-                                fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
+                        return fmWPFBase.Utilities.MultiLanguageUtil.FormatDecimalNumber(this.NestedPart.BoundingBox.Depth, fmHyperDent.Globals.NrDecimalDigits()) + " " +
+                                fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
                     case MeasureDimension.PartHeight:
-                        return fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(this.NestedPart.BoundingBox.Height, fmHyperDent.Globals.NrDecimalDigits()) + " " +
-                                fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
+                        return fmWPFBase.Utilities.MultiLanguageUtil.FormatDecimalNumber(this.NestedPart.BoundingBox.Height, fmHyperDent.Globals.NrDecimalDigits()) + " " +
+                                fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
                 }
                 return MultiLanguageUtil.TranslateStringID("General_Filter_None", "-");
             }
@@ -727,8 +727,8 @@ namespace bridaLia.Controls
                                 {
                                     this.MeasureSizeFit = false;
                                 }
-                                return fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(_w, fmHyperDent.Globals.NrDecimalDigits()) + " " +
-                                       fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
+                                return fmWPFBase.Utilities.MultiLanguageUtil.FormatDecimalNumber(_w, fmHyperDent.Globals.NrDecimalDigits()) + " " +
+                                       fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
                             }
                             this.MeasureSizeFit = null;
                             return MultiLanguageUtil.TranslateStringID("General_Filter_None", "-");
@@ -747,8 +747,8 @@ namespace bridaLia.Controls
                                 {
                                     this.MeasureSizeFit = false;
                                 }
-                                return fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(_w, fmHyperDent.Globals.NrDecimalDigits()) + " " +
-                                       fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
+                                return fmWPFBase.Utilities.MultiLanguageUtil.FormatDecimalNumber(_w, fmHyperDent.Globals.NrDecimalDigits()) + " " +
+                                       fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
                             }
                             this.MeasureSizeFit = null;
                             return MultiLanguageUtil.TranslateStringID("General_Filter_None", "-");
@@ -767,8 +767,8 @@ namespace bridaLia.Controls
                                 {
                                     this.MeasureSizeFit = false;
                                 }
-                                return fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(_w, fmHyperDent.Globals.NrDecimalDigits()) + " " +
-                                       fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
+                                return fmWPFBase.Utilities.MultiLanguageUtil.FormatDecimalNumber(_w, fmHyperDent.Globals.NrDecimalDigits()) + " " +
+                                       fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
                             }
                             this.MeasureSizeFit = null;
                             return MultiLanguageUtil.TranslateStringID("General_Filter_None", "-");

@@ -11,7 +11,7 @@ using System.Windows.Media;
 using fmInterfaceBase.AppLogic;
 using fmWPFBase.Controls.UserControls;
 using bridaLia.DataBinding;
-using qualaRen;
+using fmHyperDent;
 using fmWPFApp.Controls.ModelViewControl;
 
 namespace bridaLia.Controls
@@ -557,11 +557,11 @@ namespace bridaLia.Controls
           case MeasureDimension.None:
             return fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("General_Filter_None", "-");
           case MeasureDimension.X:
-            return MultiLanguageUtil.FormatDecimalNumber(NestedPart.BoundingBox.Width, qualaRen.Globals.NrDecimalDigits()) + " " + MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
+            return MultiLanguageUtil.FormatDecimalNumber(NestedPart.BoundingBox.Width, fmHyperDent.Globals.NrDecimalDigits()) + " " + MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
           case MeasureDimension.Y:
-            return MultiLanguageUtil.FormatDecimalNumber(NestedPart.BoundingBox.Depth, qualaRen.Globals.NrDecimalDigits()) + " " + MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
+            return MultiLanguageUtil.FormatDecimalNumber(NestedPart.BoundingBox.Depth, fmHyperDent.Globals.NrDecimalDigits()) + " " + MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
           case MeasureDimension.Z:
-            return MultiLanguageUtil.FormatDecimalNumber(NestedPart.BoundingBox.Height, qualaRen.Globals.NrDecimalDigits()) + " " + MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
+            return MultiLanguageUtil.FormatDecimalNumber(NestedPart.BoundingBox.Height, fmHyperDent.Globals.NrDecimalDigits()) + " " + MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
           default:
             return fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("General_Filter_None", "-");
         }
@@ -601,7 +601,7 @@ namespace bridaLia.Controls
                 MeasureSizeFit = true;
               else
                 MeasureSizeFit = false;
-              return MultiLanguageUtil.FormatDecimalNumber(size, qualaRen.Globals.NrDecimalDigits()) + " " + MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
+              return MultiLanguageUtil.FormatDecimalNumber(size, fmHyperDent.Globals.NrDecimalDigits()) + " " + MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
             }
             MeasureSizeFit = null;
             return fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("General_Filter_None", "-");
@@ -614,7 +614,7 @@ namespace bridaLia.Controls
                 MeasureSizeFit = true;
               else
                 MeasureSizeFit = false;
-              return MultiLanguageUtil.FormatDecimalNumber(size, qualaRen.Globals.NrDecimalDigits()) + " " + MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
+              return MultiLanguageUtil.FormatDecimalNumber(size, fmHyperDent.Globals.NrDecimalDigits()) + " " + MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
             }
             MeasureSizeFit = null;
             return fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("General_Filter_None", "-");
@@ -627,7 +627,7 @@ namespace bridaLia.Controls
                 MeasureSizeFit = true;
               else
                 MeasureSizeFit = false;
-              return MultiLanguageUtil.FormatDecimalNumber(size, qualaRen.Globals.NrDecimalDigits()) + " " + MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
+              return MultiLanguageUtil.FormatDecimalNumber(size, fmHyperDent.Globals.NrDecimalDigits()) + " " + MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
             }
             MeasureSizeFit = null;
             return fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("General_Filter_None", "-");

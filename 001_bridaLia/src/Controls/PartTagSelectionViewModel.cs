@@ -697,7 +697,7 @@ namespace bridaLia.Controls
               materialNames[i] = allMaterials[i].Name;
             }
 
-            mComboboxMaterials = (ComboBox)pDlg.DataPanel.CreateDataRow(fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("General_Material", "Material"),
+            mComboboxMaterials = (ComboBox)pDlg.DataPanel.CreateDataRow(fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("General_Material", "Material"),
                              "",
                              typeof(ComboBox),
                              materialNames,

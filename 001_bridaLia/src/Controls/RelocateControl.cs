@@ -188,7 +188,7 @@ namespace bridaLia.Controls
                                     msg.InsertParameter("p1", blank.DisplayName);
                                     // Any answer other than Yes, including closing the box, counts
                                     // as a refusal.
-                                    if (CustomMessageBox.ShowMessageBox(msg.GetString(), new object[] { fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Msg_Title_Warning", "Warning"), InformationBoxButtons.YesNo, InformationBoxIcon.Warning }) != InformationBoxResult.Yes)
+                                    if (CustomMessageBox.ShowMessageBox(msg.GetString(), new object[] { fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Msg_Title_Warning", "Warning"), InformationBoxButtons.YesNo, InformationBoxIcon.Warning }) != InformationBoxResult.Yes)
                                     {
                                         applySelectedChange = false;
                                     }

@@ -163,7 +163,7 @@ namespace bridaLia.Controls
                             LocString prompt = new LocString("Form_Dialog_SlotBlankOverwrite", "Blank '[p1]' is located at this slot. Overwrite?");
                             prompt.InsertParameter("p1", blank.DisplayName);
                             // Any answer other than Yes keeps the previous slot.
-                            if ( InfoBox.CustomMessageBox.ShowMessageBox(prompt.GetString(), new object[] { fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Msg_Title_Warning", "Warning"),
+                            if ( InfoBox.CustomMessageBox.ShowMessageBox(prompt.GetString(), new object[] { fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Msg_Title_Warning", "Warning"),
                                                               InformationBoxButtons.YesNo, InformationBoxIcon.Warning}) != InformationBoxResult.Yes)
                             {
                                 selectionOk = false;

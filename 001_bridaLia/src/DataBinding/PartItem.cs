@@ -408,7 +408,7 @@ namespace bridaLia.DataBinding
                 if (PartStatusManager.PartTrackingEnabled)
                 {
                     var status = PartStatusManager.GetPartFileStatus(ManagerItem != null ? ManagerItem.PartFile : string.Empty);
-                    var name = fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Part_Status_" + status + "", status.ToString());
+                    var name = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Part_Status_" + status + "", status.ToString());
                     mPartStatus = !string.IsNullOrEmpty(name) ? name : EmptyValue;
                     return mPartStatus;
                 }

@@ -575,7 +575,7 @@ namespace fmHyperDentExpress.Companion
                 if (blankCount > 0)
                 {
                     InformationBoxResult savePromptResult =
-                        CustomMessageBox.ShowMessageBox(fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Form_HyperDent_Project_NotSaved", "Current project has been modified. Save changes?"),
+                        CustomMessageBox.ShowMessageBox(fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Form_HyperDent_Project_NotSaved", "Current project has been modified. Save changes?"),
                         Sylenix.Dental.AppGlobals.Instance().AppName(),
                         InformationBoxButtons.YesNoCancel,
                         InformationBoxIcon.Question,
@@ -604,7 +604,7 @@ namespace fmHyperDentExpress.Companion
                 else
                 {
                     InformationBoxResult savePromptResult =
-                        CustomMessageBox.ShowMessageBox(fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Form_HyperDent_Project_NotSavedCont", "Current project has been modified. Continue?"),
+                        CustomMessageBox.ShowMessageBox(fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Form_HyperDent_Project_NotSavedCont", "Current project has been modified. Continue?"),
                         Sylenix.Dental.AppGlobals.Instance().AppName(),
                         InformationBoxButtons.YesNo,
                         InformationBoxIcon.Question,

@@ -1,4 +1,4 @@
-using Followme.Dental;
+using Sylenix.Dental;
 using bridaLia.AppLogic;
 using fmInterfaceBase.AppLogic;
 using fmInterfaceBase.Commands;
@@ -13,7 +13,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows;
-using Application = Followme.AppBase.Application;
+using Application = Sylenix.AppBase.Application;
 using MultiLanguageUtil = fmWPFBase.Utilities.MultiLanguageUtil;
 
 namespace fmHyperDentExpress.Controls
@@ -372,9 +372,9 @@ namespace fmHyperDentExpress.Controls
                         material.Append(blank.MaterialName);
                         material.Append(" (");
 
-                        string x = fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(ScaleCodeManager.ScaleFactorToScaleCode(blank.ScalingX), ScaleCodeManager.ScaleCodeDecimalPlaces());
-                        string y = fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(ScaleCodeManager.ScaleFactorToScaleCode(blank.ScalingY), ScaleCodeManager.ScaleCodeDecimalPlaces());
-                        string z = fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(ScaleCodeManager.ScaleFactorToScaleCode(blank.ScalingZ), ScaleCodeManager.ScaleCodeDecimalPlaces());
+                        string x = fmWPFBase.Utilities.MultiLanguageUtil.FormatDecimalNumber(ScaleCodeManager.ScaleFactorToScaleCode(blank.ScalingX), ScaleCodeManager.ScaleCodeDecimalPlaces());
+                        string y = fmWPFBase.Utilities.MultiLanguageUtil.FormatDecimalNumber(ScaleCodeManager.ScaleFactorToScaleCode(blank.ScalingY), ScaleCodeManager.ScaleCodeDecimalPlaces());
+                        string z = fmWPFBase.Utilities.MultiLanguageUtil.FormatDecimalNumber(ScaleCodeManager.ScaleFactorToScaleCode(blank.ScalingZ), ScaleCodeManager.ScaleCodeDecimalPlaces());
 
                         // If the X and Z scaling factors differ, all three codes are listed as
                         // "x=…, y=…, z=…". Otherwise only the X code is shown, e.g. "Material
@@ -404,8 +404,8 @@ namespace fmHyperDentExpress.Controls
                 {
                     // Height is formatted with the application's digit count and followed by the
                     // translated millimetre unit.
-                    return fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(blatGeom.Height, fmHyperDent.Globals.NrDecimalDigits()) +
-                        " " + fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
+                    return fmWPFBase.Utilities.MultiLanguageUtil.FormatDecimalNumber(blatGeom.Height, fmHyperDent.Globals.NrDecimalDigits()) +
+                        " " + fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
                 }
                 return MultiLanguageUtil.TranslateStringID("General_Filter_None", "-");
             }
@@ -666,7 +666,7 @@ namespace fmHyperDentExpress.Controls
             }
             catch (Exception ex)
             {
-                var strTitle = new Followme.Utils.LocString("Msg_Title_Error", "Error");
+                var strTitle = new Sylenix.Utils.LocString("Msg_Title_Error", "Error");
                 CustomMessageBox.ShowMessageBox(ex.Message, strTitle.GetString(), InformationBoxButtons.Ok, InformationBoxIcon.Error);
             }
         }

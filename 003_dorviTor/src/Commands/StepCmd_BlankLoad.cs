@@ -21,8 +21,8 @@ using Xceed.Wpf.Toolkit;
 using fmWPFApp.Jobs;
 using System.Linq;
 using fmGeo;
-using Followme.Dental;
-using Followme.Utils;
+using Sylenix.Dental;
+using Sylenix.Utils;
 using fmWPFBase.Process;
 using dorviTor.Companion;
 
@@ -1217,11 +1217,11 @@ namespace dorviTor.Commands
                 
 
                 //How Increment indices
-                var IsAutoNamingSequential = (Boolean)Followme.Dental.AppGlobals
+                var IsAutoNamingSequential = (Boolean)Sylenix.Dental.AppGlobals
                    .Instance()
                    .GetValue("savedBlanks_AutoNamingParams_Indexing_Sequential");
 
-                var isIndexed = (Boolean)Followme.Dental.AppGlobals
+                var isIndexed = (Boolean)Sylenix.Dental.AppGlobals
                   .Instance()
                   .GetValue("savedBlanks_AutoNamingParams_Indexing");
 
@@ -1230,11 +1230,11 @@ namespace dorviTor.Commands
                 // another type.
                 if (isIndexed && IsAutoNamingSequential)            //No increment in case of Random Index mechanism
                 {
-                    var LastUsedIndex = (int)Followme.Dental.AppGlobals
+                    var LastUsedIndex = (int)Sylenix.Dental.AppGlobals
                     .Instance()
                     .GetValue("savedBlank_LastIndex");
                     LastUsedIndex++;
-                    Followme.Dental.AppGlobals
+                    Sylenix.Dental.AppGlobals
                     .Instance()
                     .SetValue("savedBlank_LastIndex", LastUsedIndex);
                 }

@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
-using Followme.Dental;
+using Sylenix.Dental;
 using System.Windows.Threading;
 using fmInterfaceBase.Commands;
 using bridaLia.Commands;

@@ -10,9 +10,9 @@ using dorviTor.Companion;
 using bridaLia.AppLogic;
 using bridaLia.Controls;
 using bridaLia.DataBinding;
-using valneVex.Interaction.Graphics;
-using alroTia.Interaction.WPF;
-using zalviNor.Interfaces;
+using fmInterfaceBase.Interaction.Graphics;
+using fmWPFApp.Interaction.WPF;
+using fmWPFBase.Interfaces;
 using InfoBox;
 
 namespace dorviTor.Controls
@@ -149,7 +149,7 @@ namespace dorviTor.Controls
         /// on-screen center is nearest the drop point. It returns true only when a load or
         /// suggestion was started.
         /// </summary>
-        bool OnDropOnMainController(object sender, valneVex.Interaction.Events.DragEventArgs args)
+        bool OnDropOnMainController(object sender, fmInterfaceBase.Interaction.Events.DragEventArgs args)
         {
             // This direct cast throws if the drag data is not a List<object>.
             List<object> droppedObjects = (List<object>)args.Data;
@@ -242,7 +242,7 @@ namespace dorviTor.Controls
                 // Shown only when the part-count limit check fails. If no handler exists, the
                 // null-conditional makes the check not equal true, so this box appears with an
                 // empty message.
-                CustomMessageBox.ShowMessageBox(message, new object[] { ((zalviNor.Globals)Globals.GetInstance()).TranslatedAppName,
+                CustomMessageBox.ShowMessageBox(message, new object[] { ((fmWPFBase.Globals)Globals.GetInstance()).TranslatedAppName,
                                                                         InformationBoxButtons.OKCancel,
                                                                         InformationBoxIcon.Error });
             }
@@ -272,7 +272,7 @@ namespace dorviTor.Controls
         /// negative index, an empty selection, an out-of-range index or a missing handler does
         /// nothing.
         /// </summary>
-        void OnBlankModelSelected(int blankModelIdx, valneVex.Interaction.Point cursorPos)
+        void OnBlankModelSelected(int blankModelIdx, fmInterfaceBase.Interaction.Point cursorPos)
         {
             if (blankModelIdx < 0)
                 return;
@@ -385,7 +385,7 @@ namespace dorviTor.Controls
             if (handler != null)
             {
                 // Used as-is even when null.
-                BlankModel blankModel = ((alroTia.Globals)Globals.GetInstance())?.GetCommandContext()?.GetBlankModelFromContext(true);
+                BlankModel blankModel = ((fmWPFApp.Globals)Globals.GetInstance())?.GetCommandContext()?.GetBlankModelFromContext(true);
                 bool allPartsValid = handler.AllPartsValid(partItems);
                 bool forcePrepare = HasAutoFeatureDetectedParts(partItems);
                 // partItems.Count assumes the selection was non-null, which the blocked-parts
@@ -406,7 +406,7 @@ namespace dorviTor.Controls
             LoadObjectHandler handler = LoadObjectHandler.Instance;
             if (handler != null)
             {
-                BlankModel blankModel = ((alroTia.Globals)Globals.GetInstance())?.GetCommandContext()?.GetBlankModelFromContext(true);
+                BlankModel blankModel = ((fmWPFApp.Globals)Globals.GetInstance())?.GetCommandContext()?.GetBlankModelFromContext(true);
                 bool allPartsValid = handler.AllPartsValid(partItems);
                 forcePrepare = forcePrepare || HasAutoFeatureDetectedParts(partItems);
                 handler.SuggestBlank(blankModel, partItems.Count, allPartsValid, forcePrepare);
@@ -421,7 +421,7 @@ namespace dorviTor.Controls
             LoadObjectHandler handler = LoadObjectHandler.Instance;
             if (handler != null)
             {
-                BlankModel blankModel = ((alroTia.Globals)Globals.GetInstance())?.GetCommandContext()?.GetBlankModelFromContext(true);
+                BlankModel blankModel = ((fmWPFApp.Globals)Globals.GetInstance())?.GetCommandContext()?.GetBlankModelFromContext(true);
                 bool allPartsValid = handler.AllPartsValid(partItems);
                 forcePrepare = forcePrepare || HasAutoFeatureDetectedParts(partItems);
                 handler.LoadIntoBlank(blankModel, partItems.Count, allPartsValid, forcePrepare);
@@ -464,8 +464,8 @@ namespace dorviTor.Controls
             // The prepare button is highlighted when parts are selected but placing them into a
             // blank is not currently possible.
             bool highlightPrepare = firstItem != null && !ViewModel.CanSuggestOrLoadIntoBlank;
-            preparePartButton.Style = ((zalviNor.Globals)Globals.GetInstance()).GetResource(highlightPrepare ? "HighlightButtonStyle" : "BorderButtonStyle") as Style;
-            preparePartImage.Source = zalviNor.Image.ImageHandler.GetImage("wizard_prepare_48", highlightPrepare);
+            preparePartButton.Style = ((fmWPFBase.Globals)Globals.GetInstance()).GetResource(highlightPrepare ? "HighlightButtonStyle" : "BorderButtonStyle") as Style;
+            preparePartImage.Source = fmWPFBase.Image.ImageHandler.GetImage("wizard_prepare_48", highlightPrepare);
 
             if (firstItem == null)
             {

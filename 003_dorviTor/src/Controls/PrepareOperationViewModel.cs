@@ -22,8 +22,8 @@ using fmWPFApp.Interaction.WPF;
 using fmInterfaceBase;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Graphics;
-using qualaRen;
-using qualaRen.AppLogic;
+using fmHyperDent;
+using fmHyperDent.AppLogic;
 using bridaLia;
 using bridaLia.AppLogic;
 using bridaLia.Controls;
@@ -1143,7 +1143,7 @@ namespace dorviTor.Controls
             // the selection to fill. Zero or one part is taken directly as the selection.
             if (HasMultipleParts)
             {
-                qualaRen.AppLogic.AutoNester.NestPartsInBlank(InitialModel, FixedParts, NestingLocation.Back, true, true);
+                fmHyperDent.AppLogic.AutoNester.NestPartsInBlank(InitialModel, FixedParts, NestingLocation.Back, true, true);
             }
             else SelectedParts = nParts != null ? new List<NestedPart>(nParts) : new List<NestedPart>(0);
 
