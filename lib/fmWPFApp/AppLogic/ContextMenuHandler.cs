@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Controls;
+using System.Xml.Linq;
+using fmInterfaceBase.Commands;
+using fmWPFApp.Commands;
+using fmWPFApp.UserInterface;
+
+namespace fmWPFApp.AppLogic
+{
+    /// <summary>Builds the context menus of the user interface description (one menu object per id).</summary>
+    public class ContextMenuHandler
+    {
+        private static ContextMenuHandler sInstance;
+        private readonly Dictionary<string, ContextMenu> mMenus = new Dictionary<string, ContextMenu>(StringComparer.OrdinalIgnoreCase);
+
+        public static ContextMenuHandler Instance => sInstance ?? (sInstance = new ContextMenuHandler());
+
+        /// <summary>The menu with the id, or null when the description has none.</summary>
+        public ContextMenu GetContextMenuFromID(string id)
+        {
+            if (string.IsNullOrEmpty(id))
+            {
+                return null;
+            }
+            if (!mMenus.TryGetValue(id, out ContextMenu menu))
+            {
+                menu = Build(UserInterfaceBuilder.GetInstance().FindElement("ContextMenu", id));
+                mMenus[id] = menu;
+            }
+            return menu;
+        }
+
+        /// <summary>The menu marked main="true" in the description, or null.</summary>
+        public ContextMenu GetMainMenu()
+        {
+            XElement main = UserInterfaceBuilder.GetInstance().Elements("ContextMenu").FirstOrDefault(e => (bool?)e.Attribute("main") == true);
+            return main != null ? GetContextMenuFromID((string)main.Attribute("id")) : null;
+        }
+
+        private static ContextMenu Build(XElement description)
+        {
+            if (description == null)
+            {
+                return null;
+            }
+            ContextMenu menu = new ContextMenu();
+            foreach (XElement item in description.Elements())
+            {
+                if (item.Name == "Separator")
+                {
+                    menu.Items.Add(new Separator());
+                    continue;
+                }
+                CommandEntry entry = CommandEntryBuilder.Instance.FindCommandEntry((string)item.Attribute("id"));
+                if (entry != null)
+                {
+                    AppCommand command = WPFCommandUtil.GetAppCommand(entry);
+                    menu.Items.Add(new MenuItem
+                    {
+                        Header = entry.GetLabel(Globals.GetInstance()?.GetCommandContext())?.GetString() ?? entry.ID,
+                        Command = command,
+                        InputGestureText = UserInterfaceBuilder.GetInstance().GetShortcutText(command),
+                    });
+                }
+            }
+            return menu;
+        }
+
+        internal void Clear()
+        {
+            mMenus.Clear();
+        }
+    }
+}

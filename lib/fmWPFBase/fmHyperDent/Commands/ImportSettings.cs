@@ -1,0 +1,38 @@
+using System.Windows.Forms;
+using System.Xml;
+using fmInterfaceBase.Commands;
+
+namespace fmHyperDent.Commands {
+    /// <summary>Imports application settings from an XML file (&lt;settings&gt;&lt;value name="key"&gt;text&lt;/value&gt;...) and saves them.</summary>
+    public class ImportSettings : Command {
+        public ImportSettings() {
+            mCanBeInterrupted = false;
+            mCancelOnInterrupt = true;
+        }
+
+        /// <summary>Number of values taken over by the last import.</summary>
+        public int ImportedCount { get; private set; }
+
+        public override bool Execute(CommandContext cc) {
+            using (OpenFileDialog dlg = new OpenFileDialog { Filter = "Settings (*.xml)|*.xml|All files (*.*)|*.*" }) {
+                if (dlg.ShowDialog() == DialogResult.OK) Import(dlg.FileName);
+            }
+            FireCommandEnded();
+            return true;
+        }
+
+        private void Import(string file) {
+            var app = Sylenix.AppBase.Application.Instance;
+            if (app?.AppSettings == null) return;
+            XmlDocument doc = new XmlDocument { XmlResolver = null };
+            doc.Load(file);
+            foreach (XmlNode node in doc.SelectNodes("/settings/value")) {
+                string key = node.Attributes?["name"]?.Value;
+                if (string.IsNullOrEmpty(key)) continue;
+                app.AppSettings.SetValue(key, node.InnerText);
+                ImportedCount++;
+            }
+            app.SaveAppSettings();
+        }
+    }
+}

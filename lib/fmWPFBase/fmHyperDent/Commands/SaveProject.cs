@@ -1,0 +1,70 @@
+using System;
+using System.Windows.Forms;
+using Sylenix.Dental;
+using Sylenix.Utils;
+using fmInterfaceBase.Commands;
+
+namespace fmHyperDent.Commands {
+    /// <summary>Saves the project to its file; asks for a file name if it has none yet.</summary>
+    public class SaveProject : Command {
+        private static LocString mLabel;
+        /// <summary>File filter of project files.</summary>
+        public const string ProjectFileFilter = "Project (*.hdproj)|*.hdproj|All files (*.*)|*.*";
+
+        public SaveProject() {
+            mCanBeInterrupted = false;
+            mCancelOnInterrupt = true;
+        }
+
+        /// <summary>The file the project was written to (null if not saved).</summary>
+        public string SavedFile { get; protected set; }
+
+        public static new LocString GetLabel(CommandContext cc) {
+            return mLabel ?? (mLabel = new LocString("Menu_File_SaveProject", "Save project"));
+        }
+
+        public static new bool CanBeExecuted(CommandContext cc) {
+            return cc != null && cc.Model != null && !cc.IsSystemLockPresent();
+        }
+
+        public override bool Execute(CommandContext cc) {
+            string file = AskFileName() ? null : cc.Model.ProjectFile;
+            if (string.IsNullOrEmpty(file)) file = ChooseFile(cc.Model.ProjectFile, ProjectFileFilter);
+            if (!string.IsNullOrEmpty(file)) {
+                cc.Model.SaveProject(file);
+                SavedFile = file;
+            }
+            FireCommandEnded();
+            return true;
+        }
+
+        /// <summary>True to always ask for the file name.</summary>
+        protected virtual bool AskFileName() {
+            return false;
+        }
+
+        /// <summary>Lets the user choose a file to save to; null if cancelled.</summary>
+        internal static string ChooseFile(string current, string filter) {
+            using (SaveFileDialog dlg = new SaveFileDialog { Filter = filter, OverwritePrompt = true }) {
+                if (!string.IsNullOrEmpty(current)) {
+                    dlg.InitialDirectory = System.IO.Path.GetDirectoryName(current);
+                    dlg.FileName = System.IO.Path.GetFileName(current);
+                }
+                return dlg.ShowDialog() == DialogResult.OK ? dlg.FileName : null;
+            }
+        }
+    }
+
+    /// <summary>Saves the project under a new file name chosen by the user.</summary>
+    public class SaveProjectCopy : SaveProject {
+        private static LocString mLabel;
+
+        public static new LocString GetLabel(CommandContext cc) {
+            return mLabel ?? (mLabel = new LocString("Menu_File_SaveProjectCopy", "Save project copy..."));
+        }
+
+        protected override bool AskFileName() {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace fmHyperDent {
+    /// <summary>Marks the assembly that holds the dental commands; the program finds command types through it by reflection.</summary>
+    public static class fmHyperDentForm {
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using System.Linq;
+
+namespace fmUtilities
+{
+    /// <summary>Path helpers.</summary>
+    public static class PathUtil
+    {
+        /// <summary>The full path of the file in the folder; a relative folder counts from the program's folder.</summary>
+        public static string GetAbsolutePath(string folder, string fileName) {
+            string dir = string.IsNullOrEmpty(folder) ? AppDomain.CurrentDomain.BaseDirectory
+                : Path.IsPathRooted(Normalize(folder)) ? Normalize(folder) : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Normalize(folder));
+            return Path.GetFullPath(Path.Combine(dir, Normalize(fileName ?? string.Empty)));
+        }
+
+        /// <summary>The two paths joined and normalized (".." resolved).</summary>
+        public static string GetCombinedPath(string path1, string path2) {
+            return Path.GetFullPath(Path.Combine(Normalize(path1 ?? string.Empty), Normalize(path2 ?? string.Empty)));
+        }
+
+        /// <summary>The name without the characters a file name can't hold.</summary>
+        public static string RemoveIllegalPathChars(string name) {
+            if (name == null)
+                return null;
+            char[] invalid = Path.GetInvalidFileNameChars();
+            return new string(name.Where(c => !invalid.Contains(c)).ToArray());
+        }
+
+        private static string Normalize(string path) {
+            return path.Replace('\\', Path.DirectorySeparatorChar).Replace('/', Path.DirectorySeparatorChar);
+        }
+    }
+}

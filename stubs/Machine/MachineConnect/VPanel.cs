@@ -1,0 +1,33 @@
+// Stand-in for the machine's virtual control panel (VPanel): shows a machine's state and current job and can cancel the job.
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+
+namespace Sylenix.Dental {
+    /// <summary>A small window refreshing the machine's state every second.</summary>
+    public class VPanel : Window {
+        private readonly MillMachineProcess mMachine;
+        private readonly TextBlock mText = new TextBlock { Margin = new Thickness(8) };
+        private readonly DispatcherTimer mTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+
+        public VPanel(MillMachineProcess machine) {
+            mMachine = machine;
+            Title = "VPanel " + machine.Name;
+            SizeToContent = SizeToContent.WidthAndHeight;
+            var cancel = new Button { Content = "Cancel job", Margin = new Thickness(8) };
+            cancel.Click += (s, e) => { mMachine.CancelJob(); Refresh(); };
+            var panel = new StackPanel();
+            panel.Children.Add(mText);
+            panel.Children.Add(cancel);
+            Content = panel;
+            mTimer.Tick += (s, e) => Refresh();
+            Loaded += (s, e) => { Refresh(); mTimer.Start(); };
+            Closed += (s, e) => mTimer.Stop();
+        }
+
+        private void Refresh() {
+            mText.Text = $"{mMachine.Name}\n{mMachine.State}\n{mMachine.CurrentJob ?? "-"}\n{string.Join("\n", mMachine.Errors)}";
+        }
+    }
+}

@@ -1,0 +1,63 @@
+// Stand-in for the CAM kernel's application object (Sylenix.AppBase): settings file and licence warnings (the licence always counts as expired).
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Sylenix.Dental;
+using Sylenix.Utils;
+
+namespace Sylenix.AppBase {
+    /// <summary>The running kernel application; it loads the settings on creation and saves them on request.</summary>
+    public class Application {
+        private static Application sInstance;
+
+        /// <summary>The application; created on first use unless a derived one was created before.</summary>
+        public static Application Instance => sInstance ?? new Application();
+
+        protected Application() {
+            sInstance = this;
+            LoadAppSettings();
+        }
+
+        public AppGlobals AppSettings => AppGlobals.Instance();
+
+        /// <summary>%APPDATA%\&lt;program&gt;\settings.xml</summary>
+        private static string SettingsFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+            Path.GetFileNameWithoutExtension(System.Reflection.Assembly.GetEntryAssembly()?.Location ?? "Sylenix"), "settings.xml");
+
+        /// <summary>Writes the settings of simple types (bool, numbers, text, colors) to SettingsFile.</summary>
+        public void SaveAppSettings() {
+            var root = new XElement("settings");
+            foreach (string name in AppSettings.GetProperties()) {
+                object v = AppSettings.GetValue(name, false, false);
+                string text = v is RgbColor c ? $"{c.Red},{c.Green},{c.Blue}" : v is IConvertible cv && !(v is Enum) ? cv.ToString(CultureInfo.InvariantCulture) : null;
+                if (text != null) root.Add(new XElement("value", new XAttribute("name", name), new XAttribute("type", v.GetType().Name), text));
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
+            root.Save(SettingsFile);
+        }
+
+        private void LoadAppSettings() {
+            if (!File.Exists(SettingsFile)) return;
+            try {
+                foreach (XElement e in XElement.Load(SettingsFile).Elements("value")) {
+                    string type = (string)e.Attribute("type"), text = e.Value;
+                    object v = text;
+                    byte[] rgb = type == nameof(RgbColor) ? text.Split(',').Select(byte.Parse).ToArray() : null;
+                    if (rgb != null && rgb.Length == 3) v = new RgbColor(rgb[0], rgb[1], rgb[2]);
+                    else if (Type.GetType("System." + type) is Type t) v = Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
+                    AppSettings.SetValue((string)e.Attribute("name"), v);
+                }
+            } catch (Exception ex) when (ex is IOException || ex is FormatException || ex is System.Xml.XmlException) {
+                new Logger("Sylenix.AppBase.Application").Log_Debug("Settings not loaded: " + ex.Message);
+            }
+        }
+
+        /// <summary>Warning about the licence expiry; the stand-in has no licence, so it always warns.</summary>
+        public LocString LicenseExpirationWarning() => new LocString("Msg_LicenseExpired", "No valid licence was found, or the licence has expired.");
+
+        /// <summary>Warning about the maintenance expiry; the stand-in has no maintenance contract, so it always warns.</summary>
+        public LocString MaintenanceExpirationWarning() => new LocString("Msg_MaintenanceExpired", "No valid maintenance contract was found, or it has expired.");
+    }
+}

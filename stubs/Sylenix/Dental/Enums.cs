@@ -1,0 +1,23 @@
+// Stand-in for the CAM kernel's status enums (Sylenix.Dental).
+namespace Sylenix.Dental {
+    public enum CalculationStatus {
+        Choice = 0, Pending = 1, Starting = 2, Running = 3, DENTAL_CALCSTATUS_CALCULATING = 3,
+        Suspended = 4, DENTAL_CALCSTATUS_CALCULATING_SUSPENDED = 4, Finished = 5, Ended = 5, Error = 6
+    }
+
+    public enum CalculationSuccess {
+        NotCalculated = 0, CalculationOK = 1, Success = 1, WithoutError = 1, CalculationOKWithWarnings = 2, SuccessMixed = 3, Error = 4
+    }
+
+    public enum SurfaceInitMode {
+        SpanRoughCurve = 0, AutoGenerateFromPrepLine = 1, UseExistingPrepLine = 2, SelectFromUndercutArea = 3,
+        PickUndercut = 4, AutoFromUndercuts = 5, AutomaticByUnderCuts = 5, ByUnderCutInsert = 6
+    }
+
+    public enum PartFileStatus { HASNEVERBEENNESTED, NestedInAnyPlate, NestedElsewhere }
+
+    /// <summary>Where parts are nested: in the free space of the blank, at its back or front, or where they are.</summary>
+    public enum NestingLocation { PartsInBlank, Front, Back, Enum_RecoverKeepView }
+
+    public enum AxisId { None, X, Y, Z }
+}

@@ -1,0 +1,184 @@
+// Stand-in for the CAM kernel's toolpath calculation (Sylenix.Dental): plain contour passes per part and job, NC files and calcinfo.xml.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Xml.Linq;
+using Sylenix.Geo;
+
+namespace Sylenix.Dental {
+    public enum Answer { DefaultBehavior, Yes, No }
+    public enum Buttons { YesNo, YesNoDefaultCancel }
+
+    public delegate void CalculationStatusChangedHandler(object sender, CalculationStatus status);
+    public delegate void ProgressOutputHandler(object sender, int nth, int nall);
+    public delegate void MessageOutputHandler(object sender, string msg, bool overwriteLast, bool serious);
+    public delegate Answer QuestionOutputHandler(object sender, string msg, Buttons buttons);
+    public delegate void NCCalculationStatusChangedHandler(object sender, bool finalEvent, string statusFile);
+
+    /// <summary>Calculates the toolpaths of parts: z-level contour passes around each part, one NC file per blank.</summary>
+    public class ModelCalculator : IDisposable {
+        private const double StepDown = 0.5, FeedMmPerS = 25, RapidMmPerS = 250;
+        private readonly DomainModel mModel;
+        private readonly string mScreenDumpPath, mProjDocPath;
+        private readonly NestedPart[] mOrder;
+        private readonly Queue<NestedPart> mPending = new Queue<NestedPart>();
+        private readonly List<XElement> mResults = new List<XElement>();
+        private SynchronizationContext mContext;
+        private int mCount, mDone;
+        private bool mSuspended, mCancelled, mWarnings;
+
+        public event CalculationStatusChangedHandler CalculationStatusChanged;
+        public event ProgressOutputHandler ProgressOutput;
+        public event MessageOutputHandler MessageOutput;
+        public event QuestionOutputHandler QuestionOutput;
+        public event NCCalculationStatusChangedHandler NCCalculationStatusChanged;
+
+        public ModelCalculator(DomainModel model, string screenDumpPath, string projDocPath, NestedPart[] calcOrder) {
+            mModel = model; mScreenDumpPath = screenDumpPath; mProjDocPath = projDocPath; mOrder = calcOrder;
+        }
+
+        public string CalculationPath { get; private set; }
+        public bool IsRunning { get; private set; }
+        public CalculationSuccess Success { get; private set; } = CalculationSuccess.NotCalculated;
+        /// <summary>Parameters asked before a calculation; this calculator needs none.</summary>
+        public object PreCalculationParams => null;
+        public string PreCalculationParamsLabel => string.Empty;
+
+        /// <summary>Checks that the parts fit into the blank; the reason goes to text.</summary>
+        public bool ExternalCanCalculateCheck(Blank blank, NestedPart[] parts, out string text) {
+            text = string.Empty;
+            if (blank?.Type == null) text = "No blank.";
+            else if (parts == null || parts.Length == 0) text = "No parts.";
+            else {
+                double usable = blank.Type.UsableHeight > 0 ? blank.Type.UsableHeight : blank.Type.Height;
+                NestedPart high = usable > 0 ? parts.FirstOrDefault(p => p != null && p.Model?.GetBlank() == blank && p.RequiredHeight > usable) : null;
+                if (high != null) {
+                    text = string.Format(CultureInfo.InvariantCulture, "{0} needs {1:0.##} mm, the blank has {2:0.##} mm.", high.Part.Name, high.RequiredHeight, usable);
+                    high.Messages.Add(new ObjectMessageItem(MessageTypes.Height, MessageSeverity.Error, new Sylenix.Utils.LocString(text)));
+                }
+            }
+            return text.Length == 0;
+        }
+
+        /// <summary>Starts calculating the parts (in the calculation order given at creation, if any).</summary>
+        public void StartCalculations(NestedPart[] parts) {
+            if (IsRunning || parts == null) return;
+            var list = parts.Where(p => p != null && !p.IsDeleted()).ToList();
+            if (mOrder != null) list = mOrder.Where(list.Contains).Concat(list.Where(p => !mOrder.Contains(p))).ToList();
+            string root = AppGlobals.Instance().GetValue("calculationpath") as string
+                ?? Path.Combine(Path.GetDirectoryName(mModel?.ProjectFile ?? Path.Combine(Path.GetTempPath(), "Sylenix", "x")), "Calculations");
+            CalculationPath = Path.Combine(root, DateTime.Now.ToString("yyyyMMdd_HHmmss", CultureInfo.InvariantCulture));
+            Directory.CreateDirectory(CalculationPath);
+            mPending.Clear(); mResults.Clear();
+            list.ForEach(mPending.Enqueue);
+            mCount = list.Count; mDone = 0; mCancelled = mSuspended = mWarnings = false;
+            Success = CalculationSuccess.NotCalculated;
+            IsRunning = true;
+            mContext = SynchronizationContext.Current;
+            RaiseStatus(CalculationStatus.Starting);
+            RaiseStatus(CalculationStatus.Running);
+            Next();
+        }
+
+        public void SuspendCalculations() { if (IsRunning && !mSuspended) { mSuspended = true; RaiseStatus(CalculationStatus.Suspended); } }
+        public void ResumeCalculations() { if (IsRunning && mSuspended) { mSuspended = false; RaiseStatus(CalculationStatus.Running); Next(); } }
+        public void CancelCalculations() {
+            if (!IsRunning) return;
+            mCancelled = true;
+            if (mSuspended) { mSuspended = false; Next(); }
+        }
+
+        /// <summary>The caller has finished its end-of-calculation work.</summary>
+        public void ExternalEndCalculationEvent() { IsRunning = false; }
+
+        /// <summary>Calculates the next part (posted to the caller's thread so suspend and cancel take effect between parts).</summary>
+        private void Next() {
+            if (mContext != null) mContext.Post(_ => Step(), null);
+            else while (IsRunning && !mSuspended && Step()) { }
+        }
+
+        private bool Step() {
+            if (mSuspended || !IsRunning) return false;
+            if (mCancelled || mPending.Count == 0) { Finish(); return false; }
+            NestedPart np = mPending.Dequeue();
+            CalculatePart(np);
+            mDone++;
+            ProgressOutput?.Invoke(this, mDone, mCount);
+            if (mContext != null) Next();
+            return true;
+        }
+
+        /// <summary>Z-level passes around the part's outline, per job of its strategy.</summary>
+        private void CalculatePart(NestedPart np) {
+            MessageOutput?.Invoke(this, "Calculating " + np.Part.Name, false, false);
+            BoundingBox3d box = np.BoundingBox;
+            var jobs = np.MillStrategy?.Jobs.Where(j => j.GetCalculate(true, false)).Select(j => j.Name).ToList() ?? new List<string>();
+            if (jobs.Count == 0) jobs.Add("Contour");
+            if (box.IsEmpty || box.Maximum.Z - box.Minimum.Z <= 0) {
+                mWarnings = true;
+                MessageOutput?.Invoke(this, np.Part.Name + ": no geometry, nothing to mill.", false, true);
+                np.Messages.Add(new ObjectMessageItem(MessageTypes.Calculation, MessageSeverity.Warning, new Sylenix.Utils.LocString("No geometry, nothing to mill.")));
+                if (Ask(np.Part.Name + " has no geometry. Continue with the other parts?", Buttons.YesNo) == Answer.No) mCancelled = true;
+            }
+            int levels = box.IsEmpty ? 0 : (int)Math.Ceiling((box.Maximum.Z - box.Minimum.Z) / StepDown);
+            double perimeter = box.IsEmpty ? 0 : 2 * ((box.Maximum.X - box.Minimum.X) + (box.Maximum.Y - box.Minimum.Y));
+            var nc = new StringBuilder().AppendLine("%").AppendLine("(" + np.Part.Name + ")").AppendLine("G90 G21");
+            for (int j = 0; j < jobs.Count; j++) {
+                nc.AppendLine("(" + jobs[j] + ")").AppendLine("T" + (j + 1) + " M6");
+                for (int l = 0; l < levels; l++) {
+                    double z = box.Maximum.Z - (l + 1) * StepDown;
+                    nc.AppendLine(Fmt("G0 X{0:0.###} Y{1:0.###} Z{2:0.###}", box.Minimum.X, box.Minimum.Y, box.Maximum.Z + 2));
+                    nc.AppendLine(Fmt("G1 Z{0:0.###}", z)).AppendLine(Fmt("G1 X{0:0.###}", box.Maximum.X)).AppendLine(Fmt("G1 Y{0:0.###}", box.Maximum.Y))
+                      .AppendLine(Fmt("G1 X{0:0.###}", box.Minimum.X)).AppendLine(Fmt("G1 Y{0:0.###}", box.Minimum.Y));
+                }
+                mResults.Add(new XElement("toolpath", new XAttribute("tool", j + 1), new XAttribute("part", np.Part.Name ?? string.Empty),
+                    new XAttribute("g0", levels * 4 / RapidMmPerS), new XAttribute("g1", levels * (perimeter + StepDown) / FeedMmPerS)));
+            }
+            nc.AppendLine("M30").AppendLine("%");
+            string file = Path.Combine(CalculationPath, MakeFileName(np.Part.Name) + ".nc");
+            File.WriteAllText(file, nc.ToString());
+            mResults.Add(new XElement("ncfile", file));
+            np.ToolPathFolder = CalculationPath;
+            np.SetToolPathsExist(true);
+            np.ProcessStatus = ProcessStatus.SET;
+        }
+
+        private void Finish() {
+            var root = new XElement("calculation", new XAttribute("timestamp", DateTime.Now.ToString("o", CultureInfo.InvariantCulture)),
+                new XAttribute("machinetool", mModel?.GetMachinetool()?.Name ?? string.Empty), new XAttribute("fixture", mModel?.GetFixture()?.Name ?? string.Empty),
+                new XAttribute("jobcount", mResults.Count(r => r.Name == "toolpath")), new XAttribute("ncoutput", CalculationPath));
+            var blanks = (mModel?.GetParts() ?? new NestedPart[0]).Select(p => p.Model).Where(b => b != null).Distinct().ToList();
+            foreach (BlankModel bm in blanks) {
+                root.Add(new XElement("fixtureslot", new XAttribute("index", bm.FixtureSlotIdx), new XAttribute("name", (bm.FixtureSlotIdx + 1).ToString())));
+                root.Add(new XElement("blank", new XAttribute("index", blanks.IndexOf(bm)), new XAttribute("name", bm.GetBlank()?.DisplayName ?? bm.GetBlank()?.Name ?? string.Empty),
+                    new XAttribute("fixtureslot", bm.FixtureSlotIdx)));
+                foreach (NestedPart np in bm.GetParts().Where(p => p.GetToolPathsExist()))
+                    root.Add(new XElement("part", new XAttribute("name", np.Part.Name ?? string.Empty), new XAttribute("blank", blanks.IndexOf(bm)),
+                        new XAttribute("type", np.Part.Type?.IdentifierString ?? string.Empty)));
+            }
+            foreach (int tool in mResults.Where(r => r.Name == "toolpath").Select(r => (int)r.Attribute("tool")).Distinct())
+                root.Add(new XElement("tool", new XAttribute("index", tool), new XAttribute("id", tool), new XAttribute("name", "T" + tool), new XAttribute("type", "mill")));
+            root.Add(mResults);
+            root.Add(new XElement("summary", string.Format(CultureInfo.InvariantCulture, "{0} of {1} parts calculated.", mDone, mCount)));
+            string info = Path.Combine(CalculationPath, "calcinfo.xml");
+            root.Save(info);
+            Success = mCancelled ? CalculationSuccess.Error : mDone == 0 ? CalculationSuccess.NotCalculated
+                : mWarnings ? CalculationSuccess.CalculationOKWithWarnings : CalculationSuccess.CalculationOK;
+            NCCalculationStatusChanged?.Invoke(this, true, info);
+            RaiseStatus(CalculationStatus.Choice);
+        }
+
+        /// <summary>Asks the user through QuestionOutput; DefaultBehavior when nobody listens.</summary>
+        private Answer Ask(string msg, Buttons buttons) => QuestionOutput?.Invoke(this, msg, buttons) ?? Answer.DefaultBehavior;
+
+        private void RaiseStatus(CalculationStatus status) { CalculationStatusChanged?.Invoke(this, status); }
+        private static string Fmt(string format, params object[] args) => string.Format(CultureInfo.InvariantCulture, format, args);
+        private static string MakeFileName(string name) => string.Concat((name ?? "part").Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
+
+        public void Dispose() { mPending.Clear(); IsRunning = false; }
+    }
+}

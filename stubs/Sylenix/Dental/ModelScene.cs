@@ -1,0 +1,87 @@
+// Stand-in for the CAM kernel's model scenes (Sylenix.Dental): the parts of a model as scene objects, their presentations, the selection.
+using System.Collections.Generic;
+using System.Linq;
+using Sylenix.Geo;
+using Sylenix.Graphics;
+
+namespace Sylenix.Dental {
+    /// <summary>The selected objects; raises Changed when they change.</summary>
+    public class ObjectSelection : System.IDisposable {
+        private readonly List<object> mObjects = new List<object>();
+        public event ChangedHandler Changed;
+        /// <summary>While true, Add, Remove and Clear do nothing.</summary>
+        public bool DisableChanges { get; set; }
+        public bool EnableSelectionChangedEvent { get; set; } = true;
+        public int Size => mObjects.Count;
+        public object[] GetObjects() => mObjects.ToArray();
+        public bool IsSelected(object obj) => mObjects.Contains(obj);
+
+        public void Add(object obj) {
+            if (DisableChanges || obj == null || mObjects.Contains(obj)) return;
+            mObjects.Add(obj); RaiseChanged();
+        }
+        public void Remove(object obj) { if (!DisableChanges && mObjects.Remove(obj)) RaiseChanged(); }
+        public void Clear() {
+            if (DisableChanges || mObjects.Count == 0) return;
+            mObjects.Clear(); RaiseChanged();
+        }
+        private void RaiseChanged() { if (EnableSelectionChangedEvent) Changed?.Invoke(this); }
+        public void Dispose() { Changed = null; }
+    }
+
+    /// <summary>The info shown for a part in the scene.</summary>
+    public class PartInfoEntity {
+        public PartInfoEntity(NestedPart part) { NestedPart = part; }
+        public NestedPart NestedPart { get; }
+        public bool IsFocused { get; set; }
+        public bool WizardCompleted { get; set; }
+    }
+
+    /// <summary>How an object is shown: where it lies in the world.</summary>
+    public class Presentation {
+        public Presentation(object obj, NestedPart part) { Object = obj; Part = part; }
+        public object Object { get; }
+        protected NestedPart Part { get; }
+        public Matrix3d ObjectToWorldTransformation => Part?.PartToWorldTransformation ?? new Matrix3d();
+        public Matrix3d WorldToObjectTransformation => ObjectToWorldTransformation.Inverse();
+        public BoundingBox3d BoundingBox => Part?.BoundingBox ?? new BoundingBox3d();
+    }
+
+    /// <summary>Presentation of a nested part.</summary>
+    public class NestedPartPresentation : Presentation {
+        public NestedPartPresentation(NestedPart part) : base(part, part) { InfoEntity = new PartInfoEntity(part); }
+        public PartInfoEntity InfoEntity { get; }
+        /// <summary>Whether the scene draws the part's undercuts.</summary>
+        public bool DrawModeUndercuts { get; set; }
+    }
+
+    /// <summary>A scene showing a domain model.</summary>
+    public class ModelScene : Scene {
+        private readonly Dictionary<object, Presentation> mPresentations = new Dictionary<object, Presentation>();
+        public ModelScene(DomainModel model, ObjectSelection selection) { Model = model; Selection = selection; }
+        public DomainModel Model { get; }
+        public ObjectSelection Selection { get; }
+
+        /// <summary>The presentation of a part or of a part's feature or element; null for other objects.</summary>
+        public Presentation GetPresentation(object obj) {
+            if (obj == null) return null;
+            if (mPresentations.TryGetValue(obj, out Presentation p)) return p;
+            NestedPart np = obj as NestedPart ?? (obj as PartElement)?.NestedPart ?? (obj is DomainObject d ? Model?.FindPartOf(d) : null)
+                ?? (obj as PartInfoEntity)?.NestedPart;
+            if (np == null) return null;
+            p = obj == np ? new NestedPartPresentation(np) : new Presentation(obj, np);
+            mPresentations[obj] = p;
+            return p;
+        }
+
+        protected override IEnumerable<KeyValuePair<object, BoundingBox3d>> GetObjects(uint mode) =>
+            (Model?.GetParts() ?? new NestedPart[0]).Select(np => new KeyValuePair<object, BoundingBox3d>(np, np.BoundingBox));
+
+        protected override IEnumerable<object> GetSelectedObjects() => Selection?.GetObjects() ?? new object[0];
+    }
+
+    /// <summary>The 3D scene of a model view.</summary>
+    public class ModelScene3d : ModelScene {
+        public ModelScene3d(DomainModel model, ObjectSelection selection) : base(model, selection) { }
+    }
+}

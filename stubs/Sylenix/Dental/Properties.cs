@@ -1,0 +1,88 @@
+// Stand-in for the CAM kernel's property sets (Sylenix.Dental): named values with an overwrite layer and transactions.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Sylenix.Dental {
+    public delegate void PropertyInfoChangedHandler(object sender, string infoName);
+
+    /// <summary>Describes one property of a set.</summary>
+    public class PropertyInfo {
+        public string Name { get; }
+        public bool IsConstant { get; set; }
+        public bool IsCoolant { get; set; }
+        public bool IsJobCoolant { get; set; }
+        public bool IsDisabled { get; set; }
+        public bool IsOverwriteEnabled { get; set; } = true;
+        /// <summary>The choices of an enumeration property; null for others.</summary>
+        public List<EnumItem> EnumItems { get; set; }
+        public PropertyInfo(string name) { Name = name; }
+    }
+
+    /// <summary>A set of named values; each may be overwritten by a second layer.</summary>
+    public class Properties : DomainObject {
+        private Dictionary<string, object> mValues = new Dictionary<string, object>();
+        private Dictionary<string, object> mOverwrites = new Dictionary<string, object>();
+        private readonly Dictionary<string, PropertyInfo> mInfos = new Dictionary<string, PropertyInfo>();
+        private Dictionary<string, object>[] mSaved;
+
+        public event PropertyInfoChangedHandler PropertyInfoChanged;
+
+        public string[] GetProperties() => mValues.Keys.Union(mOverwrites.Keys).ToArray();
+
+        public PropertyInfo GetInfo(string name) {
+            if (name == null) return null;
+            if (!mInfos.TryGetValue(name, out PropertyInfo info)) mInfos[name] = info = new PropertyInfo(name);
+            return info;
+        }
+
+        public object GetValue(string name) => GetValue(name, true, false);
+
+        /// <summary>The overwritten value when overwrite is true and one is set, else the base value.</summary>
+        public object GetValue(string name, bool overwrite, bool inherit) {
+            if (name == null) return null;
+            if (overwrite && mOverwrites.TryGetValue(name, out object o)) return o;
+            return (!overwrite || !mOverwrites.ContainsKey(name)) && mValues.TryGetValue(name, out object v) ? v : null;
+        }
+
+        public bool SetValue(string name, object value) => SetValue(name, value, false, false);
+
+        public bool SetValue(string name, object value, bool overwrite, bool inherit) {
+            if (name == null || (mInfos.TryGetValue(name, out PropertyInfo info) && info.IsConstant)) return false;
+            (overwrite ? mOverwrites : mValues)[name] = value;
+            RaiseFieldChanged(name);
+            return true;
+        }
+
+        /// <summary>Sets the value only when it isn't set yet.</summary>
+        public void SetUndefinedValue(string name, object value) {
+            if (!mValues.ContainsKey(name)) SetValue(name, value);
+        }
+
+        public void SetPropertyDisabled(string name, bool disabled) {
+            GetInfo(name).IsDisabled = disabled;
+            PropertyInfoChanged?.Invoke(this, name);
+        }
+
+        public void StartTransaction() {
+            mSaved = new[] { new Dictionary<string, object>(mValues), new Dictionary<string, object>(mOverwrites) };
+        }
+        public void CommitTransaction() { mSaved = null; }
+        public void RollbackTransaction() {
+            if (mSaved == null) return;
+            mValues = mSaved[0]; mOverwrites = mSaved[1]; mSaved = null;
+            RaiseFieldChanged(null);
+        }
+    }
+
+    /// <summary>The application's settings.</summary>
+    public class AppGlobals : Properties {
+        private static AppGlobals sInstance;
+        public static AppGlobals Instance() => sInstance ?? (sInstance = new AppGlobals());
+        /// <summary>The application settings: this set.</summary>
+        public AppGlobals AppSettings => this;
+
+        public string AppName() => GetValue("appname") as string ?? System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "Sylenix";
+        public string AppVersion() => System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version?.ToString() ?? string.Empty;
+        public string OverlayId() => GetValue("overlayid") as string;
+    }
+}
