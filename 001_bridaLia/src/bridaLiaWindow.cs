@@ -9,7 +9,6 @@ using System.Windows.Interop;
 using Sylenix.AppBase;
 using Sylenix.Dental;
 using Sylenix.Graphics;
-using Sylenix.Utilities;
 using Sylenix.Utils;
 using fmHyperDent;
 using fmHyperDent.AppLogic;
@@ -17,16 +16,17 @@ using bridaLia.AppLogic;
 using fmInterfaceBase;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Graphics;
+using fmWPFApp;
 using fmWPFApp.AppLogic;
 using fmWPFApp.Interaction.WPF;
-using fmWPFApp.Window;
 using fmWPFBase.Process;
 using fmWPFBase.Utilities;
 using InfoBox;
 
+using AppEvents = fmWPFApp.AppLogic.AppEvents;
 namespace bridaLia
 {
-    public class bridaLiaWindow : fmAppWindow, IHyperDentWindow
+    public partial class bridaLiaWindow : fmAppWindow, IHyperDentWindow
     {
         private bool mHasBeenDisposed;
         private bool mDontZoomOut;
@@ -122,7 +122,7 @@ namespace bridaLia
         
         public override CommandContext GetCommandContext()
         {
-            AppSceneView appSceneView = ModelViewHandler.Instance?.CurrentSceneView;
+            SceneView appSceneView = ModelViewHandler.Instance?.CurrentSceneView;
             return appSceneView?.CommandContext;
         }
         
@@ -208,7 +208,7 @@ namespace bridaLia
         /// <summary>
         /// Member. LoadObjectWizard
         /// </summary>
-        public LoadObjectWizard LoadObjectWizard { get { return null; } }
+        public object LoadObjectWizard { get { return null; } }
         /// <summary>
         /// Property. CheckMacrofile (Debug)
         /// </summary>
@@ -230,7 +230,7 @@ namespace bridaLia
         /// Display a control on top of other controls taking place in the general user interface
         /// </summary>
         /// <param name="show">show the control</param>
-        public virtual void ShowTopControl(UserControl control, bool show) { }
+        public virtual void ShowTopControl(UserControl control, bool show) { ShowTopControl((UIElement)control, show); }
 
         /// <summary>
         /// HE-300.
@@ -1058,7 +1058,7 @@ namespace bridaLia
             Command currentCmd = CommandHandler.GetInstance()?.CurrentCommand;
             // Exit is blocked while any command other than CloseApp or one derived from it is
             // running. The user has to finish that mode first.
-            if (currentCmd != null && !CommonUtil.IsFromBaseType(typeof(Commands.CloseApp), currentCmd))
+            if (currentCmd != null && !fmUtilities.CommonUtil.IsFromBaseType(typeof(Commands.CloseApp), currentCmd))
             {
                 InfoBox.CustomMessageBox.ShowMessageBox(MultiLanguageUtil.TranslateStringID("Form_HyperDent_Exit_InfoEndMode", "Please confirm or close the current mode to exit hyperDENT."),
                     AppGlobals.Instance().AppName(), InformationBoxButtons.OK, InformationBoxIcon.Information);

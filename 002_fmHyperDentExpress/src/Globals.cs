@@ -1,20 +1,15 @@
 using Sylenix.Utils;
 using Sylenix.Dental;
 using fmHyperDent.AppLogic;
-using fmHyperDent.Companion;
 using fmHyperDentExpress.Commands;
 using fmHyperDentExpress.Companion;
 using fmHyperDentExpress.Controls;
 using fmHyperDentExpress.Operation;
 using bridaLia.Controls;
 using bridaLia.Operation;
-using bridaLia.Scene;
-using bridaLia.Utilities;
 using fmInterfaceBase;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction;
-using fmInterfaceBase.License;
-using fmInterfaceBase.Utilities;
 using fmWPFApp.Commands;
 using fmWPFApp.UserInterface;
 using fmWPFBase.Converter;
@@ -31,6 +26,7 @@ using Microsoft.Win32;
 using fmUtilities;
 
 
+using Point = System.Windows.Point;
 namespace fmHyperDentExpress
 {
     /// <summary>

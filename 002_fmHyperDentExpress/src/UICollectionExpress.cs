@@ -1,22 +1,12 @@
 using fmHyperDent.Commands;
-using fmHyperDent.MultiBlank;
-using fmHyperDent.UtilityClasses;
 using fmHyperDentExpress.Companion;
 using fmHyperDentExpress.Controls;
 using fmHyperDentExpress.Operation;
 using bridaLia.AppLogic;
 using bridaLia.Controls;
-using bridaLia.Controls.MultiBlank;
 using bridaLia.Operation;
-using bridaLia.Utilities;
-using fmWPFBase.Controls.CameraView.Utility;
 using fmInterfaceBase.Commands;
 using fmWPFApp.Commands;
-using bridaLia.Operation.Setting;
-using fmInterfaceBase.Utilities;
-using fmHyperDent.SceneObject;
-using bridaLia.Scene;
-using fmInterfaceBase.Scene;
 using System;
 using System.Linq;
 using System.Windows;
@@ -70,7 +60,7 @@ namespace fmHyperDentExpress
             SetModeOperationManager.Instance.InsertControl += OnSetModeOperation_InsertControl;
             SetModeOperationManager.Instance.RemoveControl += OnSetModeOperation_RemoveControl;
             MovePart.MovePartCommandChanged += OnMovePartCommandChanged;
-            bridaLia.Commands.TiltPartInBlankLiteMode.TiltPartCommandChanged += OnTiltPartCommandChanged;
+            bridaLia.Commands.TiltPartInBlankMode.TiltPartCommandChanged += OnTiltPartCommandChanged;
             fmHyperDent.AppLogic.DeleteObjectHandler.AttachToEvents();
 
             // When ModelViewHandler does not exist yet at construction time, validation info
@@ -109,7 +99,7 @@ namespace fmHyperDentExpress
             SetModeOperationManager.Instance.InsertControl -= OnSetModeOperation_InsertControl;
             SetModeOperationManager.Instance.RemoveControl -= OnSetModeOperation_RemoveControl;
             MovePart.MovePartCommandChanged -= OnMovePartCommandChanged;
-            bridaLia.Commands.TiltPartInBlankLiteMode.TiltPartCommandChanged -= OnTiltPartCommandChanged;
+            bridaLia.Commands.TiltPartInBlankMode.TiltPartCommandChanged -= OnTiltPartCommandChanged;
             fmHyperDent.AppLogic.DeleteObjectHandler.DetachFromEvents();
         } // Destroy()
 

@@ -6,6 +6,8 @@ namespace dorviTor
     public enum BottomDockMode
     {
         Auto,
-        Splitter
+        Splitter,
+        Collapsed = Auto,
+        Flyout = Auto
     }
 }

@@ -41,6 +41,18 @@ namespace dorviTor {
       // Raised once on load so views bound before loading pick up the starting value of true.
       NotifyPropertyChanged(nameof(IsInteractionMessageExpanded));
 		}
+
+		public void OnClosing() {
+      CalculationControl.CalcMessagesExpanded			  -= OnCalcMessagesExpanded;
+			EnvironmentSelectionControl.EnvironmentSelectionLoaded						-= OnToolbarSelectionLoaded;
+      PartSelectionControl.PartSelectionLoaded          -= OnToolbarSelectionLoaded;
+      ModelViewHandler.Instance.ModelViewChangedEvent	-= OnModelViewChanged;
+		}
+
+		private void OnModelViewChanged(SceneView sceneView, bool isFirstUse) {
+      // The new view's scene gets the focus offsets of the control bar.
+      UpdateFocusOffset();
+		}
 		
 		public double ControlBarSize {
 			get {
@@ -99,7 +111,7 @@ namespace dorviTor {
 			heightFocusEndOffset 	= 0;
 
 			if(ControlBarExpanded) {
-				if(Globals.GetInstance().OperationAlignment == AppSettingsWorkflowOperationAlignment.Left) {
+				if(Globals.GetInstance().OperationAlignment == System.Windows.HorizontalAlignment.Left) {
 					widthFocusBeginOffset	= (int) ControlBarSize;
 				} else {
 					widthFocusEndOffset		= (int) ControlBarSize;
@@ -126,7 +138,7 @@ namespace dorviTor {
 				int heightFocusEndOffset	= 0;
 
 				if(ControlBarExpanded) {
-					if(Globals.GetInstance().OperationAlignment == AppSettingsWorkflowOperationAlignment.Left) {
+					if(Globals.GetInstance().OperationAlignment == System.Windows.HorizontalAlignment.Left) {
 						// Casting truncates: a bar at 854.7 reserves 854 pixels on the left.
 						widthFocusBeginOffset	= (int) ControlBarSize;
 					} else {

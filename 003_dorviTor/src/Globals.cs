@@ -4,12 +4,9 @@ using System.Windows;
 using System.Windows.Media;
 using Sylenix.AppBase;
 using Sylenix.Dental;
-using Sylenix.LicensingBase;
 using Sylenix.Utils;
-using Sylenix.Utils.Maths;
 using fmHyperDent.AppLogic;
-using fmHyperDent.GlobalUtil;
-using dorviTor.Companion;
+using fmHyperDentExpress.Companion;
 using bridaLia;
 using bridaLia.AppLogic;
 using bridaLia.Commands;
@@ -108,7 +105,7 @@ namespace dorviTor
         /// The extra name lets the alpha background fall back to the plain compact background
         /// image.
         /// </summary>
-        public override string imageBackgroundAlpha => fmInterfaceBase.Globals.GetOverlayImageName(ImagesPath, "backgroundAlpha_compact", ["background_compact"]);
+        public override string imageBackgroundAlpha => fmInterfaceBase.Globals.GetOverlayImageName(ImagesPath, "backgroundAlpha_compact", "background_compact");
 
         public override string ImageAbout => "about_compact";
 

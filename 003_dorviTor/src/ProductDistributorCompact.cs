@@ -2,8 +2,6 @@ namespace dorviTor {
 	#region imports
 
 
-	using fmAppBase;
-	using fmInterface;
 	using fmInterfaceBase;
   using fmInterfaceBase.Interaction.Graphics;
   using fmUtilities;
@@ -14,8 +12,6 @@ namespace dorviTor {
 
 	using Sylenix.Dental;
 
-	using Sylenix.Graphics.VSG.Manipulations;
-  using fmInterfaceBase.Interaction.Controls;
 
 	#endregion
 

@@ -3,18 +3,16 @@ using System.Windows.Controls;
 using Sylenix.AppBase;
 using Sylenix.Dental;
 using Sylenix.Utils;
-using Sylenix.Utils.Maths;
 using fmHyperDent.AppLogic;
 using fmHyperDent.Commands;
 using dorviTor.Commands;
-using dorviTor.Companion;
+using fmHyperDentExpress.Companion;
 using dorviTor.Controls;
 using dorviTor.Operation;
 using bridaLia;
 using bridaLia.AppLogic;
 using bridaLia.Commands;
 using bridaLia.Controls;
-using bridaLia.Macro;
 using bridaLia.Operation;
 using fmInterfaceBase.Commands;
 using fmWPFApp.Commands;
@@ -44,8 +42,8 @@ namespace dorviTor
             SceneView.CallToOperationControlEvent += OnCallToOperationControl;
             OperationInfo.Instance.EndCurrentModeEvent += OnEndCurrentMode;
 
-            MacroInterpreter.Macro_PreExecute += OnMacro_PreExecute;
-            MacroInterpreter.Macro_Calculate += OnMacro_Calculate;
+            fmHyperDent.MacroInterpreter.Macro_PreExecute += OnMacro_PreExecute;
+            fmHyperDent.MacroInterpreter.Macro_Calculate += OnMacro_Calculate;
 
             fmInterfaceBase.Commands.Delete.CanBeExeExternal += OnDeleteCanBeExeExternal;
             RunCalculateToolpaths.GetPartsToCalcMode += OnRunCalculateToolpaths_GetPartsToCalcMode;
@@ -83,8 +81,8 @@ namespace dorviTor
             SceneView.CallToOperationControlEvent -= OnCallToOperationControl;
             OperationInfo.Instance.EndCurrentModeEvent -= OnEndCurrentMode;
 
-            MacroInterpreter.Macro_PreExecute -= OnMacro_PreExecute;
-            MacroInterpreter.Macro_Calculate -= OnMacro_Calculate;
+            fmHyperDent.MacroInterpreter.Macro_PreExecute -= OnMacro_PreExecute;
+            fmHyperDent.MacroInterpreter.Macro_Calculate -= OnMacro_Calculate;
 
             fmInterfaceBase.Commands.Delete.CanBeExeExternal -= OnDeleteCanBeExeExternal;
             RunCalculateToolpaths.GetPartsToCalcMode -= OnRunCalculateToolpaths_GetPartsToCalcMode;

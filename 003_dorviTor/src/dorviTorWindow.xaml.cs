@@ -1,5 +1,5 @@
 using dorviTor.AppLogic;
-using dorviTor.Companion;
+using fmHyperDentExpress.Companion;
 using bridaLia;
 using bridaLia.AppLogic;
 using bridaLia.Operation;

@@ -4,15 +4,10 @@ using fmIPC.PipeServer;
 using fmUtilities;
 using fmWPFBase.Process;
 using Sylenix.AppBase;
-using Sylenix.GeoUI;
 using Sylenix.Utils;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.CommandsConstruction;
-using Sylenix.GeoUI.CuttingTools;
-using bridaLia.Viewmodels;
 using bridaLia.Controls;
 using fmHyperDent.API;
-using fmIPC.CommandPipeTransfer;
 using System.Collections.Generic;
 using bridaLia.Commands;
 using fmWPFBase;
@@ -30,7 +25,7 @@ namespace bridaLia.AppLogic
 	/// The base class only decides whether loading may proceed. The SetStep_ and CancelCurrentStep
 	/// hooks are empty here and take effect only in a subclass.
 	/// </summary>
-	public class LoadObjectHandler
+	public partial class LoadObjectHandler
 	{
 		public delegate LoadObjectHandler CreateLoadObjectHandler();
 		public static event CreateLoadObjectHandler CreateLoadObject;
@@ -459,6 +454,9 @@ namespace bridaLia.AppLogic
 			get { return mLoadFile; }
 			set { mLoadFile = value; }
 		}
+		/// <summary>The file to load as a list; null when there is none.</summary>
+		public System.Collections.Generic.List<string> LoadFiles => string.IsNullOrEmpty(mLoadFile) ? null : new System.Collections.Generic.List<string> { mLoadFile };
+
 		//////////////////////////////////////////////////////////////////////
 		// Accessor: to inject a the macrofile that is read by the SrvDlg
 		//////////////////////////////////////////////////////////////////////

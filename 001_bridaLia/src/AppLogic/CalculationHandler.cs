@@ -7,7 +7,7 @@ using bridaLia.Calculation;
 using bridaLia.Commands;
 using bridaLia.Controls;
 using fmInterfaceBase;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Windows.Dialogs;
 using fmIPC.PipeServer;
@@ -152,6 +152,12 @@ namespace bridaLia.AppLogic
         /// False until StartCalculations has run. True while calculating, and afterwards only if
         /// the calculator left a calculation path.
         /// </summary>
+        /// <summary>Folder of the last calculation; null before one ran.</summary>
+        public string CalculationPath => Calculator?.CalculationPath;
+
+        /// <summary>Outcome of the last calculation.</summary>
+        public CalculationSuccess Success => Calculator?.Success ?? CalculationSuccess.NotCalculated;
+
         public bool HasCalculation
         {
             get

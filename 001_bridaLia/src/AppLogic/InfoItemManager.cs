@@ -2,17 +2,11 @@ using Sylenix.AppBase;
 using Sylenix.Dental;
 using fmWPFBase.Interfaces;
 using Sylenix.AppBase;
-using fmDental.Properties;
-using fmDentalWPF.WPF;
 using fmInterfaceBase;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.StatusEvents;
 using fmWPFApp;
 using fmWPFBase;
-using HyperDent;
-using HyperDent.Calculation;
 using fmUtilities;
-using fmUI;
 using fmWPFBase.Utilities;
 
 namespace bridaLia.AppLogic

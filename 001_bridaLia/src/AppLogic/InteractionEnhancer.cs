@@ -1,7 +1,5 @@
 using Sylenix.Dental;
 using fmHyperDent.Commands;
-using fmHyperDent.StatusEvents;
-using fmHyperDent.Utilities;
 using bridaLia.Controls;
 using fmInterfaceBase.Commands;
 using fmUtilities;

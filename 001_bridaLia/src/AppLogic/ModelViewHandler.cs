@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using fmWPFApp.Interaction.WPF;
-using fmInterfaceBase.TranslationService;
 using fmWPFBase.Utilities;
 
 namespace bridaLia.AppLogic

@@ -256,6 +256,16 @@ namespace bridaLia.AppLogic
             (ModelView as WPFOpenGLModelView).SetTooltipContext(context);
         }
 
+        /// <summary>Called when the view becomes the current view.</summary>
+        public virtual void Load()
+        {
+        }
+
+        /// <summary>Called when another view becomes the current view.</summary>
+        public virtual void Unload()
+        {
+        }
+
         public virtual void Reset()
         {
         }

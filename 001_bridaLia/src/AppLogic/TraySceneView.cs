@@ -83,6 +83,12 @@ namespace bridaLia.AppLogic
             mOperationView = null;
         }
 
+        /// <summary>Empties the tray.</summary>
+        public void ResetModel()
+        {
+            ClearParts();
+        }
+
         public override void Unload()
         {
 

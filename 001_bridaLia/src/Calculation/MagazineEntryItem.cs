@@ -10,6 +10,7 @@ using fmWPFBase.Converter;
 using fmHyperDent.AppLogic;
 using fmWPFBase.Utilities;
 
+using Color = System.Windows.Media.Color;
 namespace bridaLia.Calculation
 {
     /// <summary>

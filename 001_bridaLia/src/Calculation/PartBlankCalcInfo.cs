@@ -1,6 +1,5 @@
 using System;
 using fmCalculationInfo;
-using Sylenix.WPF;
 using Sylenix.Utils;
 using Sylenix.Dental;
 

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Text;
 using fmCalculationInfo;
-using Sylenix.WPF;
 using Sylenix.Utils;
 using Sylenix.Dental;
 using fmWPFBase.Converter;

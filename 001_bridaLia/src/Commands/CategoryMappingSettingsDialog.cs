@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using fmInterfaceBase;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.Settings;
-using fmInterfaceBase.Support;
 using Sylenix.Dental;
 using Sylenix.Utils;
 using fmInterfaceBase.Windows.Dialogs;

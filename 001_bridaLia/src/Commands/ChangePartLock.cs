@@ -5,8 +5,6 @@ using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction;
 using fmInterfaceBase.Interaction.Base;
 using fmInterfaceBase.Interaction.Events;
-using fmInterfaceBase.Interaction.Commands;
-using bridaLia.AppLogic.Selection;
 
 using Sylenix.Graphics;
 using Sylenix.Geo;

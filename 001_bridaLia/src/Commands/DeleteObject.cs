@@ -1,8 +1,7 @@
 using Sylenix.Dental;
 using Sylenix.Utils;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.Commands.NestedPartCommands;
 using InfoBox;
 using System.Collections.Generic;
 

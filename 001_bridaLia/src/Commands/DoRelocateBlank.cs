@@ -5,7 +5,6 @@ using bridaLia.Controls;
 using bridaLia.Operation;
 using fmHyperDent.Commands;
 using fmHyperDent.AppLogic;
-using fmHyperDentBase.AppLogic.DependencyInject;
 using fmInterfaceBase.Commands;
 
 using fmInterfaceBase.Interaction.Graphics;
@@ -14,7 +13,6 @@ using fmInterfaceBase.Interaction;
 using bridaLia.AppLogic;
 using bridaLia.Calculation;
 
-using fmGeoCalculator.Plugin;
 
 using Sylenix.Graphics;
 using Sylenix.Geo;

@@ -9,7 +9,6 @@ using bridaLia.AppLogic;
 using bridaLia.Controls;
 using fmInterfaceBase.AppLogic;
 using fmWPFBase.Utilities;
-using fmInterfaceBase.Constants;
 
 namespace bridaLia.Commands
 {

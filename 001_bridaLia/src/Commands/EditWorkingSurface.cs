@@ -6,7 +6,7 @@ using Sylenix.Graphics;
 using Sylenix.Utils;
 using fmHyperDent.Commands;
 using bridaLia.AppLogic;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Components;
 using fmInterfaceBase.Interaction.Base;

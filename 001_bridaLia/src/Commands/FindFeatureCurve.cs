@@ -6,8 +6,6 @@ using fmInterfaceBase.Interaction.Base;
 using fmInterfaceBase.Interaction.Events;
 using fmHyperDent.Commands;
 using fmInterfaceBase.Components;
-using fmInterfaceBase.Config;
-using fmInterfaceBase.Runtime;
 
 namespace bridaLia.Commands
 {

@@ -1,12 +1,10 @@
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Base;
 using fmInterfaceBase.Interaction.Events;
-using fmInterfaceBase.Runtime;
 using Sylenix.Dental;
 using Sylenix.Geo;
 using fmInterfaceBase.AppLogic;
 using fmInterfaceBase.Components;
-using fmInterfaceBase.Config;
 using Sylenix.Graphics;
 using Sylenix.Utils;
 using fmHyperDent.Commands;

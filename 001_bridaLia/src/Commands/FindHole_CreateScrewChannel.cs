@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Base;
 using fmInterfaceBase.Interaction.Events;
-using fmInterfaceBase.Runtime;
 using Sylenix.Dental;
 using Sylenix.Geo;
 using fmHyperDent.Commands;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using fmInterfaceBase.Components;
-using fmInterfaceBase.Config;
 using Sylenix.Graphics;
 using Sylenix.Utils;
 

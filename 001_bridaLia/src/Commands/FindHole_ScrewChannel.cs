@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Components;
-using fmInterfaceBase.Data;
 using fmInterfaceBase.Interaction.Base;
 using fmInterfaceBase.Interaction.Events;
 using Sylenix.Dental;
 using Sylenix.Graphics;
-using Sylenix.Interfaces.MaterialCommands;
 using Sylenix.Utils;
 
 namespace bridaLia.Commands

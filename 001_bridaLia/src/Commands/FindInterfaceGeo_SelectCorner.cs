@@ -8,7 +8,6 @@ using fmInterfaceBase.Interaction.Events;
 using fmInterfaceBase.AppLogic;
 using fmInterfaceBase.Interaction.Base;
 using fmHyperDent.Commands;
-using fmHyperDent.Graphics;
 using Sylenix.Graphics;
 using Sylenix.Geo;
 using Sylenix.Dental;

@@ -4,12 +4,10 @@ using System.Linq;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Base;
 using fmInterfaceBase.Interaction.Events;
-using fmInterfaceBase.Runtime;
 using Sylenix.Dental;
 using Sylenix.Utils;
 using fmHyperDent.Commands;
 using fmInterfaceBase.Components;
-using fmInterfaceBase.Config;
 
 namespace bridaLia.Commands
 {

@@ -6,7 +6,6 @@ using Sylenix.Geo;
 using Sylenix.Graphics;
 using Sylenix.Utils;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.MVC;
 using fmInterfaceBase.Interaction.Base;
 using fmInterfaceBase;
 using fmInterfaceBase.Interaction.Events;

@@ -5,12 +5,9 @@ using System.Windows;
 using Sylenix.Dental;
 using Sylenix.Geo;
 using Sylenix.Graphics;
-using Sylenix.Math;
 using Sylenix.Utils;
-using Sylenix.IPC;
 
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.MVC;
 using fmInterfaceBase.Interaction.Base;
 using fmInterfaceBase.Interaction.Events;
 using fmInterfaceBase.Components;

@@ -1,12 +1,9 @@
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Base;
 using fmInterfaceBase.Interaction.Events;
-using fmInterfaceBase.Interaction.WPF;
 
 using Sylenix.Dental;
-using Sylenix.Dental.fmCalculationInfo;
-using Sylenix.Dental.Utils;
 using Sylenix.Utils;
 
 using System;

@@ -5,7 +5,7 @@ using Sylenix.Dental;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction;
 using fmInterfaceBase.Interaction.Events;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 
 namespace bridaLia.Commands
 {

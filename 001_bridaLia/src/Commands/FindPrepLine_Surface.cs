@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 
 using Sylenix.Dental;
-using Sylenix.FmUtils;
 using fmInterfaceBase;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using System.Windows.Input;
 using Sylenix.Utils;
 

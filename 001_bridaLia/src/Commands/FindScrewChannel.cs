@@ -256,7 +256,7 @@ namespace bridaLia.Commands
         /// selected, so Escape can pass through. The finally block always re-locks the selection
         /// and re-enables its events, whatever state was there before.
         /// </summary>
-        public bool ResetPartSelection(bool force)
+        public bool ResetPartSelection(bool force = false)
         {
             if (!mCc.IsAtLeastOneFreeObjectSelected<ScrewChannel>() && !force) return false;
             try

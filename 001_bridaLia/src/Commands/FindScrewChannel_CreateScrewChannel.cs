@@ -7,7 +7,7 @@ using Sylenix.Graphics;
 using Sylenix.Utils;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Components;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 
 namespace bridaLia.Commands
 {

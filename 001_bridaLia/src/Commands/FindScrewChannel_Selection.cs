@@ -8,7 +8,7 @@ using fmInterfaceBase.Interaction;
 using fmInterfaceBase.Interaction.Events;
 using fmInterfaceBase.Interaction.Base;
 using fmInterfaceBase.Interaction.WinForms;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 
 namespace bridaLia.Commands
 {

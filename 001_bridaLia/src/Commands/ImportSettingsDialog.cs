@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.Settings;
-using fmInterfaceBase.Support;
 using Sylenix.Dental;
 using Sylenix.Utils;
 using System.Windows.Forms;
 using fmInterfaceBase.Components;
-using fmInterfaceBase.DataModel;
 using fmWPFBase.Utilities;
 using InfoBox;
 using fmHyperDent.Commands;

@@ -1,6 +1,6 @@
 using Sylenix.Dental;
 using Sylenix.Utils;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Base;
 using InfoBox;

@@ -3,24 +3,13 @@ using Sylenix.Utils;
 using Sylenix.Geo;
 
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using fmInterfaceBase.Interaction.Base;
 using fmInterfaceBase.Interaction.Events;
-using fmInterfaceBase.Interaction.WPF;
 using Sylenix.Graphics;
-using Sylenix.Dental.Uncategorized;
-using Sylenix.Dental.Utils;
-using Sylenix.IPC.Client;
-using Sylenix.IPC.Messages;
 using System.Windows;
-using Point = Sylenix.Geo.Point2d;
 using Point3d = Sylenix.Geo.Point3d;
 using Vector3d = Sylenix.Geo.Vector3d;
-using Vector2d = Sylenix.Geo.Vector2d;
-using Sylenix.Dental.Warnings;
-using fmInterfaceBase.Interaction.WPF.Mouse;
-using fmInterfaceBase.Interaction.WPF.Keyboard;
-using Sylenix.Dental.fmCalculationInfo;
 using static Sylenix.Dental.PonticPos;
 
 namespace bridaLia.Commands
@@ -135,7 +124,7 @@ namespace bridaLia.Commands
             }
             else if (e?.Key == Keys.Delete)
             {
-                CommandContext cc = GetCc();
+                CommandContext cc = mCc;
                 // Delete runs the pontic-delete command only when deleting a PonticPos is allowed
                 // in the current context.
                 if (cc != null && DeleteObject<PonticPos>.CanBeExecuted(cc))

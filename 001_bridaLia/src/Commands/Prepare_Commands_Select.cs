@@ -1,7 +1,6 @@
 using fmHyperDent;
 using fmHyperDent.Commands;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.Interaction.WPF;
 using Sylenix.Dental;
 using Sylenix.Geo;
 using System;

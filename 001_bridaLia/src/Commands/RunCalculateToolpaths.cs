@@ -9,7 +9,7 @@ using bridaLia.AppLogic;
 using bridaLia.Controls.Calculation;
 using Sylenix.AppBase;
 using InfoBox;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using fmInterfaceBase.Commands;
 using Sylenix.Utils;
 using fmHyperDent.Commands;
@@ -24,7 +24,9 @@ namespace bridaLia.Commands
     {
         public enum PartsToCalcMode
         {
-            AllAvailable, ObjectSelection
+            AllAvailable, ObjectSelection,
+            All = AllAvailable, AllParts = AllAvailable, mpCalculateIncompleteParts = AllAvailable,
+            Selected = ObjectSelection, mpCalculateLoadedAndSelectedParts = ObjectSelection, OnlyMarkedNotCalculatedParts = ObjectSelection
         }
 
         /// <summary>

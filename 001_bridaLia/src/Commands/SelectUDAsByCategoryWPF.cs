@@ -5,18 +5,15 @@ using System.Text;
 
 using Sylenix.Utils;
 using Sylenix.Dental;
-using Sylenix.Dental.Utils;
 using fmInterfaceBase;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.AppLogic;
 using fmWPFBase.Utilities;
-using Sylenix.Dental.Uncategorized;
 
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Window = InfoBox.InformationBox;
-using Sylenix.Dental.Warnings;
 using InfoBox;
 using Sylenix.Graphics;
 namespace bridaLia.Commands

@@ -8,13 +8,11 @@ using fmInterfaceBase.Interaction.Base;
 using fmInterfaceBase.Interaction.Events;
 using fmInterfaceBase.Interaction;
 using fmInterfaceBase.Interaction.Graphics;
-using fmInterfaceBase.Interaction.Commands;
 
 using bridaLia.Controls;
 using bridaLia.Operation;
 using fmHyperDent.Commands;
 using Sylenix.Graphics;
-using Sylenix.GraphicsNative;
 using Sylenix.Geo;
 using Sylenix.Dental;
 using Sylenix.Utils;

@@ -1,7 +1,7 @@
 using Sylenix.Dental;
 using Sylenix.Utils;
 using bridaLia.Controls.PartProperties;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using fmInterfaceBase.Commands;
 
 namespace bridaLia.Commands

@@ -1,6 +1,6 @@
 using Sylenix.Dental;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using bridaLia.Controls;
 using bridaLia.Operation;
 using fmInterfaceBase.Interaction.Base;

@@ -1,6 +1,5 @@
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Base;
-using fmInterfaceBase.Interaction.Controls;
 using fmInterfaceBase.Interaction.Events;
 using System;
 using System.Collections.Generic;

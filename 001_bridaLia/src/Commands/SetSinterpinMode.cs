@@ -1,22 +1,14 @@
 using System;
-using Sylenix.VM.Commands;
 using Sylenix.Utils;
 using Sylenix.Dental;
-using Sylenix.UI;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Base;
-using fmInterfaceBase.Interaction.Localize;
-using fmInterfaceBase.Interaction.Controls;
 using fmInterfaceBase.Interaction.Events;
 using System.Collections.Generic;
 
 namespace bridaLia.Commands
 {
-   using fmInterfaceBase.Interaction.Controls.SetModes;
-   using fmInterfaceBase.Interaction.Dialogs.OperationDialogs;
    using Sylenix.AppBase;
-   using Sylenix.DentalImport;
-   using Sylenix.VM.Dialogs.MVVM;
    using fmHyperDent.Commands;
    using bridaLia.Controls;
    using bridaLia.Operation;

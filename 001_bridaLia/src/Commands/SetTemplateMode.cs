@@ -1,19 +1,11 @@
-using Sylenix.UI;
-using Sylenix.VM.Commands;
 using bridaLia.Controls;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Base;
-using fmInterfaceBase.Interaction.Controls;
-using fmInterfaceBase.Interaction.Controls.SetModes.Control;
-using fmInterfaceBase.Interaction.Controls.SetModes.Visitor;
 using fmInterfaceBase.Interaction.Events;
-using fmInterfaceBase.Interaction.Layout;
-using fmInterfaceBase.Interaction.Views;
 using System.Windows;
 
 namespace bridaLia.Commands
 {
-   using Sylenix.DentalImport;
    using bridaLia.Operation;
 
    /// <summary>

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Collections.Generic;
 
-using fmHyperDentBase.AppLogic;
-using fmHyperDentBase.AppLogic.DependencyInject;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction;
 using bridaLia.Debugging.Command;

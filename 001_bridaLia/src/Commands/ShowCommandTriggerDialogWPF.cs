@@ -2,8 +2,6 @@ using System;
 
 using fmInterfaceBase;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.Settings;
-using fmInterfaceBase.State;
 using fmInterfaceBase.Components;
 using fmInterfaceBase.Windows.Dialogs;
 using fmHyperDentLite.Controls;

@@ -1,18 +1,9 @@
 using System;
-using Sylenix.VM.Commands;
-using Sylenix.UI;
 using Sylenix.Utils;
-using Sylenix.VM;
 using Sylenix.Dental;
-using fmUtils;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Base;
-using fmInterfaceBase.Interaction.Localize;
-using fmInterfaceBase.Interaction.Controls;
-using fmInterfaceBase.Interaction.Controls.SetModes;
 using fmInterfaceBase.Interaction.Events;
-using fmInterfaceBase.Interaction.Views;
-using fmInterfaceBase.Interaction.Layout;
 using System.Windows;
 using System.Collections.Generic;
 

@@ -32,7 +32,8 @@ namespace bridaLia.Controls
         Disc,
         Block,
         Prefab,
-        SLMWorkspace
+        SLMWorkspace,
+        Default = None
     };
 
     public enum PartManagerViewModes
@@ -135,6 +136,7 @@ namespace bridaLia.Machine
     /// </summary>
     public enum MachineStatus
     {
+        unknown = 0,
         stateLocked = 0x10,
         paused = 0x20,
         systemError = 0x40,
@@ -171,7 +173,8 @@ namespace bridaLia.DataBinding
     {
         None = 0,
         IsAvailable = 1,
-        IsNotAvailable = 2
+        IsNotAvailable = 2,
+        All = None
     }
 
     public enum PrepareModeCategory
@@ -179,7 +182,8 @@ namespace bridaLia.DataBinding
         None = 0,
         No,
         Base,
-        Advanced
+        Advanced,
+        Workflow
     }
 
     public enum SearchSourceType
@@ -204,8 +208,6 @@ namespace bridaLia.AppLogic
     public delegate void OpenModelHandler(string file);
 
     public delegate void OpenObjectHandler(string file, string name);
-
-    public delegate NestedPart PartFromOperationModeHandler();
 
     public delegate void ShowWindowHandler(bool show);
 }

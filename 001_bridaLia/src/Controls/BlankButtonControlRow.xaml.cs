@@ -1,5 +1,4 @@
 using Sylenix.Dental;
-using bridaLia.Resources.Language;
 using fmWPFBase.Utilities;
 using System;
 using System.Windows;

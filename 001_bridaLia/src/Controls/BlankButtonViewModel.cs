@@ -1,8 +1,6 @@
 using System.ComponentModel;
 using Sylenix.Dental;
-using Sylenix.GUI.Auxiliary;
 using fmWPFBase.Utilities;
-using bridaLia.Resources.Language;
 
 namespace bridaLia.Controls
 {

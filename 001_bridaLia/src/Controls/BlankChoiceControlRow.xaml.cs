@@ -1,4 +1,3 @@
-using bridaLia.Resources.Language;
 using fmWPFBase.Utilities;
 using System;
 using System.Windows;

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Sylenix.Dental;
-using Sylenix.GUI.Auxiliary;
 using fmWPFBase.Utilities;
 using System;
 using bridaLia;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Sylenix.Dental;
-using fmInterfaceBase.UserControls;
 using fmInterfaceBase.PropertyGridPanelFiltering;
 
 namespace bridaLia.Controls

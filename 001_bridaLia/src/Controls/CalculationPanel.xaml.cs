@@ -350,6 +350,18 @@ namespace bridaLia.Controls
             set { SetValue(IsCalcMessagesExpandedProperty, value); }
         }
 
+        /// <summary>Whether the stop/pause/resume buttons are shown.</summary>
+        public bool IsNavigationShown
+        {
+            get { return calculationToolbarGrid.Visibility == Visibility.Visible; }
+            set { calculationToolbarGrid.Visibility = value ? Visibility.Visible : Visibility.Collapsed; }
+        }
+
+        public void SetExpanderLabel(string label)
+        {
+            headerText.Text = label;
+        }
+
         /// <summary>
         /// Raises the static event with the control as sender, so listeners can tell instances
         /// apart.

@@ -6,17 +6,12 @@ using System.Windows;
 using System.Windows.Controls;
 using Sylenix.Dental;
 using fmHyperDent.Commands;
-using bridaLia.ControlPanels;
-using bridaLia.UtilFunctions;
 using fmWPFBase.Controls.UserControls;
 using fmWPFBase.Controls;
 using fmWPFBase.Interfaces;
-using fmInterfaceBase.MainWindow;
 using fmWPFBase.Utilities;
 using fmWPFApp.Controls;
 using fmInterfaceBase.Commands;
-using fmWPFBase.Controls.Behaviors;
-using bridaLia.Controls.ListItemEntry;
 
 namespace bridaLia.Controls
 {

@@ -6,7 +6,6 @@ using System.Text;
 
 using fmWPFBase.Commands;
 using Sylenix.AppBase;
-using Sylenix.Repository;
 using Sylenix.Geo;
 using Sylenix.Utils;
 using Sylenix.Dental;
@@ -19,7 +18,6 @@ using fmWPFBase.Utilities;
 using fmHyperDent.Settings.Dialogs;
 using bridaLia.Commands;
 using fmUtilities;
-using Sylenix.Dental.Prefabricator;
 using fmInterfaceBase.Windows.Dialogs;
 using System.Windows.Forms;
 using fmInterfaceBase;

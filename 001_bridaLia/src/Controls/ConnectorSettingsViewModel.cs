@@ -8,7 +8,6 @@ using System.ComponentModel;
 using fmWPFApp;
 using fmInterfaceBase;
 using fmInterfaceBase.Commands;
-using fmHyperDentBase;
 
 using Sylenix.Geo;
 using Sylenix.Dental;

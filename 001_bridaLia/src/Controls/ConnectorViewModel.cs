@@ -6,7 +6,6 @@ using System.Linq;
 using Sylenix.Dental;
 using fmHyperDent.Commands;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.MainWindow;
 using fmWPFBase.Interfaces;
 using fmWPFBase.Utilities;
 

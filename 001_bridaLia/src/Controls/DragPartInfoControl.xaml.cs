@@ -4,9 +4,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Media;
 
-using fmUtilities.Debugging;
 
-using fmWPFApp.Manager;
 using fmWPFBase.Converter;
 
 using fmWPFBase.Interfaces;

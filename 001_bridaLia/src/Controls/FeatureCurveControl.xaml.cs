@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using fmAppBase.Utilities;
-using fmWPFBase.Events;
 using fmWPFBase.Interfaces;
 using fmWPFBase.Utilities;
 using Sylenix.Dental;

@@ -8,8 +8,6 @@ using fmWPFBase.Utilities;
 using FileListView.Command;
 using System.ComponentModel;
 using System.Windows.Media;
-using fmWPFBase.EventArgs;
-using fmWPFBase.Verification;
 using System.Runtime.CompilerServices;
 using fmWPFBase.Converter;
 

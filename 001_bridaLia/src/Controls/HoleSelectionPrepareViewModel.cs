@@ -10,8 +10,6 @@ using fmUtilities;
 using fmWPFBase.Utilities;
 using Sylenix.Geo;
 using Sylenix.Dental;
-using fmDental.ServiceLayer;
-using fmDental.ParameterStoreDentalFolderProvider;
 using fmHyperDent.Commands;
 
 namespace bridaLia.Controls

@@ -1,14 +1,12 @@
 using System.Windows;
 using System.Windows.Controls;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.Views;
 using fmWPFApp;
 using Sylenix.AppBase;
 using Sylenix.Dental;
 using fmWPFBase.Utilities;
 using Sylenix.Utils;
 using InfoBox;
-using fmWPFBase.Messaging;
 using fmWPFBase.Controls;
 
 using System.Linq;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Sylenix.Utils;
 
 using SettingsUserActionRecordings = fmWPFBase.Settings.UserActionRecordings;
-using UtilitiesGeneral = fmWPFBase.Utilities.General;
 using System.Windows.Controls.Primitives;
 
 

@@ -4,9 +4,7 @@ using System.Windows.Controls;
 using Sylenix.Utils;         // Logger
 using fmWPFBase.Interfaces;
 
-using UtilitiesGeneral = fmWPFBase.Utilities.General;
 using UtilitiesMultiLanguage = fmWPFBase.Utilities.MultiLanguageUtil;
-using UtilitiesToSomething = fmWPFBase.Utilities.ToSomething;
 
 namespace bridaLia.Controls
 {

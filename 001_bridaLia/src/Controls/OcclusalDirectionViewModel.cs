@@ -9,16 +9,13 @@ using fmInterfaceBase.Interaction.Operation;
 using Sylenix.Geo;
 using Sylenix.Graphics;
 using Sylenix.Utils;
-using fmGraphics;
 using InfoBox;
 using Sylenix.Dental;
 using fmInterfaceBase.AppLogic;
 
 using GlobalsAppLogic = bridaLia.AppLogic;
 using Globals = bridaLia.Globals;
-using UtilitiesGeneral = fmWPFBase.Utilities.General;
 using UtilitiesMultiLanguage = fmWPFBase.Utilities.MultiLanguageUtil;
-using UtilitiesToSomething = fmWPFBase.Utilities.ToSomething;
 
 namespace bridaLia.Controls
 {

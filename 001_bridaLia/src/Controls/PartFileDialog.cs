@@ -6,12 +6,10 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using CustomControls.Controls;
-using fmDental.Forms;
-using fmGeo;
 using fmHyperDent;
 using bridaLia.Controls;
 using fmInterfaceBase;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using fmInterfaceBase.Windows.Dialogs;
 using fmUtilities;
 using Sylenix.Dental;
@@ -34,6 +32,8 @@ namespace bridaLia.Controls
     public IPartType PartType { get { return ViewModel?.IntendedPartType?.PartType; } }
     public Material Material { get { return ViewModel?.IntendedMaterial; } }
     public ColorDefinition ColorDef { get { return ViewModel?.IntendedColor?.ColorDef; } }
+    public Machinetool Machine { get { return Globals.GetInstance()?.GetCommandContext()?.Model?.GetMachinetool(); } }
+    public bool IsMachineVisible { get { return Machine != null; } }
 
     Rectangle OnParentDialogBounds()
     {
@@ -81,7 +81,7 @@ namespace bridaLia.Controls
       MultiLanguageUtil.TranslateCtrl(this);
       // Resize dialog so the main panel preview is in same size as the one in the current desing original
       float panelabs_height = (float)Math.Round(ControlUtil.GetTableAbsoluteHeight(CustomTableLayoutPanel));
-      float prev_height = partPreviewControl.DesiredSize.Height;
+      float prev_height = (float)partPreviewControl.DesiredSize.Height;
       CustomTableLayoutPanel.RowStyles[0].Height = prev_height; // Part Preview row
       float dlg_height = prev_height + panelabs_height;
       Height = (int)Math.Round(dlg_height);

@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using fmWPFBase.Behaviour;
 
 namespace bridaLia.Controls
 {
@@ -35,7 +34,7 @@ namespace bridaLia.Controls
             this.InitializeFilter();
 
             // Set datacontext
-            this.DataContext = new ViewModels.PartManagerViewModel();
+            this.DataContext = new PartManagerViewModel();
 
             // register events
             this.ViewModel.PropertyChanged += this.OnViewModelPropertyChanged;
@@ -49,8 +48,8 @@ namespace bridaLia.Controls
             this.Unloaded += OnUnloaded;
 
             // register events
-            bridaLia.DataBinding.DeletePartItem.PartItemDeletedEvent +=
-                new bridaLia.DataBinding.DeletePartItem.PartItemDeletedHandler(this.OnPartItemDeleted);
+            bridaLia.Controls.DeletePartItem.PartItemDeletedEvent +=
+                new bridaLia.Controls.DeletePartItem.PartItemDeletedHandler(this.OnPartItemDeleted);
         }
 
         private void OnLoadedFirst(object sender, RoutedEventArgs e)
@@ -157,7 +156,7 @@ namespace bridaLia.Controls
             this.LayoutUpdated += layoutReadyMethod;
         }
 
-        public ViewModels.PartManagerViewModel ViewModel
+        public PartManagerViewModel ViewModel
         {
             get
             {
@@ -166,7 +165,7 @@ namespace bridaLia.Controls
                     return null;
                 }
 
-                return this.DataContext as ViewModels.PartManagerViewModel;
+                return this.DataContext as PartManagerViewModel;
             }
         }
 
@@ -369,7 +368,7 @@ namespace bridaLia.Controls
                 realtiveScaleOfBlank = blank.ScalingZ;
             }
 
-            var filterParams = new DataBinding.FilterPartParams
+            var filterParams = new FilterPartParams
             {
                 // Readiness
                 Readiness = DataBinding.FeatureDataReadiness.None,
@@ -435,8 +434,8 @@ namespace bridaLia.Controls
                     this.partsLV.ItemContainerStyle = null;
 
                     // update to new values
-                    ViewModels.PartManagerViewModes viewmde = this.ViewModel.ViewMode;
-                    if (viewmde == ViewModels.PartManagerViewModes.List)
+                    PartManagerViewModes viewmde = this.ViewModel.ViewMode;
+                    if (viewmde == PartManagerViewModes.List)
                     {
                         // set style
                         this.partsLV.Style = Globals.GetInstance().GetResource("ListViewListTemplate") as Style;
@@ -459,7 +458,7 @@ namespace bridaLia.Controls
                         // column visibility
                         fmWPFBase.Utilities.GridViewColumnVisibilityManager.ShowColumn(this.mListGridView, "col_thumbnail", false);
                     }
-                    else if (viewmde == ViewModels.PartManagerViewModes.ImageList)
+                    else if (viewmde == PartManagerViewModes.ImageList)
                     {
                         // set style
                         this.partsLV.Style = Globals.GetInstance().GetResource("ListViewListTemplate") as Style;
@@ -479,7 +478,7 @@ namespace bridaLia.Controls
                         // column visibility
                         fmWPFBase.Utilities.GridViewColumnVisibilityManager.ShowColumn(this.mListGridView, "col_thumbnail", true);
                     }
-                    else if (viewmde == ViewModels.PartManagerViewModes.Symbol)
+                    else if (viewmde == PartManagerViewModes.Symbol)
                     {
                         // set style
                         this.partsLV.Style = Globals.GetInstance().GetResource("ListViewTileTemplate") as Style;
@@ -492,7 +491,7 @@ namespace bridaLia.Controls
 
                         ScrollViewer.SetHorizontalScrollBarVisibility(this.partsLV, ScrollBarVisibility.Disabled);
                     }
-                    else if (viewmde == ViewModels.PartManagerViewModes.Tiles)
+                    else if (viewmde == PartManagerViewModes.Tiles)
                     {
                         // set style
                         this.partsLV.Style = Globals.GetInstance().GetResource("ListViewTileTemplate") as Style;
@@ -529,7 +528,7 @@ namespace bridaLia.Controls
                 else if (e.PropertyName == "SelectedSortNameItem" || e.PropertyName == "SortDirection")
                 {
                     // IMPORTANT: for lists TileView and SymbolView use WPF's Sorting!
-                    if (this.UpdateSortingActive || this.ViewModel.ViewMode == ViewModels.PartManagerViewModes.Tiles || this.ViewModel.ViewMode == ViewModels.PartManagerViewModes.Symbol)
+                    if (this.UpdateSortingActive || this.ViewModel.ViewMode == PartManagerViewModes.Tiles || this.ViewModel.ViewMode == PartManagerViewModes.Symbol)
                     {
                         // use WPF sorting
                         if (this.ViewModel != null && this.partsLV != null && this.partsLV.Items != null && this.partsLV.Items.SortDescriptions != null)
@@ -665,7 +664,7 @@ namespace bridaLia.Controls
             {
                 // Switches to list mode first so the reset state is applied while the grid view is
                 // the active view.
-                this.ViewModel.ViewMode = ViewModels.PartManagerViewModes.List;
+                this.ViewModel.ViewMode = PartManagerViewModes.List;
             }
 
             // reset sort order and column widths
@@ -681,7 +680,7 @@ namespace bridaLia.Controls
             // set tile view as image view
             if (this.ViewModel != null)
             {
-                this.ViewModel.ViewMode = ViewModels.PartManagerViewModes.Symbol;
+                this.ViewModel.ViewMode = PartManagerViewModes.Symbol;
             }
         }
 
@@ -720,21 +719,21 @@ namespace bridaLia.Controls
         /// These keys are shared with the mode bar and are stored in user settings. Renaming one
         /// breaks the saved preference and the bar's mapping.
         /// </summary>
-        private string ViewModeToString(ViewModels.PartManagerViewModes viewMode)
+        private string ViewModeToString(PartManagerViewModes viewMode)
         {
-            if (viewMode == ViewModels.PartManagerViewModes.List)
+            if (viewMode == PartManagerViewModes.List)
             {
                 return "list";
             }
-            else if (viewMode == ViewModels.PartManagerViewModes.ImageList)
+            else if (viewMode == PartManagerViewModes.ImageList)
             {
                 return "imglist";
             }
-            else if (viewMode == ViewModels.PartManagerViewModes.Symbol)
+            else if (viewMode == PartManagerViewModes.Symbol)
             {
                 return "symbol";
             }
-            else if (viewMode == ViewModels.PartManagerViewModes.Tiles)
+            else if (viewMode == PartManagerViewModes.Tiles)
             {
                 return "tiles";
             }
@@ -742,26 +741,26 @@ namespace bridaLia.Controls
             return "none";
         }
 
-        private ViewModels.PartManagerViewModes StringToViewMode(string modeKey)
+        private PartManagerViewModes StringToViewMode(string modeKey)
         {
             if (modeKey == "list")
             {
-                return ViewModels.PartManagerViewModes.List;
+                return PartManagerViewModes.List;
             }
             else if (modeKey == "imglist")
             {
-                return ViewModels.PartManagerViewModes.ImageList;
+                return PartManagerViewModes.ImageList;
             }
             else if (modeKey == "symbol")
             {
-                return ViewModels.PartManagerViewModes.Symbol;
+                return PartManagerViewModes.Symbol;
             }
             else if (modeKey == "tiles")
             {
-                return ViewModels.PartManagerViewModes.Tiles;
+                return PartManagerViewModes.Tiles;
             }
 
-            return ViewModels.PartManagerViewModes.None;
+            return PartManagerViewModes.None;
         }
 
         /// <summary>
@@ -899,13 +898,13 @@ namespace bridaLia.Controls
             this.HandleCustomListViewInits();
 
             // restore mode
-            string modeKey = fmWPFBase.Settings.UserActionRecordings.GetAsString("partManagerListView_Mode", ViewModeToString(ViewModels.PartManagerViewModes.Symbol),
+            string modeKey = fmWPFBase.Settings.UserActionRecordings.GetAsString("partManagerListView_Mode", ViewModeToString(PartManagerViewModes.Symbol),
                false);
 
             // tiles mode not supported any more
-            if (modeKey == ViewModeToString(ViewModels.PartManagerViewModes.Tiles))
+            if (modeKey == ViewModeToString(PartManagerViewModes.Tiles))
             {
-                modeKey = ViewModeToString(ViewModels.PartManagerViewModes.Symbol);
+                modeKey = ViewModeToString(PartManagerViewModes.Symbol);
             }
 
             // Goes through the mode bar handler so the bar is not updated before it exists.
@@ -1017,16 +1016,16 @@ namespace bridaLia.Controls
             string sortCol = "col_lastwritetime";
             System.ComponentModel.ListSortDirection sortDir = ListSortDirection.Descending;
 
-            if (this.ViewModel.ViewMode == ViewModels.PartManagerViewModes.List ||
-                this.ViewModel.ViewMode == ViewModels.PartManagerViewModes.ImageList)
+            if (this.ViewModel.ViewMode == PartManagerViewModes.List ||
+                this.ViewModel.ViewMode == PartManagerViewModes.ImageList)
             {
                 fmWPFBase.Settings.UserActionRecordings.InitListViewState("partManagerListView",
                     this.partsLV, this.mListGridView, sortCol, sortDir);
 
                 this.UpdateSorting();
             }
-            else if (this.ViewModel.ViewMode == ViewModels.PartManagerViewModes.Tiles ||
-                this.ViewModel.ViewMode == ViewModels.PartManagerViewModes.Symbol)
+            else if (this.ViewModel.ViewMode == PartManagerViewModes.Tiles ||
+                this.ViewModel.ViewMode == PartManagerViewModes.Symbol)
             {
                 fmWPFBase.Settings.UserActionRecordings.InitListViewState("partManagerListView",
                     this.partsLV, this.mListGridView, sortCol, sortDir);
@@ -1245,8 +1244,8 @@ namespace bridaLia.Controls
             this.Loaded -= this.OnLoaded;
             this.Unloaded -= this.OnUnloaded;
 
-            bridaLia.DataBinding.DeletePartItem.PartItemDeletedEvent -=
-                new bridaLia.DataBinding.DeletePartItem.PartItemDeletedHandler(this.OnPartItemDeleted);
+            bridaLia.Controls.DeletePartItem.PartItemDeletedEvent -=
+                new bridaLia.Controls.DeletePartItem.PartItemDeletedHandler(this.OnPartItemDeleted);
 
             if (this.mListGridView != null)
             {

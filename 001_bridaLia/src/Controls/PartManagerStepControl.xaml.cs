@@ -5,7 +5,6 @@ using InfoBox;
 using Sylenix.Utils;
 using CustomControls;
 using CustomControls.Controls;
-using fmDentalInterfaceUtil;
 using Sylenix.Dental;
 using fmInterfaceBase;
 using fmInterfaceBase.Windows.Dialogs;

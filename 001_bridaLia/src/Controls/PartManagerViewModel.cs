@@ -9,7 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.Windows.Media;
-using fmWPFApp.Controls.ModelViewControl;
+using fmWPFApp.Controls;
 using bridaLia.DataBinding;
 
 namespace bridaLia.Controls

@@ -6,6 +6,7 @@ using fmWPFBase.Utilities;
 using Sylenix.AppBase;
 using Sylenix.Utils;
 
+using Color = System.Windows.Media.Color;
 namespace  bridaLia.Controls
 {
 	public class PartMessageToColorConverter : IValueConverter

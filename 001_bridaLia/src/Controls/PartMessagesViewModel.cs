@@ -10,8 +10,6 @@ using Sylenix.Dental;
 using bridaLia.DataBinding;
 using fmWPFBase.Utilities;
 using Sylenix.AppBase;
-using Rectangle = Sylenix.Utils.Rectangle;
-using Vector = Sylenix.Utils.Vector;
 using RgbColor = Sylenix.Utils.RgbColor;
 
 namespace bridaLia.Controls 

@@ -10,8 +10,6 @@ using fmWPFApp.DataBinding;
 using Sylenix.Dental;
 using fmWPFBase.Interfaces;
 using fmWPFBase.Controls.CustomControls;
-using fmWPFApp.Utilities;
-using Sylenix.Dental.Translation;
 using Sylenix.Utils;
 using Sylenix.AppBase;
 using bridaLia.DataBinding;

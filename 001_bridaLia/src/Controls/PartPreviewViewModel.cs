@@ -8,11 +8,11 @@ using Sylenix.Dental;
 using ComboBoxTree;
 using fmInterfaceBase.Commands;
 using System.Windows.Media;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using fmWPFBase.Controls.UserControls;
 using bridaLia.DataBinding;
 using fmHyperDent;
-using fmWPFApp.Controls.ModelViewControl;
+using fmWPFApp.Controls;
 
 namespace bridaLia.Controls
 {

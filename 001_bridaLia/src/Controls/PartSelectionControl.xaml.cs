@@ -4,24 +4,17 @@ using System.Windows.Media.Animation;
 using System.ComponentModel;
 using System.Collections.Generic;
 using fmUtilities;
-using fmWPFApp.Window;
 using fmWPFBase.Commands;
 using fmWPFBase.Interfaces;
-using fmWPFBase.Operation;
 using fmWPFBase.Utilities;
 using Sylenix.Dental;
 using Sylenix.Utils;
 using InfoBox;
 using fmWPFApp.Controls;
-using fmWPFApp.EventCatcher;
 using fmWPFBase.Controls.CustomControls;
 using fmWPFApp.UserInterface;
-using fmWPFBase.Commands.Operation;
-using fmWPFApp.Operation;
 using fmWPFBase.Controls.UserControls;
-using fmWPFBase.Events;
 using bridaLia.Operation;
-using fmWPFBase.Views.DetailViews;
 using bridaLia;
 
 namespace bridaLia.Controls

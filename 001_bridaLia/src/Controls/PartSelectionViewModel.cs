@@ -7,20 +7,12 @@ using fmWPFBase.Controls;
 using fmWPFApp.Controls;
 using fmWPFApp.UserInterface;
 using fmWPFBase.Utilities;
-using fmWPFApp.Operation;
-using fmWPFApp.Globals;
-using fmWPFApp.Controls.InfoBox;
 using bridaLia.Operation;
 using System.Windows;
 using fmPrintDocument;
 using fmWPFBase.Interfaces;
-using fmDental;
-using fmHyperDentAPI;
-using fmWPFApp.CommandSystem;
 using fmInterfaceBase.Commands;
 using System.Windows.Controls;
-using fmWPFApp.File;
-using bridaLia.Base;
 
 namespace bridaLia.Controls
 {

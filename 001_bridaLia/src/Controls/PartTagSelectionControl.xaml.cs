@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using Sylenix.Dental;
-using bridaLia.Base.ViewManagement.GroupPanel;
 using fmWPFApp.UserInterface;
 using System.Windows;
 using System.Windows.Controls;
 using bridaLia.Operation;
 using fmWPFApp.Controls;
 using fmWPFBase.Utilities;
-using fmDental;
-using bridaLia.Base;
 
 namespace bridaLia.Controls
 

@@ -16,7 +16,6 @@ using bridaLia.DataBinding;
 using fmWPFBase.Interfaces;
 using fmInterfaceBase;
 using fmWPFBase.Utilities;
-using Sylenix.Dental.Api;
 using Xceed.Wpf.Toolkit;
 using InfoBox;
 using System.Collections.ObjectModel;
@@ -177,7 +176,7 @@ namespace bridaLia.Controls
     /// </summary>
     public void Execute_OK()
     {
-      Commands.CommandContext commandContext = Globals.GetInstance()?.GetCommandContext();
+      fmInterfaceBase.Commands.CommandContext commandContext = Globals.GetInstance()?.GetCommandContext();
       commandContext?.Selection?.Clear();
     }
 

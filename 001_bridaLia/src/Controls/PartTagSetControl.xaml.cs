@@ -6,7 +6,6 @@ namespace bridaLia.Controls
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
-    using bridaLia.Base;
     using bridaLia.Operation;
     using fmWPFApp.Controls;
     using fmWPFApp.UserInterface;

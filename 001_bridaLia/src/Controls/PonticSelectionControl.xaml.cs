@@ -5,7 +5,6 @@ using System.Windows.Controls;
 
 using Sylenix.Dental;
 
-using fmUtils;
 using fmWPFApp.UserInterface;
 using bridaLia.Operation;
 

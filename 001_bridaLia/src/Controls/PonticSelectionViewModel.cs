@@ -1,7 +1,6 @@
 using Sylenix.Dental;
 using fmWPFBase;
 using fmWPFBase.Commands;
-using fmWPFBase.Structures;
 using System.Collections.Generic;
 using System.ComponentModel;
 

@@ -19,7 +19,6 @@ using fmUtilities;
 
 using fmWPFBase.Commands;
 using fmWPFBase.Controls;
-using fmWPFBase.Messaging;
 using fmWPFBase.Utilities;
 
 using bridaLia.DataBinding;

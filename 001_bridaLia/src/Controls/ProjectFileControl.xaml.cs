@@ -5,6 +5,7 @@ using System.Windows.Media;
 using bridaLia.DataBinding;
 using Sylenix.Dental;
 
+using Color = System.Windows.Media.Color;
 namespace bridaLia.Controls
 {
     public class ProjectFileViewModel : DependencyObject

@@ -13,12 +13,10 @@ using System.Collections;
 using System.Windows.Media;
 using InfoBox;
 using System.Windows.Data;
-using fmPrintDocument.UIHelper;
 using bridaLia;
 using fmWPFApp.Interaction.WPF;
 using fmInterfaceBase.PropertyGridPanelFiltering;
 using fmWPFBase.Utilities;
-using fmWPFBase.Behaviour;
 using fmWPFBase.Controls.CustomControls;
 using fmWPFBase.Controls.UserControls;
 

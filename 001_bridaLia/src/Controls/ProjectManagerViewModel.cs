@@ -464,6 +464,11 @@ namespace bridaLia.Controls
         }
         #endregion M_ZOOM_CONTROL
 
+        /// <summary>Layout of the manager when shown as a step panel: button width and side columns.</summary>
+        public double ButtonWidth { get; set; }
+        public System.Windows.GridLength LeftColumnWidth { get; set; }
+        public System.Windows.GridLength RightColumnWidth { get; set; }
+
         #region M_ZOOM_CONTROL - PUBLIC - EVENTS
         public event ZoomProjectItems ZoomProjectItemsEvent;
         #endregion M_ZOOM_CONTROL - PUBLIC - EVENTS

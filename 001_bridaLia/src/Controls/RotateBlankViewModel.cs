@@ -22,7 +22,7 @@ namespace bridaLia.Controls
         // Invoked from UI Control.
         public RotateBlankViewModel()
         {
-            this.mCc = HyperDentBase.Globals.GetInstance().GetCommandContext();
+            this.mCc = Globals.GetInstance().GetCommandContext();
         }
 
         public void OnLoadedFirst()

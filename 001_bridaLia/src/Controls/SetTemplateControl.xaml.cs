@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using Sylenix.Dental;
 using fmHyperDent.AppLogic;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.Controls;
 using fmWPFBase.Commands;
 
 namespace bridaLia.Controls

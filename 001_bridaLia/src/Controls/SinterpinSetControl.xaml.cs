@@ -1,27 +1,15 @@
-using fmHyperDentBase.Containers;
-using fmHyperDentBase.Serialization;
-using fmHyperDentBase.Platform;
-using bridaLia.Dialogs;
 using fmWPFApp.Controls;
 using fmWPFApp.UserInterface;
 using fmWPFBase.Controls;
 using fmWPFBase.Controls.UserControls;
-using fmWPFBase.Images.Converters;
 using fmWPFBase.Interfaces;
-using fmWPFBase.Views.Pages;
-using IrkUI.FileDialog;
 using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using fmWPFApp;
-using fmHyperDentBase.Samples;
-using fmHyperDentBase.Messages;
 using bridaLia.Operation;
-using fmHyperDentBase.Operations;
-using fmHyperDentBase.Measurements;
-using fmHyperDentBase.Measurements.MeasurementExamina;
 
 namespace bridaLia.Controls
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Controls;
-using fmWPFBase.Utilities.WindowManager;
 using fmWPFBase.Interfaces;
 using fmUtilities;
 using Sylenix.Dental;
@@ -11,7 +10,6 @@ using InfoBox;
 using fmInterfaceBase.Commands;
 using System.Collections.ObjectModel;
 using fmHyperDent.Commands;
-using bridaLia.Views;
 using fmInterfaceBase.AppLogic;
 
 namespace bridaLia.Controls

@@ -7,9 +7,7 @@ using System.Windows.Controls;
 using fmWPFBase;
 using InfoBox;
 using fmHyperDent.AppLogic;
-using fmHyperDent.Execution;
 using Sylenix.Utils;
-using Sylenix.Hardware3630B;
 using System.Windows.Media;
 using Sylenix.Dental;
 

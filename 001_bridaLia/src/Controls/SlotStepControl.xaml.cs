@@ -1,5 +1,4 @@
 using fmHyperDent.AppLogic;
-using fmHyperDent.Execution;
 using Sylenix.Dental;
 using Sylenix.Utils;
 using fmWPFApp.Interaction.WPF;

@@ -1,8 +1,5 @@
-using SylenixImageViewer.Thumbnail;
 using fmHyperDent;
 using fmInterfaceBase.Commands;
-using fmUtils;
-using fmWPFBase.Behaviour;
 using fmWPFBase.Controls.CustomControls;
 using fmWPFBase.Interfaces;
 using fmWPFBase.Utilities;
@@ -12,13 +9,10 @@ using System.Windows.Controls;
 using bridaLia.Controls;
 using System.Windows.Threading;
 using System.Windows;
-using fmInterfaceBase.AppViewModels;
 using fmInterfaceBase.AppLogic;
 using fmHyperDent.Commands;
-using static Sylenix.Dental.Calculation;
 using Sylenix.Utils;
 using fmHyperDent.AppLogic;
-using fmInterfaceBase.UserUI;
 
 
 

@@ -1,7 +1,5 @@
 using Sylenix.Dental;
 using Sylenix.Graphics;
-using fmAppBase;
-using fmGeo;
 using fmUtilities;
 using fmInterfaceBase;
 using fmInterfaceBase.Commands;

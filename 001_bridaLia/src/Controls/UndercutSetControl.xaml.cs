@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
-using fmGraphics.net;
-using fmHyperDentBase;
 using Sylenix.Dental;
 using fmWPFApp.Controls;
 using fmWPFApp.UserInterface;

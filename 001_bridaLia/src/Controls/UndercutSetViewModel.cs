@@ -3,8 +3,6 @@ using Sylenix.Geo;
 using fmHyperDent.Commands;
 using bridaLia.Commands;
 using bridaLia.DataBinding;
-using bridaLia.Process;
-using bridaLia.Utilities;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Operation;
 using fmWPFBase;

@@ -5,6 +5,7 @@ using System.Windows.Media;
 using Sylenix.Dental;
 using Sylenix.Utils;
 
+using Color = System.Windows.Media.Color;
 namespace bridaLia.Converter
 {
     /// <summary>

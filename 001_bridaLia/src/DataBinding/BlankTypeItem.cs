@@ -6,7 +6,7 @@ using System.Windows.Media;
 using Sylenix;
 using Sylenix.Dental;
 using bridaLia.AppLogic;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using fmUtilities;
 using fmWPFBase.Interfaces;
 

@@ -4,7 +4,7 @@ using System.Windows.Media;
 using Sylenix.Dental;
 using fmHyperDent.AppLogic;
 using bridaLia.AppLogic;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 
 namespace bridaLia.DataBinding
 {
@@ -34,9 +34,9 @@ namespace bridaLia.DataBinding
     public FixtureSlotItemExt(FixtureSlotInfo fixSlotInfo, 
       BlankModel currentBlankModel,
       bridaLia.Controls.SlotMode slotMode,
-      string imagesDir,
-      int rowPos,
-      int columnPos)
+      string imagesDir = null,
+      int rowPos = 0,
+      int columnPos = 0)
       :
       base(fixSlotInfo, currentBlankModel)
     {

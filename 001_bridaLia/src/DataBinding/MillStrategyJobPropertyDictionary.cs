@@ -4,12 +4,10 @@ using System.Windows;
 using fmWPFApp.DataBinding;
 using fmWPFBase.Controls;
 using fmWPFBase.Controls.CustomControls;
-using fmGraphics;
 using fmHyperDent;
 using Sylenix.Dental;
 using System;
 using System.Text;
-using Sylenix.Dental.Graphics;
 using System.Windows.Media;
 
 namespace bridaLia.DataBinding

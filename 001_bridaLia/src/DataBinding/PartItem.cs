@@ -691,6 +691,8 @@ namespace bridaLia.DataBinding
             }
         }
 
+        public bool IsAutoFeatureDetected => ManagerItem?.IsAutoFeatureDetected ?? false;
+
         public ImageSource MetaDataIcon => fmWPFBase.Image.ImageHandler.GetImage(HasMetaData ? "available_24" : "availableNo_24");
 
         public ImageSource MetaDataIconNeg => fmWPFBase.Image.ImageHandler.GetImage(HasMetaData ? "available_24" : "availableNo_24", true);

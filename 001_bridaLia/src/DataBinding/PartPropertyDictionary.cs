@@ -2,11 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Collections.Generic;
 using fmWPFApp.DataBinding;
-using Xceed.Wpf.Toolkit.PropertyGrid;
 using Sylenix.Dental;
 using fmHyperDent;
 using fmWPFBase.Utilities;
-using fmWPFApp.Persistency.Serialization;
 
 namespace bridaLia.DataBinding
 {
@@ -180,7 +178,7 @@ namespace bridaLia.DataBinding
 				{
 					// The text is the height formatted with Globals.NrDecimalDigits() digits, a
 					// space, then the translated millimetre unit.
-					string val = string.Concat(MultiLanguageUtil.FormatDecimalNumber(Part.RequiredHeight, Globals.NrDecimalDigits())
+					string val = string.Concat(MultiLanguageUtil.FormatDecimalNumber(Part.RequiredHeight, Globals.GetInstance().NrDecimalDigits)
 						, " "
 						, MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm"));
 					if (ContainsKey(PartHeight))

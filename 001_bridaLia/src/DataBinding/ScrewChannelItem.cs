@@ -4,8 +4,6 @@ using Sylenix.Dental;
 using fmUtilities;
 using fmWPFApp.DataBinding;
 
-using fmWPFBase.DataBinding.Interfaces;
-using fmWPFBase.DataBinding;
 using fmWPFBase.Interfaces;
 
 using bridaLia.AppLogic;

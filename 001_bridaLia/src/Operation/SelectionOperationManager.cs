@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Sylenix.Dental;
-using Sylenix.Dental.Geometry.Interface;
 using InfoBox;
 using System.Windows;
-using Sylenix.Util;
 
 namespace bridaLia.Operation
 {
@@ -269,6 +267,26 @@ namespace bridaLia.Operation
             return null;
         }
 
+        protected virtual FrameworkElement GetLocatorControl(DomainModel model, List<object> selectedObjects)
+        {
+            return null;
+        }
+
+        protected virtual FrameworkElement GetLabeledTagControl(DomainModel model, List<object> selectedObjects)
+        {
+            return null;
+        }
+
+        protected virtual FrameworkElement GetSupportStructureControl(DomainModel model, List<object> selectedObjects)
+        {
+            return null;
+        }
+
+        protected virtual FrameworkElement GetBarControl(DomainModel model, List<object> selectedObjects)
+        {
+            return null;
+        }
+
         protected virtual FrameworkElement GetPrepare_PartControl(BlankModel model, List<object> selectedObjects)
         {
             return null;
@@ -290,6 +308,11 @@ namespace bridaLia.Operation
         }
 
         protected virtual FrameworkElement GetPrepare_PonticControl(BlankModel BlankModel, List<object> selectedObjects)
+        {
+            return null;
+        }
+
+        protected virtual FrameworkElement GetPrepare_LocatorControl(BlankModel model, List<object> selectedObjects)
         {
             return null;
         }

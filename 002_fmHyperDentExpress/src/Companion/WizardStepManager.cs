@@ -1,14 +1,12 @@
 using fmHyperDentExpress.Controls;
 using bridaLia;
 using bridaLia.AppLogic;
-using bridaLia.Macro;
 using fmInterfaceBase.AppLogic;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Graphics;
 using fmUtilities;
 using fmWPFApp.Commands;
 using Sylenix.Dental;
-using fmWPFBase.DataBinding;
 using fmWPFBase.Image;
 using fmWPFBase.Process;
 using fmWPFBase.Utilities;

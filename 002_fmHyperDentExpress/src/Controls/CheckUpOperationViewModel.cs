@@ -26,6 +26,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Application = Sylenix.AppBase.Application;
 
+using Color = System.Drawing.Color;
 namespace fmHyperDentExpress.Controls
 {
     /// <summary>

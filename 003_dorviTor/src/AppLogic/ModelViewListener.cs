@@ -1,4 +1,4 @@
-using dorviTor.Companion;
+using fmHyperDentExpress.Companion;
 using dorviTor.Controls;
 using bridaLia.AppLogic;
 using fmInterfaceBase.Interaction.Graphics;

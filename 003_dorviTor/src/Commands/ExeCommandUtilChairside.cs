@@ -5,7 +5,7 @@ using fmUtilities;
 using fmHyperDent.Commands;
 using bridaLia.Commands;
 using fmWPFApp.Commands;
-using dorviTor.Companion;
+using fmHyperDentExpress.Companion;
 
 
 

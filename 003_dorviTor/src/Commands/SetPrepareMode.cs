@@ -4,7 +4,7 @@ using fmInterfaceBase.Commands;
 using Sylenix.Dental;
 using InfoBox;
 using fmWPFBase.Utilities;
-using dorviTor.Companion;
+using fmHyperDentExpress.Companion;
 
 
 

@@ -3,7 +3,6 @@ using fmInterfaceBase.Commands;
 using Sylenix.Dental;
 using InfoBox;
 using fmWPFBase.Utilities;
-using fmGeo;
 
 
 

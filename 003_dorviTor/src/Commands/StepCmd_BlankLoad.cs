@@ -10,31 +10,23 @@ using bridaLia.Controls;
 using InfoBox;
 using bridaLia.DataBinding;
 using fmWPFApp.AppLogic;
-using fmAppBase.Slicing;
-using fmAppBase;
 using System.Windows.Threading;
-using fmAppBase.Methods._3_Shape.Query;
 using System.Xml.Serialization;
 using System.Diagnostics;
 using System.IO;
 using Xceed.Wpf.Toolkit;
-using fmWPFApp.Jobs;
 using System.Linq;
-using fmGeo;
 using Sylenix.Dental;
 using Sylenix.Utils;
 using fmWPFBase.Process;
-using dorviTor.Companion;
+using fmHyperDentExpress.Companion;
 
-using StepCmd_UpperLowerType = bridaLia.Controls.ExecuteWPFDialogArgs.StepCmd_UpperLowerType;
 using CreationMode = bridaLia.Controls.BlankManagerStepControl.CreationMode;
 using ModelViewHandler = bridaLia.AppLogic.ModelViewHandler;
 using LoadObjectHandler = bridaLia.AppLogic.LoadObjectHandler;
 
 using fmWPFBase.Utilities;
 using fmWPFBase;
-using fmAppBase.Methods;
-using fmAppBase.Methods.OrthoSlim;
 
 namespace dorviTor.Commands
 {
@@ -765,7 +757,7 @@ namespace dorviTor.Commands
                 var traySceneView = ModelViewHandler.Instance.TraySceneView;
 
                 // The tray view takes priority over the context view.
-                ModelView mv = traySceneView != null && traySceneView.ModelView != null ? traySceneView.ModelView : cc.ModelView;
+                var mv = traySceneView != null && traySceneView.ModelView != null ? traySceneView.ModelView : cc.ModelView;
                 if (mv == null)
                     return false;
 

@@ -2,6 +2,7 @@ using System;
 
 using fmWPFApp;
 using System.Windows;
+using fmHyperDentExpress.Companion;
 
 namespace dorviTor.Companion
 {

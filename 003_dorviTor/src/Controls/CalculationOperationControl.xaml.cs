@@ -1,11 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
-using Sylenix.Utility;
 using bridaLia.AppLogic;
 using bridaLia.Controls;
 using fmWPFBase.Interfaces;
 using Sylenix.Dental;
-using RingFileManager = fmHyperDent.AppLogic.FmRings.RingFileManager;
 
 namespace dorviTor.Controls
 {

@@ -6,7 +6,7 @@ using fmInterfaceBase.Commands;
 using bridaLia.Commands;
 using fmWPFBase.Commands;
 using System.Collections.Generic;
-using dorviTor.Companion;
+using fmHyperDentExpress.Companion;
 using dorviTor.Commands;
 
 namespace dorviTor.Controls

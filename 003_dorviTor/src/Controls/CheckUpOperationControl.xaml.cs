@@ -9,7 +9,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using Sylenix.Dental;
-using dorviTor.Companion;
+using fmHyperDentExpress.Companion;
+using fmHyperDentExpress.Controls;
 using bridaLia;
 using bridaLia.Controls;
 using bridaLia.DataBinding;

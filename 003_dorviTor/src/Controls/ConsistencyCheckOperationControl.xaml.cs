@@ -2,28 +2,13 @@ using fmHyperDent;
 using Sylenix.Graphics;
 using fmHyperDent.AppLogic;
 using fmWPFBase.Utilities;
-using fmAppBase.Handling;
 using bridaLia.Controls;
-using fmHyperDentBase.Settings;
-using bridaLia.Controls.Dialogs;
 using Sylenix.AppBase;
-using Sylenix.Utilities;
 using Sylenix.Dental;
-using Sylenix.STLIO;
-using Sylenix.Utility;
-using fmAppBase.Settings;
-using Meshroom;
-using Sylenix.Calculation;
 using System.Windows;
 using System.Windows.Controls;
-using Sylenix.RapidPlasty;
 using bridaLia.AppLogic;
 using fmWPFBase.Interfaces;
-using bridaLia.AppLogic.documents;
-using fmHyperDent.AppLogic.FmInterfaces.Controller;
-using Sylenix.Interfaces;
-using RingFileManager = fmHyperDent.AppLogic.FmRings.RingFileManager;
-using fmUtilities.Calculation;
 
 namespace dorviTor.Controls
 {

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using fmWPFBase.Interfaces;
+using fmHyperDentExpress.Controls;
 
 namespace dorviTor.Controls
 {

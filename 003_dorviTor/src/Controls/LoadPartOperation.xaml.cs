@@ -1,5 +1,5 @@
 using Sylenix.Dental;
-using dorviTor.Companion;
+using fmHyperDentExpress.Companion;
 using Sylenix.AppBase;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

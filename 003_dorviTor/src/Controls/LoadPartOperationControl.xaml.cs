@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Sylenix.Dental;
 using Sylenix.Geo;
-using dorviTor.Companion;
+using fmHyperDentExpress.Companion;
 using bridaLia.AppLogic;
 using bridaLia.Controls;
 using bridaLia.DataBinding;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using bridaLia.ViewModels;
 using fmWPFBase.Interfaces;
 
 namespace dorviTor.Controls

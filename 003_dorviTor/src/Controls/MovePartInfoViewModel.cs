@@ -159,7 +159,7 @@ namespace dorviTor.Controls
                 // number.
                 return (blankGeom == null) ?
                     MultiLanguageUtil.TranslateStringID("General_Filter_None", "-") :
-                    $"{MultiLanguageUtil.FormatDecimalNumber(blankGeom.Height, Globals.NrDecimalDigits())} {MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm")}";
+                    $"{MultiLanguageUtil.FormatDecimalNumber(blankGeom.Height, Globals.GetInstance().NrDecimalDigits)} {MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm")}";
             }
         }
 
@@ -188,7 +188,7 @@ namespace dorviTor.Controls
                     }
                 }
 
-                return $"{MultiLanguageUtil.FormatDecimalNumber(height, Globals.NrDecimalDigits())} {MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm")}";
+                return $"{MultiLanguageUtil.FormatDecimalNumber(height, Globals.GetInstance().NrDecimalDigits)} {MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm")}";
             }
         }
 

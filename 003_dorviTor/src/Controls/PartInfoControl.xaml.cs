@@ -1,13 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
-using bridaLia.ViewModels;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using Xceed.Wpf.Toolkit;
-using fmWPFBase.Extensions;
 using Sylenix.Dental;
-using fmHyperDent.Utilities;
-using static fmWPFBase.Interop;
 using fmWPFBase.Interfaces;
 
 namespace dorviTor.Controls

@@ -1,12 +1,7 @@
-using fmHyperDentBase.DataTypes;
-using fmHyperDentBase.Interface.Data;
-using fmHyperDentBase.Interfaces;
-using bridaLia.Collections;
 using bridaLia.Controls;
 using bridaLia.DataBinding;
 using bridaLia.Operation;
 using fmInterfaceBase.Commands;
-using fmUtils;
 using fmWPFApp.Interaction.WPF;
 using fmWPFApp.UserInterface;
 using fmWPFBase.Controls.UserControls;

@@ -29,7 +29,7 @@ using bridaLia.AppLogic;
 using bridaLia.Controls;
 using bridaLia.DataBinding;
 using dorviTor.Commands;
-using dorviTor.Companion;
+using fmHyperDentExpress.Companion;
 
 namespace dorviTor.Controls
 {

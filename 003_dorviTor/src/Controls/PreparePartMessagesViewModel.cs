@@ -21,6 +21,7 @@ using System.Windows.Data;
 using System.Runtime.CompilerServices;
 using NestedPart = Sylenix.Dental.NestedPart;
 
+using Color = System.Drawing.Color;
 namespace dorviTor.Controls
 {
     /// <summary>

@@ -1,33 +1,14 @@
 using System.Windows;
 using System.Windows.Controls;
-using dorviTor.Operations;
 using fmHyperDent.AppLogic;
-using fmAppBase.Handling;
-using fmWPFBase.Manager;
 using fmWPFBase.Utilities;
-using fmAppBase.Settings;
 using Sylenix.AppBase;
 using Sylenix.Graphics;
-using Sylenix.Utilities;
 using Sylenix.Dental;
-using Sylenix.Utility;
 using Sylenix.Geo;
-using fmHyperDent.AppLogic.actions;
 using fmWPFBase.Interfaces;
-using fmHyperDentBase.DataIO;
 using bridaLia.Controls;
-using bridaLia.Controls.Dialogs;
-using fmWPFBase.Controls.Dialogs;
-using bridaLia.Dialogs;
-using bridaLia.Tooths;
-using bridaLia.Controls.Tools;
-using bridaLia.Controls.Orthodontics;
-using fmHyperDentBase.Materials;
-using fmAppBase.Files;
 using bridaLia.AppLogic;
-using Sylenix.Interfaces;
-using fmHyperDent.AppLogic.FmInterfaces.Controller;
-using RingFileManager = fmHyperDent.AppLogic.FmRings.RingFileManager;
 
 namespace dorviTor.Controls
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using Sylenix.Dental;
 using bridaLia.Controls;
-using bridaLia.ViewModels;
 using bridaLia.Operation;
 using System.Windows.Controls;
 

@@ -19,10 +19,11 @@ namespace InfoBox
         public static List<Window> NonModalWnds => mNonModalWnds;
 
         private InformationBoxResult mResult = InformationBoxResult.None;
+        private CheckBox mCheckBox;
         private bool mClosed;
 
         private CustomMessageBox(string text, string caption, List<KeyValuePair<string, InformationBoxResult>> buttons,
-            InformationBoxResult defaultResult, UIElement content, Style contentStyle) {
+            InformationBoxResult defaultResult, UIElement content, Style contentStyle, bool showCheckBox = false) {
             Title = caption ?? string.Empty;
             SizeToContent = SizeToContent.WidthAndHeight;
             MinWidth = 300;
@@ -36,6 +37,10 @@ namespace InfoBox
                 if (contentStyle != null && contentStyle.TargetType.IsInstanceOfType(host))
                     host.Style = contentStyle;
                 panel.Children.Add(host);
+            }
+            if (showCheckBox) {
+                mCheckBox = new CheckBox { Content = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Msg_DontAskAgain", "Don't ask again"), Margin = new Thickness(0, 0, 0, 12) };
+                panel.Children.Add(mCheckBox);
             }
             var buttonPanel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
             foreach (var b in buttons) {
@@ -128,6 +133,21 @@ namespace InfoBox
                 return InformationBoxResult.None;
             }
             box.ShowDialog();
+            return box.mResult;
+        }
+
+        /// <summary>Shows a modal box with a "don't ask again" check box; checkState tells whether the user checked it.</summary>
+        public static InformationBoxResult ShowMessageBox(out System.Windows.Forms.CheckState checkState, string text, string caption,
+            InformationBoxButtons buttons, InformationBoxIcon icon) {
+            var list = GetButtons(buttons);
+            var box = new CustomMessageBox(text, caption, list, list[0].Value, null, null, true);
+            Window main = Application.Current?.MainWindow;
+            if (main != null && main.IsVisible)
+                box.Owner = main;
+            else
+                box.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            box.ShowDialog();
+            checkState = box.mCheckBox.IsChecked == true ? System.Windows.Forms.CheckState.Checked : System.Windows.Forms.CheckState.Unchecked;
             return box.mResult;
         }
 

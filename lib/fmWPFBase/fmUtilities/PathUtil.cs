@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -12,6 +13,18 @@ namespace fmUtilities
             string dir = string.IsNullOrEmpty(folder) ? AppDomain.CurrentDomain.BaseDirectory
                 : Path.IsPathRooted(Normalize(folder)) ? Normalize(folder) : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Normalize(folder));
             return Path.GetFullPath(Path.Combine(dir, Normalize(fileName ?? string.Empty)));
+        }
+
+        /// <summary>The full path of the file in the first folder that holds it; in the first folder when none does.</summary>
+        public static string GetAbsolutePath(List<string> folders, string fileName) {
+            if (folders == null || folders.Count == 0)
+                return GetAbsolutePath((string)null, fileName);
+            foreach (string folder in folders) {
+                string path = GetAbsolutePath(folder, fileName);
+                if (File.Exists(path))
+                    return path;
+            }
+            return GetAbsolutePath(folders[0], fileName);
         }
 
         /// <summary>The two paths joined and normalized (".." resolved).</summary>

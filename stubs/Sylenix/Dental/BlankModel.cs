@@ -19,12 +19,12 @@ namespace Sylenix.Dental {
         public Material IntendedMaterial => mBlank?.Mat ?? GetParts().Select(p => p.Part.IntendedMaterial).FirstOrDefault(m => m != null);
         public string IntendedColor => GetParts().Select(p => p.Part.IntendedColor).FirstOrDefault(c => c != null);
         public Fixture Fixture => (DomainParent as DomainModel)?.GetFixture() ?? GetFixture();
-        public SinterFrame SinterFrame { get => mSinterFrame; set => Set(ref mSinterFrame, value, "SinterFrame"); }
+        public SinterFrame SinterFrame { get => mSinterFrame; set => Set(mSinterFrame, value, v => mSinterFrame = v, "SinterFrame"); }
 
         public Blank GetBlank() => mBlank;
         public void SetBlank(Blank blank) {
             if (blank != null) blank.DomainParent = this;
-            Set(ref mBlank, blank, "Blank");
+            Set(mBlank, blank, v => mBlank = v, "Blank");
         }
         /// <summary>Rotation of the blank about z, degrees.</summary>
         public double GetBlankZRotation() => mBlank?.ZRotation ?? 0;
@@ -48,18 +48,13 @@ namespace Sylenix.Dental {
         /// <summary>Takes np out of this blank without deleting its part.</summary>
         public void UnlinkNestedPart(NestedPart np) {
             if (np == null || !mParts.Remove(np)) return;
+            RecordUndo(() => { mParts.Add(np); np.DomainParent = this; RaiseObjectAdded(np); });
             np.DomainParent = null;
             RaiseObjectRemoved(np);
         }
 
         public void DeleteNestedPart(NestedPart np) { if (np != null && mParts.Contains(np)) np.SetDeleted(); }
 
-        internal void RemoveDeletedParts() { mParts.RemoveAll(p => p.IsDeleted()); }
-
-        protected internal override void RemoveChild(DomainObject child) {
-            if (child is NestedPart np) mParts.Remove(np);
-            base.RemoveChild(child);
-        }
 
         internal XElement ToXml() => new XElement("blank", new XAttribute("slot", FixtureSlotIdx),
             new XAttribute("type", mBlank?.Type?.Name ?? string.Empty), new XAttribute("name", mBlank?.DisplayName ?? string.Empty), new XAttribute("charge", mBlank?.Charge ?? string.Empty),

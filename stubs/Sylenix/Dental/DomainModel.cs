@@ -60,13 +60,13 @@ namespace Sylenix.Dental {
         }
 
         public ProjectType GetProjectType() => mProjectType;
-        public void SetProjectType(ProjectType type) { Set(ref mProjectType, type, "ProjectType"); }
+        public void SetProjectType(ProjectType type) { Set(mProjectType, type, v => mProjectType = v, "ProjectType"); }
         public Fixture GetFixture() => mFixture;
-        public void SetFixture(Fixture fixture) { Set(ref mFixture, fixture, "Fixture"); }
+        public void SetFixture(Fixture fixture) { Set(mFixture, fixture, v => mFixture = v, "Fixture"); }
         public Machinetool GetMachinetool() => mMachinetool;
-        public void SetMachinetool(Machinetool tool) { Set(ref mMachinetool, tool, "Machinetool"); }
+        public void SetMachinetool(Machinetool tool) { Set(mMachinetool, tool, v => mMachinetool = v, "Machinetool"); }
         public LSMachine GetLSMachine() => mLSMachine;
-        public void SetLSMachine(LSMachine machine) { Set(ref mLSMachine, machine, "LSMachine"); }
+        public void SetLSMachine(LSMachine machine) { Set(mLSMachine, machine, v => mLSMachine = v, "LSMachine"); }
 
         /// <summary>The part that owns obj (obj itself when it is a nested part).</summary>
         public NestedPart FindPartOf(DomainObject obj) {
@@ -91,10 +91,8 @@ namespace Sylenix.Dental {
             IsModified = false;
         }
 
-        /// <summary>Processes pending changes while the application is idle: drops deleted parts.</summary>
-        public void IdleProcessing() {
-            foreach (BlankModel bm in mBlankModels) bm.RemoveDeletedParts();
-        }
+        /// <summary>Processes pending changes while the application is idle; changes apply at once here, so there are none.</summary>
+        public void IdleProcessing() { }
 
         /// <summary>Creates a blank of type in the fixture slot, replacing the one there.</summary>
         public BlankModel CreateBlankAt(long slotIdx, BlankType type) {
@@ -106,11 +104,6 @@ namespace Sylenix.Dental {
         }
 
         private void RemoveBlankModel(BlankModel bm) { mBlankModels.Remove(bm); RaiseObjectRemoved(bm); }
-
-        protected internal override void RemoveChild(DomainObject child) {
-            if (child is BlankModel bm) mBlankModels.Remove(bm);
-            base.RemoveChild(child);
-        }
 
         // ---- files ----
 

@@ -32,15 +32,23 @@ namespace Sylenix.Dental {
 
         public bool IsDeleted() => IsObjDeleted;
 
-        /// <summary>Marks the object deleted and removes it from its owner.</summary>
+        /// <summary>Marks the object deleted (owners skip deleted children); undone by the undo manager.</summary>
         public virtual void SetDeleted() {
             if (IsObjDeleted) return;
             IsObjDeleted = true;
-            DomainParent?.RemoveChild(this);
+            RecordUndo(() => { IsObjDeleted = false; DomainParent?.RaiseObjectAdded(this); });
+            DomainParent?.RaiseObjectRemoved(this);
         }
 
-        /// <summary>Removes a child from the owner's lists; owners override it.</summary>
-        protected internal virtual void RemoveChild(DomainObject child) { RaiseObjectRemoved(child); }
+        /// <summary>The object whose model records the undo steps of this one (its owner).</summary>
+        protected virtual DomainObject UndoParent => DomainParent;
+
+        /// <summary>Records how to undo a change in the undo manager of the outermost model above this object.</summary>
+        protected void RecordUndo(Action undo) {
+            DomainModel model = null;
+            for (DomainObject o = this; o != null; o = o.UndoParent) if (o is DomainModel m) model = m;
+            model?.GetUndoManager().Record(undo);
+        }
 
         public void RaiseFieldChanged(string name) {
             FieldChanged?.Invoke(this, name);
@@ -55,14 +63,16 @@ namespace Sylenix.Dental {
         protected T AddChild<T>(List<T> list, T child) where T : DomainObject {
             child.DomainParent = this;
             list.Add(child);
+            RecordUndo(() => { list.Remove(child); RaiseObjectRemoved(child); });
             RaiseObjectAdded(child);
             return child;
         }
 
-        /// <summary>Sets field to value and raises FieldChanged with name when it changes.</summary>
-        protected void Set<T>(ref T field, T value, string name) {
-            if (EqualityComparer<T>.Default.Equals(field, value)) return;
-            field = value;
+        /// <summary>Assigns value when it differs from current, records the undo and raises FieldChanged with name.</summary>
+        protected void Set<T>(T current, T value, Action<T> assign, string name) {
+            if (EqualityComparer<T>.Default.Equals(current, value)) return;
+            assign(value);
+            RecordUndo(() => { assign(current); RaiseFieldChanged(name); });
             RaiseFieldChanged(name);
         }
 

@@ -10,8 +10,8 @@ namespace Sylenix.Dental {
             NestedPart = part; mPosition = position ?? new Point3d(); mDirection = direction ?? new Vector3d(0, 0, 1);
         }
         public NestedPart NestedPart { get; }
-        public Point3d Position { get => mPosition; set => Set(ref mPosition, value, "Position"); }
-        public Vector3d Direction { get => mDirection; set => Set(ref mDirection, value, "Direction"); }
+        public Point3d Position { get => mPosition; set => Set(mPosition, value, v => mPosition = v, "Position"); }
+        public Vector3d Direction { get => mDirection; set => Set(mDirection, value, v => mDirection = v, "Direction"); }
         public bool CanEdit() => NestedPart?.Model?.CanEdit(this) ?? !IsDeleted();
     }
 

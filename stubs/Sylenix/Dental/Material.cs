@@ -114,7 +114,7 @@ namespace Sylenix.Dental {
         public double ScalingZ { get; set; } = 1;
         public int FixtureSlotIndex => (DomainParent as BlankModel)?.FixtureSlotIdx ?? 0;
         /// <summary>Rotation about z, degrees.</summary>
-        public double ZRotation { get => mZRotation; set => Set(ref mZRotation, value, "ZRotation"); }
+        public double ZRotation { get => mZRotation; set => Set(mZRotation, value, v => mZRotation = v, "ZRotation"); }
     }
 
     /// <summary>Converts blank scaling factors to the code printed on blanks.</summary>

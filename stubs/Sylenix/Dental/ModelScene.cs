@@ -59,8 +59,11 @@ namespace Sylenix.Dental {
     public class ModelScene : Scene {
         private readonly Dictionary<object, Presentation> mPresentations = new Dictionary<object, Presentation>();
         public ModelScene(DomainModel model, ObjectSelection selection) { Model = model; Selection = selection; }
+        private bool mFixtureVisible = true;
         public DomainModel Model { get; }
         public ObjectSelection Selection { get; }
+        /// <summary>Whether the model's fixture is shown.</summary>
+        public bool FixtureVisible { get => mFixtureVisible; set { mFixtureVisible = value; raise_SceneInvalid(); } }
 
         /// <summary>The presentation of a part or of a part's feature or element; null for other objects.</summary>
         public Presentation GetPresentation(object obj) {

@@ -22,6 +22,7 @@ namespace Sylenix.Dental {
 
         public NestedPart(Part part) {
             Part = part;
+            if (part.Owner == null) part.Owner = this;
             part.FieldChanged += (s, n) => RaiseFieldChanged(n);
             part.ObjectAdded += (s, o) => RaiseObjectAdded(o);
             part.ObjectRemoved += (s, o) => RaiseObjectRemoved(o);
@@ -33,7 +34,7 @@ namespace Sylenix.Dental {
         public ObjectMessages Messages => Part.Messages;
 
         /// <summary>Placement of the nested part in the world.</summary>
-        public Matrix3d NestedPartToWorldTransformation { get => mTrafo; set => Set(ref mTrafo, value ?? new Matrix3d(), "Transformation"); }
+        public Matrix3d NestedPartToWorldTransformation { get => mTrafo; set => Set(mTrafo, value ?? new Matrix3d(), v => mTrafo = v, "Transformation"); }
         /// <summary>Part coordinates to world: the placement after the part's base transformation.</summary>
         public Matrix3d PartToWorldTransformation => mTrafo * Part.BaseTransformation;
         public BoundingBox3d BoundingBox => DentalGeometry.Transform(Part.LocalBox, PartToWorldTransformation);
@@ -46,21 +47,21 @@ namespace Sylenix.Dental {
         public bool ZPositionUserLock { get; set; }
         public bool ShowInBrowser { get; set; } = true;
         public string ToolPathFolder { get; set; }
-        public bool ConnectorsNeeded => Blank?.Type?.Geom?.IsSingleElementBlank != true && mConnectors.Count == 0;
-        public MillStrategy MillStrategy { get => mMillStrategy; set => Set(ref mMillStrategy, value, "MillStrategy"); }
+        public bool ConnectorsNeeded => Blank?.Type?.Geom?.IsSingleElementBlank != true && GetConnectors().Length == 0;
+        public MillStrategy MillStrategy { get => mMillStrategy; set => Set(mMillStrategy, value, v => mMillStrategy = v, "MillStrategy"); }
 
         public ProcessStatus ProcessStatus {
             get => mUserLocked ? ProcessStatus.UserLocked : mStatus;
-            set => Set(ref mStatus, value, "ProcessStatus");
+            set => Set(mStatus, value, v => mStatus = v, "ProcessStatus");
         }
 
         public bool GetUserLocked() => mUserLocked;
-        public void SetUserLocked(bool locked) { Set(ref mUserLocked, locked, "UserLocked"); }
+        public void SetUserLocked(bool locked) { Set(mUserLocked, locked, v => mUserLocked = v, "UserLocked"); }
         public bool GetSystemLocked() => mSystemLocked;
-        public void SetSystemLocked(bool locked) { Set(ref mSystemLocked, locked, "SystemLocked"); }
+        public void SetSystemLocked(bool locked) { Set(mSystemLocked, locked, v => mSystemLocked = v, "SystemLocked"); }
         public bool GetForCalculationLocked() => mToolPathsExist || mSystemLocked;
         public bool GetToolPathsExist() => mToolPathsExist;
-        public void SetToolPathsExist(bool exist) { Set(ref mToolPathsExist, exist, "ToolPathsExist"); }
+        public void SetToolPathsExist(bool exist) { Set(mToolPathsExist, exist, v => mToolPathsExist = v, "ToolPathsExist"); }
         public bool IsPersistent() => Model != null && !Model.SceneLight;
         /// <summary>Tilted when the part's z axis leaves the world z axis.</summary>
         public bool IsTilted() => (PartToWorldTransformation * new Vector3d(0, 0, 1)).Normalize().Z < 1 - 1e-9;
@@ -85,19 +86,12 @@ namespace Sylenix.Dental {
 
         // ---- building elements ----
 
-        public Connector[] GetConnectors() => mConnectors.ToArray();
+        public Connector[] GetConnectors() => mConnectors.Where(c => !c.IsDeleted()).ToArray();
         public Connector AddConnector(Connector c) => AddChild(mConnectors, c);
         public void RemoveConnector(Connector c) { c?.SetDeleted(); }
         public SinterPin AddSinterPin(SinterPin p) => AddChild(mSinterPins, p);
         public void RemoveSinterPin(SinterPin p) { p?.SetDeleted(); }
         public PartTag AddPartTag(PartTag t) => AddChild(mTags, t);
-
-        protected internal override void RemoveChild(DomainObject child) {
-            if (child is Connector c) mConnectors.Remove(c);
-            else if (child is SinterPin p) mSinterPins.Remove(p);
-            else if (child is PartTag t) mTags.Remove(t);
-            base.RemoveChild(child);
-        }
 
         // ---- geometry on the part (world coordinates) ----
 

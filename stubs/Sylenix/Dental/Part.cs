@@ -54,8 +54,11 @@ namespace Sylenix.Dental {
         }
 
         public string ModelPath { get; }
-        public string Name { get => mName; set => Set(ref mName, value, "Name"); }
-        public IPartType Type { get => mType; set => Set(ref mType, value, "Type"); }
+        /// <summary>The first nested part placing this part; its model records the part's undo steps.</summary>
+        internal NestedPart Owner { get; set; }
+        protected override DomainObject UndoParent => DomainParent ?? Owner;
+        public string Name { get => mName; set => Set(mName, value, v => mName = v, "Name"); }
+        public IPartType Type { get => mType; set => Set(mType, value, v => mType = v, "Type"); }
         public string TypeIdentifier => mType?.IdentifierString;
         public bool IsAutoFeatureDetected { get; set; }
         /// <summary>Who saved the part's data last (from its info file).</summary>
@@ -87,14 +90,6 @@ namespace Sylenix.Dental {
         public PonticPos AddPonticPos(PonticPos p) => AddChild(mPontics, p);
         public FeatureCurve AddFeatureCurve(FeatureCurve f) => AddChild(mFeatureCurves, f);
         public void RemoveFeatureCurve(FeatureCurve f) { f?.SetDeleted(); }
-
-        protected internal override void RemoveChild(DomainObject child) {
-            if (child is PrepLine p) mPrepLines.Remove(p);
-            else if (child is ScrewChannel s) mScrewChannels.Remove(s);
-            else if (child is PonticPos pp) mPontics.Remove(pp);
-            else if (child is FeatureCurve f) mFeatureCurves.Remove(f);
-            base.RemoveChild(child);
-        }
 
         /// <summary>Moves the prep line's points toward its centre by at most maxDist.</summary>
         public void ModifyToInnerPrepLine(PrepLine prep, double maxDist) {

@@ -41,7 +41,7 @@ namespace Sylenix.Dental {
         public double Diameter { get; set; }
         public double Angle { get; set; }
         public double DistToPrep { get; set; }
-        public double CutDepthPercentage { get; set; }
+        public int CutDepthPercentage { get; set; }
         public double CutSafetyDistToPart { get; set; }
         public bool IgnoreEquator { get; set; }
         public bool HonourPontics { get; set; }
@@ -51,7 +51,7 @@ namespace Sylenix.Dental {
     /// <summary>How connectors are generated for a group of parts.</summary>
     public class ConnectorGenerationProfile {
         public string Name { get; set; }
-        public int GroupSize { get; set; }
+        public uint GroupSize { get; set; }
         public override string ToString() => Name ?? string.Empty;
     }
 
@@ -62,15 +62,15 @@ namespace Sylenix.Dental {
         public double Size { get; set; }
         public double Angle { get; set; }
         public double DistToPrep { get; set; }
-        public double CutDepthPercentage { get; set; }
+        public int CutDepthPercentage { get; set; }
         public double CutSafetyDistToPart { get; set; }
         public bool IgnoreEquator { get; set; }
         public bool HonourPontics { get; set; }
-        public int GroupSize { get; set; }
+        public uint GroupSize { get; set; }
         public bool UseForScrewchannel { get; set; }
         /// <summary>One generation profile per group size from 1 to GroupSize.</summary>
         public ConnectorGenerationProfile[] GetAllConnectorGenerationProfiles() =>
-            Enumerable.Range(1, System.Math.Max(GroupSize, 1)).Select(i => new ConnectorGenerationProfile { Name = Name + " " + i, GroupSize = i }).ToArray();
+            Enumerable.Range(1, (int)System.Math.Max(GroupSize, 1u)).Select(i => new ConnectorGenerationProfile { Name = Name + " " + i, GroupSize = (uint)i }).ToArray();
     }
 
     public class ConnectorProfileSet : ProfileSet<ConnectorProfile> {
@@ -78,7 +78,7 @@ namespace Sylenix.Dental {
         public ConnectorProfile CreateNewConnectorProfile(string name, Material mat, ConnectorProfileParams p, bool forScrewchannel) => AddProfile(new ConnectorProfile {
             Name = name, Mat = mat, IsUserdefined = true, UseForScrewchannel = forScrewchannel, ShapeType = p.ShapeType, Width = p.Width, Size = p.Diameter,
             Angle = p.Angle, DistToPrep = p.DistToPrep, CutDepthPercentage = p.CutDepthPercentage, CutSafetyDistToPart = p.CutSafetyDistToPart,
-            IgnoreEquator = p.IgnoreEquator, HonourPontics = p.HonourPontics, GroupSize = p.GroupSize });
+            IgnoreEquator = p.IgnoreEquator, HonourPontics = p.HonourPontics, GroupSize = (uint)System.Math.Max(p.GroupSize, 0) });
         public void RemoveConnectorProfile(ConnectorProfile profile) { RemoveProfile(profile); }
     }
 

@@ -35,7 +35,8 @@ namespace Sylenix.Dental {
             return info;
         }
 
-        public object GetValue(string name) => GetValue(name, true, false);
+        /// <summary>The value, typed at run time so that callers may take it as a Variant or as its own type.</summary>
+        public dynamic GetValue(string name) => GetValue(name, true, false);
 
         /// <summary>The overwritten value when overwrite is true and one is set, else the base value.</summary>
         public object GetValue(string name, bool overwrite, bool inherit) {

@@ -10,17 +10,17 @@ namespace Sylenix.Dental {
 
     /// <summary>A value of an enumeration with its label (choice lists).</summary>
     public class EnumItem {
-        public EnumItem(object value, string label) { Value = value; Label = label; }
+        public EnumItem(object value, LocString label) { Value = value; Label = label; }
         public object Value { get; }
-        public string Label { get; }
-        public override string ToString() => Label;
+        public LocString Label { get; }
+        public override string ToString() => Label?.GetString() ?? string.Empty;
     }
 
     /// <summary>The coolant choices of strategy and job parameters.</summary>
     public static class CoolantDescriptor {
         public static List<EnumItem> CoolantItems => new[] { CoolantValue.NoCoolant, CoolantValue.Water, CoolantValue.DepositSuck, CoolantValue.DepositSuckThoroughBub }
-            .Select(c => new EnumItem((int)c, c.ToString())).ToList();
-        public static List<EnumItem> JobCoolantItems => new[] { new EnumItem((int)CoolantValue.Unused, CoolantValue.Unused.ToString()) }.Concat(CoolantItems).ToList();
+            .Select(c => new EnumItem((int)c, new LocString("Coolant_" + c, c.ToString()))).ToList();
+        public static List<EnumItem> JobCoolantItems => new[] { new EnumItem((int)CoolantValue.Unused, new LocString("Coolant_Unused", "Unused")) }.Concat(CoolantItems).ToList();
     }
 
     /// <summary>What a strategy profile is meant for: a part type (null for any).</summary>

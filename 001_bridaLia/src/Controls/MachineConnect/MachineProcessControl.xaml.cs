@@ -301,7 +301,7 @@ namespace bridaLia.Controls.MachineConnect
                         isProcessing = calculator.MachineConnect.IsRunning;
                     }
                 }
-                Sylenix.Utils.CalculationStatus calcStatus = calculator.CalcStatus;
+                Sylenix.Dental.CalculationStatus calcStatus = calculator.CalcStatus;
             }
 
             CommandButton vPanelButton = VisualUtil.FindChild<CommandButton>(this, "vPanelButton");

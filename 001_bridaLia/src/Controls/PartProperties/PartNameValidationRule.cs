@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using fmWPFBase.Commands;
 
 #pragma warning disable CS1591

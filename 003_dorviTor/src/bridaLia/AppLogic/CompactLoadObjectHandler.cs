@@ -1,4 +1,4 @@
-using dorviTor.Companion;
+using fmHyperDentExpress.Companion;
 
 namespace bridaLia.AppLogic {
 	public sealed class CompactLoadObjectHandler : LoadObjectHandler {

@@ -7,8 +7,12 @@ using Sylenix.Graphics;
 using fmInterfaceBase.Commands;
 
 namespace fmHyperDent.Commands {
+    /// <summary>Base of the commands that change the base transformation of the selected parts.</summary>
+    public abstract class AdjustBaseTransformation : Command {
+    }
+
     /// <summary>Base of the commands that place the selected parts in their blank in one step.</summary>
-    public abstract class PartPlacementCommand : Command {
+    public abstract class PartPlacementCommand : AdjustBaseTransformation {
         protected PartPlacementCommand() {
             mCanBeInterrupted = false;
             mCancelOnInterrupt = true;

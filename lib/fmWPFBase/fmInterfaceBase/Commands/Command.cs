@@ -9,8 +9,10 @@ namespace fmInterfaceBase.Commands {
     /// Base of all commands. CommandHandler runs a command: PreExecute (set up, push input handlers; false
     /// stops it), Execute, and, once the command calls FireCommandEnded (or is cancelled, or ended by another
     /// command), PostExecute (clean up, pop handlers) and the CommandEnded event. A command that other commands
-    /// may interrupt (mCanBeInterrupted) is cancelled then if mCancelOnInterrupt, else it waits below the
-    /// interrupting one and gets PreExecute again when that one ends.
+    /// may interrupt (mCanBeInterrupted; the interrupting one is in its valid list or has mCanInterrupt) is
+    /// cancelled then if mCancelOnInterrupt, else it waits below the interrupting one and gets PreExecute again
+    /// when that one ends; any other new command cancels it. Instant and direct (mDirectExec) commands run
+    /// beside it.
     /// </summary>
     public class Command : IDisposable {
         public delegate void CommandEndedHandler(Command cmd);

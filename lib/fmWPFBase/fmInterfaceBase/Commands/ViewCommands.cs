@@ -199,6 +199,21 @@ namespace fmInterfaceBase.Commands {
         }
     }
 
+    /// <summary>Shows the fixture in the view, or hides it when it is shown.</summary>
+    public class ShowHideFixture : Command {
+        public ShowHideFixture() { mDirectExec = true; }
+        public static new LocString GetLabel(CommandContext cc) { return new LocString("Command_ShowHideFixture_Label", "Show/hide fixture"); }
+        public static new bool CanBeExecuted(CommandContext cc) { return cc?.Scene != null && cc.Model?.GetFixture() != null; }
+
+        public override bool Execute(CommandContext cc) {
+            bool ok = CanBeExecuted(cc);
+            if (ok)
+                cc.Scene.FixtureVisible = !cc.Scene.FixtureVisible;
+            FireCommandEnded();
+            return ok;
+        }
+    }
+
     /// <summary>Named in the command trigger dialog by its label; it does no work of its own in the framework.</summary>
     public class ClearUndefinedProperties : InstantCommand {
         public static new LocString GetLabel(CommandContext cc) { return new LocString("Command_ClearUndefinedProperties_Label", "Clear undefined properties"); }

@@ -28,9 +28,9 @@ namespace fmWPFBase.Commands
                 mExecute();
         }
 
-        /// <summary>Tells bound controls to ask CanExecute again.</summary>
-        public void RaiseCanExecuteChanged() {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        /// <summary>Tells bound controls to ask CanExecute again (sender: the command when not given).</summary>
+        public void RaiseCanExecuteChanged(object sender = null) {
+            CanExecuteChanged?.Invoke(sender ?? this, EventArgs.Empty);
         }
     }
 }

@@ -25,13 +25,14 @@ namespace fmWPFBase.Utilities
         }
 
         /// <summary>All descendants of type T.</summary>
-        public static IEnumerable<T> FindChildren<T>(DependencyObject parent) where T : DependencyObject {
+        public static List<T> FindChildren<T>(DependencyObject parent) where T : DependencyObject {
+            var result = new List<T>();
             foreach (DependencyObject child in Children(parent)) {
                 if (child is T found)
-                    yield return found;
-                foreach (T deeper in FindChildren<T>(child))
-                    yield return deeper;
+                    result.Add(found);
+                result.AddRange(FindChildren<T>(child));
             }
+            return result;
         }
 
         /// <summary>Adds the visual children of the element to the list (all descendants when recursive).</summary>

@@ -1,0 +1,44 @@
+using Sylenix.Utils;
+using fmInterfaceBase.Commands;
+
+namespace bridaLia.Commands
+{
+    /// <summary>
+    /// Calculates the slicing of the parts for the laser sintering machine of a hybrid process;
+    /// runs like the toolpath calculation, but only when the model has a sintering machine.
+    /// </summary>
+    public class RunCalculateSlicing : RunCalculateToolpaths
+    {
+        private static LocString mLabel;
+
+        public new static LocString GetLabel(CommandContext cc)
+        {
+            if (mLabel == null) mLabel = new LocString("Form_Output_CalcSlicing", "Calculate slicing");
+            return mLabel;
+        }
+
+        public new static bool CanBeExecuted(CommandContext cc)
+        {
+            return cc?.Model?.GetLSMachine() != null && RunCalculateToolpaths.CanBeExecuted(cc);
+        }
+    }
+
+    /// <summary>
+    /// Hands the toolpath calculation of the parts to the calculation queue and returns at once.
+    /// </summary>
+    public class RunCalculateToolpathsInBatchManager : RunCalculateToolpaths
+    {
+        private static LocString mLabel;
+
+        public RunCalculateToolpathsInBatchManager()
+        {
+            RunSynchron = false;
+        }
+
+        public new static LocString GetLabel(CommandContext cc)
+        {
+            if (mLabel == null) mLabel = new LocString("Form_Output_CalcToolPathsInBatch", "Send to batch calculation");
+            return mLabel;
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using fmInterfaceBase.AppLogic;
+using fmInterfaceBase.Commands;
+using fmWPFBase.Interfaces;
+
+namespace bridaLia.Controls
+{
+    /// <summary>
+    /// Prepare mode panel for the milling direction: views the part along the tool axis and checks its undercuts.
+    /// </summary>
+    public class MillingDirectionControl : UserControl, IDestroyable
+    {
+        public MillingDirectionControl()
+        {
+            DataContext = new MillingDirectionViewModel();
+            StackPanel panel = new StackPanel();
+            panel.Children.Add(NewButton("Form_Operation_SetMillingDir_ViewMillDir", "View in milling direction", (s, e) => ViewModel?.RotateToMillDir()));
+            panel.Children.Add(NewButton("Form_Operation_SetMillingDir_ViewOppositeDir", "View against milling direction", (s, e) => ViewModel?.RotateToOppositeMillDir()));
+            panel.Children.Add(NewButton("Form_Operation_SetMillingDir_CalculateUndercutsInChkDir", "Calculate undercuts in check direction", (s, e) => ViewModel?.CalculateUndercuts()));
+            Content = panel;
+        }
+
+        public MillingDirectionViewModel ViewModel => DataContext as MillingDirectionViewModel;
+
+        internal static Button NewButton(string textID, string text, RoutedEventHandler click)
+        {
+            Button button = new Button { Content = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID(textID, text), Margin = new Thickness(2) };
+            button.Click += click;
+            return button;
+        }
+
+        public void Destroy()
+        {
+            ViewModel?.OnClosing();
+        }
+    }
+
+    /// <summary>
+    /// View model of the milling direction mode; the milling direction of a part in the blank is the tool axis (world Z).
+    /// </summary>
+    public class MillingDirectionViewModel : PrepareModeViewModel
+    {
+        public delegate void RequiredHeightChangedHandler(double height);
+
+        /// <summary>Raised with the new required blank height after the undercuts were recalculated.</summary>
+        public static event RequiredHeightChangedHandler RequiredHeightChanged;
+
+        /// <summary>Blank height the selected parts need in the milling direction.</summary>
+        public double RequiredHeight
+        {
+            get
+            {
+                List<Sylenix.Dental.NestedPart> parts = mCc?.AtLeastOneFreeObjectSelected<Sylenix.Dental.NestedPart>();
+                return parts == null || parts.Count == 0 ? 0.0 : parts.Max(p => p.RequiredHeight);
+            }
+        }
+
+        public void RotateToMillDir()
+        {
+            mCc?.Scene?.SetCustomViewDirection(0, 0, -1, GraphicViewUtilities.GetGraphicViewPivotPoint());
+        }
+
+        public void RotateToOppositeMillDir()
+        {
+            mCc?.Scene?.SetCustomViewDirection(0, 0, 1, GraphicViewUtilities.GetGraphicViewPivotPoint());
+        }
+
+        /// <summary>Recalculates the undercuts of the selected parts and shows them.</summary>
+        public void CalculateUndercuts()
+        {
+            CommandHandler.GetInstance()?.CommandExe(new fmHyperDent.Commands.SetPartDrawModeUndercuts());
+            RequiredHeightChanged?.Invoke(RequiredHeight);
+        }
+    }
+
+    /// <summary>
+    /// Prepare mode panel for the preparation line: checks the undercuts against the insertion direction.
+    /// </summary>
+    public class PreparationLineControl : UserControl, IDestroyable
+    {
+        public PreparationLineControl()
+        {
+            DataContext = new PreparationLineViewModel();
+            StackPanel panel = new StackPanel();
+            panel.Children.Add(MillingDirectionControl.NewButton("Form_Operation_FeatureDetect_UndercutsExclOppositeDir", "Calculate undercuts excluding opposite direction", (s, e) => ViewModel?.CalculateUndercuts(false)));
+            panel.Children.Add(MillingDirectionControl.NewButton("Form_Operation_FeatureDetect_UndercutsInclOppositeDir", "Calculate undercuts including opposite direction", (s, e) => ViewModel?.CalculateUndercuts(true)));
+            Content = panel;
+        }
+
+        public PreparationLineViewModel ViewModel => DataContext as PreparationLineViewModel;
+
+        public void Destroy()
+        {
+            ViewModel?.OnClosing();
+        }
+    }
+
+    /// <summary>
+    /// View model of the preparation line mode.
+    /// </summary>
+    public class PreparationLineViewModel : PrepareModeViewModel
+    {
+        /// <summary>Feature data (parts, lines) the mode was opened for.</summary>
+        public List<object> FeatureDataObjects { get; set; }
+
+        /// <summary>Recalculates the undercuts of the selected parts and shows them.</summary>
+        public void CalculateUndercuts(bool includeOppositeDir)
+        {
+            CommandHandler.GetInstance()?.CommandExe(includeOppositeDir
+                ? (Command)new fmHyperDent.Commands.SetPartDrawModeUndercutsGlobalSettings()
+                : new fmHyperDent.Commands.SetPartDrawModeUndercuts());
+        }
+    }
+}

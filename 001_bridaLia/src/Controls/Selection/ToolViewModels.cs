@@ -1,0 +1,176 @@
+using System.Collections.Generic;
+using System.Linq;
+using Sylenix.Dental;
+using fmInterfaceBase.Commands;
+
+namespace bridaLia.Controls
+{
+    /// <summary>
+    /// View model of a prepare tool panel opened for feature data (parts or features) of the prepare view.
+    /// </summary>
+    public class PrepareToolViewModel : PanelViewModel
+    {
+        public delegate void IsApplyEnabledHandler(bool enabled);
+
+        /// <summary>Tells the operation panel whether the tool's result can be applied.</summary>
+        public event IsApplyEnabledHandler IsApplyEnabled;
+
+        /// <summary>Feature data the tool was opened for.</summary>
+        public List<object> FeatureDataObjects { get; set; }
+
+        protected void RaiseIsApplyEnabled(bool enabled)
+        {
+            IsApplyEnabled?.Invoke(enabled);
+        }
+
+        /// <summary>Parts among the feature data, or else the selected parts.</summary>
+        protected List<NestedPart> Parts
+        {
+            get
+            {
+                List<NestedPart> parts = FeatureDataObjects?.OfType<NestedPart>().ToList();
+                if (parts == null || parts.Count == 0)
+                    parts = Globals.GetInstance()?.GetCommandContext()?.AtLeastOneFreeObjectSelected<NestedPart>() ?? new List<NestedPart>();
+                return parts;
+            }
+        }
+    }
+
+    /// <summary>View model of the feature curve tool: the type of curve to find.</summary>
+    public class FeatureCurveViewModel : PrepareToolViewModel
+    {
+        private FeatureCurveType mSelectedFeatureCurveType = FeatureCurveType.ArchCurve;
+
+        public FeatureCurveType SelectedFeatureCurveType
+        {
+            get => mSelectedFeatureCurveType;
+            set
+            {
+                mSelectedFeatureCurveType = value;
+                NotifyPropertyChanged("SelectedFeatureCurveType");
+            }
+        }
+
+        /// <summary>After layout the curve can be applied when there is a part to find it on.</summary>
+        public void OnLayouted()
+        {
+            RaiseIsApplyEnabled(Parts.Count > 0);
+        }
+    }
+
+    /// <summary>View model of the part type tool: the part type of the parts.</summary>
+    public class PartTypeViewModel : PrepareToolViewModel
+    {
+        private bridaLia.DataBinding.PartTypeItem mSelectedItem;
+
+        /// <summary>The selected part type item.</summary>
+        public bridaLia.DataBinding.PartTypeItem SelectedItem
+        {
+            get => mSelectedItem;
+            set
+            {
+                mSelectedItem = value;
+                NotifyPropertyChanged("SelectedItem");
+            }
+        }
+
+        /// <summary>Whether a type chosen in the list is given to the parts at once.</summary>
+        public bool IsSynchronizeSelectedObject { get; set; } = true;
+
+        /// <summary>Gives the chosen part type to the parts.</summary>
+        public void SynchronizeSelectedObject(object selectedItem)
+        {
+            SelectedItem = selectedItem as bridaLia.DataBinding.PartTypeItem;
+            IPartType type = SelectedItem?.PartType;
+            if (type == null)
+                return;
+            foreach (NestedPart part in Parts)
+            {
+                if (part.Part != null)
+                    part.Part.Type = type;
+            }
+        }
+    }
+
+    /// <summary>View model of the user defined area drawing mode.</summary>
+    public class DrawUserDefAreaSetViewModel : SetModeViewModel
+    {
+        private CornerType mDrawCornerType = CornerType.Curved;
+
+        public CornerType DrawCornerType
+        {
+            get => mDrawCornerType;
+            set
+            {
+                mDrawCornerType = value;
+                NotifyPropertyChanged("DrawCornerType");
+            }
+        }
+
+        private static bridaLia.Commands.EditUndercuts CurCmd => CommandHandler.GetInstance()?.CurrentCommand as bridaLia.Commands.EditUndercuts;
+
+        /// <summary>Turns the drawn area into a preparation line.</summary>
+        public void CreateAsPrepline()
+        {
+            CurCmd?.DoCreate();
+        }
+
+        public void CancelCreation()
+        {
+            CurCmd?.Reset();
+        }
+
+        public void CalculateUndercuts()
+        {
+            CommandHandler.GetInstance()?.CommandExe(new fmHyperDent.Commands.SetPartDrawModeUndercuts());
+        }
+    }
+
+    /// <summary>View model of the lite template editor: the strategy profile of the parts and its jobs.</summary>
+    public class TemplateEditorLiteViewModel : SetModeViewModel
+    {
+        private CommandContext mCc;
+        private List<NestedPart> mParts = new List<NestedPart>();
+        private MillStrategyProfile mSelectedProfile;
+
+        public MillStrategyProfile[] Profiles { get; } = new MillStrategyProfileSet().GetAll();
+
+        /// <summary>The profile of the parts; choosing one gives it to all of them.</summary>
+        public MillStrategyProfile SelectedProfile
+        {
+            get => mSelectedProfile;
+            set
+            {
+                mSelectedProfile = value;
+                if (value != null)
+                {
+                    foreach (NestedPart part in mParts)
+                    {
+                        if (part.MillStrategy == null)
+                            part.MillStrategy = new MillStrategy();
+                        part.MillStrategy.Assign(value);
+                    }
+                }
+                NotifyPropertyChanged("SelectedProfile");
+                NotifyPropertyChanged("Jobs");
+            }
+        }
+
+        public List<MillStrategyJob> Jobs => mParts.FirstOrDefault()?.MillStrategy?.Jobs ?? new List<MillStrategyJob>();
+
+        public MillStrategyJob SelectedMillStrategyJob { get; set; }
+
+        public void SetCommandContext(CommandContext cc)
+        {
+            mCc = cc;
+        }
+
+        public void SetParts(List<NestedPart> parts)
+        {
+            mParts = parts ?? new List<NestedPart>();
+            mSelectedProfile = mParts.FirstOrDefault()?.MillStrategy?.BaseProfile;
+            NotifyPropertyChanged("SelectedProfile");
+            NotifyPropertyChanged("Jobs");
+        }
+    }
+}

@@ -1,0 +1,436 @@
+using System;
+using System.Collections.Generic;
+
+namespace fmHyperDentExpress.Companion
+{
+    /// <summary>Overview of the loaded parts and blanks; the step the workflow returns to.</summary>
+    public sealed class WizardStep_CheckUp : WizardStep
+    {
+        private static WizardStep_CheckUp mInstance;
+
+        public static string ID => "checkUp";
+        public override string StepID => ID;
+        public static WizardStep_CheckUp Instance => mInstance ?? (mInstance = new WizardStep_CheckUp());
+
+        WizardStep_CheckUp()
+        {
+        }
+
+        public override void StepBegin()
+        {
+            HasEnded = false;
+            HandleContentWasLoaded();
+            bridaLia.AppLogic.ModelViewHandler.Instance?.UseCheckUpView();
+        }
+    }
+
+    /// <summary>Request from the check-up to calculate the toolpaths (handled by the manager).</summary>
+    public sealed class WizardStep_CheckUp_CalculateToolpaths : WizardStep
+    {
+        private static WizardStep_CheckUp_CalculateToolpaths mInstance;
+
+        public static string ID => "checkUpCalculateToolpaths";
+        public override string StepID => ID;
+        public static WizardStep_CheckUp_CalculateToolpaths Instance => mInstance ?? (mInstance = new WizardStep_CheckUp_CalculateToolpaths());
+
+        WizardStep_CheckUp_CalculateToolpaths()
+        {
+        }
+    }
+
+    /// <summary>Request from the check-up to send the blanks to the batch calculation (handled by the manager).</summary>
+    public sealed class WizardStep_CheckUp_SendToBatch : WizardStep
+    {
+        private static WizardStep_CheckUp_SendToBatch mInstance;
+
+        public static string ID => "checkUpSendToBatch";
+        public override string StepID => ID;
+        public static WizardStep_CheckUp_SendToBatch Instance => mInstance ?? (mInstance = new WizardStep_CheckUp_SendToBatch());
+
+        WizardStep_CheckUp_SendToBatch()
+        {
+        }
+    }
+
+    /// <summary>Request from the check-up to calculate the slicing (handled by the manager).</summary>
+    public sealed class WizardStep_CheckUp_CalculateSlicing : WizardStep
+    {
+        private static WizardStep_CheckUp_CalculateSlicing mInstance;
+
+        public static string ID => "checkUpCalculateSlicing";
+        public override string StepID => ID;
+        public static WizardStep_CheckUp_CalculateSlicing Instance => mInstance ?? (mInstance = new WizardStep_CheckUp_CalculateSlicing());
+
+        WizardStep_CheckUp_CalculateSlicing()
+        {
+        }
+    }
+
+    /// <summary>Shows the running toolpath calculation.</summary>
+    public sealed class WizardStep_Calculate : WizardStep
+    {
+        private static WizardStep_Calculate mInstance;
+
+        public static string ID => "calculate";
+        public override string StepID => ID;
+        public static WizardStep_Calculate Instance => mInstance ?? (mInstance = new WizardStep_Calculate());
+
+        WizardStep_Calculate()
+        {
+        }
+
+        public override void StepBegin()
+        {
+            HasEnded = false;
+            bridaLia.AppLogic.ModelViewHandler.Instance?.UseCalculationView();
+        }
+
+        /// <summary>Leaves the calculation view for the check-up view.</summary>
+        public void CloseCalculationOperation()
+        {
+            bridaLia.AppLogic.ModelViewHandler handler = bridaLia.AppLogic.ModelViewHandler.Instance;
+            if (handler != null && handler.CurrentSceneView == handler.CalculationSceneView)
+                handler.UseCheckUpView();
+        }
+    }
+
+    /// <summary>Shows the consistency check that runs before the blanks are sent to the batch calculation.</summary>
+    public sealed class WizardStep_ConsistencyCheck : WizardStep
+    {
+        private static WizardStep_ConsistencyCheck mInstance;
+
+        public static string ID => "consistencyCheck";
+        public override string StepID => ID;
+        public static WizardStep_ConsistencyCheck Instance => mInstance ?? (mInstance = new WizardStep_ConsistencyCheck());
+
+        WizardStep_ConsistencyCheck()
+        {
+        }
+
+        public override void StepBegin()
+        {
+            HasEnded = false;
+            bridaLia.AppLogic.ModelViewHandler.Instance?.UseCalculationView();
+        }
+
+        /// <summary>Leaves the calculation view for the check-up view.</summary>
+        public void CloseCalculationOperation()
+        {
+            bridaLia.AppLogic.ModelViewHandler handler = bridaLia.AppLogic.ModelViewHandler.Instance;
+            if (handler != null && handler.CurrentSceneView == handler.CalculationSceneView)
+                handler.UseCheckUpView();
+        }
+    }
+
+    /// <summary>Shows the running slicing calculation.</summary>
+    public sealed class WizardStep_Slicing : WizardStep
+    {
+        private static WizardStep_Slicing mInstance;
+
+        public static string ID => "slicing";
+        public override string StepID => ID;
+        public static WizardStep_Slicing Instance => mInstance ?? (mInstance = new WizardStep_Slicing());
+
+        WizardStep_Slicing()
+        {
+        }
+
+        public override void StepBegin()
+        {
+            HasEnded = false;
+            bridaLia.AppLogic.ModelViewHandler.Instance?.UseCalculationView();
+        }
+
+        /// <summary>Leaves the calculation view for the check-up view.</summary>
+        public void CloseCalculationOperation()
+        {
+            bridaLia.AppLogic.ModelViewHandler handler = bridaLia.AppLogic.ModelViewHandler.Instance;
+            if (handler != null && handler.CurrentSceneView == handler.CalculationSceneView)
+                handler.UseCheckUpView();
+        }
+    }
+
+    /// <summary>Overlay step in which a blank is loaded for the parts.</summary>
+    public sealed class WizardStep_LoadBlank : WizardStep
+    {
+        private static WizardStep_LoadBlank mInstance;
+
+        public static string ID => "loadBlank";
+        public override string StepID => ID;
+        public static WizardStep_LoadBlank Instance => mInstance ?? (mInstance = new WizardStep_LoadBlank());
+
+        WizardStep_LoadBlank()
+        {
+        }
+
+        public override void StepBegin()
+        {
+            HasEnded = false;
+            bridaLia.AppLogic.ModelViewHandler.Instance?.UseBlankView();
+        }
+
+        /// <summary>Ends the step without loading a blank.</summary>
+        public void CancelStep()
+        {
+            HasEnded = true;
+            fmInterfaceBase.Commands.CommandHandler.GetInstance()?.EndAllCommands();
+        }
+    }
+
+    /// <summary>Overlay step in which the blank of the parts is changed.</summary>
+    public sealed class WizardStep_ChangeBlank : WizardStep
+    {
+        private static WizardStep_ChangeBlank mInstance;
+
+        public static string ID => "changeBlank";
+        public override string StepID => ID;
+        public static WizardStep_ChangeBlank Instance => mInstance ?? (mInstance = new WizardStep_ChangeBlank());
+
+        WizardStep_ChangeBlank()
+        {
+        }
+
+        public override void StepBegin()
+        {
+            HasEnded = false;
+            bridaLia.AppLogic.ModelViewHandler.Instance?.UseBlankView();
+        }
+    }
+
+    /// <summary>Overlay step in which a saved blank is opened.</summary>
+    public sealed class WizardStep_OpenBlank : WizardStep
+    {
+        private static WizardStep_OpenBlank mInstance;
+
+        public static string ID => "openBlank";
+        public override string StepID => ID;
+        public static WizardStep_OpenBlank Instance => mInstance ?? (mInstance = new WizardStep_OpenBlank());
+
+        WizardStep_OpenBlank()
+        {
+        }
+
+        public override void StepBegin()
+        {
+            HasEnded = false;
+            bridaLia.AppLogic.ModelViewHandler.Instance?.UseBlankView();
+        }
+    }
+
+    /// <summary>Overlay step in which the focused parts are loaded into an existing blank.</summary>
+    public sealed class WizardStep_LoadPartsIntoBlank : WizardStep
+    {
+        private static WizardStep_LoadPartsIntoBlank mInstance;
+
+        public static string ID => "loadPartsIntoBlank";
+        public override string StepID => ID;
+        public static WizardStep_LoadPartsIntoBlank Instance => mInstance ?? (mInstance = new WizardStep_LoadPartsIntoBlank());
+
+        WizardStep_LoadPartsIntoBlank()
+        {
+        }
+
+        public override void StepBegin()
+        {
+            HasEnded = false;
+            bridaLia.AppLogic.ModelViewHandler.Instance?.UseBlankView();
+        }
+
+        /// <summary>Tells the user which parts could not be loaded into the blank.</summary>
+        public static void EvaluatePartsNotLoaded(List<string> partNames)
+        {
+            if (partNames == null || partNames.Count == 0)
+                return;
+
+            string text = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Msg_PartsNotLoadedIntoBlank", "These parts could not be loaded into the blank:")
+                + Environment.NewLine + string.Join(Environment.NewLine, partNames);
+            InfoBox.CustomMessageBox.ShowMessageBox(text, Globals.GetInstance()?.TranslatedAppName, InfoBox.InformationBoxButtons.OK, InfoBox.InformationBoxIcon.Information);
+        }
+    }
+
+    /// <summary>Overlay step in which a project is chosen and opened; ends at once when the user cancels.</summary>
+    public sealed class WizardStep_OpenModel : WizardStep
+    {
+        private static WizardStep_OpenModel mInstance;
+
+        public static string ID => "openModel";
+        public override string StepID => ID;
+        public static WizardStep_OpenModel Instance => mInstance ?? (mInstance = new WizardStep_OpenModel());
+
+        WizardStep_OpenModel()
+        {
+        }
+
+        public override void StepBegin()
+        {
+            HasEnded = false;
+            Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
+            dlg.Filter = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Filter_ProjectFiles", "Projects") + " (*.hdproj;*.hdprojz)|*.hdproj;*.hdprojz";
+            bridaLia.bridaLiaWindow wnd = Globals.GetInstance()?.GetMainAppWindow() as bridaLia.bridaLiaWindow;
+            if (wnd == null || dlg.ShowDialog(wnd) != true || !wnd.OpenModel(dlg.FileName))
+                HasEnded = true;
+        }
+    }
+
+    /// <summary>Prepares the focused parts of the in-queue before they are loaded.</summary>
+    public sealed class WizardStep_PrepareInqueue : WizardStep
+    {
+        private static WizardStep_PrepareInqueue mInstance;
+
+        public static string ID => "prepareInqueue";
+        public override string StepID => ID;
+        public static WizardStep_PrepareInqueue Instance => mInstance ?? (mInstance = new WizardStep_PrepareInqueue());
+
+        WizardStep_PrepareInqueue()
+        {
+        }
+
+        public override void StepBegin()
+        {
+            HasEnded = false;
+            bridaLia.AppLogic.ModelViewHandler.Instance?.UsePreparePartView();
+        }
+
+        public override void StepEnd()
+        {
+            if (HasEnded)
+                return;
+            HasEnded = true;
+            fmInterfaceBase.Commands.CommandHandler.GetInstance()?.EndAllCommands();
+        }
+
+        /// <summary>Puts the parts to prepare into the prepare view's collection.</summary>
+        public void SetParts(List<Sylenix.Dental.NestedPart> nParts)
+        {
+            Sylenix.Dental.BlankModel collection = bridaLia.AppLogic.ModelViewHandler.Instance?.PreparePartSceneView?.Model;
+            if (nParts == null || collection == null)
+                return;
+            foreach (Sylenix.Dental.NestedPart nPart in nParts)
+            {
+                if (nPart != null && nPart.Part != null)
+                    collection.AddPart(nPart.Part);
+            }
+        }
+    }
+
+    /// <summary>Ends the in-queue preparation; remembers whether the parts go on into a blank and by which step.</summary>
+    public sealed class WizardStep_PreparePartInqueue_OK : WizardStep
+    {
+        private static WizardStep_PreparePartInqueue_OK mInstance;
+
+        public static string ID => "preparePartInqueueOK";
+        public override string StepID => ID;
+        public static WizardStep_PreparePartInqueue_OK Instance => mInstance ?? (mInstance = new WizardStep_PreparePartInqueue_OK());
+
+        WizardStep_PreparePartInqueue_OK()
+        {
+        }
+
+        /// <summary>Whether the prepared parts are loaded into a blank afterwards.</summary>
+        public bool PartsLoadIntoBlank { get; private set; }
+
+        /// <summary>Step that loads them (LoadBlank or LoadPartsIntoBlank).</summary>
+        public string NextStepID { get; private set; }
+
+        public void SetPartsLoadIntoBlank(bool loadIntoBlank, string nextStepID = null)
+        {
+            PartsLoadIntoBlank = loadIntoBlank;
+            NextStepID = loadIntoBlank ? nextStepID : null;
+        }
+    }
+
+    /// <summary>Confirms the current preparation (handled by the manager).</summary>
+    public sealed class WizardStep_OK : WizardStep
+    {
+        private static WizardStep_OK mInstance;
+
+        public static string ID => "ok";
+        public override string StepID => ID;
+        public static WizardStep_OK Instance => mInstance ?? (mInstance = new WizardStep_OK());
+
+        WizardStep_OK()
+        {
+        }
+
+        /// <summary>OK may be given when every focused part of the current step is valid.</summary>
+        public static bool IsOkStepPermitted
+        {
+            get
+            {
+                WizardStepManager manager = WizardStepManager.Instance;
+                return manager.GetFocusedParts(true, out List<Sylenix.Dental.NestedPart> parts) && parts != null && parts.Count > 0;
+            }
+        }
+    }
+
+    /// <summary>Cancels the in-queue preparation (handled by the manager).</summary>
+    public sealed class WizardStep_Cancel : WizardStep
+    {
+        private static WizardStep_Cancel mInstance;
+
+        public static string ID => "cancel";
+        public override string StepID => ID;
+        public static WizardStep_Cancel Instance => mInstance ?? (mInstance = new WizardStep_Cancel());
+
+        WizardStep_Cancel()
+        {
+        }
+    }
+
+    /// <summary>Shows the panel of a set mode in the operation area.</summary>
+    public sealed class WizardStep_SetOperation : WizardStep
+    {
+        private static WizardStep_SetOperation mInstance;
+
+        public static string ID => "setOperation";
+        public override string StepID => ID;
+        public static WizardStep_SetOperation Instance => mInstance ?? (mInstance = new WizardStep_SetOperation());
+
+        WizardStep_SetOperation()
+        {
+        }
+    }
+
+    /// <summary>Closes the set mode panel (handled by the manager).</summary>
+    public sealed class WizardStep_SetOperation_OK : WizardStep
+    {
+        private static WizardStep_SetOperation_OK mInstance;
+
+        public static string ID => "setOperationOK";
+        public override string StepID => ID;
+        public static WizardStep_SetOperation_OK Instance => mInstance ?? (mInstance = new WizardStep_SetOperation_OK());
+
+        WizardStep_SetOperation_OK()
+        {
+        }
+    }
+
+    /// <summary>Selection of the machine and the fixture (shown by the EnvMachineFixture command).</summary>
+    public sealed class WizardStep_EnvMachineFixture : WizardStep
+    {
+        private static WizardStep_EnvMachineFixture mInstance;
+
+        public static string ID => "envMachineFixture";
+        public override string StepID => ID;
+        public static WizardStep_EnvMachineFixture Instance => mInstance ?? (mInstance = new WizardStep_EnvMachineFixture());
+
+        WizardStep_EnvMachineFixture()
+        {
+        }
+    }
+
+    /// <summary>Selection of the milling process (shown by the EnvProcess command).</summary>
+    public sealed class WizardStep_EnvProcess : WizardStep
+    {
+        private static WizardStep_EnvProcess mInstance;
+
+        public static string ID => "envProcess";
+        public override string StepID => ID;
+        public static WizardStep_EnvProcess Instance => mInstance ?? (mInstance = new WizardStep_EnvProcess());
+
+        WizardStep_EnvProcess()
+        {
+        }
+    }
+
+}

@@ -1,0 +1,141 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using bridaLia;
+using bridaLia.AppLogic;
+using fmHyperDentExpress.Companion;
+
+namespace fmHyperDentExpress
+{
+    /// <summary>
+    /// Main window of the Express program: model views, navigation and the operation panel of the
+    /// current wizard step.
+    /// </summary>
+    public sealed partial class fmHyperDentExpressWindow : bridaLiaWindow
+    {
+        /// <summary>Graphical infos shown over the view; the last one is visible.</summary>
+        private readonly Stack<string> mGraphicalInfoIDs = new Stack<string>();
+
+        public fmHyperDentExpressWindow()
+        {
+            InitializeComponent();
+            LoadUserInterface();
+            ModelViewHandler.Instance.ModelViewIntializeEvent += OnModelViewIntialize;
+            ModelViewHandler.Instance.ModelViewChangedEvent += OnModelViewChanged;
+            ModelViewHandler.Instance.Intialize();
+        }
+
+        private void OnModelViewIntialize()
+        {
+            ModelViewHandler.Instance.ModelViewIntializeEvent -= OnModelViewIntialize;
+            WizardStepManager.Instance.OnInitializeModelViews();
+        }
+
+        /// <summary>Shows the model view of the new scene view and, if the step shows operations, its operation panel.</summary>
+        private void OnModelViewChanged(SceneView sceneView, bool isFirstUse)
+        {
+            if (sceneView?.ModelView is UIElement modelView)
+            {
+                viewsGrid.Children.Clear();
+                (System.Windows.Media.VisualTreeHelper.GetParent(modelView) as Panel)?.Children.Remove(modelView);
+                viewsGrid.Children.Add(modelView);
+            }
+            bool showOperations = WizardStepManager.Instance.WizardStep_Current?.ShowOperations ?? false;
+            operationHeaderGrid.Visibility = Visibility.Collapsed;
+            operationGrid.Children.Clear();
+            if (showOperations && sceneView?.OperationView is UIElement operationView)
+            {
+                (System.Windows.Media.VisualTreeHelper.GetParent(operationView) as Panel)?.Children.Remove(operationView);
+                operationGrid.Children.Add(operationView);
+            }
+        }
+
+        public override void OnLoad()
+        {
+            base.OnLoad();
+            WizardStepManager.Instance.OnMainWindowLoad(this);
+        }
+
+        public override void OnPostLoad()
+        {
+            base.OnPostLoad();
+            WizardStepManager.Instance.OnMainWindowReady(this);
+        }
+
+        public override UIElementCollection GetMainContainer()
+        {
+            return appWindowGrid.Children;
+        }
+
+        public override UIElementCollection GetTopBarContainer()
+        {
+            return mainMenuBarGrid.Children;
+        }
+
+        public override UIElement GetViewContainer()
+        {
+            return viewsGrid;
+        }
+
+        public override UIElement GetOperationContainer()
+        {
+            return operationBaseGrid;
+        }
+
+        public override UIElement GetTopControlContainer()
+        {
+            return topWindowGrid;
+        }
+
+        public override UIElement GetBaseControlContainer()
+        {
+            return baseWindowGrid;
+        }
+
+        public void AddVolatileToolbar(FrameworkElement toolbar)
+        {
+            if (toolbar != null)
+                navViewControl?.AddVolatileToolbar(toolbar);
+        }
+
+        public void RemoveVolatileToolbar(FrameworkElement toolbar)
+        {
+            if (toolbar != null)
+                navViewControl?.RemoveVolatileToolbar(toolbar);
+        }
+
+        public void ShowGraphicalInfo(string id)
+        {
+            mGraphicalInfoIDs.Push(id);
+            UpdateGraphicalInfo();
+        }
+
+        /// <summary>Hides the given info and every info shown after it.</summary>
+        public void HideGraphicalInfo(string id)
+        {
+            if (!mGraphicalInfoIDs.Contains(id))
+                return;
+            while (mGraphicalInfoIDs.Pop() != id)
+            {
+            }
+            UpdateGraphicalInfo();
+        }
+
+        private void UpdateGraphicalInfo()
+        {
+            graphicalInfoTextBlock.Text = mGraphicalInfoIDs.Count > 0
+                ? fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("GraphicalInfo_" + mGraphicalInfoIDs.Peek(), mGraphicalInfoIDs.Peek())
+                : string.Empty;
+        }
+
+        /// <summary>Places a file dialog at the operation panel when that panel is on the left.</summary>
+        public void SetOpenDialogPosition(System.Windows.Forms.Control control)
+        {
+            if (control == null || Globals.GetInstance().OperationAlignment != HorizontalAlignment.Left)
+                return;
+            Point ptWindow = PointFromScreen(operationBaseGrid.PointToScreen(new Point(0.0, 0.0)));
+            control.Left = (int)ptWindow.X;
+            control.Top = (int)ptWindow.Y;
+        }
+    }
+}
