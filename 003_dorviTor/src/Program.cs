@@ -8,8 +8,14 @@ namespace dorviTor
     public static class Program
     {
         [STAThread]
-        public static void Main()
+        public static void Main(string[] args)
         {
+            // The overlay named on the command line selects the overlay's shortcuts and images.
+            CommandLineOptions options = new CommandLineOptions();
+            if (options.Parse(args) && options.Overlay != null)
+            {
+                Sylenix.Dental.AppGlobals.Instance().SetValue("overlayid", options.Overlay);
+            }
             Globals.Create();
             new fmWPFApp.UserInterface.ApplicationWPF().Run(new dorviTorWindow());
             Globals.GetInstance()?.Destroy();

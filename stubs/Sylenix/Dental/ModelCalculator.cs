@@ -164,6 +164,10 @@ namespace Sylenix.Dental {
                 root.Add(new XElement("tool", new XAttribute("index", tool), new XAttribute("id", tool), new XAttribute("name", "T" + tool), new XAttribute("type", "mill")));
             root.Add(mResults);
             root.Add(new XElement("summary", string.Format(CultureInfo.InvariantCulture, "{0} of {1} parts calculated.", mDone, mCount)));
+            // the project images (screen dump, document images) go beside the info file
+            if (File.Exists(mScreenDumpPath)) File.Copy(mScreenDumpPath, Path.Combine(CalculationPath, Path.GetFileName(mScreenDumpPath)), true);
+            if (Directory.Exists(mProjDocPath))
+                foreach (string img in Directory.GetFiles(mProjDocPath, "*.png")) File.Copy(img, Path.Combine(CalculationPath, Path.GetFileName(img)), true);
             string info = Path.Combine(CalculationPath, "calcinfo.xml");
             root.Save(info);
             Success = mCancelled ? CalculationSuccess.Error : mDone == 0 ? CalculationSuccess.NotCalculated

@@ -73,7 +73,7 @@ namespace Sylenix.Dental {
         /// <summary>The sinter frame of the part's blank.</summary>
         public SinterFrame Sinterframe => Model?.SinterFrame;
         public bool DeleteAllowed => Free;
-        public bool CalculationAllowed => Free && Blank != null;
+        public bool CalculationAllowed => !mSystemLocked && !IsDeleted() && Blank != null;
         public bool SetConnectorsAllowed => Free && !mToolPathsExist;
         public bool SetFeaturesAllowed => Free && !mToolPathsExist;
         public bool SetMainDirAllowed => Free && !mToolPathsExist && !RotationUserLock;

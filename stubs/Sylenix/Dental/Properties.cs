@@ -1,4 +1,5 @@
 // Stand-in for the CAM kernel's property sets (Sylenix.Dental): named values with an overwrite layer and transactions.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -20,8 +21,8 @@ namespace Sylenix.Dental {
 
     /// <summary>A set of named values; each may be overwritten by a second layer.</summary>
     public class Properties : DomainObject {
-        private Dictionary<string, object> mValues = new Dictionary<string, object>();
-        private Dictionary<string, object> mOverwrites = new Dictionary<string, object>();
+        private Dictionary<string, object> mValues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        private Dictionary<string, object> mOverwrites = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, PropertyInfo> mInfos = new Dictionary<string, PropertyInfo>();
         private Dictionary<string, object>[] mSaved;
 
@@ -50,7 +51,8 @@ namespace Sylenix.Dental {
         public bool SetValue(string name, object value, bool overwrite, bool inherit) {
             if (name == null || (mInfos.TryGetValue(name, out PropertyInfo info) && info.IsConstant)) return false;
             (overwrite ? mOverwrites : mValues)[name] = value;
-            RaiseFieldChanged(name);
+            // Names are matched in any case and reported in lower case, as the listeners compare them.
+            RaiseFieldChanged(name.ToLowerInvariant());
             return true;
         }
 
@@ -65,7 +67,7 @@ namespace Sylenix.Dental {
         }
 
         public void StartTransaction() {
-            mSaved = new[] { new Dictionary<string, object>(mValues), new Dictionary<string, object>(mOverwrites) };
+            mSaved = new[] { new Dictionary<string, object>(mValues, StringComparer.OrdinalIgnoreCase), new Dictionary<string, object>(mOverwrites, StringComparer.OrdinalIgnoreCase) };
         }
         public void CommitTransaction() { mSaved = null; }
         public void RollbackTransaction() {

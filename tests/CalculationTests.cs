@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using bridaLia.Commands;
+using Sylenix.Dental;
+using Xunit;
+
+namespace Tests {
+    public class CalculationTests {
+        [Fact]
+        public void CalculationSortsPartsByState() {
+            var model = new BlankModel();
+            model.SetBlank(new Blank(new BlankType { Name = "Zr" }));
+            NestedPart done = model.AddPart(new Part("a.stl"));
+            done.SetToolPathsExist(true);
+            NestedPart ready = model.AddPart(new Part("b.stl"));
+            NestedPart locked = model.AddPart(new Part("c.stl"));
+            locked.SetUserLocked(true);
+            RunCalculateToolpaths.GetCalcDependentParts(View.Context(model),
+                out List<NestedPart> calculated, out List<NestedPart> toCalc, out List<NestedPart> notReady);
+            Assert.Equal(new[] { done }, calculated);
+            Assert.Equal(new[] { ready }, toCalc);
+            Assert.Equal(new[] { locked }, notReady);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Sylenix.Dental;
+using Xunit;
+
+namespace Tests {
+    public class PrepareTests {
+        [Fact]
+        public void PrepareModeNeedsOneFreePart() {
+            var model = new BlankModel();
+            NestedPart a = model.AddPart(new Part("a.stl"));
+            NestedPart b = model.AddPart(new Part("b.stl"));
+            Assert.True(dorviTor.Commands.SetPrepareMode.CanBeExecuted(View.Context(model, a)));
+            Assert.False(dorviTor.Commands.SetPrepareMode.CanBeExecuted(View.Context(model, a, b)));
+            a.SetSystemLocked(true);
+            Assert.False(dorviTor.Commands.SetPrepareMode.CanBeExecuted(View.Context(model, a)));
+        }
+    }
+}

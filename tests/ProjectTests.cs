@@ -1,0 +1,76 @@
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using bridaLia.Controls;
+using bridaLia.DataBinding;
+using bridaLia.Commands;
+using fmInterfaceBase.Commands;
+using Sylenix.Dental;
+using Xunit;
+
+namespace Tests {
+    public class ProjectTests {
+        [Fact]
+        public void ProjectSaveWritesToProjectFile() {
+            string file = Path.Combine(Path.GetTempPath(), "tests_save.hdproj");
+            try {
+                var model = new DomainModel();
+                BlankModel bm = model.CreateBlankAt(0, new BlankType { ID = "zr98", Name = "Zr 98" });
+                bm.AddPart(new Part("a.stl"));
+                model.SaveProject(file);
+                bm.AddPart(new Part("b.stl"));
+                View.Context(model);
+                Assert.True(CommandHandler.GetInstance().CommandExe(new ProjectSave()));
+
+                var loaded = new DomainModel();
+                loaded.LoadProject(file);
+                Assert.Equal(2, loaded.GetParts().Length);
+            } finally {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void ProjectSaveRefusedWithoutBlankOrUnderSystemLock() {
+            Assert.False(ProjectSave.CanBeExecuted(View.Context(new DomainModel())));
+            var model = new DomainModel();
+            NestedPart np = model.CreateBlankAt(0, new BlankType { Name = "Zr" }).AddPart(new Part("a.stl"));
+            CommandContext cc = View.Context(model);
+            Assert.True(ProjectSaveCopy.CanBeExecuted(cc));
+            np.SetSystemLocked(true);
+            Assert.False(ProjectSave.CanBeExecuted(cc));
+            Assert.False(ProjectSaveCopy.CanBeExecuted(cc));
+        }
+
+        [Fact]
+        public void ProjectListSortsByCharge() {
+            View.UseCatalog();
+            string dir = Path.Combine(Path.GetTempPath(), "tests_projects");
+            Directory.CreateDirectory(dir);
+            try {
+                var items = new System.Collections.ArrayList();
+                foreach (string charge in new[] { "A1", "C3", "B2" }) {
+                    var model = new DomainModel();
+                    model.CreateBlankAt(0, new BlankType { Name = "Zr" }).GetBlank().Charge = charge;
+                    string file = Path.Combine(dir, charge + ".xml");
+                    model.SaveBlankAt(file, 0);
+                    items.Add(new ProjectItem(new ModelDatabaseManagerItem(file)));
+                }
+                items.Add(null);
+                items.Sort(new ProjectItemSortComparer { Column = ProjectManagerViewModel.Column_Charge, Direction = ListSortDirection.Descending });
+                Assert.Null(items[0]);
+                Assert.Equal(new[] { "C3", "B2", "A1" }, items.Cast<ProjectItem>().Skip(1).Select(i => i.BlankCharge).ToArray());
+            } finally {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void NewProjectOffersMatchingMachineAndFixture() {
+            View.UseCatalog();
+            var vm = new NewProjectViewModel();
+            vm.OnLoaded();
+            Assert.Equal(new[] { "M5 - Disc", "M5 - Any", "K5 - Disc", "K5 - Block", "K5 - Any" }, vm.Collection.Select(i => i.Name).ToArray());
+        }
+    }
+}
