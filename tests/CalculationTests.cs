@@ -20,5 +20,17 @@ namespace Tests {
             Assert.Equal(new[] { ready }, toCalc);
             Assert.Equal(new[] { locked }, notReady);
         }
+
+        [Fact]
+        public void UserLockedPartIsReportedNotCalculated() {
+            var model = new BlankModel();
+            model.SetBlank(new Blank(new BlankType { Name = "Zr" }));
+            NestedPart ready = model.AddPart(new Part("a.stl"));
+            NestedPart locked = model.AddPart(new Part("b.stl"));
+            locked.SetUserLocked(true);
+            List<NestedPart> calc = RunCalculateToolpaths.GetCalcParts(View.Context(model, ready, locked), out List<NestedPart> invalid);
+            Assert.Equal(new[] { ready }, calc);
+            Assert.Equal(new[] { locked }, invalid);
+        }
     }
 }

@@ -15,5 +15,20 @@ namespace Tests {
                 settings.SetValue("environmentMachiningInfoMode", null);
             }
         }
+    
+        [Fact]
+        public void ConnectorHighlightingFollowsSettingChange() {
+            AppGlobals settings = AppGlobals.Instance();
+            var vm = new EnvironmentSelectionViewModel(new DomainModel());
+            vm.OnLoaded();
+            try {
+                Assert.True(vm.IsConnectorHighlightingShown);
+                settings.SetValue("useSetConnectorHighlighting", false);
+                Assert.False(vm.IsConnectorHighlightingShown);
+            } finally {
+                vm.OnUnloaded();
+                settings.SetValue("useSetConnectorHighlighting", null);
+            }
+        }
     }
 }
