@@ -66,8 +66,26 @@ namespace fmHyperDentExpress.Companion
         }
     }
 
+    /// <summary>Base of the steps that show a running calculation in the calculation view.</summary>
+    public abstract class CalculationViewStep : WizardStep
+    {
+        public override void StepBegin()
+        {
+            HasEnded = false;
+            bridaLia.AppLogic.ModelViewHandler.Instance?.UseCalculationView();
+        }
+
+        /// <summary>Leaves the calculation view for the check-up view.</summary>
+        public void CloseCalculationOperation()
+        {
+            bridaLia.AppLogic.ModelViewHandler handler = bridaLia.AppLogic.ModelViewHandler.Instance;
+            if (handler != null && handler.CurrentSceneView == handler.CalculationSceneView)
+                handler.UseCheckUpView();
+        }
+    }
+
     /// <summary>Shows the running toolpath calculation.</summary>
-    public sealed class WizardStep_Calculate : WizardStep
+    public sealed class WizardStep_Calculate : CalculationViewStep
     {
         private static WizardStep_Calculate mInstance;
 
@@ -78,24 +96,10 @@ namespace fmHyperDentExpress.Companion
         WizardStep_Calculate()
         {
         }
-
-        public override void StepBegin()
-        {
-            HasEnded = false;
-            bridaLia.AppLogic.ModelViewHandler.Instance?.UseCalculationView();
-        }
-
-        /// <summary>Leaves the calculation view for the check-up view.</summary>
-        public void CloseCalculationOperation()
-        {
-            bridaLia.AppLogic.ModelViewHandler handler = bridaLia.AppLogic.ModelViewHandler.Instance;
-            if (handler != null && handler.CurrentSceneView == handler.CalculationSceneView)
-                handler.UseCheckUpView();
-        }
     }
 
     /// <summary>Shows the consistency check that runs before the blanks are sent to the batch calculation.</summary>
-    public sealed class WizardStep_ConsistencyCheck : WizardStep
+    public sealed class WizardStep_ConsistencyCheck : CalculationViewStep
     {
         private static WizardStep_ConsistencyCheck mInstance;
 
@@ -106,24 +110,10 @@ namespace fmHyperDentExpress.Companion
         WizardStep_ConsistencyCheck()
         {
         }
-
-        public override void StepBegin()
-        {
-            HasEnded = false;
-            bridaLia.AppLogic.ModelViewHandler.Instance?.UseCalculationView();
-        }
-
-        /// <summary>Leaves the calculation view for the check-up view.</summary>
-        public void CloseCalculationOperation()
-        {
-            bridaLia.AppLogic.ModelViewHandler handler = bridaLia.AppLogic.ModelViewHandler.Instance;
-            if (handler != null && handler.CurrentSceneView == handler.CalculationSceneView)
-                handler.UseCheckUpView();
-        }
     }
 
     /// <summary>Shows the running slicing calculation.</summary>
-    public sealed class WizardStep_Slicing : WizardStep
+    public sealed class WizardStep_Slicing : CalculationViewStep
     {
         private static WizardStep_Slicing mInstance;
 
@@ -133,20 +123,6 @@ namespace fmHyperDentExpress.Companion
 
         WizardStep_Slicing()
         {
-        }
-
-        public override void StepBegin()
-        {
-            HasEnded = false;
-            bridaLia.AppLogic.ModelViewHandler.Instance?.UseCalculationView();
-        }
-
-        /// <summary>Leaves the calculation view for the check-up view.</summary>
-        public void CloseCalculationOperation()
-        {
-            bridaLia.AppLogic.ModelViewHandler handler = bridaLia.AppLogic.ModelViewHandler.Instance;
-            if (handler != null && handler.CurrentSceneView == handler.CalculationSceneView)
-                handler.UseCheckUpView();
         }
     }
 
