@@ -583,6 +583,40 @@ namespace bridaLia
         {
             return null;
         }
+
+        /// <summary>
+        /// Shows a toolbar of the running operation with the view navigation.
+        /// </summary>
+        public virtual void AddVolatileToolbar(FrameworkElement toolbar)
+        {
+        }
+
+        public virtual void RemoveVolatileToolbar(FrameworkElement toolbar)
+        {
+        }
+        #endregion
+
+        #region Operation panel member functions
+        /// <summary>
+        /// The grid that holds the operation panel of the current wizard step.
+        /// </summary>
+        public virtual Grid OperationGrid => GetOperationContainer() as Grid;
+
+        /// <summary>
+        /// The header over the operation panel with its text and image; null where the window has none.
+        /// </summary>
+        public virtual Border OperationHeaderGrid => null;
+
+        public virtual TextBlock OperationTextBlock => null;
+
+        public virtual System.Windows.Controls.Image OperationImage => null;
+
+        /// <summary>
+        /// Places a file dialog at the operation panel.
+        /// </summary>
+        public virtual void SetOpenDialogPosition(System.Windows.Forms.Control control)
+        {
+        }
         #endregion
 
         #region Form event functions

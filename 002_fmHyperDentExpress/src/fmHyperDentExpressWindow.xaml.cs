@@ -92,13 +92,21 @@ namespace fmHyperDentExpress
             return baseWindowGrid;
         }
 
-        public void AddVolatileToolbar(FrameworkElement toolbar)
+        public override Grid OperationGrid => operationGrid;
+
+        public override Border OperationHeaderGrid => operationHeaderGrid;
+
+        public override TextBlock OperationTextBlock => operationTextBlock;
+
+        public override Image OperationImage => operationImage;
+
+        public override void AddVolatileToolbar(FrameworkElement toolbar)
         {
             if (toolbar != null)
                 navViewControl?.AddVolatileToolbar(toolbar);
         }
 
-        public void RemoveVolatileToolbar(FrameworkElement toolbar)
+        public override void RemoveVolatileToolbar(FrameworkElement toolbar)
         {
             if (toolbar != null)
                 navViewControl?.RemoveVolatileToolbar(toolbar);
@@ -129,7 +137,7 @@ namespace fmHyperDentExpress
         }
 
         /// <summary>Places a file dialog at the operation panel when that panel is on the left.</summary>
-        public void SetOpenDialogPosition(System.Windows.Forms.Control control)
+        public override void SetOpenDialogPosition(System.Windows.Forms.Control control)
         {
             if (control == null || Globals.GetInstance().OperationAlignment != HorizontalAlignment.Left)
                 return;

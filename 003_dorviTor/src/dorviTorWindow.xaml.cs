@@ -553,13 +553,21 @@ namespace dorviTor {
         }
 
 
-        public void AddVolatileToolbar(FrameworkElement toolbar) {
+        public override Grid OperationGrid => operationGrid;
+
+        public override Border OperationHeaderGrid => operationHeaderGrid;
+
+        public override TextBlock OperationTextBlock => operationTextBlock;
+
+        public override Image OperationImage => operationImage;
+
+        public override void AddVolatileToolbar(FrameworkElement toolbar) {
             if (toolbar == null) {
                 return;
             }
             navViewControl?.AddVolatileToolbar(toolbar);
         }
-        public void RemoveVolatileToolbar(FrameworkElement toolbar) {
+        public override void RemoveVolatileToolbar(FrameworkElement toolbar) {
             if (toolbar == null) {
                 return;
             }
@@ -956,7 +964,7 @@ namespace dorviTor {
         /// Sets the open dialog position.
         /// </summary>
         /// <param name="control">The control.</param>
-        public void SetOpenDialogPosition(System.Windows.Forms.Control control) {
+        public override void SetOpenDialogPosition(System.Windows.Forms.Control control) {
             if (control == null) {
                 return;
             }

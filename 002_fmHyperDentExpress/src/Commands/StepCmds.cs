@@ -5,6 +5,9 @@ using fmHyperDentExpress.Companion;
 
 namespace fmHyperDentExpress.Commands
 {
+    // The compact program shows this too: the globals are those of the running program.
+    using Globals = bridaLia.Globals;
+
     /// <summary>Starts the workflow step that loads part files.</summary>
     public sealed class StepCmd_PartLoad : Command
     {

@@ -4,6 +4,9 @@ using fmInterfaceBase;
 
 namespace fmHyperDentExpress.Companion
 {
+    // Both programs run the wizard: the globals and the main window are those of the running program.
+    using Globals = bridaLia.Globals;
+
     /// <summary>
     /// Closes any open calculation operation on the calculate, consistency-check and slicing steps;
     /// steps whose singleton has not been created yet are skipped.
@@ -306,7 +309,7 @@ namespace fmHyperDentExpress.Companion
                                 partOpenDlg.OpenDialog.FilterIndex = 1;
                             }
 
-                            fmHyperDentExpressWindow mainWindow = Globals.GetInstance().GetMainAppWindow() as fmHyperDentExpressWindow;
+                            bridaLia.bridaLiaWindow mainWindow = Globals.GetInstance().GetMainAppWindow() as bridaLia.bridaLiaWindow;
                             mainWindow?.SetOpenDialogPosition(partOpenDlg);
                             fmInterfaceBase.Windows.Dialogs.DialogUtil.ShowModalDialog(partOpenDlg, null);
                             mainWindow?.Activate();
@@ -743,19 +746,20 @@ namespace fmHyperDentExpress.Companion
             if (nParts == null)
                 return;
 
-          // PrepareCollectionSceneView is dereferenced without a null check; only the operation
-          // control is tested.
+          // PrepareCollectionSceneView is dereferenced without a null check; only the view model
+          // of the operation control is tested.
           System.Windows.UIElement element = bridaLia.AppLogic.ModelViewHandler.Instance.PrepareCollectionSceneView.OperationView;
-          fmHyperDentExpress.Controls.PrepareNestedOperationControl control = (element as fmHyperDentExpress.Controls.PrepareNestedOperationControl);
-          if (control != null)
+          System.Windows.FrameworkElement control = element as System.Windows.FrameworkElement;
+          bridaLia.Controls.IPrepareOperationViewModel viewModel = control?.DataContext as bridaLia.Controls.IPrepareOperationViewModel;
+          if (viewModel != null)
           {
-            control?.ViewModel?.SetFixedParts(nParts);
+            viewModel.SetFixedParts(nParts);
             // The handler removes itself on the first layout pass, so zooming to the fixed parts
             // happens once, after the control has laid out with them.
             EventHandler onLayoutUpdated = null;
             onLayoutUpdated = (ds, de) => {
               control.LayoutUpdated -= onLayoutUpdated;
-              control?.ViewModel?.ZoomToParts(bridaLia.AppLogic.ModelViewHandler.Instance?.PrepareCollectionSceneView?.ModelView);
+              viewModel.ZoomToParts(bridaLia.AppLogic.ModelViewHandler.Instance?.PrepareCollectionSceneView?.ModelView);
 
               // Command availability and the info text are refreshed after the zoom so they
               // reflect the newly fixed parts.

@@ -29,6 +29,9 @@ using fmWPFApp;
 
 namespace fmHyperDentExpress.Companion
 {
+    // Both programs run the wizard: the globals and the main window are those of the running program.
+    using Globals = bridaLia.Globals;
+
     public sealed class WizardStepManager : fmWPFBase.Interfaces.IDestroyable
     {
         public delegate bool GetFocusedPartsInStepHandler(bool onlyValidParts, out List<NestedPart> parts);
@@ -189,7 +192,7 @@ namespace fmHyperDentExpress.Companion
                 {
                     SetStep_LoadParts();
 
-                    LoadPartOperationControl? loadPartOperationControl = ModelViewHandler.Instance?.LoadPartSceneView?.OperationView as LoadPartOperationControl;
+                    bridaLia.Controls.ILoadPartOperationControl? loadPartOperationControl = ModelViewHandler.Instance?.LoadPartSceneView?.OperationView as bridaLia.Controls.ILoadPartOperationControl;
                     loadPartOperationControl?.AttachToFocusedParts();
 
                     if (WizardStep_PreparePartInqueue_OK.Instance.NextStepID == WizardStep_LoadBlank.ID)
@@ -263,7 +266,7 @@ namespace fmHyperDentExpress.Companion
                     {
                         SetStep_LoadParts();
 
-                        LoadPartOperationControl? loadPartOperationControl = ModelViewHandler.Instance?.LoadPartSceneView?.OperationView as LoadPartOperationControl;
+                        bridaLia.Controls.ILoadPartOperationControl? loadPartOperationControl = ModelViewHandler.Instance?.LoadPartSceneView?.OperationView as bridaLia.Controls.ILoadPartOperationControl;
                         loadPartOperationControl?.AttachToFocusedParts();
 
                         if (WizardStep_PreparePartInqueue_OK.Instance.NextStepID == WizardStep_LoadBlank.ID)
@@ -301,7 +304,7 @@ namespace fmHyperDentExpress.Companion
                     cmdHandler?.EndAllCommands();
 
                     // deselect all nestings in prepare operation
-                    ExtendedWindow? extendedWindow = Globals.GetInstance().GetMainAppWindow() as fmHyperDentExpress.fmHyperDentExpressWindow;
+                    ExtendedWindow? extendedWindow = Globals.GetInstance().GetMainAppWindow() as bridaLiaWindow;
                     if (extendedWindow != null)
                     {
                         PrepareInqueueOperationControl? prepOperationControl = VisualUtil.FindChild<PrepareInqueueOperationControl>(extendedWindow);
@@ -585,7 +588,7 @@ namespace fmHyperDentExpress.Companion
                         });
                     if (savePromptResult == InformationBoxResult.Yes)
                     {
-                        fmHyperDentExpressWindow? hyperDentWindow = Globals.GetInstance().GetMainAppWindow() as fmHyperDentExpressWindow;
+                        bridaLiaWindow? hyperDentWindow = Globals.GetInstance().GetMainAppWindow() as bridaLiaWindow;
                         if (hyperDentWindow != null)
                         {
                             if (!hyperDentWindow.DoSaveModel())
@@ -618,7 +621,7 @@ namespace fmHyperDentExpress.Companion
                 }
             }
 
-            fmHyperDentExpressWindow? mainWnd = Globals.GetInstance().GetMainAppWindow() as fmHyperDentExpressWindow;
+            bridaLiaWindow? mainWnd = Globals.GetInstance().GetMainAppWindow() as bridaLiaWindow;
             if (mainWnd != null)
             {
                 bool success = false;
@@ -1036,10 +1039,10 @@ namespace fmHyperDentExpress.Companion
                 LoadPartSceneView? loadPartSceneView = currentSceneView as LoadPartSceneView;
                 if (loadPartSceneView != null)
                 {
-                    LoadPartOperationControl? loadPartOperationControl = loadPartSceneView.OperationView as LoadPartOperationControl;
+                    bridaLia.Controls.ILoadPartOperationControl? loadPartOperationControl = loadPartSceneView.OperationView as bridaLia.Controls.ILoadPartOperationControl;
                     if (loadPartOperationControl != null)
                     {
-                        loadPartOperationControl.partInqueueControl?.AddPartsToInqueue(partFilePaths);
+                        loadPartOperationControl.PartInqueue?.AddPartsToInqueue(partFilePaths);
                     }
                 }
             }
@@ -1279,7 +1282,7 @@ namespace fmHyperDentExpress.Companion
 
         private void SetStep_RunCalculation()
         {
-            fmHyperDentExpressWindow? mainAppWindow = Globals.GetInstance().GetMainAppWindow() as fmHyperDentExpressWindow;
+            bridaLiaWindow? mainAppWindow = Globals.GetInstance().GetMainAppWindow() as bridaLiaWindow;
             if (mainAppWindow != null)
             {
                 try
@@ -1314,7 +1317,7 @@ namespace fmHyperDentExpress.Companion
 
         private void SetStep_SendToBatch()
         {
-            fmHyperDentExpressWindow? mainAppWindow = Globals.GetInstance().GetMainAppWindow() as fmHyperDentExpressWindow;
+            bridaLiaWindow? mainAppWindow = Globals.GetInstance().GetMainAppWindow() as bridaLiaWindow;
             if (mainAppWindow != null)
             {
                 try
@@ -1346,7 +1349,7 @@ namespace fmHyperDentExpress.Companion
 
         private void SetStep_RunSlicing()
         {
-            fmHyperDentExpressWindow? mainAppWindow = Globals.GetInstance().GetMainAppWindow() as fmHyperDentExpressWindow;
+            bridaLiaWindow? mainAppWindow = Globals.GetInstance().GetMainAppWindow() as bridaLiaWindow;
             if (mainAppWindow != null)
             {
                 try
@@ -1512,27 +1515,27 @@ namespace fmHyperDentExpress.Companion
                 return;
 
             Window? wnd = Globals.GetInstance().GetMainAppWindow();
-            fmHyperDentExpressWindow? mainWnd = (wnd != null ? wnd as fmHyperDentExpressWindow : null);
+            bridaLiaWindow? mainWnd = (wnd != null ? wnd as bridaLiaWindow : null);
             if (mainWnd == null)
                 return;
 
             // set header
-            if (mainWnd.operationTextBlock != null)
+            if (mainWnd.OperationTextBlock != null)
             {
-                mainWnd.operationHeaderGrid.Visibility = System.Windows.Visibility.Visible;
-                mainWnd.operationTextBlock.Text = label;
+                mainWnd.OperationHeaderGrid.Visibility = System.Windows.Visibility.Visible;
+                mainWnd.OperationTextBlock.Text = label;
             }
-            if (mainWnd.operationImage != null)
+            if (mainWnd.OperationImage != null)
             {
-                mainWnd.operationImage.Visibility = System.Windows.Visibility.Visible;
+                mainWnd.OperationImage.Visibility = System.Windows.Visibility.Visible;
                 ImageSource? imageSource = (String.IsNullOrEmpty(iconName) ? null : ImageHandler.GetImage(iconName + "_24"));
-                mainWnd.operationImage.Source = imageSource;
+                mainWnd.OperationImage.Source = imageSource;
             }
 
             // Only one operation panel is shown at a time, and a new one replaces whatever was
             // there.
-            mainWnd.operationGrid.Children.Clear();
-            mainWnd.operationGrid.Children.Add(frameworkElement);
+            mainWnd.OperationGrid.Children.Clear();
+            mainWnd.OperationGrid.Children.Add(frameworkElement);
 
             IToolbarProvider? toolbarProvider = frameworkElement as IToolbarProvider;
             if (toolbarProvider != null)
@@ -1547,11 +1550,11 @@ namespace fmHyperDentExpress.Companion
                 return;
 
             Window? wnd = Globals.GetInstance().GetMainAppWindow();
-            fmHyperDentExpressWindow? mainWnd = (wnd != null ? wnd as fmHyperDentExpressWindow : null);
+            bridaLiaWindow? mainWnd = (wnd != null ? wnd as bridaLiaWindow : null);
             if (mainWnd == null)
                 return;
 
-            mainWnd.operationGrid.Children.Clear();
+            mainWnd.OperationGrid.Children.Clear();
 
             IToolbarProvider? toolbarProvider = frameworkElement as IToolbarProvider;
             if (toolbarProvider != null)

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 
 namespace fmHyperDentExpress.Companion
 {
+    // Both programs run the wizard: the globals and the main window are those of the running program.
+    using Globals = bridaLia.Globals;
+
     /// <summary>Overview of the loaded parts and blanks; the step the workflow returns to.</summary>
     public sealed class WizardStep_CheckUp : WizardStep
     {

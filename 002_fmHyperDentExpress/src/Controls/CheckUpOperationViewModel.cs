@@ -29,6 +29,9 @@ using Application = Sylenix.AppBase.Application;
 using Color = System.Drawing.Color;
 namespace fmHyperDentExpress.Controls
 {
+    // The compact program shows this too: the globals are those of the running program.
+    using Globals = bridaLia.Globals;
+
     /// <summary>
     /// Viewmodel for <see cref="CheckUpOperationUC"/>
     /// </summary>

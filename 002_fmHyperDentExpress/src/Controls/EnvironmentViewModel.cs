@@ -18,6 +18,9 @@ using MultiLanguageUtil = fmWPFBase.Utilities.MultiLanguageUtil;
 
 namespace fmHyperDentExpress.Controls
 {
+    // The compact program shows this too: the globals are those of the running program.
+    using Globals = bridaLia.Globals;
+
     /// <summary>
     /// View model for the environment info panel. Every getter reads the current command context on
     /// demand, and events only tell the view which properties to re-read.

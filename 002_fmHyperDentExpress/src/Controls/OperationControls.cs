@@ -84,7 +84,7 @@ namespace fmHyperDentExpress.Controls
     }
 
     /// <summary>Load part panel: the part in-queue; its selection is the focused parts of the step.</summary>
-    public sealed class LoadPartOperationControl : ExpressOperationControl
+    public sealed class LoadPartOperationControl : ExpressOperationControl, ILoadPartOperationControl
     {
         public readonly PartInqueueControl partInqueueControl = new PartInqueueControl();
 
@@ -97,6 +97,8 @@ namespace fmHyperDentExpress.Controls
             Loaded += (s, e) => AttachToFocusedParts();
             Unloaded += (s, e) => DetachFromFocusedParts();
         }
+
+        public PartInqueueControl PartInqueue => partInqueueControl;
 
         public void AttachToFocusedParts()
         {
@@ -158,7 +160,7 @@ namespace fmHyperDentExpress.Controls
     }
 
     /// <summary>View model of the nested prepare panel: the parts being prepared.</summary>
-    public sealed class PrepareNestedViewModel
+    public sealed class PrepareNestedViewModel : IPrepareOperationViewModel
     {
         public List<NestedPart> FixedParts { get; private set; } = new List<NestedPart>();
 

@@ -20,7 +20,7 @@ namespace dorviTor.Controls
     /// <summary>
     /// Interaction logic for LoadPartOperationControl.xaml
     /// </summary>
-    public sealed partial class LoadPartOperationControl : UserControl, IDestroyable
+    public sealed partial class LoadPartOperationControl : UserControl, IDestroyable, ILoadPartOperationControl
     {
         /// <summary>
         /// Builds the panel and its own view model, then wires the in-queue list's view model
@@ -548,6 +548,8 @@ namespace dorviTor.Controls
                 return PartInqueueViewModel.PartInBlankType.LoadIntoBlank;
             return PartInqueueViewModel.PartInBlankType.SuggestBlank;
         }
+
+        public PartInqueueControl PartInqueue => partInqueueControl;
 
         /// <summary>
         /// Lets a caller subscribe focused-part supply outside of Loaded. Pair each call with

@@ -33,7 +33,7 @@ using fmHyperDentExpress.Companion;
 
 namespace dorviTor.Controls
 {
-    public sealed class PrepareOperationViewModel : INotifyPropertyChanged
+    public sealed class PrepareOperationViewModel : INotifyPropertyChanged, IPrepareOperationViewModel
     {
         bool mClosingReceived;
         private BlankModel mInitialModel;
