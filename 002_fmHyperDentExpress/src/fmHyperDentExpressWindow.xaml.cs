@@ -19,6 +19,9 @@ namespace fmHyperDentExpress
         public fmHyperDentExpressWindow()
         {
             InitializeComponent();
+            InitializeUIComponent();
+            // The description's commands are looked up in the project assemblies.
+            SetAssemblies();
             LoadUserInterface();
             ModelViewHandler.Instance.ModelViewIntializeEvent += OnModelViewIntialize;
             ModelViewHandler.Instance.ModelViewChangedEvent += OnModelViewChanged;
@@ -53,7 +56,33 @@ namespace fmHyperDentExpress
         public override void OnLoad()
         {
             base.OnLoad();
+            fmInterfaceBase.Commands.CommandContext.CommandInfoText.UpdateTextFromType += OnCommandUpdateTextFromType;
             WizardStepManager.Instance.OnMainWindowLoad(this);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            if (disposing)
+                fmInterfaceBase.Commands.CommandContext.CommandInfoText.UpdateTextFromType -= OnCommandUpdateTextFromType;
+        }
+
+        /// <summary>Shows the text of the application's information line (command and step messages).</summary>
+        private void OnCommandUpdateTextFromType(string infoText, fmInterfaceBase.Commands.CommandMessage.MessageTypeEnum messageType)
+        {
+            messageTextBlock.Text = infoText;
+        }
+
+        private void SetAssemblies()
+        {
+            Globals.GetInstance().ProjectAssemblies = new List<System.Reflection.Assembly>
+            {
+                System.Reflection.Assembly.GetExecutingAssembly(),
+                System.Reflection.Assembly.GetAssembly(typeof(bridaLiaWindow)),
+                System.Reflection.Assembly.GetAssembly(typeof(fmWPFApp.fmAppWindow)),
+                System.Reflection.Assembly.GetAssembly(typeof(fmHyperDent.fmHyperDentForm)),
+                System.Reflection.Assembly.GetAssembly(typeof(fmInterfaceBase.fmInterfaceBaseForm)),
+            };
         }
 
         public override void OnPostLoad()

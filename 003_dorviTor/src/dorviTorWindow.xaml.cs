@@ -52,6 +52,12 @@ namespace dorviTor {
 
             SelectionOperationManager.Instance?.InitializeControls(Globals.GetInstance()?.GetCommandContext()?.Model);
 
+            // The overlays over the views live as long as the window; the model views they watch
+            // exist once the model view listener has initialized them.
+            Create_Environment();
+            Create_PrepPartMessages();
+            SetModelRefs();
+
             ModelViewHandler.Instance.ModelViewChangedEvent += OnModelViewChanged;
             fmHyperDent.AppLogic.AppEvents.GetInstance().RegisterEnvironmentLoad(OnEnvironmentLoad);
         }

@@ -44,6 +44,11 @@ namespace bridaLia.Controls
             if (mvHandler != null)
             {
                 mvHandler.ModelViewChangedEvent += OnModelViewChanged;
+                // The window shows its first view before its children are loaded: take it up.
+                if (mvHandler.CurrentSceneView != null)
+                {
+                    OnModelViewChanged(mvHandler.CurrentSceneView, false);
+                }
             }
         }
 

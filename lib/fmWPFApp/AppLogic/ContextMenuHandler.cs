@@ -27,7 +27,11 @@ namespace fmWPFApp.AppLogic
             if (!mMenus.TryGetValue(id, out ContextMenu menu))
             {
                 menu = Build(UserInterfaceBuilder.GetInstance().FindElement("ContextMenu", id));
-                mMenus[id] = menu;
+                // A menu asked for before the description is loaded is built again once it is.
+                if (menu != null)
+                {
+                    mMenus[id] = menu;
+                }
             }
             return menu;
         }
