@@ -1,3 +1,5 @@
+using System;
+using System.Windows;
 using fmInterfaceBase.Commands;
 
 namespace fmWPFApp.UserInterface
@@ -5,6 +7,12 @@ namespace fmWPFApp.UserInterface
     /// <summary>The WPF application of a framework program (the programs' starts run it with their main window).</summary>
     public class ApplicationWPF : System.Windows.Application
     {
+        /// <summary>Merges the theme (Themes/Theme.xaml: every resource the programs look up by key) into the application's resources.</summary>
+        public ApplicationWPF()
+        {
+            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/fmWPFApp;component/Themes/Theme.xaml", UriKind.Absolute) });
+        }
+
         /// <summary>The running application when it is a framework application, else null.</summary>
         public static ApplicationWPF Instance => Current as ApplicationWPF;
 
