@@ -55,7 +55,6 @@ namespace bridaLia
 
         public virtual string ShortcutsFilePath => string.Empty;
         public virtual string ShortcutsFilePathOverlay => string.Empty;
-        public virtual bool UsesBaseMenuSettings => false;
         public virtual bool MainWorkflowStepHasChanged => false;
         public virtual bool IsLoadPartsValidForProjectType => false;
         public virtual bool SetModesProfilesOnly => false;

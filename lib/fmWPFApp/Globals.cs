@@ -44,6 +44,9 @@ namespace fmWPFApp
         /// <summary>The selection of the main window's current view.</summary>
         public ObjectSelection ObjectSelection => MainAppWindow?.ObjectSelection;
 
+        /// <summary>True when the product's menus offer the base settings menu (all settings pages) in place of the general settings entry.</summary>
+        public virtual bool UsesBaseMenuSettings => false;
+
         /// <summary>The title shown in the main window.</summary>
         public virtual string GetAppTitle()
         {

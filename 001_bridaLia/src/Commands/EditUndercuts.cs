@@ -958,7 +958,7 @@ namespace bridaLia.Commands
 					// user may check the question box to not prompt the user on a second run
 					if (checkState is System.Windows.Forms.CheckState.Checked)
 					{
-						((Properties)AppGlobals.Instance())?.SetValue("deleteSelectionQuestion", "false");
+						((Properties)AppGlobals.Instance())?.SetValue("deleteSelectionQuestion", false);
 					}
 				}
 			}

@@ -6,12 +6,20 @@ using System.Xml.Linq;
 using fmInterfaceBase.Commands;
 using fmWPFApp.Commands;
 using fmWPFApp.UserInterface;
+using fmWPFBase.Utilities;
 
 namespace fmWPFApp.AppLogic
 {
-    /// <summary>Builds the context menus of the user interface description (one menu object per id).</summary>
+    /// <summary>
+    /// Builds the context menus of the user interface description (one menu object per id). When the
+    /// product uses the base settings menu (Globals.UsesBaseMenuSettings), the entry of the general
+    /// settings (the first command of the menu SettingsMenuID) becomes a submenu with all settings pages.
+    /// </summary>
     public class ContextMenuHandler
     {
+        /// <summary>The description's menu of the settings pages, the general settings first.</summary>
+        public const string SettingsMenuID = "settingsMenu";
+
         private static ContextMenuHandler sInstance;
         private readonly Dictionary<string, ContextMenu> mMenus = new Dictionary<string, ContextMenu>(StringComparer.OrdinalIgnoreCase);
 
@@ -46,11 +54,26 @@ namespace fmWPFApp.AppLogic
                 return null;
             }
             ContextMenu menu = new ContextMenu();
+            Fill(menu, description);
+            return menu;
+        }
+
+        private static void Fill(ItemsControl menu, XElement description)
+        {
+            XElement settingsMenu = Globals.GetInstance()?.UsesBaseMenuSettings == true ? UserInterfaceBuilder.GetInstance().FindElement("ContextMenu", SettingsMenuID) : null;
+            string generalSettings = (string)settingsMenu?.Element("Command")?.Attribute("id");
             foreach (XElement item in description.Elements())
             {
                 if (item.Name == "Separator")
                 {
                     menu.Items.Add(new Separator());
+                    continue;
+                }
+                if (description != settingsMenu && generalSettings != null && string.Equals((string)item.Attribute("id"), generalSettings, StringComparison.OrdinalIgnoreCase))
+                {
+                    MenuItem settings = new MenuItem { Header = MultiLanguageUtil.TranslateStringID("Menu_Settings", (string)settingsMenu.Attribute("caption") ?? "Settings") };
+                    Fill(settings, settingsMenu);
+                    menu.Items.Add(settings);
                     continue;
                 }
                 CommandEntry entry = CommandEntryBuilder.Instance.FindCommandEntry((string)item.Attribute("id"));
@@ -65,7 +88,6 @@ namespace fmWPFApp.AppLogic
                     });
                 }
             }
-            return menu;
         }
 
         internal void Clear()

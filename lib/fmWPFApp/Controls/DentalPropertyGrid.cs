@@ -71,7 +71,9 @@ namespace fmWPFApp.Controls
             {
                 return custom;
             }
-            TextBox box = new TextBox { Text = new OverwritePropertyViewModel(dictProperty?.PropInfo, value).ValueText, IsReadOnly = property.IsReadOnly, Margin = new Thickness(2) };
+            // A value whose type has no converter from text can't be edited as text.
+            bool noTextConverter = value != null && !TypeDescriptor.GetConverter(value.GetType()).CanConvertFrom(typeof(string));
+            TextBox box = new TextBox { Text = new OverwritePropertyViewModel(dictProperty?.PropInfo, value).ValueText, IsReadOnly = property.IsReadOnly || noTextConverter, Margin = new Thickness(2) };
             box.LostFocus += (s, e) =>
             {
                 object current = property.GetValue(mSelectedObject);
@@ -83,7 +85,7 @@ namespace fmWPFApp.Controls
                 TypeConverter converter = current != null ? TypeDescriptor.GetConverter(current.GetType()) : null;
                 try
                 {
-                    property.SetValue(mSelectedObject, converter != null && converter.CanConvertFrom(typeof(string)) ? converter.ConvertFromString(box.Text) : box.Text);
+                    property.SetValue(mSelectedObject, converter != null ? converter.ConvertFromString(box.Text) : box.Text);
                 }
                 catch (System.Exception)
                 {

@@ -48,6 +48,7 @@ namespace Sylenix.AppBase {
                     if (rgb != null && rgb.Length == 3) v = new RgbColor(rgb[0], rgb[1], rgb[2]);
                     else if (Type.GetType("System." + type) is Type t) v = Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
                     AppSettings.SetValue((string)e.Attribute("name"), v);
+                    if (e.Attribute("category") != null) AppSettings.GetInfo((string)e.Attribute("name")).Category = (string)e.Attribute("category");
                 }
             } catch (Exception ex) when (ex is IOException || ex is FormatException || ex is System.Xml.XmlException) {
                 new Logger("Sylenix.AppBase.Application").Log_Debug("Settings not loaded: " + ex.Message);

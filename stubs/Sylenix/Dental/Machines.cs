@@ -101,11 +101,12 @@ namespace Sylenix.Dental {
         public double Diameter { get; set; }
     }
 
-    /// <summary>The tools usable with a model's machine tool (catalog entries naming it, or naming none).</summary>
+    /// <summary>The tools usable with a model's machine tool (catalog entries naming it, or naming none); read once and kept for the session.</summary>
     public class ToolSet {
-        public Tool[] GetAll(DomainModel model) => Catalog.Items("tool")
-            .Where(e => Catalog.Str(e, "machinetool") == "" || Catalog.Str(e, "machinetool") == model?.GetMachinetool()?.Name)
-            .Select(e => new Tool { ID = (int)Catalog.Num(e, "id"), Name = Catalog.Str(e, "name"), Type = Catalog.Str(e, "type"), Diameter = Catalog.Num(e, "diameter") }).ToArray();
+        private static List<KeyValuePair<string, Tool>> sAll;
+        public Tool[] GetAll(DomainModel model) => (sAll ?? (sAll = Catalog.Items("tool")
+            .Select(e => new KeyValuePair<string, Tool>(Catalog.Str(e, "machinetool"), new Tool { ID = (int)Catalog.Num(e, "id"), Name = Catalog.Str(e, "name"), Type = Catalog.Str(e, "type"), Diameter = Catalog.Num(e, "diameter") })).ToList()))
+            .Where(t => t.Key == "" || t.Key == model?.GetMachinetool()?.Name).Select(t => t.Value).ToArray();
     }
 
     /// <summary>A tool holder.</summary>
@@ -113,11 +114,12 @@ namespace Sylenix.Dental {
         public string Name { get; set; }
     }
 
-    /// <summary>The tool holders usable with a model's machine tool.</summary>
+    /// <summary>The tool holders usable with a model's machine tool; read once and kept for the session.</summary>
     public class ToolHolderSet {
-        public ToolHolder[] GetAll(DomainModel model) => Catalog.Items("toolholder")
-            .Where(e => Catalog.Str(e, "machinetool") == "" || Catalog.Str(e, "machinetool") == model?.GetMachinetool()?.Name)
-            .Select(e => new ToolHolder { Name = Catalog.Str(e, "name") }).ToArray();
+        private static List<KeyValuePair<string, ToolHolder>> sAll;
+        public ToolHolder[] GetAll(DomainModel model) => (sAll ?? (sAll = Catalog.Items("toolholder")
+            .Select(e => new KeyValuePair<string, ToolHolder>(Catalog.Str(e, "machinetool"), new ToolHolder { Name = Catalog.Str(e, "name") })).ToList()))
+            .Where(t => t.Key == "" || t.Key == model?.GetMachinetool()?.Name).Select(t => t.Value).ToArray();
     }
 
     /// <summary>A place of a machine's tool magazine and the tool in it.</summary>

@@ -176,10 +176,11 @@ namespace Sylenix.Dental {
         public bool Hidden { get; set; }
     }
 
-    /// <summary>The part information fields of the catalog.</summary>
+    /// <summary>The part information fields of the catalog, read once and kept (with their edits) for the session.</summary>
     public class PartInformationSet {
-        public PartInformation[] GetAll() => Catalog.Items("partinformation").Select(e => new PartInformation {
+        private static List<PartInformation> sAll;
+        public PartInformation[] GetAll() => (sAll ?? (sAll = Catalog.Items("partinformation").Select(e => new PartInformation {
             Name = Catalog.Str(e, "name"), Label = Catalog.Str(e, "label", Catalog.Str(e, "name")),
-            Mandatory = Catalog.Flag(e, "mandatory"), Hidden = Catalog.Flag(e, "hidden") }).ToArray();
+            Mandatory = Catalog.Flag(e, "mandatory"), Hidden = Catalog.Flag(e, "hidden") }).ToList())).ToArray();
     }
 }

@@ -3,14 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace Sylenix.Dental {
-    /// <summary>Base of the profile kinds: name, material, preview image.</summary>
-    public class ElementProfile {
+    /// <summary>Base of the profile kinds: name, material, preview image; profiles sort by name.</summary>
+    public class ElementProfile : System.IComparable {
         public string Name { get; set; }
         public Material Mat { get; set; }
         public bool IsUserdefined { get; set; }
         public string PreviewImageFilePath { get; set; }
         public string PreviewImageUserFilePath { get; set; }
         public override string ToString() => Name ?? string.Empty;
+        public int CompareTo(object other) => string.Compare(Name, (other as ElementProfile)?.Name, System.StringComparison.CurrentCulture);
     }
 
     /// <summary>Profiles of one kind for the session, with one default per material.</summary>

@@ -14,6 +14,8 @@ namespace Sylenix.Dental {
         public bool IsJobCoolant { get; set; }
         public bool IsDisabled { get; set; }
         public bool IsOverwriteEnabled { get; set; } = true;
+        /// <summary>The settings category the property is listed under (a category string id); null for none.</summary>
+        public string Category { get; set; }
         /// <summary>The choices of an enumeration property; null for others.</summary>
         public List<EnumItem> EnumItems { get; set; }
         public PropertyInfo(string name) { Name = name; }
@@ -25,6 +27,8 @@ namespace Sylenix.Dental {
         private Dictionary<string, object> mOverwrites = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, PropertyInfo> mInfos = new Dictionary<string, PropertyInfo>();
         private Dictionary<string, object>[] mSaved;
+        /// <summary>The states saved by the transactions that enclose the current one (a dialog opened from a settings dialog).</summary>
+        private readonly Stack<Dictionary<string, object>[]> mOuterSaved = new Stack<Dictionary<string, object>[]>();
 
         public event PropertyInfoChangedHandler PropertyInfoChanged;
 
@@ -67,13 +71,15 @@ namespace Sylenix.Dental {
         }
 
         public void StartTransaction() {
+            if (mSaved != null) mOuterSaved.Push(mSaved);
             mSaved = new[] { new Dictionary<string, object>(mValues, StringComparer.OrdinalIgnoreCase), new Dictionary<string, object>(mOverwrites, StringComparer.OrdinalIgnoreCase) };
         }
-        public void CommitTransaction() { mSaved = null; }
+        public void CommitTransaction() { mSaved = mOuterSaved.Count > 0 ? mOuterSaved.Pop() : null; }
         public void RollbackTransaction() {
             if (mSaved == null) return;
             mValues = mSaved[0]; mOverwrites = mSaved[1]; mSaved = null;
             RaiseFieldChanged(null);
+            if (mOuterSaved.Count > 0) mSaved = mOuterSaved.Pop();
         }
     }
 

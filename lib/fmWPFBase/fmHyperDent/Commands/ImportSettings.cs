@@ -1,9 +1,11 @@
+using System;
+using System.ComponentModel;
 using System.Windows.Forms;
 using System.Xml;
 using fmInterfaceBase.Commands;
 
 namespace fmHyperDent.Commands {
-    /// <summary>Imports application settings from an XML file (&lt;settings&gt;&lt;value name="key"&gt;text&lt;/value&gt;...) and saves them.</summary>
+    /// <summary>Imports application settings from an XML file as SaveAppSettings writes it (&lt;settings&gt;&lt;value name="key" type="Boolean"&gt;text&lt;/value&gt;...) and saves them.</summary>
     public class ImportSettings : Command {
         public ImportSettings() {
             mCanBeInterrupted = false;
@@ -29,7 +31,10 @@ namespace fmHyperDent.Commands {
             foreach (XmlNode node in doc.SelectNodes("/settings/value")) {
                 string key = node.Attributes?["name"]?.Value;
                 if (string.IsNullOrEmpty(key)) continue;
-                app.AppSettings.SetValue(key, node.InnerText);
+                // Each value is stored in the type written beside it (a value without a type stays text).
+                string type = node.Attributes["type"]?.Value;
+                Type t = type == nameof(Sylenix.Utils.RgbColor) ? typeof(Sylenix.Utils.RgbColor) : type != null ? Type.GetType("System." + type) : null;
+                app.AppSettings.SetValue(key, t != null ? TypeDescriptor.GetConverter(t).ConvertFromInvariantString(node.InnerText) : node.InnerText);
                 ImportedCount++;
             }
             app.SaveAppSettings();

@@ -1,3 +1,4 @@
+using System.Linq;
 using Sylenix.Dental;
 
 namespace fmHyperDent.Settings.Dialogs {
@@ -9,10 +10,13 @@ namespace fmHyperDent.Settings.Dialogs {
         public BuildingElementSettingsDialog(bool readOnly) : base("Building elements", readOnly) {
             ConnectorProfileSet connectors = new ConnectorProfileSet();
             TagProfileSet tags = new TagProfileSet();
-            AddPage("Connectors", connectors.GetAll(), () => connectors.SaveAll());
-            AddPage("Screw channel connectors", connectors.GetAll(), null);
-            AddPage("Sinter pins", new SinterPinProfileSet().GetAll(), null);
-            AddPage("Sinter frames", new SinterFrameProfileSet().GetAll(), null);
+            SinterPinProfileSet pins = new SinterPinProfileSet();
+            SinterFrameProfileSet frames = new SinterFrameProfileSet();
+            // Connector profiles are told apart by UseForScrewchannel, as the connector panel lists them.
+            AddPage("Connectors", connectors.GetAll().Where(p => !p.UseForScrewchannel), () => connectors.SaveAll(), () => NewConnector(connectors, false));
+            AddPage("Screw channel connectors", connectors.GetAll().Where(p => p.UseForScrewchannel), null, () => NewConnector(connectors, true));
+            AddPage("Sinter pins", pins.GetAll(), () => pins.SaveAll());
+            AddPage("Sinter frames", frames.GetAll(), () => frames.SaveAll());
             AddPage("Part tags", tags.GetAll(), () => tags.SaveAll());
         }
 
@@ -20,6 +24,11 @@ namespace fmHyperDent.Settings.Dialogs {
         public Page SelectedPage {
             get { return (Page)SelectedPageIndex; }
             set { SelectedPageIndex = (int)value; }
+        }
+
+        /// <summary>A new user profile for the material selected in the current context (the one the connector panel lists).</summary>
+        private static ConnectorProfile NewConnector(ConnectorProfileSet connectors, bool forScrewchannel) {
+            return connectors.CreateNewConnectorProfile("New profile", fmInterfaceBase.Globals.GetCommandContext()?.Material_Selected(), new ConnectorProfileParams(), forScrewchannel);
         }
     }
 }

@@ -29,8 +29,8 @@ namespace fmHyperDent.Settings.Dialogs {
             };
         }
 
-        /// <summary>Adds a tab listing the entries; save runs when the dialog closes with OK.</summary>
-        protected TabPage AddPage(string title, IEnumerable items, Action save) {
+        /// <summary>Adds a tab listing the entries; save runs when the dialog closes with OK; create (if given) makes the entry that "New..." adds.</summary>
+        protected TabPage AddPage(string title, IEnumerable items, Action save, Func<object> create = null) {
             TabPage page = new TabPage(title);
             PropertyGrid grid = new PropertyGrid { Dock = DockStyle.Fill, Enabled = !mReadOnly };
             ListBox list = new ListBox { Dock = DockStyle.Left, Width = 240 };
@@ -39,6 +39,11 @@ namespace fmHyperDent.Settings.Dialogs {
             if (list.Items.Count > 0) list.SelectedIndex = 0;
             page.Controls.Add(grid);
             page.Controls.Add(list);
+            if (create != null && !mReadOnly) {
+                Button add = new Button { Text = "New...", Dock = DockStyle.Bottom };
+                add.Click += (s, e) => list.SelectedIndex = list.Items.Add(create());
+                page.Controls.Add(add);
+            }
             mTabs.TabPages.Add(page);
             if (save != null) mSave += save;
             return page;

@@ -1,11 +1,12 @@
 using Sylenix.Dental;
 
 namespace fmHyperDent.Settings.Dialogs {
-    /// <summary>Edits the tools and tool holders.</summary>
+    /// <summary>Edits the tools and tool holders of the current model's machine.</summary>
     public class ToolSettingsDialog : ItemSettingsDialog {
         public ToolSettingsDialog() : base("Tools", false) {
-            AddPage("Tools", new ToolSet().GetAll(null), null);
-            AddPage("Tool holders", new ToolHolderSet().GetAll(null), null);
+            DomainModel model = fmInterfaceBase.Globals.GetCommandContext()?.Model;
+            AddPage("Tools", new ToolSet().GetAll(model), null);
+            AddPage("Tool holders", new ToolHolderSet().GetAll(model), null);
         }
     }
 }

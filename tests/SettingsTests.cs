@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using fmInterfaceBase.Commands;
+using Sylenix.Dental;
+using Xunit;
+
+namespace Tests {
+    public class SettingsTests {
+        /// <summary>Both programs' settings menu offers every settings page, the general settings first (the compact
+        /// main menu's entry that the menu stands in for); each page is a command the menu can create, and the
+        /// licensed ones are refused at their check.</summary>
+        [Fact]
+        public void SettingsMenuOffersEveryPage() {
+            string[] pages = { "SettingsDialog", "MachiningSettingsDialog", "ToolSettingsDialog", "BlankTypeSettingsDialog",
+                "BuildingElementSettingsDialog", "PartIdentificationSettingsDialog", "PartSettingsDialog", "MillStrategySettingsDialog",
+                "MillStrategyDefaultsSettingsDialog", "MillStrategyLiteSettingsDialog", "CategoryMappingSettingsDialog", "ImportSettingsDialog" };
+            string[] licensed = { "ToolSettingsDialog", "MillStrategySettingsDialog", "CategoryMappingSettingsDialog", "ImportSettingsDialog" };
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (dir != null && !Directory.Exists(Path.Combine(dir, "config", "UIComponents")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            Assert.NotNull(dir);
+            foreach (string product in new[] { "Compact", "Express" }) {
+                XElement ui = XElement.Load(Path.Combine(dir, "config", "UIComponents", product, "fmUserInterface.xml"));
+                string[] ids = ui.Elements("ContextMenu").Single(m => (string)m.Attribute("id") == "settingsMenu")
+                    .Elements("Command").Select(c => (string)c.Attribute("id")).ToArray();
+                Assert.Equal("SettingsDialog", ids[0]);
+                Assert.Equal(pages.OrderBy(p => p), ids.OrderBy(p => p));
+                if (product == "Compact")
+                    Assert.Contains(ui.Elements("ContextMenu").Single(m => (bool?)m.Attribute("main") == true).Elements("Command"), c => (string)c.Attribute("id") == "SettingsDialog");
+            }
+
+            View.Context(new BlankModel());
+            CommandHandler.GetInstance().EndAllCommands();
+            foreach (string id in pages) {
+                Type type = typeof(bridaLia.Commands.SettingsDialog).Assembly.GetType("bridaLia.Commands." + id);
+                Assert.NotNull(type.GetConstructor(Type.EmptyTypes));
+                if (licensed.Contains(id))
+                    Assert.False(CommandHandler.GetInstance().CommandExe((Command)Activator.CreateInstance(type)));
+            }
+            Assert.Null(CommandHandler.GetInstance().CurrentCommand);
+        }
+    }
+}
