@@ -13,5 +13,15 @@ namespace Tests {
             a.SetSystemLocked(true);
             Assert.False(dorviTor.Commands.SetPrepareMode.CanBeExecuted(View.Context(model, a)));
         }
+
+        [Fact]
+        public void ScrewChannelCategoryChangeRefreshesItsItem() {
+            var channel = new ScrewChannel(ScrewChannelType.ScrewChannel, null, null, 1.0);
+            var item = new bridaLia.DataBinding.ScrewChannelItem(channel, null, 0);
+            string changed = null;
+            item.PropertyChanged += (s, e) => changed = e.PropertyName;
+            channel.Category = 2;
+            Assert.Equal("Category", changed);
+        }
     }
 }

@@ -8,7 +8,7 @@ using Sylenix.Dental;
 using Sylenix.Utils;
 
 namespace Sylenix.AppBase {
-    /// <summary>The running kernel application; it loads the settings on creation and saves them on request.</summary>
+    /// <summary>The running kernel application; it loads the settings when they are first used and saves them on request.</summary>
     public class Application {
         private static Application sInstance;
 
@@ -17,7 +17,6 @@ namespace Sylenix.AppBase {
 
         protected Application() {
             sInstance = this;
-            LoadAppSettings();
         }
 
         public AppGlobals AppSettings => AppGlobals.Instance();
@@ -38,16 +37,23 @@ namespace Sylenix.AppBase {
             root.Save(SettingsFile);
         }
 
-        private void LoadAppSettings() {
-            if (!File.Exists(SettingsFile)) return;
+        /// <summary>Loads the defaults shipped beside the program (defaultsettings.xml), then the user's SettingsFile
+        /// over them; AppGlobals calls it when the settings are first used, so no setting is read before.</summary>
+        internal static void LoadAppSettings(AppGlobals settings) {
+            LoadAppSettings(settings, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "defaultsettings.xml"));
+            LoadAppSettings(settings, SettingsFile);
+        }
+
+        private static void LoadAppSettings(AppGlobals settings, string file) {
+            if (!File.Exists(file)) return;
             try {
-                foreach (XElement e in XElement.Load(SettingsFile).Elements("value")) {
+                foreach (XElement e in XElement.Load(file).Elements("value")) {
                     string type = (string)e.Attribute("type"), text = e.Value;
                     object v = text;
                     byte[] rgb = type == nameof(RgbColor) ? text.Split(',').Select(byte.Parse).ToArray() : null;
                     if (rgb != null && rgb.Length == 3) v = new RgbColor(rgb[0], rgb[1], rgb[2]);
                     else if (Type.GetType("System." + type) is Type t) v = Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
-                    AppSettings.SetValue((string)e.Attribute("name"), v);
+                    settings.SetValue((string)e.Attribute("name"), v);
                 }
             } catch (Exception ex) when (ex is IOException || ex is FormatException || ex is System.Xml.XmlException) {
                 new Logger("Sylenix.AppBase.Application").Log_Debug("Settings not loaded: " + ex.Message);

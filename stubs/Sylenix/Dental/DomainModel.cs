@@ -56,17 +56,17 @@ namespace Sylenix.Dental {
             BlankModel other = mBlankModels.FirstOrDefault(b => b.FixtureSlotIdx == slotIdx);
             if (other != null) other.FixtureSlotIdx = bm.FixtureSlotIdx;
             bm.FixtureSlotIdx = (int)slotIdx;
-            RaiseFieldChanged("FixtureSlotIdx");
+            RaiseFieldChanged("fixtureslot");
         }
 
         public ProjectType GetProjectType() => mProjectType;
         public void SetProjectType(ProjectType type) { Set(mProjectType, type, v => mProjectType = v, "ProjectType"); }
         public Fixture GetFixture() => mFixture;
-        public void SetFixture(Fixture fixture) { Set(mFixture, fixture, v => mFixture = v, "Fixture"); }
+        public void SetFixture(Fixture fixture) { Set(mFixture, fixture, v => mFixture = v, "fixture"); }
         public Machinetool GetMachinetool() => mMachinetool;
-        public void SetMachinetool(Machinetool tool) { Set(mMachinetool, tool, v => mMachinetool = v, "Machinetool"); }
+        public void SetMachinetool(Machinetool tool) { Set(mMachinetool, tool, v => mMachinetool = v, "machinetool"); }
         public LSMachine GetLSMachine() => mLSMachine;
-        public void SetLSMachine(LSMachine machine) { Set(mLSMachine, machine, v => mLSMachine = v, "LSMachine"); }
+        public void SetLSMachine(LSMachine machine) { Set(mLSMachine, machine, v => mLSMachine = v, "lsmachine"); }
 
         /// <summary>The part that owns obj (obj itself when it is a nested part).</summary>
         public NestedPart FindPartOf(DomainObject obj) {

@@ -52,7 +52,7 @@ namespace Sylenix.Dental {
 
         public ProcessStatus ProcessStatus {
             get => mUserLocked ? ProcessStatus.UserLocked : mStatus;
-            set => Set(mStatus, value, v => mStatus = v, "ProcessStatus");
+            set => Set(mStatus, value, v => mStatus = v, "processstatus");
         }
 
         public bool GetUserLocked() => mUserLocked;

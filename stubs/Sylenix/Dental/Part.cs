@@ -58,7 +58,7 @@ namespace Sylenix.Dental {
         internal NestedPart Owner { get; set; }
         protected override DomainObject UndoParent => DomainParent ?? Owner;
         public string Name { get => mName; set => Set(mName, value, v => mName = v, "Name"); }
-        public IPartType Type { get => mType; set => Set(mType, value, v => mType = v, "Type"); }
+        public IPartType Type { get => mType; set => Set(mType, value, v => mType = v, "parttype"); }
         public string TypeIdentifier => mType?.IdentifierString;
         public bool IsAutoFeatureDetected { get; set; }
         /// <summary>Who saved the part's data last (from its info file).</summary>

@@ -72,15 +72,28 @@ namespace Sylenix.Dental {
         public void CommitTransaction() { mSaved = null; }
         public void RollbackTransaction() {
             if (mSaved == null) return;
+            Dictionary<string, object>[] before = { mValues, mOverwrites };
             mValues = mSaved[0]; mOverwrites = mSaved[1]; mSaved = null;
-            RaiseFieldChanged(null);
+            // Each name whose value the rollback changes is reported once.
+            foreach (string name in before[0].Keys.Union(before[1].Keys, StringComparer.OrdinalIgnoreCase).Union(GetProperties(), StringComparer.OrdinalIgnoreCase).ToList())
+                if (!Same(before[0], mValues, name) || !Same(before[1], mOverwrites, name)) RaiseFieldChanged(name.ToLowerInvariant());
         }
+
+        private static bool Same(Dictionary<string, object> a, Dictionary<string, object> b, string name) =>
+            a.TryGetValue(name, out object x) == b.TryGetValue(name, out object y) && Equals(x, y);
     }
 
     /// <summary>The application's settings.</summary>
     public class AppGlobals : Properties {
         private static AppGlobals sInstance;
-        public static AppGlobals Instance() => sInstance ?? (sInstance = new AppGlobals());
+        /// <summary>The settings; on first use the kernel's application loads the defaults and the user's settings into them.</summary>
+        public static AppGlobals Instance() {
+            if (sInstance == null) {
+                sInstance = new AppGlobals();
+                Sylenix.AppBase.Application.LoadAppSettings(sInstance);
+            }
+            return sInstance;
+        }
         /// <summary>The application settings: this set.</summary>
         public AppGlobals AppSettings => this;
 
