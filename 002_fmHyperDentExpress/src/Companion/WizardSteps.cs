@@ -381,8 +381,34 @@ namespace fmHyperDentExpress.Companion
         }
     }
 
+    /// <summary>Base of the environment steps: the step's panel over the views; closing it returns to the step before.</summary>
+    public abstract class EnvironmentViewStep : WizardStep
+    {
+        private bridaLia.Controls.EnvironmentStepControl mControl;
+
+        /// <summary>The step's panel; it calls close when the user leaves it.</summary>
+        protected abstract bridaLia.Controls.EnvironmentStepControl CreateControl(Action close);
+
+        public override void StepBegin()
+        {
+            HasEnded = false;
+            mControl = CreateControl(() => WizardStepManager.Instance.SetToWizardStep(WizardStep_OK.ID));
+            (Globals.GetInstance()?.GetMainAppWindow() as bridaLia.bridaLiaWindow)?.ShowTopControl(mControl, true);
+        }
+
+        public override void StepEnd()
+        {
+            HasEnded = true;
+            if (mControl == null)
+                return;
+            (Globals.GetInstance()?.GetMainAppWindow() as bridaLia.bridaLiaWindow)?.ShowTopControl(mControl, false);
+            mControl.Destroy();
+            mControl = null;
+        }
+    }
+
     /// <summary>Selection of the machine and the fixture (shown by the EnvMachineFixture command).</summary>
-    public sealed class WizardStep_EnvMachineFixture : WizardStep
+    public sealed class WizardStep_EnvMachineFixture : EnvironmentViewStep
     {
         private static WizardStep_EnvMachineFixture mInstance;
 
@@ -393,10 +419,17 @@ namespace fmHyperDentExpress.Companion
         WizardStep_EnvMachineFixture()
         {
         }
+
+        protected override bridaLia.Controls.EnvironmentStepControl CreateControl(Action close)
+        {
+            var control = new bridaLia.Controls.EnvironmentMachineFixtureControl();
+            control.CloseStepEvent += (success, c) => close();
+            return control;
+        }
     }
 
     /// <summary>Selection of the milling process (shown by the EnvProcess command).</summary>
-    public sealed class WizardStep_EnvProcess : WizardStep
+    public sealed class WizardStep_EnvProcess : EnvironmentViewStep
     {
         private static WizardStep_EnvProcess mInstance;
 
@@ -406,6 +439,13 @@ namespace fmHyperDentExpress.Companion
 
         WizardStep_EnvProcess()
         {
+        }
+
+        protected override bridaLia.Controls.EnvironmentStepControl CreateControl(Action close)
+        {
+            var control = new bridaLia.Controls.EnvironmentProcessControl();
+            control.CloseStepEvent += (success, c) => close();
+            return control;
         }
     }
 

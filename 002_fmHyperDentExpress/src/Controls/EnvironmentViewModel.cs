@@ -215,6 +215,7 @@ namespace fmHyperDentExpress.Controls
         {
             // Field names are matched as exact lowercase literals.
             if (fieldName == "machinetool" ||
+                fieldName == "fixture" ||
                 fieldName == "fixtureslot" ||
                 fieldName == "fixtureinstance")
             {

@@ -54,9 +54,16 @@ namespace fmHyperDentExpress.Controls
     /// <summary>Check-up panel: the parts in their blanks and the next steps.</summary>
     public sealed class CheckUpOperationControl : ExpressOperationControl
     {
+        /// <summary>The machine and fixture of the model, shown above the parts.</summary>
+        private readonly EnvironmentViewModel mEnvironment = new EnvironmentViewModel();
+
         public CheckUpOperationControl() : base("CheckUp")
         {
             DataContext = new CheckUpOperationViewModel();
+            AddEnvironmentInfo("General_Machine", "Machine", "MachineToolName");
+            AddEnvironmentInfo("General_Fixture", "Fixture", "FixtureName");
+            AddStepButton("General_Environment", "Environment", WizardStep_EnvMachineFixture.ID);
+            AddStepButton("LaserSintering_SelectProcess", "Select process", WizardStep_EnvProcess.ID);
             ListBox parts = new ListBox { DisplayMemberPath = "Name", MinHeight = 100 };
             parts.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("PartBlankCollection"));
             mPanel.Children.Add(parts);
@@ -70,16 +77,26 @@ namespace fmHyperDentExpress.Controls
 
         public CheckUpOperationViewModel ViewModel => DataContext as CheckUpOperationViewModel;
 
+        private void AddEnvironmentInfo(string textID, string text, string property)
+        {
+            TextBlock info = new TextBlock { DataContext = mEnvironment, Margin = new Thickness(2) };
+            info.SetBinding(TextBlock.TextProperty, new Binding(property) { StringFormat = MultiLanguageUtil.TranslateStringID(textID, text) + ": {0}" });
+            mPanel.Children.Add(info);
+        }
+
         private void OnLoadedFirst(object sender, RoutedEventArgs e)
         {
             Loaded -= OnLoadedFirst;
             ViewModel?.OnLoadedFirst();
+            // The check-up view exists once its panel is loaded; the environment listens to its model.
+            mEnvironment.Initialize();
         }
 
         public override void Unload()
         {
             base.Unload();
             ViewModel?.OnClosing();
+            mEnvironment.OnClosing();
         }
     }
 

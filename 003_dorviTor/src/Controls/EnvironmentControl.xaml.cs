@@ -30,6 +30,13 @@ namespace dorviTor.Controls
             Loaded -= OnLoaded;
 
             ViewModel?.OnLoaded();
+
+            // The edit button selects the machining when the environment is edited from this panel.
+            fmInterfaceBase.Commands.CommandEntry entry = fmWPFApp.Commands.CommandEntryBuilder.Instance.FindCommandEntry("EnvMachineFixture");
+            editMachiningButton.Command = fmWPFApp.Commands.WPFCommandUtil.GetAppCommand(entry);
+            editMachiningButton.ToolTip = entry?.GetLabel(Globals.GetInstance()?.GetCommandContext())?.GetString();
+            editMachiningButton.Visibility = (ViewModel?.UseSelectMachining ?? false) ? Visibility.Visible : Visibility.Collapsed;
+            icon.Source = fmWPFBase.Image.ImageHandler.GetImage("settings_48");
         }
 
         #endregion
