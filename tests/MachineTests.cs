@@ -1,6 +1,10 @@
 using System;
 using System.IO;
+using System.Threading;
+using bridaLia.DataBinding;
 using bridaLia.Machine;
+using fmCalculationInfo;
+using Sylenix.Dental;
 using Xunit;
 
 namespace Tests {
@@ -8,7 +12,7 @@ namespace Tests {
         static VirtualAPI Snapshot(TimeSpan remain) {
             var api = new VirtualAPI { APIVersion = "1.0" };
             var machine = new bridaLia.Machine.Machine { Name = "M5", TimeRemain = remain };
-            machine.ToolCollection.Add(new Tool("T1", 0, 100, 10));
+            machine.ToolCollection.Add(new bridaLia.Machine.Tool("T1", 0, 100, 10));
             api.MachineCollection.Add(machine);
             return api;
         }
@@ -36,6 +40,39 @@ namespace Tests {
                 Assert.Equal(3, Logs(dir));
             } finally {
                 if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            }
+        }
+
+        /// <summary>A calculation's info file goes to the machine of its machine tool, as Machine Connect
+        /// hands it over once the setup is confirmed (the WPF-free part of that hand-over).</summary>
+        [Fact]
+        public void CalculationIsSentToItsMachine() {
+            string root = Path.Combine(Path.GetTempPath(), "tests_machine_calc");
+            AppGlobals settings = AppGlobals.Instance();
+            SynchronizationContext context = SynchronizationContext.Current;
+            try {
+                settings.SetValue("calculationpath", root);
+                SynchronizationContext.SetSynchronizationContext(null);   // the calculation runs at once
+                View.UseCatalog();
+                Machinetool tool = MachinetoolSet.GetMachinetools()[0];
+                var model = new BlankModel();
+                model.SetMachinetool(tool);
+                model.SetBlank(new Blank(new BlankType { Name = "Zr" }));
+                NestedPart part = model.AddPart(new Part("a.stl"));
+                var calculator = new ModelCalculator(model, null, null, null);
+                calculator.StartCalculations(new[] { part });
+                Assert.Equal(calculator.CalculationPath, Path.GetDirectoryName(part.ToolPathFolder));
+
+                CalculationInstance calc = CalculationReader.ReadCalculationFromDateDirectory(calculator.CalculationPath, true);
+                var machine = new MachineToolCalcInfo(calc.Machinetool, tool, MachineConnectManager.GetAPIFromMachineName(calc.Machinetool.Name));
+                machine.MachineConnect.StartProcess(calc.InfoFilePath);
+                Assert.True(machine.MachineConnect.IsFinished);
+                Assert.Equal(calc.InfoFilePath, machine.MachineConnect.MachineProcess.CurrentJob);
+                Assert.Equal("Ready", machine.State);
+            } finally {
+                SynchronizationContext.SetSynchronizationContext(context);
+                settings.SetValue("calculationpath", null);
+                if (Directory.Exists(root)) Directory.Delete(root, true);
             }
         }
     }

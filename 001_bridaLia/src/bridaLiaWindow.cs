@@ -53,6 +53,8 @@ namespace bridaLia
             }
 
             AppGlobalsListener.ListenToAppGlobals();
+
+            CalculationHandler.Instance.MachineConnectRequired += OnMachineConnectRequired;
         }
 
         public override void OnLoad()
@@ -187,6 +189,8 @@ namespace bridaLia
                     commandHandler.CommandRunningEvent -= CommandStarted;
                     commandHandler.CommandIdleEvent -= CommandEnded;
                 }
+                CalculationHandler.Instance.MachineConnectRequired -= OnMachineConnectRequired;
+                mMachineProcessControl?.Destroy();
 
                 TaskbarItemInfoHandler.Instance.CloseDown();
                 // This calls GetInstance without a null check, unlike the unsubscribe block above,
@@ -1195,6 +1199,26 @@ namespace bridaLia
 
             foreach (var mv in modelViews)
                 mv?.UpdateUserInterfaceZoom();
+        }
+
+        private bridaLia.Controls.MachineConnect.MachineProcessControl mMachineProcessControl;
+
+        /// <summary>
+        /// Opens Machine Connect for the calculation; once it is open, the machine's process is
+        /// shown at the bottom of the views.
+        /// </summary>
+        private void OnMachineConnectRequired(bridaLia.Calculation.CalculationConnect calcConnect)
+        {
+            if (!CalculationHandler.Instance.ShowMachineConnect(calcConnect, this) || mMachineProcessControl != null)
+            {
+                return;
+            }
+            mMachineProcessControl = new bridaLia.Controls.MachineConnect.MachineProcessControl()
+            {
+                VerticalAlignment = VerticalAlignment.Bottom,
+                Margin = new Thickness(5)
+            };
+            GetMainContainer()?.Add(mMachineProcessControl);
         }
         #endregion
     }

@@ -904,6 +904,51 @@ namespace bridaLia.AppLogic
         }
 
         /// <summary>
+        /// Machine connect asked for by the user: for the calculation in the given folder, or for
+        /// the last calculation when no folder is given. The command's context gives the machine
+        /// API when no calculation ran before.
+        /// </summary>
+        public void RequestMachineConnect(CommandContext cc, string calculationPath)
+        {
+            mCmdContext = mCmdContext ?? cc;
+
+            if (!string.IsNullOrEmpty(calculationPath))
+            {
+                CalculationInstance calcInst = CalculationReader.ReadCalculationFromDateDirectory(calculationPath, false);
+                CurrentCalcConnect = (calcInst != null) ? new CalculationConnect(calcInst) : null;
+            }
+
+            MachineConnectRequired?.Invoke(CurrentCalcConnect);
+        }
+
+        /// <summary>
+        /// Opens the machine connect window for the calculation's machine and makes its connection
+        /// the current one. Closing the window hands the setup result to
+        /// MachineConnectSetupFinished. Returns false when the calculation has no machine.
+        /// </summary>
+        public bool ShowMachineConnect(CalculationConnect calcConnect, Window owner)
+        {
+            CurrentCalcConnect = calcConnect;
+            MillMachineConnect machineConnect = calcConnect?.MachineItem?.MachineConnect;
+            if (machineConnect == null)
+            {
+                return false;
+            }
+
+            // The setter disposes the connection it replaces, so the same one is not set again.
+            if (MachineConnect != machineConnect)
+            {
+                MachineConnect = machineConnect;
+            }
+
+            MachineConnectWindow mcWnd = new MachineConnectWindow(machineConnect.MachineName);
+            mcWnd.Owner = owner;
+            mcWnd.Closed += OnMachineConnectWindowClosed;
+            mcWnd.Show();
+            return true;
+        }
+
+        /// <summary>
         /// Detached so each window is handled once. A window without a view model counts as not
         /// confirmed.
         /// </summary>

@@ -55,6 +55,7 @@ namespace bridaLia.Commands
 
         public override bool Execute(CommandContext cc)
         {
+            AppLogic.CalculationHandler.Instance.RequestMachineConnect(cc, GetCalculationPath(cc));
             FireCommandEnded();
             return true;
         }

@@ -19,7 +19,6 @@ namespace Sylenix.Dental {
         // Status word bits as the machine reports them.
         private const int StatusSystemError = 0x40, StatusDataBufferEmpty = 0x80, StatusCommandExecuted = 0x100, StatusJobCanceled = 0x200;
         private bool mJobCanceled;
-        private VPanel mVPanel;
 
         public MillMachineProcess(string name) {
             Name = name ?? string.Empty;
@@ -98,14 +97,6 @@ namespace Sylenix.Dental {
         public bool OpenWindow(string windowName) => string.Equals(windowName, "VPanel", StringComparison.OrdinalIgnoreCase) && OpenVPanel();
 
         /// <summary>Shows the machine's virtual control panel.</summary>
-        public bool OpenVPanel() {
-            if (mVPanel == null) {
-                mVPanel = new VPanel(this);
-                mVPanel.Closed += (s, e) => mVPanel = null;
-                mVPanel.Show();
-            }
-            mVPanel.Activate();
-            return true;
-        }
+        public bool OpenVPanel() => VPanel.Open(this);
     }
 }

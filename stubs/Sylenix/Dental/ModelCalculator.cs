@@ -139,10 +139,12 @@ namespace Sylenix.Dental {
                     new XAttribute("g0", levels * 4 / RapidMmPerS), new XAttribute("g1", levels * (perimeter + StepDown) / FeedMmPerS)));
             }
             nc.AppendLine("M30").AppendLine("%");
-            string file = Path.Combine(CalculationPath, MakeFileName(np.Part.Name) + ".nc");
+            // each part's toolpaths go into its own folder in the calculation's folder
+            np.ToolPathFolder = Path.Combine(CalculationPath, MakeFileName(np.Part.Name));
+            Directory.CreateDirectory(np.ToolPathFolder);
+            string file = Path.Combine(np.ToolPathFolder, MakeFileName(np.Part.Name) + ".nc");
             File.WriteAllText(file, nc.ToString());
             mResults.Add(new XElement("ncfile", file));
-            np.ToolPathFolder = CalculationPath;
             np.SetToolPathsExist(true);
             np.ProcessStatus = ProcessStatus.SET;
         }
