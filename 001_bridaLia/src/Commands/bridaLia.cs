@@ -183,7 +183,8 @@ namespace bridaLia.DataBinding
         No,
         Base,
         Advanced,
-        Workflow
+        // The modes the wizard steps through are the basic ones.
+        Workflow = Base
     }
 
     public enum SearchSourceType

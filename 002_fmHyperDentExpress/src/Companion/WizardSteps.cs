@@ -278,17 +278,28 @@ namespace fmHyperDentExpress.Companion
             fmInterfaceBase.Commands.CommandHandler.GetInstance()?.EndAllCommands();
         }
 
-        /// <summary>Puts the parts to prepare into the prepare view's collection.</summary>
+        private List<Sylenix.Dental.NestedPart> mParts = new List<Sylenix.Dental.NestedPart>();
+
+        /// <summary>Puts the parts to prepare into the prepare view's collection and hands them to its panel.</summary>
         public void SetParts(List<Sylenix.Dental.NestedPart> nParts)
         {
             Sylenix.Dental.BlankModel collection = bridaLia.AppLogic.ModelViewHandler.Instance?.PreparePartSceneView?.Model;
             if (nParts == null || collection == null)
                 return;
+            mParts = new List<Sylenix.Dental.NestedPart>();
             foreach (Sylenix.Dental.NestedPart nPart in nParts)
             {
                 if (nPart != null && nPart.Part != null)
-                    collection.AddPart(nPart.Part);
+                    mParts.Add(collection.AddPart(nPart.Part));
             }
+            HandPartsToPanel();
+        }
+
+        /// <summary>Hands the parts put into the collection last to the view model of the prepare view's panel.</summary>
+        public void HandPartsToPanel()
+        {
+            System.Windows.FrameworkElement panel = bridaLia.AppLogic.ModelViewHandler.Instance?.PreparePartSceneView?.OperationView as System.Windows.FrameworkElement;
+            (panel?.DataContext as bridaLia.Controls.IPrepareOperationViewModel)?.SetFixedParts(mParts);
         }
     }
 

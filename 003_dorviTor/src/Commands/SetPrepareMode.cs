@@ -20,7 +20,8 @@ namespace dorviTor.Commands
         /// Handler for switching the prepare step to the given mode.
         /// </summary>
         /// <param name="modeKey">The key of the prepare mode.</param>
-        public delegate bool SetToPrepareModeHandler(string modeKey);
+        /// <param name="subKey">The sub-key of the mode (e.g. the type of feature curve), or empty.</param>
+        public delegate bool SetToPrepareModeHandler(string modeKey, string subKey);
 
         ///<summary>
         ///Occurs when a prepare step is active and has to switch to the given mode.
@@ -143,7 +144,7 @@ namespace dorviTor.Commands
                 if (mismatch)
                 {
                     //we have to signal the prepare wizardstep to change the ribbon header
-                    result = SetToPrepareMode?.Invoke(mModeKey) ?? false;
+                    result = SetToPrepareMode?.Invoke(mModeKey, mSubKey) ?? false;
                 }
                 else
                 {

@@ -9,8 +9,7 @@ using fmWPFBase.Utilities;
 namespace dorviTor.Commands
 {
     /// <summary>
-    /// Opens the feature curve mode with the alveolar ridge sub-key. The sub-key only takes effect
-    /// when the wizard step is switched.
+    /// Opens the feature curve mode with the alveolar ridge sub-key.
     /// </summary>
     public sealed class SetPrepareMode_FeatureCurve_Alveolarridge : SetPrepareMode
     { 

@@ -659,6 +659,8 @@ namespace dorviTor.Controls
             case "featureCurve":
               vNewControl = new FeatureCurveControl();
               (vNewControl as FeatureCurveControl).ViewModel.IsApplyEnabled += OnIsApplyEnabled;
+              if (Enum.TryParse(ViewModel?.TakePrepareModeSubKey(), true, out Sylenix.Dental.FeatureCurveType vCurveType))
+                (vNewControl as FeatureCurveControl).ViewModel.SelectedFeatureCurveType = vCurveType;
               break;
             case "locator":
               vNewControl = new LocatorControl();

@@ -712,6 +712,9 @@ namespace dorviTor.Controls
 
           (lTool as FeatureCurveControl).ViewModel.FeatureDataObjects = ViewModel?.FeatureDataObjects;
 
+          if (Enum.TryParse(ViewModel?.TakePrepareModeSubKey(), true, out Sylenix.Dental.FeatureCurveType lCurveType))
+            (lTool as FeatureCurveControl).ViewModel.SelectedFeatureCurveType = lCurveType;
+
           (lTool as FeatureCurveControl).ViewModel.IsApplyEnabled += OnIsApplyEnabled;
         }
         else if (lPrepareModeKey == "locator")

@@ -425,10 +425,12 @@ namespace dorviTor.Controls
         /// Searches all offered modes, not only workflow modes, and the first key match wins.
         /// Returns false for an empty key or an unknown key.
         /// </summary>
-        private bool OnSetToPrepareMode(string modeKey)
+        private bool OnSetToPrepareMode(string modeKey, string subKey)
         {
             if (String.IsNullOrEmpty(modeKey))
                 return false;
+
+            mPrepareModeSubKey = subKey;
 
             if (PrepareModes != null)
             {
@@ -1040,6 +1042,19 @@ namespace dorviTor.Controls
 
         public object FeatureDataObject { get; private set; }
 
+        private string mPrepareModeSubKey;
+
+        /// <summary>
+        /// The sub-key (e.g. the type of feature curve) of the mode a SetPrepareMode command asked
+        /// for last; read once by the panel that builds the mode's control.
+        /// </summary>
+        public string TakePrepareModeSubKey()
+        {
+            string subKey = mPrepareModeSubKey;
+            mPrepareModeSubKey = null;
+            return subKey;
+        }
+
         /// <summary>
         /// The first object decides the mode key. FeatureDataObject is stored even when no mode
         /// matches. For a part-based first object, "partType" is used only if some object in the
@@ -1086,7 +1101,10 @@ namespace dorviTor.Controls
             else if (first is Locator loc)
                 key = "locator";
             else if (first is String str)
+            {
                 key = str;
+                mPrepareModeSubKey = featureDataObjects.Count > 1 ? featureDataObjects[1] as string : null;
+            }
 
             if (!String.IsNullOrEmpty(key) && PrepareModes != null)
             {
