@@ -17,10 +17,13 @@ namespace bridaLia.Controls
         {
             DataContext = new MillingDirectionViewModel();
             StackPanel panel = new StackPanel();
+            panel.Children.Add(NewButton("Form_Operation_SetMillingDir_SetFromView", "Set milling direction from view", (s, e) => ViewModel?.SetMillDirFromView()));
             panel.Children.Add(NewButton("Form_Operation_SetMillingDir_ViewMillDir", "View in milling direction", (s, e) => ViewModel?.RotateToMillDir()));
             panel.Children.Add(NewButton("Form_Operation_SetMillingDir_ViewOppositeDir", "View against milling direction", (s, e) => ViewModel?.RotateToOppositeMillDir()));
             panel.Children.Add(NewButton("Form_Operation_SetMillingDir_CalculateUndercutsInChkDir", "Calculate undercuts in check direction", (s, e) => ViewModel?.CalculateUndercuts()));
             Content = panel;
+            // Like the occlusal direction panel, the panel runs its mode command while it is shown.
+            Loaded += (s, e) => ViewModel?.StartCommand();
         }
 
         public MillingDirectionViewModel ViewModel => DataContext as MillingDirectionViewModel;
@@ -56,6 +59,36 @@ namespace bridaLia.Controls
                 List<Sylenix.Dental.NestedPart> parts = mCc?.AtLeastOneFreeObjectSelected<Sylenix.Dental.NestedPart>();
                 return parts == null || parts.Count == 0 ? 0.0 : parts.Max(p => p.RequiredHeight);
             }
+        }
+
+        /// <summary>Runs the main direction mode, which offers the view and undercut commands of the mode.</summary>
+        public void StartCommand()
+        {
+            CommandHandler.GetInstance()?.CommandExe(new bridaLia.Commands.PrepareCmd_MainDir());
+            System.Windows.Input.CommandManager.InvalidateRequerySuggested();
+        }
+
+        /// <summary>
+        /// Tilts the part being prepared so that the current view direction becomes its milling
+        /// direction, the direction RotateToMillDir views along.
+        /// </summary>
+        public void SetMillDirFromView()
+        {
+            Sylenix.Dental.NestedPart part = AppLogic.PrepareObjectGlobals.Instance.PartToPrepare ?? mCc?.ExactlyOneFreeObjectSelected<Sylenix.Dental.NestedPart>();
+            Sylenix.Dental.ModelScene scene = mCc?.Scene;
+            if (part == null || scene == null || !part.SetMainDirAllowed)
+                return;
+            scene.GetObjectViewRayAt(part, 0, 0, out Sylenix.Geo.Point3d point, out Sylenix.Geo.Vector3d viewRay);
+            Sylenix.Geo.Vector3d millDir = new Sylenix.Geo.Vector3d(0, 0, -1);
+            Sylenix.Geo.Vector3d axis = viewRay.Cross(millDir);
+            double angle = viewRay.AngleTo(millDir);
+            if (axis.Length < 1e-9)
+                axis = new Sylenix.Geo.Vector3d(1, 0, 0);   // view ray along the tool axis: nothing or a half turn
+            Sylenix.Geo.BoundingBox3d box = part.BoundingBox;
+            Sylenix.Geo.Point3d center = box.IsEmpty ? point : new Sylenix.Geo.Point3d((box.Minimum.X + box.Maximum.X) / 2, (box.Minimum.Y + box.Maximum.Y) / 2, (box.Minimum.Z + box.Maximum.Z) / 2);
+            part.NestedPartToWorldTransformation = Sylenix.Geo.Matrix3d.Rotation(angle, axis, center) * part.NestedPartToWorldTransformation;
+            scene.raise_ScenePaint();
+            RequiredHeightChanged?.Invoke(RequiredHeight);
         }
 
         public void RotateToMillDir()

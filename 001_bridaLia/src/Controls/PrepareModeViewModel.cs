@@ -30,18 +30,25 @@ namespace bridaLia.Controls
             SelectObject(part);
         }
 
-        /// <summary>Makes the object the only selected object.</summary>
+        /// <summary>Makes the object the only selected object, also while the mode keeps the selection locked.</summary>
         protected void SelectObject(object obj)
         {
             ObjectSelection selection = mCc?.Selection;
             if (obj == null || selection == null)
                 return;
+            bool disableChanges = selection.DisableChanges;
+            selection.DisableChanges = false;
             selection.Clear();
             selection.Add(obj);
+            selection.DisableChanges = disableChanges;
         }
 
+        /// <summary>Releases the selection the mode locked.</summary>
         public virtual void OnClosing()
         {
+            ObjectSelection selection = mCc?.Selection;
+            if (selection != null)
+                selection.DisableChanges = false;
             RaiseIsApplyEnabled(true);
         }
     }

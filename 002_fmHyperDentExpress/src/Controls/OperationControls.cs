@@ -39,6 +39,36 @@ namespace fmHyperDentExpress.Controls
             mPanel.Children.Add(button);
         }
 
+        /// <summary>
+        /// Shows below the toolbars the panel of the direction mode that runs: the occlusal
+        /// direction for PrepareCmd_OccDir, the milling direction for PrepareCmd_MainDir. The
+        /// panel runs the mode's command again when it is loaded, which keeps the same panel.
+        /// </summary>
+        protected void HostDirectionPanels()
+        {
+            ContentControl host = new ContentControl();
+            mPanel.Children.Add(host);
+            CommandHandler.CommandRunning onRunning = cmd =>
+            {
+                FrameworkElement panel = null;
+                if (cmd is bridaLia.Commands.PrepareCmd_OccDir && !(host.Content is OcclusalDirectionControl))
+                    panel = new OcclusalDirectionControl();
+                else if (cmd is bridaLia.Commands.PrepareCmd_MainDir && !(host.Content is MillingDirectionControl))
+                    panel = new MillingDirectionControl();
+                if (panel == null)
+                    return;
+                fmWPFBase.Interfaces.Destroyable.DestroyElement(host.Content);
+                host.Content = panel;
+            };
+            Loaded += (s, e) => CommandHandler.GetInstance().CommandRunningEvent += onRunning;
+            Unloaded += (s, e) =>
+            {
+                CommandHandler.GetInstance().CommandRunningEvent -= onRunning;
+                fmWPFBase.Interfaces.Destroyable.DestroyElement(host.Content);
+                host.Content = null;
+            };
+        }
+
         /// <summary>Ends the running prepare mode.</summary>
         public void SetNoMode()
         {
@@ -142,6 +172,8 @@ namespace fmHyperDentExpress.Controls
     {
         public PrepareInqueueOperationControl() : base("PrepareInqueue")
         {
+            DataContext = new PrepareNestedViewModel();
+            HostDirectionPanels();
             AddStepButton("General_OK", "OK", WizardStep_OK.ID);
             AddStepButton("General_Cancel", "Cancel", WizardStep_Cancel.ID);
         }
@@ -153,13 +185,14 @@ namespace fmHyperDentExpress.Controls
         public PrepareNestedOperationControl() : base("PrepareNested")
         {
             DataContext = new PrepareNestedViewModel();
+            HostDirectionPanels();
             AddStepButton("General_OK", "OK", WizardStep_PreparePartNested_OK.ID);
         }
 
         public PrepareNestedViewModel ViewModel => DataContext as PrepareNestedViewModel;
     }
 
-    /// <summary>View model of the nested prepare panel: the parts being prepared.</summary>
+    /// <summary>View model of the prepare panels: the parts being prepared.</summary>
     public sealed class PrepareNestedViewModel : IPrepareOperationViewModel
     {
         public List<NestedPart> FixedParts { get; private set; } = new List<NestedPart>();
