@@ -411,12 +411,30 @@ namespace fmHyperDentExpress.Companion
             if (mCachedWizardStep == null)
                 return;
 
-            // Only Prepare, LoadParts, CheckUp and Calculate can be restored, and a cached
-            // LoadParts restores to CheckUp. Any other cached step leaves the current step
-            // unchanged.
+            // Only Prepare, the two part preparations, LoadParts, CheckUp and Calculate can be
+            // restored, and a cached LoadParts restores to CheckUp. Any other cached step leaves
+            // the current step unchanged.
             if (mCachedWizardStep == WizardStep_Prepare.Instance)
             {
                 SetStep_Prepare();
+                return;
+            }
+            else if (mCachedWizardStep == WizardStep_PreparePartNested.Instance)
+            {
+                SetStep_PrepareCollection(null);
+                return;
+            }
+            else if (mCachedWizardStep == WizardStep_PrepareInqueue.Instance)
+            {
+                // The parts are still in the prepare view's collection; its new panel gets them again.
+                WizardStepEnded();
+                WizardSteps_Prev.Clear();
+                WizardSteps_Next.Clear();
+                WizardSteps_Next.Add(WizardStep_OK.Instance!);
+                WizardSteps_Next.Add(WizardStep_Cancel.Instance!);
+                WizardStep_Current = WizardStep_PrepareInqueue.Instance;
+                WizardStep_PrepareInqueue.Instance.HandPartsToPanel();
+                WizardStepChangedEvent?.Invoke(WizardStep_Current, WizardSteps_Prev, WizardSteps_Next);
                 return;
             }
             else if (mCachedWizardStep == WizardStep_LoadParts.Instance)

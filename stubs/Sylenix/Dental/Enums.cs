@@ -11,7 +11,7 @@ namespace Sylenix.Dental {
 
     public enum SurfaceInitMode {
         SpanRoughCurve = 0, AutoGenerateFromPrepLine = 1, UseExistingPrepLine = 2, SelectFromUndercutArea = 3,
-        PickUndercut = 4, AutoFromUndercuts = 5, AutomaticByUnderCuts = 5, ByUnderCutInsert = 6
+        PickUndercut = 3, ByUnderCutInsert = 3, AutoFromUndercuts = 5, AutomaticByUnderCuts = 5
     }
 
     public enum PartFileStatus { HASNEVERBEENNESTED, NestedInAnyPlate, NestedElsewhere }

@@ -109,6 +109,24 @@ namespace bridaLia.Controls
 
         private static bridaLia.Commands.EditUndercuts CurCmd => CommandHandler.GetInstance()?.CurrentCommand as bridaLia.Commands.EditUndercuts;
 
+        private bridaLia.Commands.EditUndercuts mCommand;
+
+        /// <summary>Starts drawing: a click into an undercut area of the selected part gives a contour to edit.</summary>
+        public override void OnLoadedFirst()
+        {
+            mCommand = new bridaLia.Commands.EditUndercuts { Part = Globals.GetInstance()?.GetCommandContext()?.ExactlyOneFreeObjectSelected<NestedPart>() };
+            // The mode needs the running command's scene, so it is set once the command runs.
+            if (CommandHandler.GetInstance()?.CommandExe(mCommand) == true)
+                mCommand.InitMode = SurfaceInitMode.SelectFromUndercutArea;
+        }
+
+        /// <summary>Ends the drawing together with the panel.</summary>
+        public override void OnClosing()
+        {
+            if (mCommand != null && !mCommand.HasEnded)
+                mCommand.CancelCommand();
+        }
+
         /// <summary>Turns the drawn area into a preparation line.</summary>
         public void CreateAsPrepline()
         {
