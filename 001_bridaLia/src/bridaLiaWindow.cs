@@ -52,6 +52,11 @@ namespace bridaLia
                 commandHandler.CommandIdleEvent += CommandEnded;
             }
 
+            // The application commands only raise their events; the main window carries them out.
+            Commands.CloseApp.CloseAppEvent += OnCloseApp;
+            Commands.MinimizeApp.MinimizeAppEvent += OnMinimizeApp;
+            Commands.SwitchFullscreen.SwitchFullscreenEvent += OnSwitchFullscreen;
+
             AppGlobalsListener.ListenToAppGlobals();
         }
 
@@ -187,6 +192,10 @@ namespace bridaLia
                     commandHandler.CommandRunningEvent -= CommandStarted;
                     commandHandler.CommandIdleEvent -= CommandEnded;
                 }
+
+                Commands.CloseApp.CloseAppEvent -= OnCloseApp;
+                Commands.MinimizeApp.MinimizeAppEvent -= OnMinimizeApp;
+                Commands.SwitchFullscreen.SwitchFullscreenEvent -= OnSwitchFullscreen;
 
                 TaskbarItemInfoHandler.Instance.CloseDown();
                 // This calls GetInstance without a null check, unlike the unsubscribe block above,
@@ -592,6 +601,14 @@ namespace bridaLia
         public void OnCloseApp()
         {
             Close();
+        }
+
+        /// <summary>
+        /// Minimize this window
+        /// </summary>
+        public void OnMinimizeApp()
+        {
+            WindowState = WindowState.Minimized;
         }
 
         /// <summary>
@@ -1131,9 +1148,7 @@ namespace bridaLia
                     }
                     else
                     {
-                        // As written, No returns false and keeps the window open, while Cancel
-                        // returns true and lets it close.
-                        return res == InformationBoxResult.Cancel;
+                        return res == InformationBoxResult.No;
                     }
                 }
                 else

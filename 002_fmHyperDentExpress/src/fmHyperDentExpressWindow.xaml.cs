@@ -53,6 +53,9 @@ namespace fmHyperDentExpress
         public override void OnLoad()
         {
             base.OnLoad();
+            // The menu bars offer the application commands of the description's toolbars of the same names.
+            mainMenuBar.Content = fmWPFApp.UserInterface.UserInterfaceBuilder.GetInstance().GetBasicToolbar("MainMenuBar");
+            closeMenuBar.Content = fmWPFApp.UserInterface.UserInterfaceBuilder.GetInstance().GetBasicToolbar("CloseMenuBar");
             WizardStepManager.Instance.OnMainWindowLoad(this);
         }
 

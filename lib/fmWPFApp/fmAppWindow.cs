@@ -160,6 +160,15 @@ namespace fmWPFApp
         private void OnWindowPreviewKeyDown(object sender, KeyEventArgs e)
         {
             AppNavigations.Instance.RaiseKeyDown(e);
+            if (!e.Handled)
+            {
+                // The key combination as the command trigger dialog records it (Forms keys).
+                System.Windows.Forms.Keys keyData = (System.Windows.Forms.Keys)KeyInterop.VirtualKeyFromKey(e.Key == Key.System ? e.SystemKey : e.Key);
+                keyData |= (Keyboard.Modifiers & ModifierKeys.Control) != 0 ? System.Windows.Forms.Keys.Control : System.Windows.Forms.Keys.None;
+                keyData |= (Keyboard.Modifiers & ModifierKeys.Shift) != 0 ? System.Windows.Forms.Keys.Shift : System.Windows.Forms.Keys.None;
+                keyData |= (Keyboard.Modifiers & ModifierKeys.Alt) != 0 ? System.Windows.Forms.Keys.Alt : System.Windows.Forms.Keys.None;
+                e.Handled = Commands.WPFCommandUtil.RunCommandTrigger(keyData);
+            }
         }
 
         /// <summary>Asks the user whether the application may close; false keeps it open.</summary>

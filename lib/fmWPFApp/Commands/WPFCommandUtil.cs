@@ -43,6 +43,25 @@ namespace fmWPFApp.Commands
             return binding;
         }
 
+        /// <summary>
+        /// Runs the command that the command trigger dialog bound to the key combination (a command
+        /// class name); false when none is bound or the command can't be executed now.
+        /// </summary>
+        public static bool RunCommandTrigger(System.Windows.Forms.Keys keyData)
+        {
+            if (!fmInterfaceBase.Windows.Dialogs.CommandTriggerDialog.Triggers.TryGetValue(keyData.ToString(), out string cmdName))
+            {
+                return false;
+            }
+            AppCommand command = GetAppCommand(CommandEntryBuilder.Instance.FindCommandEntry(cmdName));
+            if (command == null || !command.CanExecute(null))
+            {
+                return false;
+            }
+            command.Execute(null);
+            return true;
+        }
+
         internal static void Clear()
         {
             sCommands.Clear();
