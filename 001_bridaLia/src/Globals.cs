@@ -26,6 +26,7 @@ namespace bridaLia
         protected Globals()
         {
             mInstance = this;
+            fmInterfaceBase.Globals.CopyrightProvider = () => Copyright;
         }
 
         public static new Globals GetInstance()
@@ -53,8 +54,6 @@ namespace bridaLia
         public virtual bool UseInternalMachineConnect => false;
         public int NrDecimalDigits => fmHyperDent.Globals.NrDecimalDigits();
 
-        public virtual string ShortcutsFilePath => string.Empty;
-        public virtual string ShortcutsFilePathOverlay => string.Empty;
         public virtual bool UsesBaseMenuSettings => false;
         public virtual bool MainWorkflowStepHasChanged => false;
         public virtual bool IsLoadPartsValidForProjectType => false;

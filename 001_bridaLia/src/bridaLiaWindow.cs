@@ -634,6 +634,7 @@ namespace bridaLia
         /// <param name="file">project file.</param>
         protected virtual void MacroHandler_OpenModel(string file)
         {
+            OpenModel(file);
         }
 
         /// <summary>

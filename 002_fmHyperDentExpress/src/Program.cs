@@ -1,4 +1,6 @@
 using System;
+using Sylenix.Dental;
+using bridaLia.AppLogic;
 
 namespace fmHyperDentExpress
 {
@@ -8,11 +10,15 @@ namespace fmHyperDentExpress
     public static class Program
     {
         [STAThread]
-        public static void Main()
+        public static int Main()
         {
             Globals.Create();
+            // The command line (read by the handler) goes over the settings the kernel has loaded.
+            CommandLineHandler.EvaluateCommandLineParameters(hyperDENTApp.Instance.AppSettings);
             new fmWPFApp.UserInterface.ApplicationWPF().Run(new fmHyperDentExpressWindow());
             Globals.GetInstance()?.Destroy();
+            // A bad command line (see CommandLineHandler) ends the program with its exit code.
+            return Sylenix.Utils.ExitCode.LastErrorCode;
         }
     }
 }

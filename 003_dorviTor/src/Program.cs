@@ -1,4 +1,6 @@
 using System;
+using Sylenix.Dental;
+using bridaLia.AppLogic;
 
 namespace dorviTor
 {
@@ -8,17 +10,24 @@ namespace dorviTor
     public static class Program
     {
         [STAThread]
-        public static void Main(string[] args)
+        public static int Main(string[] args)
         {
-            // The overlay named on the command line selects the overlay's shortcuts and images.
-            CommandLineOptions options = new CommandLineOptions();
-            if (options.Parse(args) && options.Overlay != null)
-            {
-                Sylenix.Dental.AppGlobals.Instance().SetValue("overlayid", options.Overlay);
-            }
             Globals.Create();
+            // The command line goes over the settings the kernel has loaded. The overlay named on it
+            // selects the overlay's shortcuts and images; the other flags are the handler's, so the
+            // overlay is taken whatever else is given.
+            AppGlobals settings = hyperDENTApp.Instance.AppSettings;
+            CommandLineOptions options = new CommandLineOptions();
+            options.Parse(args);
+            if (options.Overlay != null)
+            {
+                settings.SetValue("overlayid", options.Overlay);
+            }
+            CommandLineHandler.EvaluateCommandLineParameters(settings);
             new fmWPFApp.UserInterface.ApplicationWPF().Run(new dorviTorWindow());
             Globals.GetInstance()?.Destroy();
+            // A bad command line (see CommandLineHandler) ends the program with its exit code.
+            return Sylenix.Utils.ExitCode.LastErrorCode;
         }
     }
 }

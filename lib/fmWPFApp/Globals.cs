@@ -44,6 +44,12 @@ namespace fmWPFApp
         /// <summary>The selection of the main window's current view.</summary>
         public ObjectSelection ObjectSelection => MainAppWindow?.ObjectSelection;
 
+        /// <summary>The product's shortcut file, read by the user interface builder when it exists.</summary>
+        public virtual string ShortcutsFilePath => string.Empty;
+
+        /// <summary>The overlay's shortcut file; its shortcuts win over the product's. Empty when there is none.</summary>
+        public virtual string ShortcutsFilePathOverlay => string.Empty;
+
         /// <summary>The title shown in the main window.</summary>
         public virtual string GetAppTitle()
         {

@@ -36,7 +36,7 @@ namespace bridaLia.Controls
         }
     }
 
-    /// <summary>About box: the program's image and its version information.</summary>
+    /// <summary>About box: the program's image, its version information and its description.</summary>
     public class AboutWindow : SmallDialogWindow
     {
         public AboutWindow(ImageSource image, string versionInfo)
@@ -50,6 +50,7 @@ namespace bridaLia.Controls
             if (image != null)
                 body.Children.Add(new Image { Source = image, MaxWidth = 400 });
             body.Children.Add(new TextBlock { Text = versionInfo ?? string.Empty, Margin = new Thickness(0, 8, 0, 8), TextWrapping = TextWrapping.Wrap });
+            body.Children.Add(new TextBlock { Text = Globals.GetInstance()?.AboutDescription?.GetString() ?? string.Empty, Margin = new Thickness(0, 0, 0, 8), TextWrapping = TextWrapping.Wrap });
             return body;
         }
     }

@@ -46,11 +46,22 @@ namespace fmWPFApp.UserInterface
             }
         }
 
-        /// <summary>Reads the description; a missing file gives an empty user interface.</summary>
+        /// <summary>
+        /// Reads the description; a missing file gives an empty user interface. The shortcuts of the
+        /// product's shortcut file and then of the overlay's (Globals.ShortcutsFilePath[Overlay], each
+        /// &lt;Shortcut command gesture/&gt; under any root) go before the description's, so the overlay's win.
+        /// </summary>
         public void Load()
         {
             string file = DescriptionFile;
             mRoot = File.Exists(file) ? XDocument.Load(file).Root ?? new XElement("UserInterface") : new XElement("UserInterface");
+            foreach (string shortcutFile in new[] { Globals.GetInstance()?.ShortcutsFilePath, Globals.GetInstance()?.ShortcutsFilePathOverlay })
+            {
+                if (!string.IsNullOrEmpty(shortcutFile) && File.Exists(shortcutFile))
+                {
+                    mRoot.AddFirst(XDocument.Load(shortcutFile).Root?.Elements("Shortcut"));
+                }
+            }
             mVersion++;
         }
 

@@ -30,9 +30,19 @@ namespace fmInterfaceBase {
         /// <summary>The file errors are logged to, or null.</summary>
         public static string LogFile { get; private set; }
 
-        /// <summary>The copyright line of the program (from its assembly).</summary>
+        /// <summary>Supplies the program's copyright notice ("Copyright ©years by holder"); set by the application.</summary>
+        public static Func<string> CopyrightProvider { get; set; }
+
+        /// <summary>
+        /// The copyright line of the program after "Copyright ©", which the About box writes itself: from the
+        /// program's notice, else from its assembly.
+        /// </summary>
         public static string Copyright {
             get {
+                const string lead = "Copyright \u00A9";
+                string notice = CopyrightProvider?.Invoke();
+                if (!string.IsNullOrEmpty(notice))
+                    return notice.StartsWith(lead, StringComparison.Ordinal) ? notice.Substring(lead.Length) : notice;
                 Assembly asm = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
                 var attr = (AssemblyCopyrightAttribute)Attribute.GetCustomAttribute(asm, typeof(AssemblyCopyrightAttribute));
                 return attr?.Copyright ?? string.Empty;

@@ -5,7 +5,11 @@ using System.IO;
 namespace Sylenix.Utils {
     /// <summary>System folders.</summary>
     public static class Global {
-        public static string SystemTempDir() => Path.GetTempPath();
+        /// <summary>The setting "temppath" (the command line's -temppath:) when set, else the system's temp folder.</summary>
+        public static string SystemTempDir() {
+            string path = Sylenix.Dental.AppGlobals.Instance().GetValue("temppath") as string;
+            return string.IsNullOrEmpty(path) ? Path.GetTempPath() : path;
+        }
     }
 
     /// <summary>The exit code the program ends with.</summary>
