@@ -48,5 +48,25 @@ namespace Tests {
             Assert.Contains("HighlightButtonStyle", looked);
             Assert.Empty(looked.Except(keys));
         }
+
+        /// <summary>Express offers the application commands in its menu bars, the compact program in its start
+        /// view's context menu: each one named there is a command that the menu can create.</summary>
+        [Theory]
+        [InlineData("Express", "Toolbar", "MainMenuBar", "CloseMenuBar")]
+        [InlineData("Compact", "ContextMenu", "checkupContextMenu")]
+        public void ApplicationCommandsAreOffered(string product, string kind, params string[] menus) {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(dir, "config", "UIComponents")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            var ids = XDocument.Load(Path.Combine(dir, "config", "UIComponents", product, "fmUserInterface.xml")).Root.Elements(kind)
+                .Where(e => menus.Contains((string)e.Attribute("id")))
+                .Descendants("Command").Select(c => (string)c.Attribute("id")).ToList();
+            foreach (string app in new[] { "CloseApp", "MinimizeApp", "SwitchFullscreen", "ShowAboutInfo", "SettingsDialog",
+                    "ShowCommandBrowser", "ShowModelViewBrowser", "ShowCommandTriggerDialogWPF" }) {
+                Assert.Contains(app, ids);
+                Type type = typeof(CloseApp).Assembly.GetType("bridaLia.Commands." + app);
+                Assert.True(typeof(Command).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null, app);
+            }
+        }
     }
 }

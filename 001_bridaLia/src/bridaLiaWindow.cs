@@ -52,6 +52,11 @@ namespace bridaLia
                 commandHandler.CommandIdleEvent += CommandEnded;
             }
 
+            // The application commands only raise their events; the main window carries them out.
+            Commands.CloseApp.CloseAppEvent += OnCloseApp;
+            Commands.MinimizeApp.MinimizeAppEvent += OnMinimizeApp;
+            Commands.SwitchFullscreen.SwitchFullscreenEvent += OnSwitchFullscreen;
+
             AppGlobalsListener.ListenToAppGlobals();
 
             CalculationHandler.Instance.MachineConnectRequired += OnMachineConnectRequired;
@@ -191,6 +196,10 @@ namespace bridaLia
                 }
                 CalculationHandler.Instance.MachineConnectRequired -= OnMachineConnectRequired;
                 mMachineProcessControl?.Destroy();
+
+                Commands.CloseApp.CloseAppEvent -= OnCloseApp;
+                Commands.MinimizeApp.MinimizeAppEvent -= OnMinimizeApp;
+                Commands.SwitchFullscreen.SwitchFullscreenEvent -= OnSwitchFullscreen;
 
                 TaskbarItemInfoHandler.Instance.CloseDown();
                 // This calls GetInstance without a null check, unlike the unsubscribe block above,
@@ -633,6 +642,14 @@ namespace bridaLia
         }
 
         /// <summary>
+        /// Minimize this window
+        /// </summary>
+        public void OnMinimizeApp()
+        {
+            WindowState = WindowState.Minimized;
+        }
+
+        /// <summary>
         /// Handles message when a cmd ended.
         /// </summary>
         /// <param name="cmd">cmd finished</param>
@@ -655,6 +672,7 @@ namespace bridaLia
         /// <param name="file">project file.</param>
         protected virtual void MacroHandler_OpenModel(string file)
         {
+            OpenModel(file);
         }
 
         /// <summary>
@@ -1169,9 +1187,7 @@ namespace bridaLia
                     }
                     else
                     {
-                        // As written, No returns false and keeps the window open, while Cancel
-                        // returns true and lets it close.
-                        return res == InformationBoxResult.Cancel;
+                        return res == InformationBoxResult.No;
                     }
                 }
                 else

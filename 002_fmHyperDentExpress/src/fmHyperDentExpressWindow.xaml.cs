@@ -57,6 +57,9 @@ namespace fmHyperDentExpress
         {
             base.OnLoad();
             fmInterfaceBase.Commands.CommandContext.CommandInfoText.UpdateTextFromType += OnCommandUpdateTextFromType;
+            // The menu bars offer the application commands of the description's toolbars of the same names.
+            mainMenuBar.Content = fmWPFApp.UserInterface.UserInterfaceBuilder.GetInstance().GetBasicToolbar("MainMenuBar");
+            closeMenuBar.Content = fmWPFApp.UserInterface.UserInterfaceBuilder.GetInstance().GetBasicToolbar("CloseMenuBar");
             WizardStepManager.Instance.OnMainWindowLoad(this);
         }
 

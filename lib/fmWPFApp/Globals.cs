@@ -47,6 +47,12 @@ namespace fmWPFApp
         /// <summary>True when the product's menus offer the base settings menu (all settings pages) in place of the general settings entry.</summary>
         public virtual bool UsesBaseMenuSettings => false;
 
+        /// <summary>The product's shortcut file, read by the user interface builder when it exists.</summary>
+        public virtual string ShortcutsFilePath => string.Empty;
+
+        /// <summary>The overlay's shortcut file; its shortcuts win over the product's. Empty when there is none.</summary>
+        public virtual string ShortcutsFilePathOverlay => string.Empty;
+
         /// <summary>The title shown in the main window.</summary>
         public virtual string GetAppTitle()
         {
