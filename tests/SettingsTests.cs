@@ -8,8 +8,8 @@ using Xunit;
 
 namespace Tests {
     public class SettingsTests {
-        /// <summary>Both programs' settings menu offers every settings page, the general settings first (the compact
-        /// main menu's entry that the menu stands in for); each page is a command the menu can create, and the
+        /// <summary>Both programs offer every settings page, the general settings first (in the compact program the
+        /// main menu's entry that the settings menu stands in for); each page is a command the menu can create, and the
         /// licensed ones are refused at their check.</summary>
         [Fact]
         public void SettingsMenuOffersEveryPage() {
@@ -23,10 +23,12 @@ namespace Tests {
             Assert.NotNull(dir);
             foreach (string product in new[] { "Compact", "Express" }) {
                 XElement ui = XElement.Load(Path.Combine(dir, "config", "UIComponents", product, "fmUserInterface.xml"));
-                string[] ids = ui.Elements("ContextMenu").Single(m => (string)m.Attribute("id") == "settingsMenu")
-                    .Elements("Command").Select(c => (string)c.Attribute("id")).ToArray();
+                // Express offers the pages in its main menu bar, the compact program in the settings menu of its context menus.
+                XElement menu = product == "Express" ? ui.Elements("Toolbar").Single(m => (string)m.Attribute("id") == "MainMenuBar")
+                    : ui.Elements("ContextMenu").Single(m => (string)m.Attribute("id") == "settingsMenu");
+                string[] ids = menu.Descendants("Command").Select(c => (string)c.Attribute("id")).ToArray();
                 Assert.Equal("SettingsDialog", ids[0]);
-                Assert.Equal(pages.OrderBy(p => p), ids.OrderBy(p => p));
+                Assert.Equal(pages.OrderBy(p => p), ids.Intersect(pages).OrderBy(p => p));
                 if (product == "Compact")
                     Assert.Contains(ui.Elements("ContextMenu").Single(m => (bool?)m.Attribute("main") == true).Elements("Command"), c => (string)c.Attribute("id") == "SettingsDialog");
             }
