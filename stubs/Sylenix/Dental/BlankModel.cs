@@ -59,8 +59,9 @@ namespace Sylenix.Dental {
         internal XElement ToXml() => new XElement("blank", new XAttribute("slot", FixtureSlotIdx),
             new XAttribute("type", mBlank?.Type?.Name ?? string.Empty), new XAttribute("name", mBlank?.DisplayName ?? string.Empty), new XAttribute("charge", mBlank?.Charge ?? string.Empty),
             new XAttribute("sx", mBlank?.ScalingX ?? 1), new XAttribute("sy", mBlank?.ScalingY ?? 1), new XAttribute("sz", mBlank?.ScalingZ ?? 1),
+            new XAttribute("rotation", GetBlankZRotation()), new XAttribute("extid", mBlank?.ExternalID ?? string.Empty), ProjectXml.Frame(mSinterFrame),
             GetParts().Select(p => new XElement("part", new XAttribute("file", p.Part.ModelPath ?? string.Empty),
                 new XAttribute("name", p.Part.Name ?? string.Empty), new XAttribute("type", p.Part.Type?.IdentifierString ?? string.Empty), new XAttribute("color", p.Part.IntendedColor ?? string.Empty),
-                new XAttribute("trafo", FormatMatrix(p.NestedPartToWorldTransformation)), new XAttribute("locked", p.GetUserLocked()))));
+                new XAttribute("trafo", FormatMatrix(p.NestedPartToWorldTransformation)), new XAttribute("locked", p.GetUserLocked()), ProjectXml.PartContent(p))));
     }
 }

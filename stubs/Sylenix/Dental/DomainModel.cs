@@ -31,7 +31,7 @@ namespace Sylenix.Dental {
         /// <summary>A light model is only shown (previews), never saved.</summary>
         public bool SceneLight { get; }
         public bool IsModified { get; set; }
-        public string ProjectFile { get; private set; }
+        public string ProjectFile { get; set; }
         public UndoManager GetUndoManager() => mUndo;
 
         public virtual int CountBlankmodels() => mBlankModels.Count;
@@ -126,6 +126,7 @@ namespace Sylenix.Dental {
             foreach (XElement b in root.Elements("blank")) LoadBlank(b, (int?)b.Attribute("slot") ?? 0, out _);
             ProjectFile = file;
             IsModified = false;
+            mUndo.ClearTransactions();
         }
 
         public void SaveBlankAt(string file, long slotIdx) {
@@ -152,6 +153,9 @@ namespace Sylenix.Dental {
             blank.DisplayName = (string)b.Attribute("name");
             blank.Charge = (string)b.Attribute("charge");
             blank.ScalingX = (double?)b.Attribute("sx") ?? 1; blank.ScalingY = (double?)b.Attribute("sy") ?? 1; blank.ScalingZ = (double?)b.Attribute("sz") ?? 1;
+            blank.ZRotation = (double?)b.Attribute("rotation") ?? 0;
+            blank.ExternalID = (string)b.Attribute("extid");
+            bm.SinterFrame = ProjectXml.LoadFrame(bm, b.Element("frame"));
             var added = new List<NestedPart>();
             foreach (XElement p in b.Elements("part")) {
                 var part = new Part((string)p.Attribute("file")) { Name = (string)p.Attribute("name"), IntendedColor = (string)p.Attribute("color") };
@@ -159,6 +163,7 @@ namespace Sylenix.Dental {
                 NestedPart np = bm.AddPart(part);
                 np.NestedPartToWorldTransformation = ParseMatrix((string)p.Attribute("trafo"));
                 np.SetUserLocked((bool?)p.Attribute("locked") ?? false);
+                ProjectXml.LoadPartContent(np, p);
                 added.Add(np);
             }
             partsAdded = added.ToArray();

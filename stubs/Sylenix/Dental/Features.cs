@@ -113,6 +113,7 @@ namespace Sylenix.Dental {
         public ImplantInterfaceCorner[] GetAllCorners() => mCorners.Where(c => !c.IsDeleted()).ToArray();
         public MillBoundary[] GetAllPlaneBoundaries() => mBoundaries.Where(b => !b.IsDeleted()).ToArray();
         public void DeletePlaneBoundary(MillBoundary b) { b?.SetDeleted(); }
+        internal MillBoundary AddPlaneBoundary(MillBoundary b) => AddChild(mBoundaries, b);
 
         /// <summary>A plane boundary through point, facing against the view direction, lifted to height's level on the axis.</summary>
         public MillBoundary FindPlanarSurfaceNear(Point3d point, Vector3d viewDir, Point3d height, int category) {

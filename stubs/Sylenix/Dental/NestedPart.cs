@@ -92,6 +92,8 @@ namespace Sylenix.Dental {
         public SinterPin AddSinterPin(SinterPin p) => AddChild(mSinterPins, p);
         public void RemoveSinterPin(SinterPin p) { p?.SetDeleted(); }
         public PartTag AddPartTag(PartTag t) => AddChild(mTags, t);
+        internal SinterPin[] GetSinterPins() => mSinterPins.Where(p => !p.IsDeleted()).ToArray();
+        internal PartTag[] GetPartTags() => mTags.Where(t => !t.IsDeleted()).ToArray();
 
         // ---- geometry on the part (world coordinates) ----
 

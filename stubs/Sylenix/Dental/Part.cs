@@ -90,6 +90,7 @@ namespace Sylenix.Dental {
         public PonticPos AddPonticPos(PonticPos p) => AddChild(mPontics, p);
         public FeatureCurve AddFeatureCurve(FeatureCurve f) => AddChild(mFeatureCurves, f);
         public void RemoveFeatureCurve(FeatureCurve f) { f?.SetDeleted(); }
+        internal FeatureCurve[] GetFeatureCurves() => mFeatureCurves.Where(f => !f.IsDeleted()).ToArray();
 
         /// <summary>Moves the prep line's points toward its centre by at most maxDist.</summary>
         public void ModifyToInnerPrepLine(PrepLine prep, double maxDist) {

@@ -31,11 +31,16 @@ namespace fmHyperDent.Commands {
             string file = AskFileName() ? null : cc.Model.ProjectFile;
             if (string.IsNullOrEmpty(file)) file = ChooseFile(cc.Model.ProjectFile, ProjectFileFilter);
             if (!string.IsNullOrEmpty(file)) {
-                cc.Model.SaveProject(file);
+                Save(cc.Model, file);
                 SavedFile = file;
             }
             FireCommandEnded();
-            return true;
+            return !string.IsNullOrEmpty(file);
+        }
+
+        /// <summary>Writes the project to file, which becomes its file.</summary>
+        protected virtual void Save(DomainModel model, string file) {
+            model.SaveProject(file);
         }
 
         /// <summary>True to always ask for the file name.</summary>
@@ -43,12 +48,14 @@ namespace fmHyperDent.Commands {
             return false;
         }
 
-        /// <summary>Lets the user choose a file to save to; null if cancelled.</summary>
+        /// <summary>Lets the user choose a file to save to (in the saved blanks' folder when there is no file yet); null if cancelled.</summary>
         internal static string ChooseFile(string current, string filter) {
             using (SaveFileDialog dlg = new SaveFileDialog { Filter = filter, OverwritePrompt = true }) {
                 if (!string.IsNullOrEmpty(current)) {
                     dlg.InitialDirectory = System.IO.Path.GetDirectoryName(current);
                     dlg.FileName = System.IO.Path.GetFileName(current);
+                } else {
+                    dlg.InitialDirectory = System.IO.Directory.CreateDirectory(ModelDatabaseManager.Folder).FullName;
                 }
                 return dlg.ShowDialog() == DialogResult.OK ? dlg.FileName : null;
             }
@@ -65,6 +72,15 @@ namespace fmHyperDent.Commands {
 
         protected override bool AskFileName() {
             return true;
+        }
+
+        /// <summary>Writes a copy: the project keeps its own file and its modified state.</summary>
+        protected override void Save(DomainModel model, string file) {
+            string projectFile = model.ProjectFile;
+            bool modified = model.IsModified;
+            model.SaveProject(file);
+            model.ProjectFile = projectFile;
+            model.IsModified = modified;
         }
     }
 }
