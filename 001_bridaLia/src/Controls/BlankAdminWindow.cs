@@ -40,6 +40,8 @@ namespace bridaLia.Controls
                 else if (showSavedBlanks)
                 {
                     mSavedBlanks = new ProjectManagerControl(null, BlankTypeDefault.None, ProjectManagerControl.PreFilterMode.None);
+                    mSavedBlanks.InitUserActionRecordings();
+                    mSavedBlanks.LoadBlankFinish += status => DialogResult = status == ProjectManagerControl.FinishStatus.Apply;
                     tab.Content = mSavedBlanks;
                 }
                 else
@@ -60,7 +62,7 @@ namespace bridaLia.Controls
             root.Children.Add(buttons);
             root.Children.Add(tabs);
             Content = root;
-            Closed += (s, e) => { mSavedBlanks?.OnClosing(); mSavedBlanks?.OnRelease(); };
+            Closed += (s, e) => { mSavedBlanks?.ReleaseUserActionRecordings(); mSavedBlanks?.OnClosing(); mSavedBlanks?.OnRelease(); };
         }
 
         /// <summary>The application settings being edited.</summary>

@@ -41,6 +41,9 @@ namespace bridaLia.Controls
             if (parameters.UseProjectManager)
             {
                 mProjectManager = new ProjectManagerControl(parameters.ContextModel, parameters.TypeDefault, ProjectManagerControl.PreFilterMode.FromModel);
+                mProjectManager.InitUserActionRecordings();
+                mProjectManager.ProjectItemDoubleClickEvent += item => Close(true);
+                mProjectManager.LoadBlankFinish += status => Close(status == ProjectManagerControl.FinishStatus.Apply);
                 AddPage("Form_Settings_BlankAdmin_SavedBlanks", "Saved blanks", mProjectManager);
             }
 
@@ -131,6 +134,7 @@ namespace bridaLia.Controls
 
         public void OnClosing()
         {
+            mProjectManager?.ReleaseUserActionRecordings();
             mProjectManager?.OnClosing();
         }
 

@@ -102,6 +102,7 @@ namespace bridaLia.Controls
         public ProjectManagerControl(BlankModel contextModel, BlankTypeDefault typeDefault, ProjectManagerControl.PreFilterMode preFilterMode)
         {
             this.InitializeComponent();
+            this.Resources["ItemContextMenu"] = this.CreateItemContextMenu();
 
             this.mContextModel = contextModel;
             this.mTypeDefault = typeDefault;

@@ -27,9 +27,15 @@ namespace bridaLia.DataBinding
         public string OriginalBlankTypeName { get; private set; } = string.Empty;
         public string BlankCharge { get; private set; } = string.Empty;
         public string MaterialScalingName { get; private set; } = string.Empty;
+        /// <summary>Material of the blank (the list groups by it).</summary>
+        public string MaterialName { get; private set; } = string.Empty;
         public double ScalingValue { get; private set; }
         public string ColorID { get; private set; } = string.Empty;
         public double BlankHeightValue { get; private set; }
+        /// <summary>The names the list sorts and groups by: the colour and the height.</summary>
+        public string ColorName => ColorID;
+        public string ColorString => ColorID;
+        public double BlankHeight => BlankHeightValue;
         public DateTime LastWriteTime { get; private set; }
         public List<string> PartCollection { get; private set; } = new List<string>();
 
@@ -47,6 +53,7 @@ namespace bridaLia.DataBinding
                 OriginalBlankTypeName = BlankTypeName;
                 BlankCharge = info.BlankCharge ?? string.Empty;
                 MaterialScalingName = info.MaterialName ?? string.Empty;
+                MaterialName = info.MaterialName ?? string.Empty;
                 ScalingValue = info.Scaling;
                 ColorID = info.ColorName ?? string.Empty;
                 BlankHeightValue = info.BlankHeight;

@@ -59,17 +59,20 @@ namespace Sylenix.Dental {
         public ModelDatabaseManagerItem(string file) : base(file) { }
     }
 
-    /// <summary>The saved blanks: the blank files in the folder set as "modeldatabasepath" (Documents\Sylenix\Blanks otherwise).</summary>
+    /// <summary>The saved blanks: the project and blank files in the folder set as "modeldatabasepath" (Documents\Sylenix\Blanks otherwise).</summary>
     public class ModelDatabaseManager {
         public static string Folder => AppGlobals.Instance().GetValue("modeldatabasepath") as string
             ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Sylenix", "Blanks");
+
+        /// <summary>The saved projects (*.hdproj) and blanks (*.hdblank) in the folder.</summary>
+        public static string[] Files() => Directory.Exists(Folder)
+            ? new[] { "*.hdproj", "*.hdblank" }.SelectMany(pattern => Directory.GetFiles(Folder, pattern)).ToArray() : new string[0];
 
         /// <summary>The saved blanks passing every filter that is switched on.</summary>
         public ModelDatabaseManagerItem[] GetAll(bool materialFilter, Material material, bool materialUngroupedOnly, bool blankTypeFilter, BlankType blankType,
             bool heightFilter, double minHeight, double maxHeight, bool colorFilter, Color[] colors, bool nameFilter, string name,
             bool loading, bool fullInventory, bool emptyFilter, bool showEmpty, bool getLocked) {
-            if (!Directory.Exists(Folder)) return new ModelDatabaseManagerItem[0];
-            return Directory.GetFiles(Folder, "*.xml").Select(f => new ModelDatabaseManagerItem(f)).Where(i =>
+            return Files().Select(f => new ModelDatabaseManagerItem(f)).Where(i =>
                 (!materialFilter || material == null || Equals(i.Material, material) || (!materialUngroupedOnly && Equals(i.Material?.BelongsToGroup, material)))
                 && (!blankTypeFilter || blankType == null || i.BlankTypeName == blankType.Name)
                 && (!heightFilter || (i.BlankHeight >= minHeight && i.BlankHeight <= maxHeight))
@@ -79,12 +82,12 @@ namespace Sylenix.Dental {
                 && (getLocked || !i.IsLocked)).ToArray();
         }
 
-        /// <summary>Moves the file into the Archive subfolder.</summary>
+        /// <summary>Moves the file into the Archive subfolder (replacing an archived file of the same name).</summary>
         public void MoveModelDatabaseToArchive(string file) {
             if (!File.Exists(file)) return;
-            string archive = Path.Combine(Path.GetDirectoryName(file), "Archive");
-            Directory.CreateDirectory(archive);
-            File.Move(file, Path.Combine(archive, Path.GetFileName(file)));
+            string archived = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(file), "Archive")).FullName, Path.GetFileName(file));
+            if (File.Exists(archived)) File.Delete(archived);
+            File.Move(file, archived);
         }
 
         public void RemoveModelDatabase(string file) { if (File.Exists(file)) File.Delete(file); }

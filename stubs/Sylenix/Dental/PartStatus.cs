@@ -71,9 +71,9 @@ namespace Sylenix.Dental {
 
         /// <summary>Names of the saved blanks that hold the part file.</summary>
         public string[] GetPartNestingBlankNames(string partFile) {
-            if (string.IsNullOrEmpty(partFile) || !Directory.Exists(ModelDatabaseManager.Folder)) return new string[0];
+            if (string.IsNullOrEmpty(partFile)) return new string[0];
             string full = Path.GetFullPath(partFile);
-            return Directory.GetFiles(ModelDatabaseManager.Folder, "*.xml").Select(f => new ModelDatabaseInfo(f))
+            return ModelDatabaseManager.Files().Select(f => new ModelDatabaseInfo(f))
                 .Where(i => i.PartFiles.Any(p => string.Equals(p, full, StringComparison.OrdinalIgnoreCase) || Path.GetFileName(p) == Path.GetFileName(full)))
                 .Select(i => i.BlankName ?? Path.GetFileNameWithoutExtension(i.DatabaseFile)).ToArray();
         }

@@ -11,8 +11,8 @@ namespace fmInterfaceBase.Commands {
     /// command), PostExecute (clean up, pop handlers) and the CommandEnded event. A command that other commands
     /// may interrupt (mCanBeInterrupted; the interrupting one is in its valid list or has mCanInterrupt) is
     /// cancelled then if mCancelOnInterrupt, else it waits below the interrupting one and gets PreExecute again
-    /// when that one ends; any other new command cancels it. Instant and direct (mDirectExec) commands run
-    /// beside it.
+    /// when that one ends; any other new command cancels it. Instant and direct (mDirectExec) commands, and
+    /// those whose static CanAlwaysBeExecuted() is true, run beside it.
     /// </summary>
     public class Command : IDisposable {
         public delegate void CommandEndedHandler(Command cmd);

@@ -5,8 +5,8 @@ using System.Reflection;
 namespace fmInterfaceBase.Commands {
     /// <summary>
     /// Runs the commands of the application. The running commands form a stack: the one on top is the current
-    /// command, the ones below were interrupted by it and resume when it ends. Instant and direct commands run
-    /// beside the current one and end at once.
+    /// command, the ones below were interrupted by it and resume when it ends. Instant and direct commands, and
+    /// those that can always be executed (CanAlwaysBeExecuted), run beside the current one and end at once.
     /// </summary>
     public class CommandHandler {
         public delegate void CommandRunning(Command cmd);
@@ -108,7 +108,7 @@ namespace fmInterfaceBase.Commands {
                     return false;
             }
 
-            bool beside = IsBeside(type) || cmd.DirectExec;
+            bool beside = IsBeside(type) || cmd.DirectExec || CallStatic(type, "CanAlwaysBeExecuted", new object[0], false);
             Command cur = CurrentCommand;
             if (!beside && cur != null && cur != cmd) {
                 bool interrupts = cur.CanBeInterrupted && (cmd.CanInterrupt || IsValid(type, cur, cc));
