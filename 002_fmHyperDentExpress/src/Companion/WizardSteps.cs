@@ -224,7 +224,7 @@ namespace fmHyperDentExpress.Companion
         }
     }
 
-    /// <summary>Overlay step in which a project is chosen and opened; ends at once when the user cancels.</summary>
+    /// <summary>Overlay step in which a project is chosen and opened; it ends at once, in the check-up after an opened project.</summary>
     public sealed class WizardStep_OpenModel : WizardStep
     {
         private static WizardStep_OpenModel mInstance;
@@ -243,8 +243,10 @@ namespace fmHyperDentExpress.Companion
             Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
             dlg.Filter = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Filter_ProjectFiles", "Projects") + " (*.hdproj;*.hdprojz)|*.hdproj;*.hdprojz";
             bridaLia.bridaLiaWindow wnd = Globals.GetInstance()?.GetMainAppWindow() as bridaLia.bridaLiaWindow;
-            if (wnd == null || dlg.ShowDialog(wnd) != true || !wnd.OpenModel(dlg.FileName))
-                HasEnded = true;
+            bool opened = wnd != null && dlg.ShowDialog(wnd) == true && wnd.OpenModel(dlg.FileName);
+            HasEnded = true;
+            if (opened)
+                WizardStepManager.Instance.SetToWizardStep(WizardStep_CheckUp.ID);
         }
     }
 

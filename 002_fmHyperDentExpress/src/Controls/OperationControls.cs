@@ -61,6 +61,7 @@ namespace fmHyperDentExpress.Controls
             parts.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("PartBlankCollection"));
             mPanel.Children.Add(parts);
             AddStepButton("Form_Workflow_LoadParts", "Load parts", WizardStep_LoadParts.ID);
+            AddStepButton("Menu_File_Open", "Open project", WizardStep_OpenModel.ID);
             AddStepButton("Form_Output_CalcToolPaths", "Calculate toolpaths", WizardStep_CheckUp_CalculateToolpaths.ID);
             AddStepButton("Form_Output_CalcToolPathsInBatch", "Send to batch calculation", WizardStep_CheckUp_SendToBatch.ID);
             Loaded += OnLoadedFirst;

@@ -23,8 +23,4 @@ namespace fmHyperDent.Commands {
             return opened;
         }
     }
-
-    /// <summary>The workflow step "open model": opens a project file chosen by the user, like ProjectOpenWorkflow.</summary>
-    public class SetStep_OpenModel : ProjectOpenWorkflow {
-    }
 }
