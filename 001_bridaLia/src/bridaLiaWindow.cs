@@ -53,6 +53,7 @@ namespace bridaLia
             }
 
             AppGlobalsListener.ListenToAppGlobals();
+            CalculationHandler.Instance.CalculationsEndedEvent += PrintAfterCalculation;
         }
 
         public override void OnLoad()
@@ -187,6 +188,7 @@ namespace bridaLia
                     commandHandler.CommandRunningEvent -= CommandStarted;
                     commandHandler.CommandIdleEvent -= CommandEnded;
                 }
+                CalculationHandler.Instance.CalculationsEndedEvent -= PrintAfterCalculation;
 
                 TaskbarItemInfoHandler.Instance.CloseDown();
                 // This calls GetInstance without a null check, unlike the unsubscribe block above,

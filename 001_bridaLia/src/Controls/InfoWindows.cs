@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -54,9 +55,18 @@ namespace bridaLia.Controls
         }
     }
 
-    /// <summary>Print settings: the application settings whose names start with "print", edited in place.</summary>
+    /// <summary>
+    /// Print settings, edited in place: the two switches the print path reads (project document before the
+    /// calculation, printing after it; off while unset) and the other application settings whose names start with "print".
+    /// </summary>
     public class PrintProjectSettingsWindow : SmallDialogWindow
     {
+        private static readonly Dictionary<string, string> PrintPathSettings = new Dictionary<string, string>
+        {
+            { "docOutAutoBeforeCalc", "Create the project document before the calculation" },
+            { "printAutoAfterCalc", "Print the project document after the calculation" },
+        };
+
         public PrintProjectSettingsWindow(Properties settings, string title)
             : base(title, Body(settings), true)
         {
@@ -65,13 +75,16 @@ namespace bridaLia.Controls
         private static UIElement Body(Properties settings)
         {
             StackPanel body = new StackPanel { MinWidth = 300 };
-            foreach (string name in settings?.GetProperties().Where(n => n.StartsWith("print", System.StringComparison.OrdinalIgnoreCase)).OrderBy(n => n) ?? Enumerable.Empty<string>())
+            if (settings == null)
+                return body;
+            foreach (string name in PrintPathSettings.Keys.Concat(settings.GetProperties().Where(n => n.StartsWith("print", System.StringComparison.OrdinalIgnoreCase) && !PrintPathSettings.ContainsKey(n)).OrderBy(n => n)))
             {
                 string key = name;
-                string label = MultiLanguageUtil.TranslateStringID("Setup_" + key, key);
-                if (settings.GetValue(key) is bool flag)
+                string label = MultiLanguageUtil.TranslateStringID("Setup_" + key, PrintPathSettings.TryGetValue(key, out string defaultText) ? defaultText : key);
+                object value = settings.GetValue(key);
+                if (value is bool || (value == null && PrintPathSettings.ContainsKey(key)))
                 {
-                    CheckBox box = new CheckBox { Content = label, IsChecked = flag, Margin = new Thickness(0, 2, 0, 2) };
+                    CheckBox box = new CheckBox { Content = label, IsChecked = value as bool? ?? false, Margin = new Thickness(0, 2, 0, 2) };
                     box.Click += (s, e) => settings.SetValue(key, box.IsChecked == true);
                     body.Children.Add(box);
                 }
