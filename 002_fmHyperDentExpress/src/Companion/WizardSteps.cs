@@ -242,6 +242,7 @@ namespace fmHyperDentExpress.Companion
             HasEnded = false;
             Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
             dlg.Filter = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Filter_ProjectFiles", "Projects") + " (*.hdproj;*.hdprojz)|*.hdproj;*.hdprojz";
+            dlg.InitialDirectory = Sylenix.Dental.ModelDatabaseManager.Folder;
             bridaLia.bridaLiaWindow wnd = Globals.GetInstance()?.GetMainAppWindow() as bridaLia.bridaLiaWindow;
             bool opened = wnd != null && dlg.ShowDialog(wnd) == true && wnd.OpenModel(dlg.FileName);
             HasEnded = true;
