@@ -60,6 +60,7 @@ namespace bridaLia
             AppGlobalsListener.ListenToAppGlobals();
 
             CalculationHandler.Instance.MachineConnectRequired += OnMachineConnectRequired;
+            CalculationHandler.Instance.CalculationsEndedEvent += PrintAfterCalculation;
         }
 
         public override void OnLoad()
@@ -200,6 +201,7 @@ namespace bridaLia
                 Commands.CloseApp.CloseAppEvent -= OnCloseApp;
                 Commands.MinimizeApp.MinimizeAppEvent -= OnMinimizeApp;
                 Commands.SwitchFullscreen.SwitchFullscreenEvent -= OnSwitchFullscreen;
+                CalculationHandler.Instance.CalculationsEndedEvent -= PrintAfterCalculation;
 
                 TaskbarItemInfoHandler.Instance.CloseDown();
                 // This calls GetInstance without a null check, unlike the unsubscribe block above,
