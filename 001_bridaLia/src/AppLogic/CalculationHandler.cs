@@ -78,6 +78,12 @@ namespace bridaLia.AppLogic
             get { return mCalculator; }
         }
 
+        /// <summary>
+        /// Set while RunCalculateSlicing starts its run: the calculator then slices the parts
+        /// instead of calculating their toolpaths.
+        /// </summary>
+        public bool Slicing { get; set; }
+
         private CommandContext mCmdContext;
         public CommandContext CmdContext
         {
@@ -367,6 +373,7 @@ namespace bridaLia.AppLogic
             {
                 return false;
             }
+            mCalculator.Slicing = Slicing;
 
             if (mCalculator.PreCalculationParams != null)
             {
@@ -755,7 +762,7 @@ namespace bridaLia.AppLogic
 
             if (pSender as ModelCalculator == mCalculator)
             {
-                LocString locProgressMessage = new LocString("Form_Output_CalcToolPaths_Status_SingleStrategy", string.Format("Calculating job [0] of [1]", nth.ToString(), nall.ToString()));
+                LocString locProgressMessage = new LocString("Form_Output_CalcToolPaths_Status_SingleStrategy", "Calculating job [p1] of [p2]");
                 locProgressMessage.InsertParameter("p1", nth.ToString());
                 locProgressMessage.InsertParameter("p2", nall.ToString());
 

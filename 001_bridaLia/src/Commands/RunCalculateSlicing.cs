@@ -1,11 +1,13 @@
 using Sylenix.Utils;
+using bridaLia.AppLogic;
 using fmInterfaceBase.Commands;
 
 namespace bridaLia.Commands
 {
     /// <summary>
     /// Calculates the slicing of the parts for the laser sintering machine of a hybrid process;
-    /// runs like the toolpath calculation, but only when the model has a sintering machine.
+    /// runs like the toolpath calculation (the calculator writes the parts' layers instead of
+    /// toolpaths), but only when the model has a sintering machine.
     /// </summary>
     public class RunCalculateSlicing : RunCalculateToolpaths
     {
@@ -20,6 +22,20 @@ namespace bridaLia.Commands
         public new static bool CanBeExecuted(CommandContext cc)
         {
             return cc?.Model?.GetLSMachine() != null && RunCalculateToolpaths.CanBeExecuted(cc);
+        }
+
+        /// <summary>Runs the calculation of the toolpath command with the calculator slicing the parts.</summary>
+        public override bool Execute(CommandContext cc)
+        {
+            CalculationHandler.Instance.Slicing = true;
+            try
+            {
+                return base.Execute(cc);
+            }
+            finally
+            {
+                CalculationHandler.Instance.Slicing = false;
+            }
         }
     }
 

@@ -1,4 +1,5 @@
-// Stand-in for the CAM kernel's toolpath calculation (Sylenix.Dental): plain contour passes per part and job, NC files and calcinfo.xml.
+// Stand-in for the CAM kernel's toolpath calculation (Sylenix.Dental): plain contour passes per part and job, NC files and calcinfo.xml;
+// or the slicing of the parts into layers for the laser sintering machine, CLI files.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -6,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Sylenix.Geo;
 
@@ -19,9 +21,10 @@ namespace Sylenix.Dental {
     public delegate Answer QuestionOutputHandler(object sender, string msg, Buttons buttons);
     public delegate void NCCalculationStatusChangedHandler(object sender, bool finalEvent, string statusFile);
 
-    /// <summary>Calculates the toolpaths of parts: z-level contour passes around each part, one NC file per blank.</summary>
+    /// <summary>Calculates the toolpaths of parts: z-level contour passes around each part, one NC file per blank;
+    /// or slices the parts: the contours of their triangles in layers, one CLI file per part.</summary>
     public class ModelCalculator : IDisposable {
-        private const double StepDown = 0.5, FeedMmPerS = 25, RapidMmPerS = 250;
+        private const double StepDown = 0.5, FeedMmPerS = 25, RapidMmPerS = 250, LayerHeight = 0.05;
         private readonly DomainModel mModel;
         private readonly string mScreenDumpPath, mProjDocPath;
         private readonly NestedPart[] mOrder;
@@ -29,7 +32,7 @@ namespace Sylenix.Dental {
         private readonly List<XElement> mResults = new List<XElement>();
         private SynchronizationContext mContext;
         private int mCount, mDone;
-        private bool mSuspended, mCancelled, mWarnings;
+        private bool mSuspended, mCancelled, mWarnings, mInPart, mScheduled;
 
         public event CalculationStatusChangedHandler CalculationStatusChanged;
         public event ProgressOutputHandler ProgressOutput;
@@ -44,6 +47,8 @@ namespace Sylenix.Dental {
         public string CalculationPath { get; private set; }
         public bool IsRunning { get; private set; }
         public CalculationSuccess Success { get; private set; } = CalculationSuccess.NotCalculated;
+        /// <summary>True: the parts are sliced into layers (laser sintering) instead of milled.</summary>
+        public bool Slicing { get; set; }
         /// <summary>Parameters asked before a calculation; this calculator needs none.</summary>
         public object PreCalculationParams => null;
         public string PreCalculationParamsLabel => string.Empty;
@@ -86,26 +91,32 @@ namespace Sylenix.Dental {
 
         public void SuspendCalculations() { if (IsRunning && !mSuspended) { mSuspended = true; RaiseStatus(CalculationStatus.Suspended); } }
         public void ResumeCalculations() { if (IsRunning && mSuspended) { mSuspended = false; RaiseStatus(CalculationStatus.Running); Next(); } }
+        /// <summary>Ends the calculation: at once between two parts, else once the current part is done.</summary>
         public void CancelCalculations() {
             if (!IsRunning) return;
             mCancelled = true;
-            if (mSuspended) { mSuspended = false; Next(); }
+            if (!mInPart) Finish();
         }
 
         /// <summary>The caller has finished its end-of-calculation work.</summary>
         public void ExternalEndCalculationEvent() { IsRunning = false; }
 
-        /// <summary>Calculates the next part (posted to the caller's thread so suspend and cancel take effect between parts).</summary>
+        /// <summary>Calculates the next part on the caller's thread, after the thread has drawn the progress and taken
+        /// input (pause, stop) between parts; at once without a caller's thread.</summary>
         private void Next() {
-            if (mContext != null) mContext.Post(_ => Step(), null);
-            else while (IsRunning && !mSuspended && Step()) { }
+            if (mContext == null) { while (IsRunning && !mSuspended && Step()) { } return; }
+            if (mScheduled) return;
+            mScheduled = true;
+            Task.Delay(1).ContinueWith(_ => mContext.Post(s => { mScheduled = false; Step(); }, null));
         }
 
         private bool Step() {
             if (mSuspended || !IsRunning) return false;
             if (mCancelled || mPending.Count == 0) { Finish(); return false; }
             NestedPart np = mPending.Dequeue();
-            CalculatePart(np);
+            mInPart = true;
+            if (Slicing) SlicePart(np); else CalculatePart(np);
+            mInPart = false;
             mDone++;
             ProgressOutput?.Invoke(this, mDone, mCount);
             if (mContext != null) Next();
@@ -147,9 +158,87 @@ namespace Sylenix.Dental {
             np.ProcessStatus = ProcessStatus.SET;
         }
 
+        /// <summary>Cuts the part's triangles (placed in the blank) by planes LayerHeight apart and writes each layer's
+        /// contours as polylines of a CLI file.</summary>
+        private void SlicePart(NestedPart np) {
+            MessageOutput?.Invoke(this, "Slicing " + np.Part.Name, false, false);
+            Matrix3d toWorld = np.PartToWorldTransformation;
+            List<Point3d[]> facets = np.Part.Facets.Select(f => f.Select(p => toWorld * p).ToArray()).ToList();
+            BoundingBox3d box = np.BoundingBox;
+            if (facets.Count == 0 || box.IsEmpty) {
+                mWarnings = true;
+                MessageOutput?.Invoke(this, np.Part.Name + ": no geometry, nothing to slice.", false, true);
+                np.Messages.Add(new ObjectMessageItem(MessageTypes.Calculation, MessageSeverity.Warning, new Sylenix.Utils.LocString("No geometry, nothing to slice.")));
+                return;
+            }
+            int layers = (int)Math.Ceiling((box.Maximum.Z - box.Minimum.Z) / LayerHeight);
+            var cli = new StringBuilder().AppendLine("$$HEADERSTART").AppendLine("$$ASCII").AppendLine("$$UNITS/1").AppendLine("$$VERSION/200")
+                .AppendLine("$$LABEL/1," + np.Part.Name).AppendLine("$$LAYERS/" + layers).AppendLine("$$HEADEREND").AppendLine("$$GEOMETRYSTART");
+            for (int l = 0; l < layers; l++) {
+                cli.AppendLine(Fmt("$$LAYER/{0:0.###}", box.Minimum.Z + (l + 1) * LayerHeight));
+                foreach (List<Point3d> c in Contours(facets, box.Minimum.Z + (l + 0.5) * LayerHeight))
+                    cli.AppendLine(Fmt("$$POLYLINE/1,{0},{1},", Direction(c), c.Count) + string.Join(",", c.Select(p => Fmt("{0:0.###},{1:0.###}", p.X, p.Y))));
+            }
+            cli.AppendLine("$$GEOMETRYEND");
+            string file = Path.Combine(CalculationPath, MakeFileName(np.Part.Name) + ".cli");
+            File.WriteAllText(file, cli.ToString());
+            mResults.Add(new XElement("slicefile", new XAttribute("part", np.Part.Name ?? string.Empty), file));
+        }
+
+        /// <summary>The lines where the plane at height z cuts the triangles, joined end to end into contours.</summary>
+        private static List<List<Point3d>> Contours(List<Point3d[]> facets, double z) {
+            var segments = new List<Point3d[]>();
+            foreach (Point3d[] f in facets) {
+                var cut = new List<Point3d>();
+                for (int i = 0; i < 3; i++) {
+                    // each edge is cut from its lower end, so both triangles of an edge give the same point
+                    Point3d a = f[i], b = f[(i + 1) % 3];
+                    if (a.Z > b.Z) { Point3d t = a; a = b; b = t; }
+                    if (a.Z < z && b.Z >= z) cut.Add(a + (b - a) * ((z - a.Z) / (b.Z - a.Z)));
+                }
+                if (cut.Count < 2) continue;
+                // oriented along up x outward normal: outer contours run counter-clockwise, holes clockwise
+                Vector3d n = (f[1] - f[0]).Cross(f[2] - f[0]);
+                Vector3d d = cut[1] - cut[0];
+                segments.Add(d.X * -n.Y + d.Y * n.X >= 0 ? cut.ToArray() : new[] { cut[1], cut[0] });
+            }
+            Func<Point3d, (double, double)> key = p => (Math.Round(p.X, 6), Math.Round(p.Y, 6));
+            var atPoint = new Dictionary<(double, double), List<int>>();
+            for (int i = 0; i < segments.Count; i++)
+                foreach (Point3d p in segments[i]) {
+                    if (!atPoint.TryGetValue(key(p), out List<int> list)) atPoint[key(p)] = list = new List<int>();
+                    list.Add(i);
+                }
+            var used = new bool[segments.Count];
+            var contours = new List<List<Point3d>>();
+            for (int s = 0; s < segments.Count; s++) {
+                if (used[s]) continue;
+                used[s] = true;
+                var contour = new List<Point3d>(segments[s]);
+                while (true) {
+                    Point3d end = contour[contour.Count - 1];
+                    List<int> at = atPoint[key(end)];
+                    int k = at.FindIndex(i => !used[i]);
+                    if (k < 0) break;
+                    used[at[k]] = true;
+                    contour.Add(key(segments[at[k]][0]).Equals(key(end)) ? segments[at[k]][1] : segments[at[k]][0]);
+                }
+                contours.Add(contour);
+            }
+            return contours;
+        }
+
+        /// <summary>CLI direction of a contour: 1 counter-clockwise (outer), 0 clockwise (inner), 2 open.</summary>
+        private static int Direction(List<Point3d> c) {
+            if (c.Count < 4 || c[0].DistanceTo(c[c.Count - 1]) > 1e-6) return 2;
+            double area = 0;
+            for (int i = 1; i < c.Count; i++) area += c[i - 1].X * c[i].Y - c[i].X * c[i - 1].Y;
+            return area > 0 ? 1 : 0;
+        }
+
         private void Finish() {
             var root = new XElement("calculation", new XAttribute("timestamp", DateTime.Now.ToString("o", CultureInfo.InvariantCulture)),
-                new XAttribute("machinetool", mModel?.GetMachinetool()?.Name ?? string.Empty), new XAttribute("fixture", mModel?.GetFixture()?.Name ?? string.Empty),
+                new XAttribute("machinetool", (Slicing ? mModel?.GetLSMachine()?.Name : mModel?.GetMachinetool()?.Name) ?? string.Empty), new XAttribute("fixture", mModel?.GetFixture()?.Name ?? string.Empty),
                 new XAttribute("jobcount", mResults.Count(r => r.Name == "toolpath")), new XAttribute("ncoutput", CalculationPath));
             var blanks = (mModel?.GetParts() ?? new NestedPart[0]).Select(p => p.Model).Where(b => b != null).Distinct().ToList();
             foreach (BlankModel bm in blanks) {
@@ -172,7 +261,9 @@ namespace Sylenix.Dental {
             root.Save(info);
             Success = mCancelled ? CalculationSuccess.Error : mDone == 0 ? CalculationSuccess.NotCalculated
                 : mWarnings ? CalculationSuccess.CalculationOKWithWarnings : CalculationSuccess.CalculationOK;
+            IsRunning = false;
             NCCalculationStatusChanged?.Invoke(this, true, info);
+            RaiseStatus(CalculationStatus.Ended);
             RaiseStatus(CalculationStatus.Choice);
         }
 
