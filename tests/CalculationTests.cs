@@ -32,5 +32,20 @@ namespace Tests {
             Assert.Equal(new[] { ready }, calc);
             Assert.Equal(new[] { locked }, invalid);
         }
+
+        /// <summary>The calculation panel's end state: Close (back to the check-up) only once the calculation has ended.</summary>
+        [Fact]
+        public void CalculationPanelClosesOnlyAfterTheEnd() {
+            var panel = new dorviTor.Controls.CalculationOperationViewModel();
+            int closed = 0;
+            panel.CloseCalculationOperation += () => closed++;
+            panel.SetActivation(true, CalculationSuccess.NotCalculated);
+            panel.CloseCommand.Execute(null);
+            Assert.Equal(0, closed);
+            panel.SetActivation(false, CalculationSuccess.WithoutError);
+            Assert.True(panel.IsSmallWorkflowShown);
+            panel.CloseCommand.Execute(null);
+            Assert.Equal(1, closed);
+        }
     }
 }

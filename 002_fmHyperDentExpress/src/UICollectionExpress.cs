@@ -172,6 +172,11 @@ namespace fmHyperDentExpress
                                 return new LoadPartOperationControl();
                             } // case "loadpart":
 
+                        case "calculation":
+                            {
+                                return new CalculationOperationControl();
+                            } // case "calculation":
+
                         default:
                             {
                                 return null;

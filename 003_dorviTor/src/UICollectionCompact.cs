@@ -133,6 +133,8 @@ namespace dorviTor
                             return new CheckUpOperationControl();
                         case "loadpart":
                             return new LoadPartOperationControl();
+                        case "calculation":
+                            return CreateCalculationOperation();
                     }
                     break;
                 case "unload":
@@ -181,6 +183,23 @@ namespace dorviTor
                     break;
             }
             return null;
+        }
+
+        /// <summary>
+        /// The panel of the calculation view: the consistency check's in its step, else the
+        /// calculation's. Its Close leaves the view.
+        /// </summary>
+        private static FrameworkElement CreateCalculationOperation()
+        {
+            if (WizardStepManager.Instance.WizardStep_Current == WizardStep_ConsistencyCheck.Instance)
+            {
+                ConsistencyCheckOperationControl check = new ConsistencyCheckOperationControl();
+                check.ViewModel.CloseCalculationOperation += Companion.WizardStepUtils.ReleaseCalculationOperations;
+                return check;
+            }
+            CalculationOperationControl calculation = new CalculationOperationControl();
+            calculation.ViewModel.CloseCalculationOperation += Companion.WizardStepUtils.ReleaseCalculationOperations;
+            return calculation;
         }
 
         private void OnEndCurrentMode()

@@ -92,6 +92,19 @@ namespace bridaLia.AppLogic
             }
         }
 
+        /// <summary>
+        /// Drops the panel when the view is used again, so the next step gets a new panel of its
+        /// own kind (calculation or consistency check).
+        /// </summary>
+        public override void Reset()
+        {
+            if (mOperationView != null)
+            {
+                Destroyable.DestroyElement(mOperationView);
+            }
+            mOperationView = null;
+        }
+
         #region InfoText
         /// <summary>
         /// Chooses the text from the counts of parts that can and cannot be calculated and posts it

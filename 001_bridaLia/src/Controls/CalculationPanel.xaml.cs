@@ -10,6 +10,7 @@ using Sylenix.Utils;
 using bridaLia.AppLogic;
 using bridaLia.Commands;
 using fmInterfaceBase.Commands;
+using fmWPFApp.Commands;
 using fmWPFBase.Controls.UserControls;
 using fmWPFBase.Interfaces;
 using fmWPFBase.Utilities;
@@ -43,6 +44,10 @@ namespace bridaLia.Controls
         {
             InitializeComponent();
 
+            SetButtonCommand(this.stopButton, "StopCalculation");
+            SetButtonCommand(this.pauseButton, "PauseCalculation");
+            SetButtonCommand(this.resumeButton, "ResumeCalculation");
+
             // The control is its own binding source, so XAML bindings resolve against its
             // properties such as IsCalcMessagesExpanded.
             DataContext = this;
@@ -54,6 +59,17 @@ namespace bridaLia.Controls
             this.Unloaded += OnUnloaded;
 
             ConnectToEvents();
+        }
+
+        /// <summary>
+        /// The button runs the command of that name and shows its label.
+        /// </summary>
+        private static void SetButtonCommand(CommandButton button, string commandName)
+        {
+            CommandEntry entry = CommandEntryBuilder.Instance.FindCommandEntry(commandName);
+            button.CommandName = commandName;
+            button.Command = WPFCommandUtil.GetAppCommand(entry);
+            button.Label = entry?.GetLabel(Globals.GetInstance()?.GetCommandContext())?.GetString() ?? commandName;
         }
 
         private void OnLoadedFirst(object sender, RoutedEventArgs e)

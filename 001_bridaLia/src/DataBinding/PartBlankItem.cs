@@ -46,6 +46,9 @@ namespace bridaLia.DataBinding
 
         public string Name => Part?.Part?.Name ?? Model?.GetBlank()?.ToString() ?? string.Empty;
 
+        /// <summary>The group of the entry in the check-up list: its blank, by slot number and name.</summary>
+        public string GroupKey => ((SlotIdx + 1) + " " + (Model?.GetBlank()?.DisplayName ?? Model?.GetBlank()?.Name)).Trim();
+
         /// <summary>Whether the entry can be chosen (its part still exists).</summary>
         public bool IsEnabled
         {

@@ -23,7 +23,10 @@ namespace fmHyperDentExpress.Companion
         {
             HasEnded = false;
             HandleContentWasLoaded();
-            bridaLia.AppLogic.ModelViewHandler.Instance?.UseCheckUpView();
+            // A calculation just started keeps its view, with its progress, until it is closed
+            // (CloseCalculationOperation).
+            if (!(bridaLia.AppLogic.CalculationHandler.Instance?.IsCalculating() ?? false))
+                bridaLia.AppLogic.ModelViewHandler.Instance?.UseCheckUpView();
         }
     }
 

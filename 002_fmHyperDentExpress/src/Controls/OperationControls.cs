@@ -60,11 +60,19 @@ namespace fmHyperDentExpress.Controls
             ListBox parts = new ListBox { DisplayMemberPath = "Name", MinHeight = 100 };
             parts.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("PartBlankCollection"));
             mPanel.Children.Add(parts);
+            // The messages of the environment and the parts, grouped; choosing one selects its part.
+            ListBox messages = new ListBox { DisplayMemberPath = "ItemText", MaxHeight = 200 };
+            messages.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("RunCalculateMessages"));
+            messages.GroupStyle.Add(FindResource("ListBoxGroupStyle_Details") as GroupStyle);
+            messages.SelectionChanged += (s, e) => (messages.SelectedItem as MessageItemGroupedByParts)?.SelectPartCommand?.Execute(null);
+            mPanel.Children.Add(messages);
             AddStepButton("Form_Workflow_LoadParts", "Load parts", WizardStep_LoadParts.ID);
             AddStepButton("Form_Output_CalcToolPaths", "Calculate toolpaths", WizardStep_CheckUp_CalculateToolpaths.ID);
             AddStepButton("Form_Output_CalcToolPathsInBatch", "Send to batch calculation", WizardStep_CheckUp_SendToBatch.ID);
+            AddStepButton("Form_Output_CalcSlicing", "Calculate slicing", WizardStep_CheckUp_CalculateSlicing.ID);
             Loaded += OnLoadedFirst;
             Loaded += (s, e) => ViewModel?.OnLoaded();
+            Loaded += (s, e) => ViewModel?.OnMessagesUpdate();
             Unloaded += (s, e) => ViewModel?.OnUnloaded();
         }
 
@@ -80,6 +88,23 @@ namespace fmHyperDentExpress.Controls
         {
             base.Unload();
             ViewModel?.OnClosing();
+        }
+    }
+
+    /// <summary>Calculation panel: progress, stop, pause and resume, end state and messages of the calculation; Close returns to the check-up.</summary>
+    public sealed class CalculationOperationControl : ExpressOperationControl
+    {
+        public CalculationOperationControl() : base("Calculation")
+        {
+            mPanel.Children.Add(new CalculationControl());
+            Button close = new Button { Content = MultiLanguageUtil.TranslateStringID("General_Close", "Close"), Margin = new Thickness(2) };
+            // Like the compact panel's Close, it leaves the view once the calculation has ended.
+            close.Click += (s, e) =>
+            {
+                if (!CalculationHandler.Instance.IsCalculating())
+                    WizardStepUtils.ReleaseCalculationOperations();
+            };
+            mPanel.Children.Add(close);
         }
     }
 
