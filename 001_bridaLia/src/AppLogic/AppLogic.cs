@@ -260,7 +260,7 @@ namespace bridaLia.AppLogic
 				{
 					LocString locStr = new LocString(
 						"Form_CheckForPartCountLimit_OnlyXAdditionalParts", "Only [p1] additional part(s) can be loaded due to limitation.");
-					locStr.InsertParameter("p1", listNestedParts.Count+partsToBeLoadedCount - limitUncalculatedPartsCount );
+					locStr.InsertParameter("p1", limitUncalculatedPartsCount - listNestedParts.Count );
 					message = locStr.GetString();
 					return false;
 				}

@@ -23,9 +23,12 @@ namespace Sylenix.Dental {
 
         public DomainModel(bool bSceneLight = false) {
             SceneLight = bSceneLight;
+            FitSlots();
             FieldChanged += (s, n) => IsModified = true;
             ObjectAdded += (s, o) => IsModified = true;
             ObjectRemoved += (s, o) => IsModified = true;
+            // The kernel keeps one blank model per fixture slot (one without a fixture), empty until a blank is loaded there.
+            FieldChanged += (s, n) => { if (string.Equals(n, "fixture", StringComparison.OrdinalIgnoreCase)) FitSlots(); };
         }
 
         /// <summary>A light model is only shown (previews), never saved.</summary>
@@ -34,12 +37,14 @@ namespace Sylenix.Dental {
         public string ProjectFile { get; private set; }
         public UndoManager GetUndoManager() => mUndo;
 
-        public virtual int CountBlankmodels() => mBlankModels.Count;
-        public virtual BlankModel GetBlankmodelAt(long idx) => idx >= 0 && idx < mBlankModels.Count ? mBlankModels[(int)idx] : null;
+        /// <summary>The number of fixture slots that blank models are found at (0 to count - 1).</summary>
+        public virtual int CountBlankmodels() => mBlankModels.Count == 0 ? 0 : mBlankModels.Max(b => b.FixtureSlotIdx) + 1;
+        /// <summary>The blank model of the fixture slot.</summary>
+        public virtual BlankModel GetBlankmodelAt(long idx) => mBlankModels.FirstOrDefault(b => b.FixtureSlotIdx == idx);
         public virtual NestedPart[] GetParts() => mBlankModels.SelectMany(b => b.GetParts()).ToArray();
         public uint CountParts => (uint)GetParts().Length;
         /// <summary>Saving needs a real (not preview) model with a blank.</summary>
-        public bool SaveProjectAllowed() => !SceneLight && GetParts().Length + CountBlankmodels() > 0;
+        public bool SaveProjectAllowed() => !SceneLight && GetParts().Length + mBlankModels.Count(b => b.GetBlank() != null) > 0;
 
         /// <summary>The screw channel owning a corner or plane boundary.</summary>
         public ScrewChannel FindScrewChannelOf(DomainObject obj) {
@@ -87,6 +92,7 @@ namespace Sylenix.Dental {
         public void NewProject() {
             foreach (BlankModel bm in mBlankModels.ToArray()) RemoveBlankModel(bm);
             mFixture = null; mMachinetool = null; ProjectFile = null;
+            FitSlots();
             mUndo.ClearTransactions();
             IsModified = false;
         }
@@ -105,12 +111,25 @@ namespace Sylenix.Dental {
 
         private void RemoveBlankModel(BlankModel bm) { mBlankModels.Remove(bm); RaiseObjectRemoved(bm); }
 
+        /// <summary>Gives every slot of the fixture an (empty) blank model and drops the empty ones of slots it lacks.</summary>
+        private void FitSlots() {
+            if (this is BlankModel) return;
+            int slots = mFixture != null ? mFixture.NrOfSlots : 1;
+            foreach (BlankModel bm in mBlankModels.Where(b => b.FixtureSlotIdx >= slots && b.GetBlank() == null && b.GetParts().Length == 0).ToArray()) RemoveBlankModel(bm);
+            for (int i = 0; i < slots; i++) {
+                if (GetBlankmodelAt(i) != null) continue;
+                var bm = new BlankModel(SceneLight) { FixtureSlotIdx = i, DomainParent = this };
+                mBlankModels.Add(bm);
+                RaiseObjectAdded(bm);
+            }
+        }
+
         // ---- files ----
 
         public void SaveProject(string file) {
             var root = new XElement("project", new XAttribute("type", mProjectType),
                 new XAttribute("fixture", mFixture?.Type?.ID ?? string.Empty), new XAttribute("machinetool", mMachinetool?.Name ?? string.Empty),
-                mBlankModels.Select(b => b.ToXml()));
+                mBlankModels.Where(b => b.GetBlank() != null || b.GetParts().Length > 0).Select(b => b.ToXml()));
             root.Save(file);
             ProjectFile = file;
             IsModified = false;
@@ -124,6 +143,7 @@ namespace Sylenix.Dental {
             if (ft != null) mFixture = new Fixture(ft);
             mMachinetool = MachinetoolSet.GetMachinetools().FirstOrDefault(m => m.Name == (string)root.Attribute("machinetool"));
             foreach (XElement b in root.Elements("blank")) LoadBlank(b, (int?)b.Attribute("slot") ?? 0, out _);
+            FitSlots();
             ProjectFile = file;
             IsModified = false;
         }

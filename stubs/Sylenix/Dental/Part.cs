@@ -1,4 +1,4 @@
-// Stand-in for the CAM kernel's dental part (Sylenix.Dental): the model file's triangles (STL), its features, its data kept beside the file.
+// Stand-in for the CAM kernel's dental part (Sylenix.Dental): the model file's triangles (STL, PLY, OBJ, OFF), its features, its data kept beside the file.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -75,7 +75,7 @@ namespace Sylenix.Dental {
         public Vector3d BuccalDirection { get; set; } = new Vector3d(0, -1, 0);
         /// <summary>Extent of the model in its own coordinates.</summary>
         public BoundingBox3d LocalBox { get; }
-        /// <summary>The model's triangles (from an STL file), in part coordinates.</summary>
+        /// <summary>The model's triangles (from its model file), in part coordinates.</summary>
         public IReadOnlyList<Point3d[]> Facets { get; }
         public bool HasErrorMessage() => Messages.HasError();
 
@@ -113,10 +113,20 @@ namespace Sylenix.Dental {
                 new Point3d(pts.Max(p => p.X), pts.Max(p => p.Y), pts.Max(p => p.Z)));
         }
 
-        /// <summary>The triangles of an STL file (ASCII or binary); none for other files.</summary>
+        /// <summary>The model files the kernel reads: STL, PLY, OBJ and OFF.</summary>
+        public static bool IsModelFile(string file) => new[] { ".stl", ".ply", ".obj", ".off" }.Contains(Path.GetExtension(file ?? string.Empty).ToLowerInvariant());
+
+        private static readonly char[] Blanks = { ' ', '\t', '\r', '\n' };
+        private static double Num(string s) => double.Parse(s, CultureInfo.InvariantCulture);
+
+        /// <summary>The triangles of a model file (STL ASCII or binary, PLY ASCII or binary, OBJ, OFF); none for other files.</summary>
         private static List<Point3d[]> ReadFacets(string file) {
             var facets = new List<Point3d[]>();
-            if (string.IsNullOrEmpty(file) || !File.Exists(file) || !file.EndsWith(".stl", StringComparison.OrdinalIgnoreCase)) return facets;
+            if (string.IsNullOrEmpty(file) || !File.Exists(file) || !IsModelFile(file)) return facets;
+            string ext = Path.GetExtension(file).ToLowerInvariant();
+            if (ext == ".obj") return ReadObj(file);
+            if (ext == ".off") return ReadOff(file);
+            if (ext == ".ply") return ReadPly(file);
             byte[] data = File.ReadAllBytes(file);
             if (data.Length >= 84 && 84 + 50L * BitConverter.ToUInt32(data, 80) == data.Length) {
                 for (int off = 84; off + 50 <= data.Length; off += 50)
@@ -132,6 +142,91 @@ namespace Sylenix.Dental {
                 if (corners.Count == 3) { facets.Add(corners.ToArray()); corners.Clear(); }
             }
             return facets;
+        }
+
+        /// <summary>The triangles of polygons given as vertex indices (fans from each polygon's first vertex).</summary>
+        private static List<Point3d[]> Triangles(List<Point3d> vertices, IEnumerable<int[]> faces) =>
+            faces.SelectMany(f => Enumerable.Range(1, Math.Max(0, f.Length - 2)).Select(i => new[] { vertices[f[0]], vertices[f[i]], vertices[f[i + 1]] })).ToList();
+
+        /// <summary>OBJ: "v x y z" vertices, "f a b c ..." faces (1-based, negative counted back, "a/t/n" forms).</summary>
+        private static List<Point3d[]> ReadObj(string file) {
+            var vertices = new List<Point3d>();
+            var faces = new List<int[]>();
+            foreach (string line in File.ReadLines(file)) {
+                string[] t = line.Split(Blanks, StringSplitOptions.RemoveEmptyEntries);
+                if (t.Length >= 4 && t[0] == "v") vertices.Add(new Point3d(Num(t[1]), Num(t[2]), Num(t[3])));
+                else if (t.Length >= 4 && t[0] == "f")
+                    faces.Add(t.Skip(1).Select(v => int.Parse(v.Split('/')[0], CultureInfo.InvariantCulture)).Select(i => i < 0 ? vertices.Count + i : i - 1).ToArray());
+            }
+            return Triangles(vertices, faces);
+        }
+
+        /// <summary>OFF: the header ("OFF", counts of vertices and faces), a vertex per line, then "n i j k ..." faces (0-based).</summary>
+        private static List<Point3d[]> ReadOff(string file) {
+            List<string[]> lines = File.ReadLines(file).Select(l => l.Split('#')[0].Split(Blanks, StringSplitOptions.RemoveEmptyEntries)).Where(t => t.Length > 0).ToList();
+            if (lines.Count == 0) return new List<Point3d[]>();
+            string[] counts = lines[0][0].EndsWith("OFF") ? lines[0].Skip(1).ToArray() : lines[0];
+            int first = 1;
+            if (counts.Length == 0 && lines.Count > 1) { counts = lines[1]; first = 2; }
+            int nv = int.Parse(counts[0], CultureInfo.InvariantCulture), nf = int.Parse(counts[1], CultureInfo.InvariantCulture);
+            List<Point3d> vertices = lines.Skip(first).Take(nv).Select(t => new Point3d(Num(t[0]), Num(t[1]), Num(t[2]))).ToList();
+            return Triangles(vertices, lines.Skip(first + nv).Take(nf).Select(t => t.Skip(1).Take(int.Parse(t[0], CultureInfo.InvariantCulture)).Select(int.Parse).ToArray()));
+        }
+
+        /// <summary>PLY (ASCII or binary): the x, y, z of the "vertex" elements and the vertex index lists of the "face" elements.</summary>
+        private static List<Point3d[]> ReadPly(string file) {
+            byte[] data = File.ReadAllBytes(file);
+            string text = System.Text.Encoding.ASCII.GetString(data);
+            int end = text.IndexOf("end_header", StringComparison.Ordinal);
+            if (end < 0) return new List<Point3d[]>();
+            int pos = text.IndexOf('\n', end) + 1;
+            var elements = new List<Tuple<string, int, List<string[]>>>();
+            string format = "ascii";
+            foreach (string[] t in text.Substring(0, end).Split('\n').Select(l => l.Split(Blanks, StringSplitOptions.RemoveEmptyEntries)).Where(t => t.Length > 1)) {
+                if (t[0] == "format") format = t[1];
+                else if (t[0] == "element") elements.Add(Tuple.Create(t[1], int.Parse(t[2], CultureInfo.InvariantCulture), new List<string[]>()));
+                else if (t[0] == "property" && elements.Count > 0) elements[elements.Count - 1].Item3.Add(t.Skip(1).ToArray());
+            }
+            Func<string, double> next;
+            if (format == "ascii") {
+                IEnumerator<string> tokens = ((IEnumerable<string>)text.Substring(pos).Split(Blanks, StringSplitOptions.RemoveEmptyEntries)).GetEnumerator();
+                next = type => tokens.MoveNext() ? Num(tokens.Current) : 0;
+            } else {
+                bool swap = (format == "binary_big_endian") == BitConverter.IsLittleEndian;
+                next = type => {
+                    int size = type.Contains("char") || type.EndsWith("8") ? 1 : type.Contains("short") || type.EndsWith("16") ? 2 : type == "double" || type == "float64" ? 8 : 4;
+                    byte[] b = new byte[8];
+                    Array.Copy(data, pos, b, 0, size);
+                    pos += size;
+                    if (swap) Array.Reverse(b, 0, size);
+                    switch (type) {
+                        case "char": case "int8": return (sbyte)b[0];
+                        case "uchar": case "uint8": return b[0];
+                        case "short": case "int16": return BitConverter.ToInt16(b, 0);
+                        case "ushort": case "uint16": return BitConverter.ToUInt16(b, 0);
+                        case "int": case "int32": return BitConverter.ToInt32(b, 0);
+                        case "uint": case "uint32": return BitConverter.ToUInt32(b, 0);
+                        case "float": case "float32": return BitConverter.ToSingle(b, 0);
+                        default: return BitConverter.ToDouble(b, 0);
+                    }
+                };
+            }
+            var vertices = new List<Point3d>();
+            var faces = new List<int[]>();
+            foreach (var element in elements) {
+                for (int i = 0; i < element.Item2; i++) {
+                    var values = new Dictionary<string, double>();
+                    int[] indices = null;
+                    foreach (string[] p in element.Item3) {
+                        if (p[0] != "list") { values[p[1]] = next(p[0]); continue; }
+                        int[] list = Enumerable.Range(0, (int)next(p[1])).Select(_ => (int)next(p[2])).ToArray();
+                        if (p[3].StartsWith("vertex_ind")) indices = list;
+                    }
+                    if (element.Item1 == "vertex") vertices.Add(new Point3d(values["x"], values["y"], values["z"]));
+                    else if (element.Item1 == "face" && indices != null) faces.Add(indices);
+                }
+            }
+            return Triangles(vertices, faces);
         }
     }
 }

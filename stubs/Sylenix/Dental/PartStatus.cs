@@ -59,7 +59,7 @@ namespace Sylenix.Dental {
             if (!Directory.Exists(Folder)) return new PartStatusManagerItem[0];
             var colorNames = (colors ?? new object[0]).Select(c => (c as ColorDefinition)?.Name ?? (c as Color)?.Name ?? c?.ToString()).ToList();
             var custom = customFields as IEnumerable<KeyValuePair<string, string>>;
-            return Directory.GetFiles(Folder, "*.stl").Select(f => new PartStatusManagerItem(f)).Where(i =>
+            return Directory.GetFiles(Folder).Where(Part.IsModelFile).Select(f => new PartStatusManagerItem(f)).Where(i =>
                 (!materialFilter || (i.Material == null ? incUnassignedMaterial : Equals(i.Material, material) || Equals(i.Material.BelongsToGroup, material)))
                 && (!colorFilter || (i.ColorName == null ? incUnassignedColor : colorNames.Contains(i.ColorName)))
                 && (!typeFilter || (i.PartType == null ? incUnassignedType : i.PartType.IsFromBaseType(partType)))
