@@ -1,7 +1,10 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using Sylenix.Dental;
 using bridaLia.DataBinding;
 using fmWPFBase.Interfaces;
 
@@ -19,6 +22,7 @@ namespace bridaLia.Controls
         public event BlankModelSelectedHandler BlankModelSelected;
 
         private readonly PartManagerControl mPartManager = new PartManagerControl();
+        private Point? mDragStart;
 
         public PartInqueueControl()
         {
@@ -26,6 +30,41 @@ namespace bridaLia.Controls
             Content = mPartManager;
             mPartManager.ViewModel.PropertyChanged += OnPartManagerPropertyChanged;
             mPartManager.PartItemDoubleClickEvent += OnPartItemDoubleClick;
+            mPartManager.partsLV.PreviewMouseLeftButtonDown += (s, e) => mDragStart = e.GetPosition(this);
+            mPartManager.partsLV.PreviewMouseMove += OnListMouseMove;
+            AllowDrop = true;
+            Drop += OnDrop;
+        }
+
+        /// <summary>
+        /// Dragging the selected parts out of the list lets the user pick their blank in the view
+        /// (BlankModelSelect from a drag: an empty slot for a new blank, else a blank to load them
+        /// into); the picked slot is reported by BlankModelSelected.
+        /// </summary>
+        private void OnListMouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.LeftButton != MouseButtonState.Pressed || mDragStart == null || ViewModel.SelectedItems.Count == 0)
+                return;
+            Vector moved = e.GetPosition(this) - mDragStart.Value;
+            if (System.Math.Abs(moved.X) < SystemParameters.MinimumHorizontalDragDistance && System.Math.Abs(moved.Y) < SystemParameters.MinimumVerticalDragDistance)
+                return;
+            mDragStart = null;
+            List<PartItem> items = ViewModel.SelectedItems.ToList();
+            bool intoBlank = ViewModel.FirePartInBlankType(items) == PartInqueueViewModel.PartInBlankType.LoadIntoBlank;
+            var select = new bridaLia.Commands.BlankModelSelect(true, intoBlank ? BlankModelChooseMode.Color : BlankModelChooseMode.Empty, new List<Part>(), (uint)items.Count);
+            select.CommandEnded += cmd =>
+            {
+                if (select.HotModelIdx >= 0)
+                    BlankModelSelected?.Invoke(select.HotModelIdx, select.CursorPos);
+            };
+            fmInterfaceBase.Commands.CommandHandler.GetInstance()?.CommandExe(select);
+        }
+
+        /// <summary>Part files dropped on the in-queue are added to it.</summary>
+        private void OnDrop(object sender, DragEventArgs e)
+        {
+            if (e.Data.GetData(DataFormats.FileDrop) is string[] files)
+                AddPartsToInqueue(files.Where(Part.IsModelFile).ToList());
         }
 
         public PartInqueueViewModel ViewModel => DataContext as PartInqueueViewModel;
@@ -129,6 +168,12 @@ namespace bridaLia.Controls
         {
             if (SelectedItems.Count > 0)
                 PartCmdTypeFired?.Invoke(cmdType, SelectedItems.ToList());
+        }
+
+        /// <summary>How the parts would go into a blank (a new blank is suggested when nobody answers).</summary>
+        public PartInBlankType FirePartInBlankType(List<PartItem> pItems)
+        {
+            return PartInBlankTypeFired?.Invoke(pItems) ?? PartInBlankType.SuggestBlank;
         }
 
         private void Notify(string name)

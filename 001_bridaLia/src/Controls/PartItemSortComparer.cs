@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
 using Sylenix.Dental;
 
@@ -7,7 +8,8 @@ namespace bridaLia.Controls
 {
     /// <summary>
     /// Sorts list items by the value of the property named by Column (by their text when there is
-    /// none); created with a fixture type it sorts by the items' slot.
+    /// none); a column id of the part list ("col_...") sorts by the property or part datum the column
+    /// shows. Created with a fixture type it sorts by the items' slot.
     /// </summary>
     public class PartItemSortComparer : IComparer
     {
@@ -20,6 +22,13 @@ namespace bridaLia.Controls
             FixtureType = fixtureType;
             Column = "SlotIdx";
         }
+
+        /// <summary>The property shown in each fixed column of the part list.</summary>
+        private static readonly Dictionary<string, string> ColumnProperties = new Dictionary<string, string>
+        {
+            { "col_name", "PartName" }, { "col_material", "MaterialName" }, { "col_height", "PartHeight" },
+            { "col_projectName", "ProjectName" }, { "col_lastwritetime", "LastWriteTime" }, { "col_file", "PartFile" }
+        };
 
         public FixtureType FixtureType { get; }
         public string Column { get; set; }
@@ -35,8 +44,11 @@ namespace bridaLia.Controls
         {
             if (item == null)
                 return null;
-            System.Reflection.PropertyInfo property = string.IsNullOrEmpty(Column) ? null : item.GetType().GetProperty(Column);
-            object value = property?.GetValue(item);
+            string name = Column != null && ColumnProperties.TryGetValue(Column, out string shown) ? shown : Column;
+            System.Reflection.PropertyInfo property = string.IsNullOrEmpty(name) ? null : item.GetType().GetProperty(name);
+            // The other columns of the part list show a part datum (column "col_" + its name).
+            object value = property != null ? property.GetValue(item)
+                : item is bridaLia.DataBinding.PartItem part && name?.StartsWith("col_") == true ? part.GetCustomVal(name.Substring(4)) : null;
             return value is IComparable ? value : (value ?? item)?.ToString();
         }
     }

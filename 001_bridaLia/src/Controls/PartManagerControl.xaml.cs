@@ -254,6 +254,15 @@ namespace bridaLia.Controls
         // show part in edit mode
         public event PartItemDoubleClick PartItemDoubleClickEvent;
 
+        private void OnPartsMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            // Only a double-click on a part (not on a header or empty space) shows the selected part.
+            if (ItemsControl.ContainerFromElement(this.partsLV, e.OriginalSource as DependencyObject) is ListViewItem && this.ViewModel.SelectedItem != null && this.PartItemDoubleClickEvent != null)
+            {
+                this.PartItemDoubleClickEvent(this.ViewModel.SelectedItem);
+            }
+        }
+
         private void OnPartItemDeleted(bridaLia.DataBinding.PartItem pItem)
         {
             // Filter part items

@@ -216,9 +216,9 @@ namespace fmHyperDentExpress.Companion
             Sylenix.Dental.AppGlobals appSettings = Sylenix.AppBase.Application.Instance?.AppSettings;
             object lastUsedSetting = null;
 
-            // visible is always false here, so the load-part view branches never run, the check-up
-            // view is used, and the file dialog block always executes.
-            bool visible = false;
+            // The load-part view with the part in-queue takes the place of the file dialog while the
+            // in-queue is used: setting "partstatinqueue", read as the prepare panel reads it on close.
+            bool visible = !(appSettings?.GetInfo("partstatinqueue")?.IsDisabled ?? true) && !(appSettings?.GetValue("partstatinqueue") is bool useInqueue && !useInqueue);
 
             if (visible)
             {
@@ -256,8 +256,9 @@ namespace fmHyperDentExpress.Companion
                 }
             }
 
-            // File names of parts to load in
-            if (!visible)
+            // File names of parts to load in; none are asked for when the step is entered again to
+            // hand the prepared parts (still in the tray) on into a blank.
+            if (!visible && !WizardStep_PreparePartInqueue_OK.Instance.PartsLoadIntoBlank)
             {
                 try
                 {

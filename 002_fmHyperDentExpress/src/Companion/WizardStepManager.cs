@@ -303,6 +303,9 @@ namespace fmHyperDentExpress.Companion
                     var cmdHandler = CommandHandler.GetInstance();
                     cmdHandler?.EndAllCommands();
 
+                    // The cancelled parts go into no blank (as the prepare panel's own cancel does).
+                    WizardStep_PreparePartInqueue_OK.Instance!.SetPartsLoadIntoBlank(false);
+
                     // deselect all nestings in prepare operation
                     ExtendedWindow? extendedWindow = Globals.GetInstance().GetMainAppWindow() as bridaLiaWindow;
                     if (extendedWindow != null)

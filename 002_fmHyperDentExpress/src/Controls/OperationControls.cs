@@ -10,6 +10,8 @@ using bridaLia.DataBinding;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Graphics;
 using fmHyperDentExpress.Companion;
+using bridaLia.Commands;
+using bridaLia.Operation;
 using MultiLanguageUtil = fmWPFBase.Utilities.MultiLanguageUtil;
 
 namespace fmHyperDentExpress.Controls
@@ -39,6 +41,82 @@ namespace fmHyperDentExpress.Controls
             mPanel.Children.Add(button);
         }
 
+        /// <summary>
+        /// Adds the panel that the selection operation manager gives for the objects selected in the
+        /// view (its prepare panel in the prepare views); a panel with toolbars shows them in the window.
+        /// </summary>
+        protected void AddSelectionPanel(bool prepare)
+        {
+            ContentControl panel = new ContentControl();
+            mPanel.Children.Add(panel);
+            ObjectSelection selection = null;
+            ChangedHandler update = sender => ShowSelectionPanel(panel, prepare);
+            Loaded += (s, e) =>
+            {
+                selection = Globals.GetInstance()?.GetCommandContext()?.Selection;
+                if (selection != null)
+                    selection.Changed += update;
+                update(selection);
+            };
+            Unloaded += (s, e) =>
+            {
+                if (selection != null)
+                    selection.Changed -= update;
+                SetSelectionPanel(panel, null);
+            };
+        }
+
+        private static void ShowSelectionPanel(ContentControl panel, bool prepare)
+        {
+            CommandContext cc = Globals.GetInstance()?.GetCommandContext();
+            List<object> selected = cc?.Selection?.GetObjects()?.ToList() ?? new List<object>();
+            // The manager hands out the same panels again, so the old one leaves its place first.
+            SetSelectionPanel(panel, null);
+            SelectionOperationManager manager = SelectionOperationManager.Instance;
+            SetSelectionPanel(panel, prepare ? manager?.GetSelectionPrepareControl(cc?.Model as BlankModel, selected) : manager?.GetSelectionOperationControl(cc?.Model, selected));
+        }
+
+        private static void SetSelectionPanel(ContentControl panel, FrameworkElement control)
+        {
+            bridaLia.bridaLiaWindow window = Globals.GetInstance()?.GetMainAppWindow() as bridaLia.bridaLiaWindow;
+            if (panel.Content is IToolbarProvider shown)
+                window?.RemoveVolatileToolbar(shown.Toolbar);
+            panel.Content = control;
+            if (control is IToolbarProvider provider)
+                window?.AddVolatileToolbar(provider.Toolbar);
+        }
+
+        /// <summary>Adds the panel of the part type and part properties tools, shown while their prepare command runs.</summary>
+        protected void AddPartToolPanel()
+        {
+            ContentControl tool = new ContentControl();
+            mPanel.Children.Add(tool);
+            CommandHandler.CommandRunning running = cmd =>
+            {
+                if (cmd is PrepareCmd_PartType)
+                    tool.Content = new PartTypeControl();
+                else if (cmd is PrepareCmd_PartProps)
+                    tool.Content = new PartPropertiesControl();
+            };
+            CommandHandler.CommandEnded ended = cmd =>
+            {
+                if (!(cmd is PrepareCmd_PartType || cmd is PrepareCmd_PartProps))
+                    return;
+                fmWPFBase.Interfaces.Destroyable.DestroyElement(tool.Content as FrameworkElement);
+                tool.Content = null;
+            };
+            Loaded += (s, e) =>
+            {
+                CommandHandler.GetInstance().CommandRunningEvent += running;
+                CommandHandler.GetInstance().CommandEndedEvent += ended;
+            };
+            Unloaded += (s, e) =>
+            {
+                CommandHandler.GetInstance().CommandRunningEvent -= running;
+                CommandHandler.GetInstance().CommandEndedEvent -= ended;
+            };
+        }
+
         /// <summary>Ends the running prepare mode.</summary>
         public void SetNoMode()
         {
@@ -59,7 +137,9 @@ namespace fmHyperDentExpress.Controls
             DataContext = new CheckUpOperationViewModel();
             ListBox parts = new ListBox { DisplayMemberPath = "Name", MinHeight = 100 };
             parts.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("PartBlankCollection"));
+            PartContextMenu.Attach(parts);
             mPanel.Children.Add(parts);
+            AddSelectionPanel(false);
             AddStepButton("Form_Workflow_LoadParts", "Load parts", WizardStep_LoadParts.ID);
             AddStepButton("Form_Output_CalcToolPaths", "Calculate toolpaths", WizardStep_CheckUp_CalculateToolpaths.ID);
             AddStepButton("Form_Output_CalcToolPathsInBatch", "Send to batch calculation", WizardStep_CheckUp_SendToBatch.ID);
@@ -94,8 +174,47 @@ namespace fmHyperDentExpress.Controls
             AddStepButton("Form_Workflow_PreparePart", "Prepare part", WizardStep_PrepareInqueue.ID);
             AddStepButton("Form_Workflow_LoadBlank", "Load blank", WizardStep_LoadBlank.ID);
             AddStepButton("Form_Workflow_CheckUp", "Check-up", WizardStep_CheckUp.ID);
+            Loaded += OnLoadedFirst;
             Loaded += (s, e) => AttachToFocusedParts();
             Unloaded += (s, e) => DetachFromFocusedParts();
+            partInqueueControl.ViewModel.PartCmdTypeFired += OnPartCmdTypeFired;
+            partInqueueControl.ViewModel.PartInBlankTypeFired += OnPartInBlankTypeFired;
+            partInqueueControl.BlankModelSelected += OnBlankModelSelected;
+        }
+
+        /// <summary>The in-queue lists its parts once it is shown.</summary>
+        private void OnLoadedFirst(object sender, RoutedEventArgs e)
+        {
+            Loaded -= OnLoadedFirst;
+            partInqueueControl.InitUserActionRecordings();
+        }
+
+        /// <summary>A part double-clicked in the in-queue is prepared.</summary>
+        private void OnPartCmdTypeFired(PartInqueueViewModel.PartCmdType cmdType, List<PartItem> pItems)
+        {
+            if (cmdType == PartInqueueViewModel.PartCmdType.Prepare)
+                WizardStepManager.Instance.SetToWizardStep(WizardStep_PrepareInqueue.ID);
+        }
+
+        /// <summary>Parts go into an existing blank when one can take them, else a new blank is suggested.</summary>
+        private PartInqueueViewModel.PartInBlankType OnPartInBlankTypeFired(List<PartItem> pItems)
+        {
+            return LoadObjectHandler.Instance?.CanLoadIntoExistingBlanks(pItems.Count) == true ? PartInqueueViewModel.PartInBlankType.LoadIntoBlank : PartInqueueViewModel.PartInBlankType.SuggestBlank;
+        }
+
+        /// <summary>The selected parts dragged onto a slot go into its blank, or a blank is suggested for the slot.</summary>
+        private void OnBlankModelSelected(int blankModelIdx, fmInterfaceBase.Interaction.Point cursorPos)
+        {
+            List<PartItem> items = partInqueueControl.ViewModel.SelectedItems.ToList();
+            BlankModel blankModel = ModelViewHandler.Instance?.LoadPartSceneView?.Model?.GetBlankmodelAt(blankModelIdx);
+            LoadObjectHandler handler = LoadObjectHandler.Instance;
+            if (blankModel == null || handler == null || items.Count == 0 || handler.CheckAnyPartsAreBlocked(items, new PartStatusManager()))
+                return;
+            bool forcePrepare = items.Any(i => i.IsAutoFeatureDetected);
+            if (handler.CanLoadIntoExistingBlank(blankModel))
+                handler.LoadIntoBlank(blankModel, items.Count, handler.AllPartsValid(items), forcePrepare);
+            else if (handler.CanLoadMoreBlanks)
+                handler.SuggestBlank(blankModel, items.Count, handler.AllPartsValid(items), forcePrepare);
         }
 
         public PartInqueueControl PartInqueue => partInqueueControl;
@@ -133,6 +252,10 @@ namespace fmHyperDentExpress.Controls
         {
             base.Unload();
             DetachFromFocusedParts();
+            partInqueueControl.ViewModel.PartCmdTypeFired -= OnPartCmdTypeFired;
+            partInqueueControl.ViewModel.PartInBlankTypeFired -= OnPartInBlankTypeFired;
+            partInqueueControl.BlankModelSelected -= OnBlankModelSelected;
+            partInqueueControl.ReleaseUserActionRecordings();
             partInqueueControl.Destroy();
         }
     }
@@ -142,6 +265,8 @@ namespace fmHyperDentExpress.Controls
     {
         public PrepareInqueueOperationControl() : base("PrepareInqueue")
         {
+            AddPartToolPanel();
+            AddSelectionPanel(true);
             AddStepButton("General_OK", "OK", WizardStep_OK.ID);
             AddStepButton("General_Cancel", "Cancel", WizardStep_Cancel.ID);
         }
@@ -153,6 +278,8 @@ namespace fmHyperDentExpress.Controls
         public PrepareNestedOperationControl() : base("PrepareNested")
         {
             DataContext = new PrepareNestedViewModel();
+            AddPartToolPanel();
+            AddSelectionPanel(true);
             AddStepButton("General_OK", "OK", WizardStep_PreparePartNested_OK.ID);
         }
 

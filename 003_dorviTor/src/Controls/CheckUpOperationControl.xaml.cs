@@ -42,6 +42,7 @@ namespace dorviTor.Controls {
 			ViewModel.PropertyChanged += OnPropertyChanged;
 			
 			partBlankLV.SelectionChanged += OnPartBlankSelectionChanged;
+			PartContextMenu.Attach(partBlankLV);
 
 			WizardStepManager.Instance.WizardStepChangedEvent += OnWizardStepChanged;
 			

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Sylenix.Dental {
     /// <summary>A blank material, or a group of materials.</summary>
-    public class Material : System.IComparable<Material> {
+    public class Material : System.IComparable<Material>, System.IComparable {
         public string Name { get; set; }
         public bool IsAGroup { get; set; }
         public Material BelongsToGroup { get; set; }
@@ -17,6 +17,7 @@ namespace Sylenix.Dental {
         public override bool Equals(object obj) => obj is Material m && m.Name == Name;
         public override int GetHashCode() => Name?.GetHashCode() ?? 0;
         public int CompareTo(Material other) => string.Compare(Name, other?.Name, System.StringComparison.CurrentCulture);
+        int System.IComparable.CompareTo(object other) => CompareTo(other as Material);
         public override string ToString() => Name ?? string.Empty;
     }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using fmWPFBase.Interfaces;
@@ -84,9 +85,16 @@ namespace bridaLia.Controls
         public LocatorControl() : base(new PrepareToolViewModel(), "Form_Operation_Locator", "Locators", false) { }
     }
 
+    /// <summary>Panel of the part properties: the properties of the part (PartInfoViewModel.PartProperties) to edit.</summary>
     public class PartPropertiesControl : PanelControl<PrepareToolViewModel>
     {
-        public PartPropertiesControl() : base(new PrepareToolViewModel(), "Form_Operation_PartProperties", "Part properties", false) { }
+        private readonly fmWPFApp.Controls.DentalPropertyGrid mGrid = new fmWPFApp.Controls.DentalPropertyGrid();
+
+        public PartPropertiesControl() : base(new PrepareToolViewModel(), "Form_Operation_PartProperties", "Part properties", false)
+        {
+            ((Panel)Content).Children.Add(mGrid);
+            Loaded += (s, e) => mGrid.SelectedObject = new PartInfoViewModel(Globals.GetInstance()?.GetCommandContext()?.Model, ViewModel.Parts.Cast<object>().ToList()).PartProperties;
+        }
     }
 
     /// <summary>Panel of the tilt mode over the tilt view model.</summary>

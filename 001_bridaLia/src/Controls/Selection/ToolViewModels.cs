@@ -24,7 +24,7 @@ namespace bridaLia.Controls
         }
 
         /// <summary>Parts among the feature data, or else the selected parts.</summary>
-        protected List<NestedPart> Parts
+        public List<NestedPart> Parts
         {
             get
             {
@@ -74,19 +74,31 @@ namespace bridaLia.Controls
             }
         }
 
-        /// <summary>Whether a type chosen in the list is given to the parts at once.</summary>
-        public bool IsSynchronizeSelectedObject { get; set; } = true;
+        /// <summary>The part types to choose from.</summary>
+        public List<bridaLia.DataBinding.PartTypeItem> PartTypes { get; } = PartTypeSet.AllPartTypes().Select(t => new bridaLia.DataBinding.PartTypeItem(t)).ToList();
+
+        /// <summary>True while the type chosen in the list is given to the parts (the list needn't follow then).</summary>
+        public bool IsSynchronizeSelectedObject { get; private set; }
+
+        /// <summary>The list shows the type of the parts.</summary>
+        public override void OnLoadedFirst()
+        {
+            IPartType type = Parts.Select(p => p.Part?.Type).FirstOrDefault(t => t != null);
+            SelectedItem = type == null ? null : PartTypes.FirstOrDefault(i => i.PartType.EqualsPartType(type));
+        }
 
         /// <summary>Gives the chosen part type to the parts.</summary>
         public void SynchronizeSelectedObject(object selectedItem)
         {
+            IsSynchronizeSelectedObject = true;
             SelectedItem = selectedItem as bridaLia.DataBinding.PartTypeItem;
+            IsSynchronizeSelectedObject = false;
             IPartType type = SelectedItem?.PartType;
             if (type == null)
                 return;
             foreach (NestedPart part in Parts)
             {
-                if (part.Part != null)
+                if (part.Part != null && !type.EqualsPartType(part.Part.Type))
                     part.Part.Type = type;
             }
         }

@@ -302,10 +302,10 @@ namespace fmWPFApp.Interaction.WPF
         }
         #endregion
 
-        /// <summary>Hands a drop to DropOnController, then to the project and object file handlers.</summary>
+        /// <summary>Hands a drop to DropOnController (the dragged objects, a List&lt;object&gt;, as its data), then to the project and object file handlers.</summary>
         internal bool Drop(IDataObject data, IPoint position)
         {
-            if (DropOnController != null && DropOnController(this, new fmInterfaceBase.Interaction.Events.DragEventArgs(data, position)))
+            if (DropOnController != null && DropOnController(this, new fmInterfaceBase.Interaction.Events.DragEventArgs(data?.GetData(typeof(List<object>)), position)))
             {
                 return true;
             }
