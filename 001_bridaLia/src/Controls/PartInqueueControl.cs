@@ -30,7 +30,8 @@ namespace bridaLia.Controls
             Content = mPartManager;
             mPartManager.ViewModel.PropertyChanged += OnPartManagerPropertyChanged;
             mPartManager.PartItemDoubleClickEvent += OnPartItemDoubleClick;
-            mPartManager.partsLV.PreviewMouseLeftButtonDown += (s, e) => mDragStart = e.GetPosition(this);
+            mPartManager.partsLV.PreviewMouseLeftButtonDown += (s, e) =>
+                mDragStart = ItemsControl.ContainerFromElement(mPartManager.partsLV, e.OriginalSource as DependencyObject) is ListViewItem ? e.GetPosition(this) : (Point?)null;
             mPartManager.partsLV.PreviewMouseMove += OnListMouseMove;
             AllowDrop = true;
             Drop += OnDrop;
