@@ -1,3 +1,9 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using bridaLia.Commands;
+using fmInterfaceBase.Commands;
 using Sylenix.Dental;
 using Xunit;
 
@@ -12,6 +18,58 @@ namespace Tests {
             Assert.False(dorviTor.Commands.SetPrepareMode.CanBeExecuted(View.Context(model, a, b)));
             a.SetSystemLocked(true);
             Assert.False(dorviTor.Commands.SetPrepareMode.CanBeExecuted(View.Context(model, a)));
+        }
+
+        /// <summary>A prep line is set by clicking around the part and closing on the first point, edited by dragging
+        /// its point, and picked in the view by the selection tool, so the modifying tools can run on it.</summary>
+        [Fact]
+        public void PrepLineSetEditedAndPicked() {
+            string stl = Path.Combine(Path.GetTempPath(), "prep.stl");
+            File.WriteAllText(stl, "solid p\nvertex 0 -10 0\nvertex 10 -10 0\nvertex 0 0 8\nendsolid p\n");
+            var model = new BlankModel();
+            NestedPart np = model.AddPart(new Part(stl));
+            CommandContext cc = View.SceneContext(model, np);
+            var view = (SceneController)cc.Controller;
+            CommandHandler handler = CommandHandler.GetInstance();
+            handler.EndAllCommands();
+
+            Assert.True(handler.CommandExe(new FindPrepLine_Manual()));
+            foreach (int[] p in new[] { new[] { 20, 20 }, new[] { 80, 20 }, new[] { 50, 80 }, new[] { 20, 20 } })
+                view.Click(p[0], p[1]);
+            PrepLine line = Assert.Single(np.Part.GetPrepLines());
+            Assert.Equal(4, line.Curve.Points.Count);
+            view.Drag(80, 20, 90, 30);
+            Assert.Equal(new[] { 9.0, -3.0, 8.0 }, new[] { line.Curve.Points[1].X, line.Curve.Points[1].Y, line.Curve.Points[1].Z });
+
+            Assert.True(handler.CommandExe(new FindPrepLine_Selection()));
+            view.Click(50, 80);
+            Assert.Equal(new object[] { line }, cc.Selection.GetObjects());
+            Assert.True(PreplineModifyToInner.CanBeExecuted(cc));
+            handler.EndAllCommands();
+        }
+
+        /// <summary>Both programs offer the prepare tools; each is a command its toolbar can create, and the licensed
+        /// ones (holes, screw channels, implant interfaces) are refused at their check.</summary>
+        [Fact]
+        public void PrepareToolsAreOfferedAndLicensedOnesRefused() {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(dir, "config", "UIComponents")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            Type[] tools = { typeof(FindPrepLine_Automatic), typeof(FindPrepLine_Manual), typeof(FindPrepLine_Surface), typeof(FindPrepLine_Selection),
+                typeof(FindPrepLine_InsertDir), typeof(FindPrepLine_InsertDirFree), typeof(PreplineModifyToInner), typeof(EditWorkingSurface),
+                typeof(FindHole_CreateScrewChannel), typeof(FindInterfaceGeo_CreatePlane), typeof(FindInterfaceGeo_CreateCorner) };
+            Type[] licensed = { typeof(FindHole), typeof(FindHole_CreateScrewChannel), typeof(FindInterfaceGeo_CreatePlane), typeof(FindInterfaceGeo_CreateCorner) };
+            foreach (string product in new[] { "Compact", "Express" }) {
+                var ids = XDocument.Load(Path.Combine(dir, "config", "UIComponents", product, "fmUserInterface.xml"))
+                    .Descendants("Command").Select(c => (string)c.Attribute("id")).ToList();
+                foreach (Type tool in tools)
+                    Assert.Contains(tool.Name, ids);
+            }
+            var model = new BlankModel();
+            View.Context(model, model.AddPart(new Part("a.stl")));
+            CommandHandler.GetInstance().EndAllCommands();
+            foreach (Type tool in licensed)
+                Assert.False(CommandHandler.GetInstance().CommandExe((Command)Activator.CreateInstance(tool)), tool.Name);
         }
 
         [Fact]

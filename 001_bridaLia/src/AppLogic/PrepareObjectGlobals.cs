@@ -88,6 +88,25 @@ namespace bridaLia.AppLogic
         }
 
         /// <summary>
+        /// The part of a prepare tool started from a toolbar: the part to prepare, else the part of
+        /// the one selected object (the part itself or one of its features).
+        /// </summary>
+        public NestedPart PartToPrepareOrSelected
+        {
+            get
+            {
+                if (this.PartToPrepare != null)
+                {
+                    return this.PartToPrepare;
+                }
+
+                CommandContext context = fmInterfaceBase.Globals.GetCommandContext();
+                DomainObject selected = context?.ExactlyOneObjectSelected<DomainObject>();
+                return (selected != null) ? context.Model?.FindPartOf(selected) : null;
+            }
+        }
+
+        /// <summary>
         /// Plain storage: setting it changes no focus and raises no event.
         /// </summary>
         public List<NestedPart> LastPartsToPrepare { get; set; }

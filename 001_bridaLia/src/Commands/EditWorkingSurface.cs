@@ -67,6 +67,14 @@ namespace bridaLia.Commands
         public bool ResetToPartSelection { get; set; } = true;
 
         /// <summary>
+        /// Started from a toolbar: draws a margin line on the part to prepare or of the selection.
+        /// </summary>
+        public EditWorkingSurface() : this(EditWorkingSurfaceMode.PrepLine)
+        {
+            Part = PrepareObjectGlobals.Instance.PartToPrepareOrSelected;
+        }
+
+        /// <summary>
         /// Defaults to spanning a rough curve by clicks rather than generating one from a prep
         /// line.
         /// </summary>
@@ -548,8 +556,8 @@ namespace bridaLia.Commands
                         switch (EditWorkingSurfaceMode)
                         {
                             case EditWorkingSurfaceMode.FeatureCurve:
-                                // Feature curve types other than Projected and Open are not saved
-                                // here, but the curve is still reset.
+                                // An arch curve or alveolar ridge is projected onto the part like a
+                                // projected curve.
                                 switch (FeatureCurveType)
                                 {
                                     case FeatureCurveType.Projected:
@@ -557,6 +565,9 @@ namespace bridaLia.Commands
                                         break;
                                     case FeatureCurveType.Open:
                                         Part.CreateFeatureCurve(v, p, FeatureCurveType.Open);
+                                        break;
+                                    default:
+                                        Part.CreateProjectedFeatureCurve(v, p, FeatureCurveType);
                                         break;
                                 }
                                 break;

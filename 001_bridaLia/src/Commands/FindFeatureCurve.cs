@@ -26,6 +26,14 @@ namespace bridaLia.Commands
         private bool mDoNothingOnMouseUp = false;
 
         /// <summary>
+        /// Started from a toolbar: works on the part to prepare or of the selection.
+        /// </summary>
+        public FindFeatureCurve()
+            : this(bridaLia.AppLogic.PrepareObjectGlobals.Instance.PartToPrepareOrSelected)
+        {
+        }
+
+        /// <summary>
         /// Constructor sets part
         /// </summary>
         /// <param name="part"></param>

@@ -16,6 +16,11 @@ namespace bridaLia.Commands
     /// </summary>
     public class FindHole : FindScrewChannel
     {
+        public FindHole()
+            : this(SelectedPart, SelectedScrewChannel)
+        {
+        }
+
         public FindHole(Sylenix.Dental.NestedPart part, Sylenix.Dental.ScrewChannel Screw)
             :
             base(part, Screw, ScrewChannelType.Hole)

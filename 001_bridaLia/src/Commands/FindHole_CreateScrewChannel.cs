@@ -22,6 +22,11 @@ namespace bridaLia.Commands
         ScrewChannelDrawControl mScrewChannelDrawControl = null;
         Sylenix.Dental.ScrewChannel mCurrentDrawnScrewChannel = null;
 
+        public FindHole_CreateScrewChannel()
+            : this(SelectedPart, SelectedScrewChannel, false, true, true, 1, 1, 0.4)
+        {
+        }
+
         public FindHole_CreateScrewChannel(Sylenix.Dental.NestedPart part, Sylenix.Dental.ScrewChannel screwChannel, bool findScrewPlateau, bool allowExplicitDetectFunctionality, bool subSelectModePlane, Int32 planeCategory, Int32 findScrewChannelAngleTolerance, Double minCylinderLength)
             : base(part, screwChannel)
         {

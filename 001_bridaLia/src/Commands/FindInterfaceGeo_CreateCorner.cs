@@ -30,6 +30,11 @@ namespace bridaLia.Commands
         public event CornerSelectionChangedEventHandler CornerSelectionChangedEvent;
         private bool mHasBeenDisposed;
 
+        public FindInterfaceGeo_CreateCorner()
+            : this(SelectedPart, SelectedScrewChannel, false, true, true, 1, 1, 0.4)
+        {
+        }
+
         /// <summary>
         /// The plateau, sub-select mode, plane category, tolerance and length parameters are
         /// accepted but not stored here. The channel type is fixed to ScrewChannel.

@@ -55,6 +55,11 @@ namespace bridaLia.Commands
         #endregion member variable
 
         #region constructor
+        public FindInterfaceGeo_CreatePlane()
+            : this(SelectedPart, SelectedScrewChannel, false, true, true, 1, 1, 0.4)
+        {
+        }
+
         /// <summary>
         /// Only allowExplicitDetectFunctionality and planeCategory are stored here; the channel
         /// type is always the secure channel type.

@@ -22,6 +22,11 @@ namespace bridaLia.Commands
         #region member variable
         static LocString mLabel;
         #endregion member variable
+        public FindInterfaceGeo_SelectCorner()
+            : this(SelectedPart, SelectedScrewChannel, null)
+        {
+        }
+
         // This command is executed interactively. Thus the create command does not execute really, 
         // it only registers for the mouse event and starts to provide vision for the user (pre-view creating)
         public FindInterfaceGeo_SelectCorner(Sylenix.Dental.NestedPart part, ScrewChannel screw, ImplantInterfaceCorner selCorner)

@@ -43,6 +43,14 @@ namespace bridaLia.Commands
 
         public NestedPart Part { get; set; }
 
+        /// <summary>
+        /// Started from a toolbar: selects the pontics of the part to prepare or of the selection.
+        /// </summary>
+        public FindPontic()
+            : this(FindPonticMode.Selection, bridaLia.AppLogic.PrepareObjectGlobals.Instance.PartToPrepareOrSelected, false)
+        {
+        }
+
         public FindPontic(FindPonticMode findPonticMode, NestedPart part, bool allowSelectionChanges)
         {
             this.mFindPonticMode = findPonticMode;

@@ -105,6 +105,16 @@ namespace bridaLia.Commands
 
         #region  Ctor
         /// <summary>
+        /// Started from a toolbar: edits the insertion direction of the selected preparation line.
+        /// </summary>
+        public FindPrepLine_InsertDirFree()
+            : this(true, false)
+        {
+            Part = bridaLia.AppLogic.PrepareObjectGlobals.Instance.PartToPrepareOrSelected;
+            Prep = fmInterfaceBase.Globals.GetCommandContext()?.ExactlyOneObjectSelected<PrepLine>();
+        }
+
+        /// <summary>
         /// commandEndOnReturn lets Enter end the command as Escape does.
         /// </summary>
         public FindPrepLine_InsertDirFree(bool commandEndOnReturn,

@@ -37,6 +37,14 @@ namespace bridaLia.Commands
         }
         // 
         // ctor
+        /// <summary>
+        /// Started from a toolbar: edits the selected preparation line.
+        /// </summary>
+        public FindPrepLine_Selection()
+            : this(fmInterfaceBase.Globals.GetCommandContext()?.ExactlyOneObjectSelected<PrepLine>())
+        {
+        }
+
         public FindPrepLine_Selection(PrepLine prep)
         {
             // Goes through the property setter, unlike the field write used in the screw-channel

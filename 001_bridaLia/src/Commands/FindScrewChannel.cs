@@ -59,6 +59,13 @@ namespace bridaLia.Commands
             mShowObjectToolTipInformation = true;
         }
 
+        /// <summary>
+        /// The part and the screw channel of a command started from a toolbar: the part to prepare
+        /// or of the selection, and the selected channel.
+        /// </summary>
+        protected static NestedPart SelectedPart => PrepareObjectGlobals.Instance.PartToPrepareOrSelected;
+        protected static ScrewChannel SelectedScrewChannel => fmInterfaceBase.Globals.GetCommandContext()?.ExactlyOneObjectSelected<ScrewChannel>();
+
         private static bool IsFeatureDetectionAllowed
         {
             get

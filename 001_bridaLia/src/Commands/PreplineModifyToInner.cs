@@ -24,6 +24,14 @@ namespace bridaLia.Commands
 
 
 		/// <summary>
+		/// Initializes a new instance of PreplineModifyToInner with the default offset distance.
+		/// </summary>
+		public PreplineModifyToInner()
+		{
+			mCanInterrupt = true;
+		}
+
+		/// <summary>
 		/// Initializes a new instance of PreplineModifyToInner.
 		/// </summary>
 		/// <param name="maxDist">The offset distance to apply.</param>

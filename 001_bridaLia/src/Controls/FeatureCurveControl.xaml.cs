@@ -64,6 +64,11 @@ namespace bridaLia.Controls
 			}
 		}
 
+		private void OnApplyClick(object sender, RoutedEventArgs e)
+		{
+			this.ViewModel?.Apply();
+		}
+
 		public override void OnApplyTemplate()
 		{
 			base.OnApplyTemplate();

@@ -77,7 +77,8 @@ namespace bridaLia.Controls
     }
 
     /// <summary>
-    /// Prepare mode panel for the preparation line: checks the undercuts against the insertion direction.
+    /// Prepare mode panel for the preparation line: the tools of its page (find, set, edit lines) and the undercut
+    /// check against the insertion direction.
     /// </summary>
     public class PreparationLineControl : UserControl, IDestroyable
     {
@@ -85,6 +86,8 @@ namespace bridaLia.Controls
         {
             DataContext = new PreparationLineViewModel();
             StackPanel panel = new StackPanel();
+            foreach (UIElement toolbar in fmWPFApp.UserInterface.UserInterfaceBuilder.GetInstance()?.GetToolbarsForPage(GetType().Name) ?? new List<UIElement>())
+                panel.Children.Add(toolbar);
             panel.Children.Add(MillingDirectionControl.NewButton("Form_Operation_FeatureDetect_UndercutsExclOppositeDir", "Calculate undercuts excluding opposite direction", (s, e) => ViewModel?.CalculateUndercuts(false)));
             panel.Children.Add(MillingDirectionControl.NewButton("Form_Operation_FeatureDetect_UndercutsInclOppositeDir", "Calculate undercuts including opposite direction", (s, e) => ViewModel?.CalculateUndercuts(true)));
             Content = panel;

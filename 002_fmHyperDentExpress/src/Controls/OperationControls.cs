@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -7,6 +8,7 @@ using Sylenix.Dental;
 using bridaLia.AppLogic;
 using bridaLia.Controls;
 using bridaLia.DataBinding;
+using bridaLia.Operation;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Graphics;
 using fmHyperDentExpress.Companion;
@@ -43,6 +45,66 @@ namespace fmHyperDentExpress.Controls
         public void SetNoMode()
         {
             CommandHandler.GetInstance()?.EndAllCommands();
+        }
+
+        /// <summary>
+        /// Shows above the step buttons the tool panel of the feature command run from the toolbar
+        /// (preparation line, pontics, feature curves) and the prepare panel of the selected feature
+        /// (e.g. a preparation line), as the selection manager gives it.
+        /// </summary>
+        protected void HostPrepareToolPanels()
+        {
+            ContentControl tool = new ContentControl();
+            ContentControl selected = new ContentControl();
+            int index = mPanel.Children.OfType<UIElement>().TakeWhile(c => !(c is Button)).Count();
+            mPanel.Children.Insert(index, selected);
+            mPanel.Children.Insert(index, tool);
+            ObjectSelection selection = null;
+            BlankModel model = null;
+            CommandHandler.CommandRunning onRunning = cmd =>
+            {
+                Type type = cmd.GetType();
+                FrameworkElement panel = null;
+                if (type == typeof(bridaLia.Commands.FindPrepLine) && !(tool.Content is PreparationLineControl))
+                    panel = new PreparationLineControl();
+                else if (type == typeof(bridaLia.Commands.FindPontic) && !(tool.Content is PonticControl))
+                    panel = new PonticControl();
+                else if (type == typeof(bridaLia.Commands.FindFeatureCurve) && !(tool.Content is FeatureCurveControl))
+                    panel = new FeatureCurveControl();
+                if (panel == null)
+                    return;
+                object old = tool.Content;
+                tool.Content = panel;
+                // Closing a panel may end all commands (the pontic panel does); then the command runs again.
+                fmWPFBase.Interfaces.Destroyable.DestroyElement(old);
+                if (cmd.HasEnded)
+                    CommandHandler.GetInstance().CommandExe((Command)Activator.CreateInstance(type));
+            };
+            ChangedHandler onSelectionChanged = sender =>
+            {
+                // The manager keeps one panel per kind and updates it for the new selection.
+                FrameworkElement panel = SelectionOperationManager.Instance?.GetSelectionPrepareControl(model, new List<object>(selection.GetObjects()));
+                if (selected.Content != panel)
+                    selected.Content = panel;
+            };
+            Loaded += (s, e) =>
+            {
+                CommandHandler.GetInstance().CommandRunningEvent += onRunning;
+                CommandContext cc = Globals.GetInstance()?.GetCommandContext();
+                selection = cc?.Selection;
+                model = cc?.BlankModel;
+                if (selection != null)
+                    selection.Changed += onSelectionChanged;
+            };
+            Unloaded += (s, e) =>
+            {
+                CommandHandler.GetInstance().CommandRunningEvent -= onRunning;
+                if (selection != null)
+                    selection.Changed -= onSelectionChanged;
+                fmWPFBase.Interfaces.Destroyable.DestroyElement(tool.Content);
+                tool.Content = null;
+                selected.Content = null;
+            };
         }
 
         public virtual void Unload()
@@ -161,6 +223,7 @@ namespace fmHyperDentExpress.Controls
         {
             AddStepButton("General_OK", "OK", WizardStep_OK.ID);
             AddStepButton("General_Cancel", "Cancel", WizardStep_Cancel.ID);
+            HostPrepareToolPanels();
         }
     }
 
@@ -171,6 +234,7 @@ namespace fmHyperDentExpress.Controls
         {
             DataContext = new PrepareNestedViewModel();
             AddStepButton("General_OK", "OK", WizardStep_PreparePartNested_OK.ID);
+            HostPrepareToolPanels();
         }
 
         public PrepareNestedViewModel ViewModel => DataContext as PrepareNestedViewModel;

@@ -8,10 +8,18 @@ namespace Sylenix.Dental {
     /// <summary>The selected objects; raises Changed when they change.</summary>
     public class ObjectSelection : System.IDisposable {
         private readonly List<object> mObjects = new List<object>();
+        private bool mEnableSelectionChangedEvent = true, mChangedSilently;
         public event ChangedHandler Changed;
         /// <summary>While true, Add, Remove and Clear do nothing.</summary>
         public bool DisableChanges { get; set; }
-        public bool EnableSelectionChangedEvent { get; set; } = true;
+        /// <summary>While false, changes raise no Changed; enabling it raises the one held back.</summary>
+        public bool EnableSelectionChangedEvent {
+            get => mEnableSelectionChangedEvent;
+            set {
+                mEnableSelectionChangedEvent = value;
+                if (value && mChangedSilently) RaiseChanged();
+            }
+        }
         public int Size => mObjects.Count;
         public object[] GetObjects() => mObjects.ToArray();
         public bool IsSelected(object obj) => mObjects.Contains(obj);
@@ -25,7 +33,10 @@ namespace Sylenix.Dental {
             if (DisableChanges || mObjects.Count == 0) return;
             mObjects.Clear(); RaiseChanged();
         }
-        private void RaiseChanged() { if (EnableSelectionChangedEvent) Changed?.Invoke(this); }
+        private void RaiseChanged() {
+            mChangedSilently = !mEnableSelectionChangedEvent;
+            if (mEnableSelectionChangedEvent) Changed?.Invoke(this);
+        }
         public void Dispose() { Changed = null; }
     }
 
@@ -78,7 +89,22 @@ namespace Sylenix.Dental {
         }
 
         protected override IEnumerable<KeyValuePair<object, BoundingBox3d>> GetObjects(uint mode) =>
-            (Model?.GetParts() ?? new NestedPart[0]).Select(np => new KeyValuePair<object, BoundingBox3d>(np, np.BoundingBox));
+            (Model?.GetParts() ?? new NestedPart[0]).SelectMany(np => Lines(np).Prepend(new KeyValuePair<object, BoundingBox3d>(np, np.BoundingBox)));
+
+        /// <summary>The lines on a part (prep lines, feature curves): a box around each segment, the pick radius (0.5 mm)
+        /// wide, so a ray passing the line nearer than the part's surface picks the line.</summary>
+        private static IEnumerable<KeyValuePair<object, BoundingBox3d>> Lines(NestedPart np) {
+            var lines = np.Part.GetPrepLines().Select(l => new KeyValuePair<object, Polyline3d>(l, l.Curve))
+                .Concat(np.Part.GetFeatureCurves().Select(f => new KeyValuePair<object, Polyline3d>(f, f.Curve)));
+            var r = new Vector3d(0.5, 0.5, 0.5);
+            foreach (var line in lines)
+                for (int i = 0; i + 1 < line.Value.Points.Count; i++) {
+                    Point3d a = np.PartToWorldTransformation * line.Value.Points[i], b = np.PartToWorldTransformation * line.Value.Points[i + 1];
+                    var box = new BoundingBox3d();
+                    foreach (Point3d p in new[] { a - r, a + r, b - r, b + r }) box.Add(p);
+                    yield return new KeyValuePair<object, BoundingBox3d>(line.Key, box);
+                }
+        }
 
         protected override IEnumerable<object> GetSelectedObjects() => Selection?.GetObjects() ?? new object[0];
     }

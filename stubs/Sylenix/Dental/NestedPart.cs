@@ -5,9 +5,11 @@ using System.Linq;
 using Sylenix.Geo;
 
 namespace Sylenix.Dental {
+    /// <summary>Status of a part; ProcessStatus_NotDone: the kernel has not finished processing the part's loaded
+    /// mesh yet (the stand-in finishes it while loading).</summary>
     public enum ProcessStatus {
-        NOT_SET = 0, NOTKNOWN = 0, ProcessStatus_NotDone = 0, SET = 1, PROBLEM = 2,
-        DENTAL_PROCESS_STATUS_COLLISION_DETECTED = 3, UserLocked = 4
+        NOT_SET = 0, NOTKNOWN = 0, SET = 1, PROBLEM = 2,
+        DENTAL_PROCESS_STATUS_COLLISION_DETECTED = 3, UserLocked = 4, ProcessStatus_NotDone = 5
     }
 
     /// <summary>A part placed in a blank model.</summary>

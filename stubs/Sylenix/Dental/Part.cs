@@ -84,6 +84,7 @@ namespace Sylenix.Dental {
         public ScrewChannel[] GetImplantInterfaces() => GetAllScrewChannels().Where(s => s.Type == ScrewChannelType.SCREW_CHANNEL_IMPLANT).ToArray();
         public ScrewChannel[] GetAnyHoles() => GetAllScrewChannels().Where(s => s.Type != ScrewChannelType.SCREW_CHANNEL_IMPLANT).ToArray();
         public PonticPos[] GetPonticPositions() => mPontics.Where(p => !p.IsDeleted()).ToArray();
+        public FeatureCurve[] GetFeatureCurves() => mFeatureCurves.Where(f => !f.IsDeleted()).ToArray();
 
         public PrepLine AddPrepLine(PrepLine p) => AddChild(mPrepLines, p);
         public ScrewChannel AddScrewChannel(ScrewChannel s) => AddChild(mScrewChannels, s);

@@ -36,10 +36,12 @@ namespace bridaLia.Controls
         }
     }
 
-    /// <summary>View model of the feature curve tool: the type of curve to find.</summary>
+    /// <summary>View model of the feature curve tool: the curve of the chosen type is drawn on the part and created on Apply.</summary>
     public class FeatureCurveViewModel : PrepareToolViewModel
     {
         private FeatureCurveType mSelectedFeatureCurveType = FeatureCurveType.ArchCurve;
+        private bridaLia.Commands.EditWorkingSurface mCommand;
+        private bool mCanAccept;
 
         public FeatureCurveType SelectedFeatureCurveType
         {
@@ -47,14 +49,41 @@ namespace bridaLia.Controls
             set
             {
                 mSelectedFeatureCurveType = value;
+                if (mCommand != null)
+                    mCommand.FeatureCurveType = value;
                 NotifyPropertyChanged("SelectedFeatureCurveType");
             }
         }
 
-        /// <summary>After layout the curve can be applied when there is a part to find it on.</summary>
+        /// <summary>Starts drawing the curve on the part.</summary>
+        public override void OnLoaded()
+        {
+            mCommand = new bridaLia.Commands.EditWorkingSurface(bridaLia.Commands.EditWorkingSurfaceMode.FeatureCurve)
+            {
+                Part = AppLogic.PrepareObjectGlobals.Instance.PartToPrepareOrSelected ?? Parts.FirstOrDefault(),
+                FeatureCurveType = SelectedFeatureCurveType
+            };
+            mCommand.CanAcceptContour += (sender, surface, canAccept) => RaiseIsApplyEnabled(mCanAccept = canAccept);
+            CommandHandler.GetInstance()?.CommandExe(mCommand);
+        }
+
+        /// <summary>After layout the curve can be applied once a contour is drawn.</summary>
         public void OnLayouted()
         {
-            RaiseIsApplyEnabled(Parts.Count > 0);
+            RaiseIsApplyEnabled(mCanAccept);
+        }
+
+        /// <summary>Creates the drawn curve on the part.</summary>
+        public void Apply()
+        {
+            mCommand?.DoCreate();
+        }
+
+        /// <summary>Ends the drawing together with the tool.</summary>
+        public override void OnClosing()
+        {
+            if (mCommand != null && !mCommand.HasEnded)
+                mCommand.CancelCommand();
         }
     }
 
