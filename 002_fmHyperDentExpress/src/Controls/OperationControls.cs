@@ -8,7 +8,6 @@ using Sylenix.Dental;
 using bridaLia.AppLogic;
 using bridaLia.Controls;
 using bridaLia.DataBinding;
-using bridaLia.Operation;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Graphics;
 using fmHyperDentExpress.Companion;
@@ -48,19 +47,13 @@ namespace fmHyperDentExpress.Controls
         }
 
         /// <summary>
-        /// Shows above the step buttons the tool panel of the feature command run from the toolbar
-        /// (preparation line, pontics, feature curves) and the prepare panel of the selected feature
-        /// (e.g. a preparation line), as the selection manager gives it.
+        /// Shows above the step buttons the tool panel of the feature command run from the toolbar:
+        /// the preparation line, pontic or feature curve panel.
         /// </summary>
         protected void HostPrepareToolPanels()
         {
             ContentControl tool = new ContentControl();
-            ContentControl selected = new ContentControl();
-            int index = mPanel.Children.OfType<UIElement>().TakeWhile(c => !(c is Button)).Count();
-            mPanel.Children.Insert(index, selected);
-            mPanel.Children.Insert(index, tool);
-            ObjectSelection selection = null;
-            BlankModel model = null;
+            mPanel.Children.Insert(mPanel.Children.OfType<UIElement>().TakeWhile(c => !(c is Button)).Count(), tool);
             CommandHandler.CommandRunning onRunning = cmd =>
             {
                 Type type = cmd.GetType();
@@ -80,30 +73,12 @@ namespace fmHyperDentExpress.Controls
                 if (cmd.HasEnded)
                     CommandHandler.GetInstance().CommandExe((Command)Activator.CreateInstance(type));
             };
-            ChangedHandler onSelectionChanged = sender =>
-            {
-                // The manager keeps one panel per kind and updates it for the new selection.
-                FrameworkElement panel = SelectionOperationManager.Instance?.GetSelectionPrepareControl(model, new List<object>(selection.GetObjects()));
-                if (selected.Content != panel)
-                    selected.Content = panel;
-            };
-            Loaded += (s, e) =>
-            {
-                CommandHandler.GetInstance().CommandRunningEvent += onRunning;
-                CommandContext cc = Globals.GetInstance()?.GetCommandContext();
-                selection = cc?.Selection;
-                model = cc?.BlankModel;
-                if (selection != null)
-                    selection.Changed += onSelectionChanged;
-            };
+            Loaded += (s, e) => CommandHandler.GetInstance().CommandRunningEvent += onRunning;
             Unloaded += (s, e) =>
             {
                 CommandHandler.GetInstance().CommandRunningEvent -= onRunning;
-                if (selection != null)
-                    selection.Changed -= onSelectionChanged;
                 fmWPFBase.Interfaces.Destroyable.DestroyElement(tool.Content);
                 tool.Content = null;
-                selected.Content = null;
             };
         }
 

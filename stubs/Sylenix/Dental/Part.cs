@@ -84,13 +84,13 @@ namespace Sylenix.Dental {
         public ScrewChannel[] GetImplantInterfaces() => GetAllScrewChannels().Where(s => s.Type == ScrewChannelType.SCREW_CHANNEL_IMPLANT).ToArray();
         public ScrewChannel[] GetAnyHoles() => GetAllScrewChannels().Where(s => s.Type != ScrewChannelType.SCREW_CHANNEL_IMPLANT).ToArray();
         public PonticPos[] GetPonticPositions() => mPontics.Where(p => !p.IsDeleted()).ToArray();
-        public FeatureCurve[] GetFeatureCurves() => mFeatureCurves.Where(f => !f.IsDeleted()).ToArray();
 
         public PrepLine AddPrepLine(PrepLine p) => AddChild(mPrepLines, p);
         public ScrewChannel AddScrewChannel(ScrewChannel s) => AddChild(mScrewChannels, s);
         public PonticPos AddPonticPos(PonticPos p) => AddChild(mPontics, p);
         public FeatureCurve AddFeatureCurve(FeatureCurve f) => AddChild(mFeatureCurves, f);
         public void RemoveFeatureCurve(FeatureCurve f) { f?.SetDeleted(); }
+        internal FeatureCurve[] GetFeatureCurves() => mFeatureCurves.Where(f => !f.IsDeleted()).ToArray();
 
         /// <summary>Moves the prep line's points toward its centre by at most maxDist.</summary>
         public void ModifyToInnerPrepLine(PrepLine prep, double maxDist) {
