@@ -89,11 +89,12 @@ namespace Sylenix.Dental {
         }
 
         protected override IEnumerable<KeyValuePair<object, BoundingBox3d>> GetObjects(uint mode) =>
-            (Model?.GetParts() ?? new NestedPart[0]).SelectMany(np => Lines(np).Prepend(new KeyValuePair<object, BoundingBox3d>(np, np.BoundingBox)));
+            (Model?.GetParts() ?? new NestedPart[0]).SelectMany(np => Lines(np, mode).Prepend(new KeyValuePair<object, BoundingBox3d>(np, np.BoundingBox)));
 
         /// <summary>The lines on a part (prep lines, feature curves): a box around each segment, the pick radius (0.5 mm)
-        /// wide, so a ray passing the line nearer than the part's surface picks the line.</summary>
-        private static IEnumerable<KeyValuePair<object, BoundingBox3d>> Lines(NestedPart np) {
+        /// wide, so a ray passing the line nearer than the part's surface picks the line; none when a pick looks for facets.</summary>
+        private static IEnumerable<KeyValuePair<object, BoundingBox3d>> Lines(NestedPart np, uint mode) {
+            if (mode == (uint)Target.FACET) yield break;
             var lines = np.Part.GetPrepLines().Select(l => new KeyValuePair<object, Polyline3d>(l, l.Curve))
                 .Concat(np.Part.GetFeatureCurves().Select(f => new KeyValuePair<object, Polyline3d>(f, f.Curve)));
             var r = new Vector3d(0.5, 0.5, 0.5);
