@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -151,6 +152,42 @@ namespace fmHyperDentExpress.Controls
         public void SetNoMode()
         {
             CommandHandler.GetInstance()?.EndAllCommands();
+        }
+
+        /// <summary>
+        /// Shows above the step buttons the tool panel of the feature command run from the toolbar:
+        /// the preparation line, pontic or feature curve panel.
+        /// </summary>
+        protected void HostPrepareToolPanels()
+        {
+            ContentControl tool = new ContentControl();
+            mPanel.Children.Insert(mPanel.Children.OfType<UIElement>().TakeWhile(c => !(c is Button)).Count(), tool);
+            CommandHandler.CommandRunning onRunning = cmd =>
+            {
+                Type type = cmd.GetType();
+                FrameworkElement panel = null;
+                if (type == typeof(bridaLia.Commands.FindPrepLine) && !(tool.Content is PreparationLineControl))
+                    panel = new PreparationLineControl();
+                else if (type == typeof(bridaLia.Commands.FindPontic) && !(tool.Content is PonticControl))
+                    panel = new PonticControl();
+                else if (type == typeof(bridaLia.Commands.FindFeatureCurve) && !(tool.Content is FeatureCurveControl))
+                    panel = new FeatureCurveControl();
+                if (panel == null)
+                    return;
+                object old = tool.Content;
+                tool.Content = panel;
+                // Closing a panel may end all commands (the pontic panel does); then the command runs again.
+                fmWPFBase.Interfaces.Destroyable.DestroyElement(old);
+                if (cmd.HasEnded)
+                    CommandHandler.GetInstance().CommandExe((Command)Activator.CreateInstance(type));
+            };
+            Loaded += (s, e) => CommandHandler.GetInstance().CommandRunningEvent += onRunning;
+            Unloaded += (s, e) =>
+            {
+                CommandHandler.GetInstance().CommandRunningEvent -= onRunning;
+                fmWPFBase.Interfaces.Destroyable.DestroyElement(tool.Content);
+                tool.Content = null;
+            };
         }
 
         public virtual void Unload()
@@ -344,6 +381,7 @@ namespace fmHyperDentExpress.Controls
             AddSelectionPanel(true);
             AddStepButton("General_OK", "OK", WizardStep_OK.ID);
             AddStepButton("General_Cancel", "Cancel", WizardStep_Cancel.ID);
+            HostPrepareToolPanels();
         }
     }
 
@@ -357,6 +395,7 @@ namespace fmHyperDentExpress.Controls
             AddPartToolPanel();
             AddSelectionPanel(true);
             AddStepButton("General_OK", "OK", WizardStep_PreparePartNested_OK.ID);
+            HostPrepareToolPanels();
         }
 
         public PrepareNestedViewModel ViewModel => DataContext as PrepareNestedViewModel;
