@@ -26,14 +26,26 @@ namespace bridaLia
         /// <summary>Decides which commands may run in the program's current state.</summary>
         protected ExeCommandUtil mExeCommandUtil;
 
+        public UICollection()
+        {
+            fmWPFApp.Interaction.WPF.WPFOpenGLController.MoveObjectRequest += OnMoveObjectRequested;
+        }
+
         public virtual void Destroy()
         {
+            fmWPFApp.Interaction.WPF.WPFOpenGLController.MoveObjectRequest -= OnMoveObjectRequested;
         }
 
         /// <summary>Whether an object may be moved; outside the prepare mode always, in it never.</summary>
         protected virtual bool OnMoveObjectRequest(bool isPrepareMode)
         {
             return !isPrepareMode;
+        }
+
+        /// <summary>A selected part dragged in a view is moved by MovePart where the program allows it.</summary>
+        private bool OnMoveObjectRequested(bool isPrepareMode)
+        {
+            return OnMoveObjectRequest(isPrepareMode) && CommandHandler.GetInstance().CommandExe(new fmHyperDent.Commands.MovePart());
         }
     }
 }

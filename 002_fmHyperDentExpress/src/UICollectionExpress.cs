@@ -172,6 +172,11 @@ namespace fmHyperDentExpress
                                 return new LoadPartOperationControl();
                             } // case "loadpart":
 
+                        case "blank":
+                            {
+                                return new BlankOperationControl();
+                            } // case "blank":
+
                         default:
                             {
                                 return null;
@@ -237,6 +242,12 @@ namespace fmHyperDentExpress
                                         } // if
                                         break;
                                     } // case "loadpart":
+
+                                case "blank":
+                                    {
+                                        (operationControl as BlankOperationControl)?.Unload();
+                                        break;
+                                    } // case "blank":
 
                             } // switch (sceneID)
                         } // if

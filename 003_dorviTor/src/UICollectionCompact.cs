@@ -54,6 +54,7 @@ namespace dorviTor
             SetModeOperationManager.Instance.RemoveControl += OnSetModeOperation_RemoveControl;
             MovePart.MovePartCommandChanged += OnMovePartCommandChanged;
             TiltPartInBlankMode.TiltPartCommandChanged += OnTiltPartCommandChanged;
+            WizardStep_LoadBlank.CreateLoadBlankCommand += OnCreateLoadBlankCommand;
             DeleteObjectHandler.AttachToEvents();
 
             // Validation info messages are suppressed only when the model view handler already
@@ -93,12 +94,19 @@ namespace dorviTor
             SetModeOperationManager.Instance.RemoveControl -= OnSetModeOperation_RemoveControl;
             MovePart.MovePartCommandChanged -= OnMovePartCommandChanged;
             TiltPartInBlankMode.TiltPartCommandChanged -= OnTiltPartCommandChanged;
+            WizardStep_LoadBlank.CreateLoadBlankCommand -= OnCreateLoadBlankCommand;
             DeleteObjectHandler.DetachFromEvents();
         }
 
         private ExeCommandUtil OnGetExeCommandUtilInstance()
         {
             return mExeCommandUtil;
+        }
+
+        /// <summary>The load-blank step runs the compact blank load wizard on the step's focused parts.</summary>
+        private Command OnCreateLoadBlankCommand(System.Collections.Generic.List<NestedPart> focusedParts)
+        {
+            return new StepCmd_BlankLoad(focusedParts);
         }
 
         protected override bool OnMoveObjectRequest(bool isPrepareMode)

@@ -222,6 +222,9 @@ namespace bridaLia.AppLogic
             var blankModelTray = BlankSceneView.ModelTray;
             if (modelTray == null || blankModelTray == null)
                 return;
+            // The blank view shows the tray model itself: its parts are there already.
+            if (blankModelTray == modelTray)
+                return;
             var nestedParts = modelTray.GetParts();
             if (nestedParts != null && nestedParts.Length > 0)
             {

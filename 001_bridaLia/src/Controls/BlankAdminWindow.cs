@@ -8,14 +8,15 @@ namespace bridaLia.Controls
 {
     /// <summary>
     /// Blank administration: one page for the blank types that new blanks are made of and one for
-    /// the saved blanks (projects). The caller commits or rolls back the settings.
+    /// the saved blanks (projects), each over its settings. The caller commits or rolls back the
+    /// settings.
     /// </summary>
     public class BlankAdminWindow : Window
     {
         private readonly ProjectManagerControl mSavedBlanks;
 
         /// <param name="settings">Application settings being edited.</param>
-        /// <param name="icons">Icon name per page entry.</param>
+        /// <param name="icons">Icon name per page string id.</param>
         /// <param name="pages">Page entries in the form "StringId|Fallback text".</param>
         /// <param name="showSavedBlanks">Whether the saved blanks page is offered.</param>
         public BlankAdminWindow(Properties settings, Dictionary<string, string> icons, List<string> pages, bool showSavedBlanks)
@@ -30,17 +31,19 @@ namespace bridaLia.Controls
             for (int i = 0; i < pages.Count; i++)
             {
                 string[] idText = pages[i].Split('|');
-                TabItem tab = new TabItem { Header = MultiLanguageUtil.TranslateStringID(idText[0], idText.Length > 1 ? idText[1] : idText[0]) };
-                if (icons != null && icons.TryGetValue(pages[i], out string icon))
-                    tab.Tag = icon;
+                StackPanel header = new StackPanel { Orientation = Orientation.Horizontal };
+                if (icons != null && icons.TryGetValue(idText[0], out string icon))
+                    header.Children.Add(new Image { Source = fmWPFBase.Converter.ImageConverter.ConvertImage(icon), Width = 24, Height = 24, Margin = new Thickness(0, 0, 4, 0) });
+                header.Children.Add(new TextBlock { Text = MultiLanguageUtil.TranslateStringID(idText[0], idText.Length > 1 ? idText[1] : idText[0]), VerticalAlignment = VerticalAlignment.Center });
+                TabItem tab = new TabItem { Header = header };
                 if (i == 0)
                 {
-                    tab.Content = new ListBox { ItemsSource = new BlankTypeSet().GetAll(), DisplayMemberPath = "Name" };
+                    tab.Content = SettingsPage(new ListBox { ItemsSource = new BlankTypeSet().GetAll(), DisplayMemberPath = "Name" }, "newBlanks_");
                 }
                 else if (showSavedBlanks)
                 {
                     mSavedBlanks = new ProjectManagerControl(null, BlankTypeDefault.None, ProjectManagerControl.PreFilterMode.None);
-                    tab.Content = mSavedBlanks;
+                    tab.Content = SettingsPage(mSavedBlanks, "savedBlank");
                 }
                 else
                 {
@@ -65,6 +68,33 @@ namespace bridaLia.Controls
 
         /// <summary>The application settings being edited.</summary>
         public Properties Settings { get; }
+
+        /// <summary>A page: its list over the settings whose names start with the page's prefix.</summary>
+        private UIElement SettingsPage(UIElement list, string settingsPrefix)
+        {
+            fmWPFApp.Controls.DentalPropertyGrid grid = new fmWPFApp.Controls.DentalPropertyGrid { SelectedObject = new PrefixDictionary(Settings, settingsPrefix), Margin = new Thickness(4), MinHeight = 120 };
+            DockPanel page = new DockPanel();
+            DockPanel.SetDock(grid, Dock.Bottom);
+            page.Children.Add(grid);
+            page.Children.Add(list);
+            return page;
+        }
+
+        /// <summary>The settings whose names start with a prefix.</summary>
+        private class PrefixDictionary : fmWPFApp.DataBinding.DentalPropertyDictionary
+        {
+            private readonly string mPrefix;
+
+            public PrefixDictionary(Properties settings, string prefix) : base(settings, false)
+            {
+                mPrefix = prefix;
+            }
+
+            protected override bool IsPropertyVisible(string key, PropertyInfo propInfo)
+            {
+                return base.IsPropertyVisible(key, propInfo) && key.StartsWith(mPrefix, System.StringComparison.OrdinalIgnoreCase);
+            }
+        }
 
         public bool? ShowDialog(Window owner)
         {

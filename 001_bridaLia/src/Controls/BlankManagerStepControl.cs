@@ -101,10 +101,15 @@ namespace bridaLia.Controls
         /// <summary>Slot the blank goes into; -1 before IsSlotSelectionNeeded chose one.</summary>
         public int SelectedSlotIdx { get; private set; } = -1;
 
-        /// <summary>Whether the user must choose the slot: the fixture has several and none is given; slot is the first free one.</summary>
+        /// <summary>
+        /// Whether the user must choose the slot: the fixture has several and no blank model of the
+        /// project is given (the tray's model only filters the saved blanks); slot is the given
+        /// model's slot or else the first free one.
+        /// </summary>
         public bool IsSlotSelectionNeeded(out int slot)
         {
             DomainModel model = Globals.GetInstance()?.GetCommandContext()?.Model;
+            BlankModel slotModel = mContextModel != null && model != null && mContextModel.DomainParent == model ? mContextModel : null;
             int nrOfSlots = model?.GetFixture()?.NrOfSlots ?? 1;
             HashSet<int> used = new HashSet<int>();
             for (uint i = 0; model != null && i < model.CountBlankmodels(); i++)
@@ -113,9 +118,9 @@ namespace bridaLia.Controls
                 if (blankModel?.GetBlank() != null)
                     used.Add(blankModel.FixtureSlotIdx);
             }
-            slot = mContextModel?.FixtureSlotIdx ?? Enumerable.Range(0, nrOfSlots).FirstOrDefault(i => !used.Contains(i));
+            slot = slotModel?.FixtureSlotIdx ?? Enumerable.Range(0, nrOfSlots).FirstOrDefault(i => !used.Contains(i));
             SelectedSlotIdx = slot;
-            return mContextModel == null && nrOfSlots > 1;
+            return slotModel == null && nrOfSlots > 1;
         }
 
         /// <summary>Reads the saved blanks again.</summary>

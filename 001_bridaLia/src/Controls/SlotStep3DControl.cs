@@ -1,30 +1,37 @@
+using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Controls;
 using Sylenix.Dental;
+using bridaLia.Commands;
 using fmInterfaceBase.Commands;
+using fmWPFBase.Interfaces;
 
 namespace bridaLia.Controls
 {
     /// <summary>
-    /// Step panel for choosing a fixture slot of the model (in Empty mode only the free ones).
+    /// Step for choosing a fixture slot: a blank model picked in the scene (BlankModelSelect runs
+    /// while the step is shown) or a slot chosen in the slot list (SlotStepControl).
     /// </summary>
-    public class SlotStep3DControl : EnvironmentStepControl
+    public class SlotStep3DControl : UserControl, IDestroyable
     {
         public delegate void CloseStepHandler(bool success, int blankModelIdx, BlankModel blankModel, fmInterfaceBase.Interaction.Point cursorPos);
 
         public event CloseStepHandler CloseStepEvent;
 
         private readonly DomainModel mModel;
-        private readonly ComboBox mSlots;
+        private readonly SlotStepControl mSlotStep = new SlotStepControl();
+        private BlankModelSelect mSelect;
 
         public SlotStep3DControl(CommandContext cc, BlankModelChooseMode mode, List<Part> parts, uint nrOfParts)
         {
             mModel = cc?.Model;
-            mSlots = AddChoice("Form_SlotSelection_Slot", "Slot");
-            int nrOfSlots = mModel?.GetFixture()?.NrOfSlots ?? 0;
-            mSlots.ItemsSource = Enumerable.Range(0, nrOfSlots).Where(i => mode != BlankModelChooseMode.Empty || BlankModelAt(i)?.GetBlank() == null).ToList();
-            mSlots.SelectedIndex = mSlots.Items.Count > 0 ? 0 : -1;
+            mSlotStep.CloseStepEvent += OnSlotStepClosed;
+            Content = mSlotStep;
+            if (cc == null)
+                return;
+            mSelect = new BlankModelSelect(false, mode, parts ?? new List<Part>(), nrOfParts);
+            mSelect.CommandEnded += OnSelectEnded;
+            CommandHandler.GetInstance()?.CommandExe(mSelect);
         }
 
         /// <summary>The chosen slot, -1 before one is chosen.</summary>
@@ -41,17 +48,56 @@ namespace bridaLia.Controls
             return null;
         }
 
-        protected override bool Apply()
+        private void OnSlotStepClosed(bool success, SlotStepControl control)
         {
-            if (!(mSlots.SelectedItem is int slotIdx))
-                return false;
-            NewSlotIdx = slotIdx;
-            return true;
+            Close(success, success ? control.NewSlotIdx : -1, default(fmInterfaceBase.Interaction.Point));
         }
 
-        protected override void CloseStep(bool success)
+        /// <summary>A blank model clicked in the scene closes the step with its slot; Escape leaves the list.</summary>
+        private void OnSelectEnded(Command cmd)
         {
-            CloseStepEvent?.Invoke(success, NewSlotIdx, success ? BlankModelAt(NewSlotIdx) : null, default(fmInterfaceBase.Interaction.Point));
+            int slotIdx = mSelect?.HotModelIdx ?? -1;
+            fmInterfaceBase.Interaction.Point cursorPos = mSelect != null ? mSelect.CursorPos : default(fmInterfaceBase.Interaction.Point);
+            StopSelect();
+            if (slotIdx >= 0)
+                Dispatcher.BeginInvoke(new Action(() => Close(true, slotIdx, cursorPos)));
+        }
+
+        private void StopSelect()
+        {
+            BlankModelSelect select = mSelect;
+            mSelect = null;
+            if (select == null)
+                return;
+            select.CommandEnded -= OnSelectEnded;
+            if (!select.HasEnded)
+                select.CancelCommand();
+        }
+
+        private void Close(bool success, int slotIdx, fmInterfaceBase.Interaction.Point cursorPos)
+        {
+            StopSelect();
+            NewSlotIdx = success ? slotIdx : -1;
+            success = success && NewSlotIdx >= 0;
+            CloseStepEvent?.Invoke(success, NewSlotIdx, success ? BlankModelAt(NewSlotIdx) : null, cursorPos);
+        }
+
+        public void OnClosing()
+        {
+            StopSelect();
+            mSlotStep.CloseStepEvent -= OnSlotStepClosed;
+            mSlotStep.OnClosing();
+        }
+
+        public void OnRelease()
+        {
+            mSlotStep.OnRelease();
+        }
+
+        public void Destroy()
+        {
+            OnClosing();
+            OnRelease();
         }
     }
 }

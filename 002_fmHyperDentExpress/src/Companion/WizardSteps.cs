@@ -129,10 +129,21 @@ namespace fmHyperDentExpress.Companion
         }
     }
 
-    /// <summary>Overlay step in which a blank is loaded for the parts.</summary>
+    /// <summary>
+    /// Overlay step in which a blank is loaded for the parts focused when it begins: in the blank
+    /// view, the program's blank load command runs (where the program makes one), else the view's
+    /// panel loads it. The step goes back to the step it lies over when the load ends.
+    /// </summary>
     public sealed class WizardStep_LoadBlank : WizardStep
     {
         private static WizardStep_LoadBlank mInstance;
+
+        public delegate fmInterfaceBase.Commands.Command CreateLoadBlankCommandHandler(List<Sylenix.Dental.NestedPart> focusedParts);
+
+        /// <summary>Makes the program's blank load command for the focused parts.</summary>
+        public static event CreateLoadBlankCommandHandler CreateLoadBlankCommand;
+
+        private fmInterfaceBase.Commands.Command mCommand;
 
         public static string ID => "loadBlank";
         public override string StepID => ID;
@@ -142,16 +153,54 @@ namespace fmHyperDentExpress.Companion
         {
         }
 
+        /// <summary>The parts focused when the step began; they go into the blank.</summary>
+        public List<Sylenix.Dental.NestedPart> FocusedParts { get; private set; } = new List<Sylenix.Dental.NestedPart>();
+
         public override void StepBegin()
         {
             HasEnded = false;
+            WizardStepManager.Instance.GetFocusedParts(false, out List<Sylenix.Dental.NestedPart> parts);
+            FocusedParts = parts ?? new List<Sylenix.Dental.NestedPart>();
+            mCommand = CreateLoadBlankCommand?.Invoke(FocusedParts);
             bridaLia.AppLogic.ModelViewHandler.Instance?.UseBlankView();
+            fmInterfaceBase.Commands.CommandHandler handler = fmInterfaceBase.Commands.CommandHandler.GetInstance();
+            if (mCommand == null || handler == null)
+                return;
+            handler.CommandEndedEvent += OnCommandEnded;
+            handler.CommandExe(mCommand);
+            // A command refused before it started raises no end.
+            if (mCommand != null && !handler.CurrentCommands.Contains(mCommand))
+                OnCommandEnded(mCommand);
+        }
+
+        private void OnCommandEnded(fmInterfaceBase.Commands.Command cmd)
+        {
+            if (cmd == null || cmd != mCommand)
+                return;
+            Release();
+            EndStep();
+        }
+
+        private void Release()
+        {
+            fmInterfaceBase.Commands.CommandHandler handler = fmInterfaceBase.Commands.CommandHandler.GetInstance();
+            if (handler != null)
+                handler.CommandEndedEvent -= OnCommandEnded;
+            mCommand = null;
+        }
+
+        /// <summary>Ends the step and goes back to the step it lies over.</summary>
+        public void EndStep()
+        {
+            HasEnded = true;
+            WizardStepManager.Instance.RestoreCachedStep();
         }
 
         /// <summary>Ends the step without loading a blank.</summary>
         public void CancelStep()
         {
             HasEnded = true;
+            Release();
             fmInterfaceBase.Commands.CommandHandler.GetInstance()?.EndAllCommands();
         }
     }

@@ -137,6 +137,97 @@ namespace fmHyperDentExpress.Controls
         }
     }
 
+    /// <summary>
+    /// Load blank panel: a saved blank or a new blank of a type, put into a fixture slot (chosen
+    /// in the slot step when the fixture has several free ones); the parts the load-blank step
+    /// focused go into it and are nested.
+    /// </summary>
+    public sealed class BlankOperationControl : ExpressOperationControl
+    {
+        private readonly BlankManagerStepControl mManager;
+        private SlotStep3DControl mSlotStep;
+
+        public BlankOperationControl() : base("Blank")
+        {
+            mManager = new BlankManagerStepControl(new ProjectManagerStepControl.ProjectManagerParams { ContextModel = ModelViewHandler.Instance?.TraySceneView?.Model });
+            mManager.CloseStepEvent += OnManagerClosed;
+            mPanel.Children.Add(mManager);
+        }
+
+        private void OnManagerClosed(bool success, ProjectItem projectItem, ProjectManagerViewModel viewModel)
+        {
+            CommandContext cc = Globals.GetInstance()?.GetCommandContext();
+            if (!success || cc?.Model == null)
+            {
+                WizardStep_LoadBlank.Instance.EndStep();
+                return;
+            }
+            if (!mManager.IsSlotSelectionNeeded(out int slot))
+            {
+                Load(cc, slot);
+                return;
+            }
+            mManager.EnableInteraction(false);
+            mSlotStep = new SlotStep3DControl(cc, BlankModelChooseMode.DisplayBlankModels, null, 0);
+            mSlotStep.CloseStepEvent += OnSlotClosed;
+            mPanel.Children.Add(mSlotStep);
+        }
+
+        private void OnSlotClosed(bool success, int blankModelIdx, BlankModel blankModel, fmInterfaceBase.Interaction.Point cursorPos)
+        {
+            mSlotStep.CloseStepEvent -= OnSlotClosed;
+            mSlotStep.Destroy();
+            mPanel.Children.Remove(mSlotStep);
+            mSlotStep = null;
+            mManager.EnableInteraction(true);
+            CommandContext cc = Globals.GetInstance()?.GetCommandContext();
+            if (success && cc?.Model != null)
+                Load(cc, blankModelIdx);
+        }
+
+        /// <summary>Creates or opens the blank in the slot and moves the focused parts into it; on failure the panel stays.</summary>
+        private void Load(CommandContext cc, int slot)
+        {
+            bool loaded = false;
+            BlankTypeItem type = mManager.SelectedBlankType;
+            if (mManager.Creation == BlankManagerStepControl.CreationMode.create && type != null)
+            {
+                NewBlankViewModel vm = mManager.BlankViewModel;
+                loaded = CommandHandler.GetInstance().CommandExe(new fmHyperDent.Commands.LoadBlank((double)(type.ScalingX ?? 1), (double)(type.ScalingY ?? 1), (double)(type.ScalingZ ?? 1),
+                    type.BlankType, vm.NameIdentification, vm.ExternalID, vm.Charge, (uint)slot) { ZoomOut = false });
+            }
+            else if (mManager.SelectedProject != null)
+            {
+                loaded = (Globals.GetInstance().GetMainAppWindow() as bridaLia.bridaLiaWindow)?.LoadBlank(mManager.SelectedProject.DatabaseFile, (uint)slot) ?? false;
+            }
+            BlankModel blankModel = loaded ? cc.Model.GetBlankmodelAt(slot) : null;
+            if (blankModel == null)
+                return;
+
+            List<NestedPart> added = new List<NestedPart>();
+            foreach (NestedPart part in WizardStep_LoadBlank.Instance.FocusedParts.Where(p => p?.Part != null && p.Model != blankModel))
+            {
+                part.Model?.UnlinkNestedPart(part);
+                NestedPart nestedPart = blankModel.AddPart(part.Part);
+                if (nestedPart != null)
+                    added.Add(nestedPart);
+            }
+            ModelViewHandler.Instance?.TraySceneView?.ResetModel();
+            fmHyperDent.AppLogic.AutoNester.NestPartsInBlank(blankModel, added, NestingLocation.PartsInBlank, false, true);
+            cc.Model.GetUndoManager()?.ClearTransactions();
+            fmWPFApp.AppLogic.AppEvents.GetInstance()?.RaiseBlankModelChanged(blankModel);
+            WizardStep_LoadBlank.Instance.EndStep();
+        }
+
+        public override void Unload()
+        {
+            base.Unload();
+            mSlotStep?.Destroy();
+            mManager.CloseStepEvent -= OnManagerClosed;
+            mManager.Destroy();
+        }
+    }
+
     /// <summary>Prepare panel for the parts taken from the in-queue.</summary>
     public sealed class PrepareInqueueOperationControl : ExpressOperationControl
     {

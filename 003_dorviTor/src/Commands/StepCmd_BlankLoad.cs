@@ -89,6 +89,21 @@ namespace dorviTor.Commands
         }
         
 
+        /// <summary>
+        /// Takes the parts the current wizard step has focused (those of the tray outside a step).
+        /// </summary>
+        public StepCmd_BlankLoad()
+            : this(FocusedPartsInStep())
+        {
+        }
+
+        private static List<NestedPart> FocusedPartsInStep()
+        {
+            List<NestedPart> focusedParts = null;
+            WizardStepManager.Instance?.GetFocusedParts(false, out focusedParts);
+            return focusedParts;
+        }
+
         public StepCmd_BlankLoad(List<NestedPart> focusedParts)
         {
             // The list is stored by reference, so changes the caller makes later are visible to

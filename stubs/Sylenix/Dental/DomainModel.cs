@@ -8,8 +8,9 @@ using Sylenix.Geo;
 using Sylenix.Utils;
 
 namespace Sylenix.Dental {
+    /// <summary>Kind of project; a milling project (Dental, PT_Milling) is one of blanks (Blank).</summary>
     public enum ProjectType {
-        Dental = 0, PT_Milling = 0, Blank = 1, Intraoral = 2, SLM = 3, PT_Hybrid = 4, PROJECT_SMALGAN = 5, PROJECT_SMALS = 6
+        Dental = 0, PT_Milling = 0, Blank = 0, Intraoral = 2, SLM = 3, PT_Hybrid = 4, PROJECT_SMALGAN = 5, PROJECT_SMALS = 6
     }
 
     /// <summary>A project: the blank models in the slots of a fixture on a machine tool.</summary>

@@ -243,7 +243,8 @@ namespace Sylenix.Dental {
         /// <summary>The cursor in world coordinates.</summary>
         public Point3d CursorPos { get; private set; }
         public void AttachToScene() { IsAttached = true; }
-        public void DetachFromScene() { IsAttached = false; HotModelIdx = -1; }
+        /// <summary>Leaves the scene; the slot last hovered stays the pick.</summary>
+        public void DetachFromScene() { IsAttached = false; }
 
         public void Hover(uint x, uint y, uint range) {
             HotModelIdx = -1;

@@ -89,17 +89,60 @@ namespace bridaLia.Controls
         public PartPropertiesControl() : base(new PrepareToolViewModel(), "Form_Operation_PartProperties", "Part properties", false) { }
     }
 
-    /// <summary>Panel of the tilt mode over the tilt view model.</summary>
+    /// <summary>Panel of the tilt mode over the tilt view model: rotate, tilt and lift the parts, then OK.</summary>
     public class TiltPartInBlankControl : UserControl, IDestroyable
     {
+        private readonly StackPanel mPanel = new StackPanel { Margin = new Thickness(4) };
+
         public TiltPartInBlankControl()
         {
-            DataContext = new TiltPartInBlankViewModel();
+            TiltPartInBlankViewModel vm = new TiltPartInBlankViewModel();
+            DataContext = vm;
+            AddButton("Form_TiltPart_Rotate180", "Rotate 180°", vm.Rotate180, "RotatePartVisible", null);
+            AddButton("Form_TiltPart_RotateOptimized", "Rotate to smallest height", vm.Rotate3p1opt, "RotatePartVisible", "TiltPartEnabled");
+            AddField("Form_TiltPart_MaxTiltAngle", "Maximum tilt angle (°)", "MaxTiltAngle", "TiltingMaxAngleVisible");
+            AddButton("Form_TiltPart_MinimizeHeight", "Minimize part height", vm.TiltMinimize, "MinimizePartHeightVisible", "TiltPartEnabled");
+            AddButton("Form_TiltPart_MinimizeToBlankHeight", "Tilt to blank height", vm.TiltToBlankHeight, "MinimizeToBlankHeightVisible", "TiltPartEnabled");
+            AddButton("Form_TiltPart_MinimizeInclination", "Minimize inclination", vm.TiltInclination, "MinimizeInclinationVisible", "TiltPartEnabled");
+            AddButton("Form_TiltPart_Reset", "Reset tilting", vm.TiltReset, null, null);
+            AddField("Form_TiltPart_ZMoveOffset", "Offset (mm)", "ZMoveOffset", null);
+            AddButton("Form_TiltPart_MoveToTop", "Move to blank top", vm.MovePartToBlankTop, null, null);
+            AddButton("Form_TiltPart_MoveToCenter", "Move to blank center", vm.MovePartToBlankCenter, null, null);
+            AddButton("Form_TiltPart_MoveToBottom", "Move to blank bottom", vm.MovePartToBlankBottom, null, null);
             Button ok = new Button { Content = MultiLanguageUtil.TranslateStringID("General_OK", "OK"), HorizontalAlignment = HorizontalAlignment.Right, MinWidth = 80 };
             ok.Click += (s, e) => ViewModel?.OnOK();
-            Content = ok;
+            mPanel.Children.Add(ok);
+            Content = new ScrollViewer { Content = mPanel, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
             Loaded += OnLoadedFirst;
             Loaded += (s, e) => ViewModel?.OnLoaded();
+        }
+
+        /// <summary>A button running a view model command; shown and enabled as the view model says (always, for a null path).</summary>
+        private void AddButton(string textID, string text, System.Action action, string visiblePath, string enabledPath)
+        {
+            Button button = new Button { Content = MultiLanguageUtil.TranslateStringID(textID, text), Margin = new Thickness(2) };
+            button.Click += (s, e) => action();
+            Bind(button, visiblePath, enabledPath);
+            mPanel.Children.Add(button);
+        }
+
+        private void AddField(string textID, string text, string path, string visiblePath)
+        {
+            StackPanel field = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(2) };
+            field.Children.Add(new TextBlock { Text = MultiLanguageUtil.TranslateStringID(textID, text), VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 4, 0) });
+            TextBox box = new TextBox { MinWidth = 60 };
+            box.SetBinding(TextBox.TextProperty, new System.Windows.Data.Binding(path) { Mode = System.Windows.Data.BindingMode.TwoWay });
+            field.Children.Add(box);
+            Bind(field, visiblePath, null);
+            mPanel.Children.Add(field);
+        }
+
+        private static void Bind(FrameworkElement element, string visiblePath, string enabledPath)
+        {
+            if (visiblePath != null)
+                element.SetBinding(VisibilityProperty, new System.Windows.Data.Binding(visiblePath) { Converter = new BooleanToVisibilityConverter() });
+            if (enabledPath != null)
+                element.SetBinding(IsEnabledProperty, new System.Windows.Data.Binding(enabledPath));
         }
 
         public TiltPartInBlankViewModel ViewModel => DataContext as TiltPartInBlankViewModel;

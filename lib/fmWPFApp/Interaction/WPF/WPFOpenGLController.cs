@@ -27,6 +27,7 @@ namespace fmWPFApp.Interaction.WPF
         private readonly WPFNavigationBinding mNavigationBinding;
         private readonly ViewTooltipHandler mTooltipHandler;
         private IPoint mDownPosition;
+        private MouseButtonEventArgs mDownArgs;
         private IPoint mLastPosition;
         private bool mNavigating;
         private OffscreenBuffer mFrameBuffer;
@@ -61,6 +62,14 @@ namespace fmWPFApp.Interaction.WPF
         public event DropFileProjectHandler DropFileProject;
         /// <summary>Asked first when something is dropped on the view; true takes the drop.</summary>
         public event fmInterfaceBase.Interaction.Events.DragEventHandler DropOnController;
+
+        public delegate bool MoveObjectRequestHandler(bool isPrepareMode);
+
+        /// <summary>
+        /// Asked when a selected object is dragged in a view and no command takes the mouse; true
+        /// when the application started a command that moves it (it gets the button press).
+        /// </summary>
+        public static event MoveObjectRequestHandler MoveObjectRequest;
 
         internal void RaiseSceneReady()
         {
@@ -201,11 +210,17 @@ namespace fmWPFApp.Interaction.WPF
 
         public void MouseMoveInfo(object sender, MouseEventArgs e)
         {
+            bool dragStarted = false;
             if (mDownPosition != null && (Math.Abs(e.Position.X - mDownPosition.X) > sDragThreshold || Math.Abs(e.Position.Y - mDownPosition.Y) > sDragThreshold))
             {
+                dragStarted = !WasDragged;
                 WasDragged = true;
             }
             if (mNavigationStack.MouseMove(sender, e) || e.Handled)
+            {
+                return;
+            }
+            if (dragStarted && RequestMoveObject(sender))
             {
                 return;
             }
@@ -220,8 +235,28 @@ namespace fmWPFApp.Interaction.WPF
             mLastPosition = e.Position;
         }
 
+        /// <summary>A left drag that began on a selected object: the application may start moving it, and the move command gets the press.</summary>
+        private bool RequestMoveObject(object sender)
+        {
+            MouseButtonEventArgs down = mDownArgs;
+            if (down == null || down.ChangedButton != fmInterfaceBase.Interaction.Base.MouseButton.Left || mSelection == null || MoveObjectRequest == null)
+            {
+                return false;
+            }
+            object picked = Pick(down.Position);
+            if (picked == null || !mSelection.IsSelected(picked) || !MoveObjectRequest(IsPrepareMode) || !mNavigationStack.MouseDown(sender, down))
+            {
+                return false;
+            }
+            mNavigating = false;
+            mDownPosition = null;
+            ReleaseMouseCapture();
+            return true;
+        }
+
         public void MouseDown(object sender, MouseButtonEventArgs e)
         {
+            mDownArgs = e;
             mDownPosition = e.Position;
             mLastPosition = e.Position;
             WasDragged = false;

@@ -19,10 +19,10 @@ namespace fmHyperDent.AppLogic {
             List<NestedPart> toNest = parts.Where(p => p != null && !p.IsDeleted() && p.MoveAllowed).ToList();
             if (toNest.Count == 0) return false;
 
+            // Parts not yet in the blank are placed there as copies; the copies are the ones nested.
             if (addToBlank) {
                 NestedPart[] inBlank = blankModel.GetParts() ?? new NestedPart[0];
-                foreach (NestedPart np in toNest)
-                    if (!inBlank.Contains(np)) blankModel.AddNestedPart(np);
+                toNest = toNest.Select(np => inBlank.Contains(np) ? np : blankModel.AddNestedPart(np)).Where(np => np != null).ToList();
             }
 
             // Row width: the side of a square holding all part footprints.

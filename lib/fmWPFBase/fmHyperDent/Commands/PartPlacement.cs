@@ -61,6 +61,9 @@ namespace fmHyperDent.Commands {
             return Matrix3d.Rotation(degrees * Math.PI / 180, axis, Center(np));
         }
 
+        /// <summary>The Z offset last entered in the tilt panel (0 when none is set).</summary>
+        protected static double LastOffset => System.Convert.ToDouble(Sylenix.AppBase.Application.Instance?.AppSettings?.GetValue("tiltingZMoveOffsetLastEntered") ?? 0.0);
+
         /// <summary>Height of the blank the part is nested in (the blank spans -height/2..height/2).</summary>
         protected static double BlankHeight(CommandContext cc, NestedPart np) {
             double h = cc.GetBlankModelsFromParts(new List<NestedPart> { np })?.FirstOrDefault()?.GetBlank()?.Type?.Height ?? 0;
@@ -92,6 +95,8 @@ namespace fmHyperDent.Commands {
     /// <summary>Moves the parts up until they touch the blank's top (less an offset).</summary>
     public class MovePartToBlankTop : PartPlacementCommand {
         private readonly double mOffset;
+        /// <summary>With the offset last entered in the tilt panel.</summary>
+        public MovePartToBlankTop() : this(LastOffset) { }
         public MovePartToBlankTop(double offset) { mOffset = offset; }
         protected override void Place(CommandContext cc, NestedPart np) {
             Transform(np, Matrix3d.Translation(new Vector3d(0, 0, BlankHeight(cc, np) / 2 - mOffset - np.BoundingBox.Maximum.Z)));
@@ -101,6 +106,8 @@ namespace fmHyperDent.Commands {
     /// <summary>Moves the parts down until they touch the blank's bottom (plus an offset).</summary>
     public class MovePartToBlankBottom : PartPlacementCommand {
         private readonly double mOffset;
+        /// <summary>With the offset last entered in the tilt panel.</summary>
+        public MovePartToBlankBottom() : this(LastOffset) { }
         public MovePartToBlankBottom(double offset) { mOffset = offset; }
         protected override void Place(CommandContext cc, NestedPart np) {
             Transform(np, Matrix3d.Translation(new Vector3d(0, 0, -BlankHeight(cc, np) / 2 + mOffset - np.BoundingBox.Minimum.Z)));
