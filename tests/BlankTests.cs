@@ -1,7 +1,10 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using bridaLia.Controls;
 using bridaLia.DataBinding;
 using ComboBoxTree;
+using fmHyperDent.AppLogic;
 using Sylenix.Dental;
 using Xunit;
 
@@ -22,6 +25,46 @@ namespace Tests {
             Assert.Equal(new[] { pmma }, ungrouped.Children.Select(c => c.Material));
             Assert.Equal(new[] { zr98 }, ((MaterialHierarchyViewModel)groups[1]).Children.Select(c => c.Material));
             Assert.Same(zr98, ((MaterialHierarchyViewModel)intended).Material);
+        }
+
+        /// <summary>A part file: a 10 x 10 x 4 mm box's corners as facets.</summary>
+        private static Part BoxPart(string name) {
+            string file = Path.Combine(Path.GetTempPath(), name + ".stl");
+            File.WriteAllText(file, "solid b\nfacet normal 0 0 1\nouter loop\nvertex 0 0 0\nvertex 10 10 0\nvertex 0 10 4\nendloop\nendfacet\nendsolid b\n");
+            return new Part(file);
+        }
+
+        [Fact]
+        public void TemplatePanelGivesChosenProfileToParts() {
+            var model = new BlankModel();
+            model.SetBlank(new Blank(new BlankType { Name = "Zr" }));
+            NestedPart a = model.AddPart(new Part("a.stl") { Type = PartType.Crown() });
+            NestedPart b = model.AddPart(new Part("b.stl") { Type = PartType.Crown() });
+            var vm = new SetTemplateViewModel();
+            vm.SetCommandContext(View.Context(model, a, b));
+            vm.SetParts(new List<NestedPart> { a, b });
+
+            MillStrategyProfile profile = Assert.Single(vm.Profiles);
+            Assert.Null(a.MillStrategy.BaseProfile);
+            vm.SelectedProfile = profile;
+            Assert.All(new[] { a, b }, p => Assert.Same(profile, p.MillStrategy.BaseProfile));
+            Assert.Equal(new[] { "Roughing" }, b.MillStrategy.Jobs.Select(j => j.Name));
+        }
+
+        [Fact]
+        public void NestingIntoABlankArrangesTheCopiesThere() {
+            var tray = new BlankModel();
+            var blank = new BlankModel();
+            blank.SetBlank(new Blank(new BlankType { Name = "Zr" }));
+            List<NestedPart> parts = new List<NestedPart> { tray.AddPart(BoxPart("n1")), tray.AddPart(BoxPart("n2")) };
+            View.Context(blank);
+
+            Assert.True(AutoNester.NestPartsInBlank(blank, parts, NestingLocation.PartsInBlank, true, false));
+            NestedPart[] nested = blank.GetParts();
+            Assert.Equal(2, nested.Length);
+            Assert.True(nested[0].BoundingBox.Maximum.X <= nested[1].BoundingBox.Minimum.X || nested[1].BoundingBox.Maximum.X <= nested[0].BoundingBox.Minimum.X
+                || nested[0].BoundingBox.Maximum.Y <= nested[1].BoundingBox.Minimum.Y || nested[1].BoundingBox.Maximum.Y <= nested[0].BoundingBox.Minimum.Y);
+            Assert.All(parts, p => Assert.Equal(0, p.BoundingBox.Minimum.X));
         }
 
         [Fact]

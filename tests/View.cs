@@ -19,7 +19,7 @@ namespace Tests {
                 "<machinetool name='M5'/><machinetool name='K5'/>" +
                 "<fixturetype id='disc' name='Disc' machinetools='M5;K5'/>" +
                 "<fixturetype id='block' name='Block' machinetools='K5'/>" +
-                "<fixturetype id='any' name='Any'/></catalog>");
+                "<fixturetype id='any' name='Any'/><millstrategy name='Standard'><job name='Roughing'/></millstrategy></catalog>");
             AppGlobals.Instance().SetValue("catalogpath", dir);
             FixtureTypeSet.GetAll();   // the kernel reads and keeps the catalog now
             Directory.Delete(dir, true);
