@@ -178,7 +178,14 @@ namespace fmHyperDentExpress.Companion
             if (cmd == null || cmd != mCommand)
                 return;
             Release();
-            EndStep();
+            HasEnded = true;
+            // Afterwards, and only if no other step was chosen meanwhile (which ends the command too).
+            WizardStep stepBelow = WizardStepManager.Instance.WizardStep_Current;
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+            {
+                if (WizardStepManager.Instance.WizardStep_Current == stepBelow)
+                    EndStep();
+            }));
         }
 
         private void Release()
