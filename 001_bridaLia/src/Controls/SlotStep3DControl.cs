@@ -21,6 +21,7 @@ namespace bridaLia.Controls
         private readonly DomainModel mModel;
         private readonly SlotStepControl mSlotStep = new SlotStepControl();
         private BlankModelSelect mSelect;
+        private bool mClosed;
 
         public SlotStep3DControl(CommandContext cc, BlankModelChooseMode mode, List<Part> parts, uint nrOfParts)
         {
@@ -76,6 +77,9 @@ namespace bridaLia.Controls
 
         private void Close(bool success, int slotIdx, fmInterfaceBase.Interaction.Point cursorPos)
         {
+            // A pick that arrives after the step was taken down is dropped.
+            if (mClosed)
+                return;
             StopSelect();
             NewSlotIdx = success ? slotIdx : -1;
             success = success && NewSlotIdx >= 0;
@@ -84,6 +88,7 @@ namespace bridaLia.Controls
 
         public void OnClosing()
         {
+            mClosed = true;
             StopSelect();
             mSlotStep.CloseStepEvent -= OnSlotStepClosed;
             mSlotStep.OnClosing();
