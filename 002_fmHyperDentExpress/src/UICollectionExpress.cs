@@ -177,6 +177,11 @@ namespace fmHyperDentExpress
                                 return new CalculationOperationControl();
                             } // case "calculation":
 
+                        case "blank":
+                            {
+                                return new BlankOperationControl();
+                            } // case "blank":
+
                         default:
                             {
                                 return null;
@@ -242,6 +247,12 @@ namespace fmHyperDentExpress
                                         } // if
                                         break;
                                     } // case "loadpart":
+
+                                case "blank":
+                                    {
+                                        (operationControl as BlankOperationControl)?.Unload();
+                                        break;
+                                    } // case "blank":
 
                             } // switch (sceneID)
                         } // if
