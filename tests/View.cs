@@ -31,7 +31,8 @@ namespace Tests {
         public DomainModel Model { get; }
         public BlankModel BlankModel => Model as BlankModel;
         public ObjectSelection Selection { get; } = new ObjectSelection();
-        public IController Controller => null;
+        /// <summary>None, unless a test gives one (commands that pick and drag need a scene).</summary>
+        public IController Controller { get; set; }
         public bool MouseWheelForwardZoomOut { get; set; }
         public object PanMouseKeyBinding { get; set; }
         public object RotateMouseKeyBinding { get; set; }

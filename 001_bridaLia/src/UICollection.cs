@@ -26,8 +26,12 @@ namespace bridaLia
         /// <summary>Decides which commands may run in the program's current state.</summary>
         protected ExeCommandUtil mExeCommandUtil;
 
+        /// <summary>Shows the touch controls of the running move commands.</summary>
+        private readonly AppLogic.InteractionEnhancer mInteractionEnhancer = new AppLogic.InteractionEnhancer();
+
         public virtual void Destroy()
         {
+            mInteractionEnhancer.Destroy();
         }
 
         /// <summary>Whether an object may be moved; outside the prepare mode always, in it never.</summary>

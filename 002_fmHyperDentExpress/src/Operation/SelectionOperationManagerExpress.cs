@@ -53,6 +53,21 @@ namespace fmHyperDentExpress.Operation
             return Get(ConnectorID, () => new ConnectorSelectionControl(model, selectedObjects), c => c.UpdateFromModel(model, selectedObjects));
         }
 
+        protected override FrameworkElement GetSinterPinControl(DomainModel model, List<object> selectedObjects)
+        {
+            return Get(SinterPinID, () => new SinterpinSelectionControl(model, selectedObjects), c => c.UpdateFromModel(model, selectedObjects));
+        }
+
+        protected override FrameworkElement GetSinterFrameControl(DomainModel model, List<object> selectedObjects)
+        {
+            return Get(SinterFrameID, () => new SinterframeSelectionControl(model, selectedObjects), c => c.UpdateFromModel(model, selectedObjects));
+        }
+
+        protected override FrameworkElement GetPartTagControl(DomainModel model, List<object> selectedObjects)
+        {
+            return Get(PartTagID, () => new PartTagSelectionControl(model, selectedObjects), c => c.UpdateFromModel(model, selectedObjects));
+        }
+
         protected override FrameworkElement GetPrepare_PreparationLineControl(BlankModel model, List<object> selectedObjects)
         {
             return Get(Prepare_PreparationLineID, () => new PreparationLineSelectionPrepareControl(model, selectedObjects), c => c.UpdateFromModel(model, selectedObjects));

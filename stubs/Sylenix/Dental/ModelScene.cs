@@ -77,8 +77,38 @@ namespace Sylenix.Dental {
             return p;
         }
 
-        protected override IEnumerable<KeyValuePair<object, BoundingBox3d>> GetObjects(uint mode) =>
-            (Model?.GetParts() ?? new NestedPart[0]).Select(np => new KeyValuePair<object, BoundingBox3d>(np, np.BoundingBox));
+        /// <summary>The parts with their connectors, sinter pins and tags, and the sinter frames around the blanks' parts.</summary>
+        protected override IEnumerable<KeyValuePair<object, BoundingBox3d>> GetObjects(uint mode) {
+            NestedPart[] parts = Model?.GetParts() ?? new NestedPart[0];
+            foreach (NestedPart np in parts) {
+                yield return new KeyValuePair<object, BoundingBox3d>(np, np.BoundingBox);
+                foreach (Connector c in np.GetConnectors())
+                    yield return new KeyValuePair<object, BoundingBox3d>(c, Box(c.Position, c.EndPos, System.Math.Max(c.Diameter, c.Width)));
+                foreach (SinterPin p in np.GetSinterPins())
+                    yield return new KeyValuePair<object, BoundingBox3d>(p, Box(p.Position, p.Position + p.Direction.Normalize() * p.MaxLength, p.Diameter));
+                foreach (PartTag t in np.GetPartTags())
+                    yield return new KeyValuePair<object, BoundingBox3d>(t, Box(t.Position, t.Position, t.TextHeight));
+            }
+            foreach (SinterFrame f in parts.Select(np => np.Sinterframe).Where(f => f != null && !f.IsDeleted()).Distinct()) {
+                var box = new BoundingBox3d();
+                foreach (NestedPart np in f.BlankModel.GetParts())
+                    if (!np.BoundingBox.IsEmpty) { box.Add(np.BoundingBox.Minimum + (f.Position - new Point3d())); box.Add(np.BoundingBox.Maximum + (f.Position - new Point3d())); }
+                if (!box.IsEmpty)
+                    yield return new KeyValuePair<object, BoundingBox3d>(f, Box(box.Minimum, box.Maximum, 2 * (f.WallThickness + f.BaseExtendedWidth)));
+            }
+        }
+
+        /// <summary>The box around the segment a-b grown by half of size (at least 0.5) on every side.</summary>
+        private static BoundingBox3d Box(Point3d a, Point3d b, double size) {
+            double r = System.Math.Max(size / 2, 0.5);
+            var box = new BoundingBox3d();
+            box.Add(new Point3d(System.Math.Min(a.X, b.X) - r, System.Math.Min(a.Y, b.Y) - r, System.Math.Min(a.Z, b.Z) - r));
+            box.Add(new Point3d(System.Math.Max(a.X, b.X) + r, System.Math.Max(a.Y, b.Y) + r, System.Math.Max(a.Z, b.Z) + r));
+            return box;
+        }
+
+        /// <summary>Elements on a part are picked before the part, parts before a sinter frame around them.</summary>
+        protected override int PickOrder(object obj) => obj is PartElement ? 0 : obj is NestedPart ? 1 : 2;
 
         protected override IEnumerable<object> GetSelectedObjects() => Selection?.GetObjects() ?? new object[0];
     }

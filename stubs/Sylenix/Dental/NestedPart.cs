@@ -91,7 +91,9 @@ namespace Sylenix.Dental {
         public void RemoveConnector(Connector c) { c?.SetDeleted(); }
         public SinterPin AddSinterPin(SinterPin p) => AddChild(mSinterPins, p);
         public void RemoveSinterPin(SinterPin p) { p?.SetDeleted(); }
+        public SinterPin[] GetSinterPins() => mSinterPins.Where(p => !p.IsDeleted()).ToArray();
         public PartTag AddPartTag(PartTag t) => AddChild(mTags, t);
+        public PartTag[] GetPartTags() => mTags.Where(t => !t.IsDeleted()).ToArray();
 
         // ---- geometry on the part (world coordinates) ----
 

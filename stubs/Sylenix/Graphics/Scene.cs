@@ -196,13 +196,20 @@ namespace Sylenix.Graphics {
                 if (Equals(o.Key, obj) && Hit(o.Value, point, dir, out double t)) { point = point + dir * t; break; }
         }
 
-        /// <summary>The nearest visible object whose bounding box the view ray through (x, y) hits, else null.</summary>
+        /// <summary>Pick precedence of an object (lower first) among those under the same pixel; derived scenes rank them.</summary>
+        protected virtual int PickOrder(object obj) => 0;
+
+        /// <summary>The visible object whose bounding box the view ray through (x, y) hits, of the first pick order the nearest, else null.</summary>
         public object PickSelect(double x, double y, uint mode) {
             GetViewRayAt(x, y, out Point3d p, out Vector3d d);
             object best = null;
             double bestT = double.MaxValue;
-            foreach (var o in GetObjects(mode))
-                if (IsVisible(o.Key) && Hit(o.Value, p, d, out double t) && t < bestT) { best = o.Key; bestT = t; }
+            int bestOrder = int.MaxValue;
+            foreach (var o in GetObjects(mode)) {
+                if (!IsVisible(o.Key) || !Hit(o.Value, p, d, out double t)) continue;
+                int order = PickOrder(o.Key);
+                if (order < bestOrder || (order == bestOrder && t < bestT)) { best = o.Key; bestT = t; bestOrder = order; }
+            }
             return best;
         }
 

@@ -68,6 +68,14 @@ namespace fmHyperDent.Commands {
     public class SetConnector : PlaceElementCommand {
         protected Connector mConnector;
 
+        /// <summary>Places connectors of the default connector profile (toolbar).</summary>
+        public SetConnector() : this(false, new ConnectorProfileSet().GetDefaultConnectorProfile()) {
+        }
+
+        private SetConnector(bool endAfterPlacing, ConnectorProfile p)
+            : this(endAfterPlacing, p?.ShapeType ?? 0, p?.Width ?? 0, p?.Size ?? 0, p?.Angle ?? 0, p?.DistToPrep ?? 0, p?.CutDepthPercentage ?? 0, p?.CutSafetyDistToPart ?? 0) {
+        }
+
         public SetConnector(bool endAfterPlacing, int shapeType, double width, double diameter, double angle, double distToPrep, double millingCutPercentage, double millingCutObjectDist)
             : base(endAfterPlacing) {
             ShapeType = shapeType;
@@ -162,6 +170,13 @@ namespace fmHyperDent.Commands {
     /// <summary>Places sinter pins on parts.</summary>
     public class SetSinterPin : PlaceElementCommand {
         private SinterPin mPin;
+
+        /// <summary>Places pins of the default sinter pin profile (toolbar).</summary>
+        public SetSinterPin() : this(false, new SinterPinProfileSet().GetDefaultSinterPinProfile()) {
+        }
+
+        private SetSinterPin(bool endAfterPlacing, SinterPinProfile profile) : this(endAfterPlacing, profile?.Size ?? 0, profile?.Angle ?? 0, 0, false) {
+        }
 
         public SetSinterPin(bool endAfterPlacing, double diameter, double angle, double offset, bool maxLength) : base(endAfterPlacing) {
             Diameter = diameter;

@@ -6,6 +6,14 @@ namespace fmHyperDent.Commands {
     public class SetSinterFrame : Command {
         private BlankModel mBlankModel;
 
+        /// <summary>A frame with the last used wall thickness, base height and extended width (toolbar).</summary>
+        public SetSinterFrame() : this(false, 1000.0, false, 0.0, 0.0, Setting("sinterFrameWallThickness"), Setting("sinterFrameBaseHeight"), Setting("sinterFrameExtendedWidth"), 0.0, false) {
+        }
+
+        private static double Setting(string name) {
+            return (double)AppGlobals.Instance().GetValue(name);
+        }
+
         public SetSinterFrame(bool endAfterSetting, double maxLength, bool closed, double offsetX, double offsetY, double wallThickness, double baseHeight, double baseExtendedWidth, double supportPlateThickness, bool withSupportPlate) {
             EndAfterSetting = endAfterSetting;
             UpdateParameters(maxLength, closed, offsetX, offsetY, wallThickness, baseHeight, baseExtendedWidth, supportPlateThickness, withSupportPlate);

@@ -43,6 +43,10 @@ namespace fmHyperDent.Commands {
     public class SuggestConnectors : Command {
         private readonly SuggestConnectorsParams mParams;
 
+        /// <summary>Replaces the connectors of the selected parts with ones of the default connector profile (toolbar).</summary>
+        public SuggestConnectors() : this(false, new SuggestConnectorsParams(new ConnectorProfileSet().GetDefaultConnectorProfile()), null) {
+        }
+
         public SuggestConnectors(bool keepExisting, SuggestConnectorsParams parameters, List<ConnectorGenerationProfile> profiles) {
             KeepExisting = keepExisting;
             mParams = parameters ?? new SuggestConnectorsParams();
@@ -104,6 +108,10 @@ namespace fmHyperDent.Commands {
 
     /// <summary>Generates connectors for all parts of the current blank.</summary>
     public class SetAllConnectorsForBlank : SuggestConnectors {
+        /// <summary>With the default connector profile (toolbar).</summary>
+        public SetAllConnectorsForBlank() : this(new SuggestConnectorsParams(new ConnectorProfileSet().GetDefaultConnectorProfile()), null) {
+        }
+
         public SetAllConnectorsForBlank(SuggestConnectorsParams parameters, List<ConnectorGenerationProfile> profiles) : base(false, parameters, profiles) {
         }
 
