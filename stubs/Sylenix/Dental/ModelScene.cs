@@ -1,4 +1,4 @@
-// Stand-in for the CAM kernel's model scenes (Sylenix.Dental): the parts of a model as scene objects, their presentations, the selection.
+// Stand-in for the CAM kernel's model scenes (Sylenix.Dental): the parts of a model and their building elements as scene objects, their presentations, the selection.
 using System.Collections.Generic;
 using System.Linq;
 using Sylenix.Geo;
