@@ -35,6 +35,7 @@ namespace Tests {
         public DomainModel Model { get; }
         public BlankModel BlankModel => Model as BlankModel;
         public ObjectSelection Selection { get; } = new ObjectSelection();
+        /// <summary>None, unless a test gives one (commands that pick and drag need a scene).</summary>
         public IController Controller { get; set; }
         public bool MouseWheelForwardZoomOut { get; set; }
         public object PanMouseKeyBinding { get; set; }

@@ -26,6 +26,9 @@ namespace bridaLia
         /// <summary>Decides which commands may run in the program's current state.</summary>
         protected ExeCommandUtil mExeCommandUtil;
 
+        /// <summary>Shows the touch controls of the running move commands.</summary>
+        private readonly AppLogic.InteractionEnhancer mInteractionEnhancer = new AppLogic.InteractionEnhancer();
+
         public UICollection()
         {
             fmWPFApp.Interaction.WPF.WPFOpenGLController.MoveObjectRequest += OnMoveObjectRequested;
@@ -34,6 +37,7 @@ namespace bridaLia
         public virtual void Destroy()
         {
             fmWPFApp.Interaction.WPF.WPFOpenGLController.MoveObjectRequest -= OnMoveObjectRequested;
+            mInteractionEnhancer.Destroy();
         }
 
         /// <summary>Whether an object may be moved; outside the prepare mode always, in it never.</summary>

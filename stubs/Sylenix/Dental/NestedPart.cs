@@ -93,9 +93,9 @@ namespace Sylenix.Dental {
         public void RemoveConnector(Connector c) { c?.SetDeleted(); }
         public SinterPin AddSinterPin(SinterPin p) => AddChild(mSinterPins, p);
         public void RemoveSinterPin(SinterPin p) { p?.SetDeleted(); }
+        public SinterPin[] GetSinterPins() => mSinterPins.Where(p => !p.IsDeleted()).ToArray();
         public PartTag AddPartTag(PartTag t) => AddChild(mTags, t);
-        internal SinterPin[] GetSinterPins() => mSinterPins.Where(p => !p.IsDeleted()).ToArray();
-        internal PartTag[] GetPartTags() => mTags.Where(t => !t.IsDeleted()).ToArray();
+        public PartTag[] GetPartTags() => mTags.Where(t => !t.IsDeleted()).ToArray();
 
         // ---- geometry on the part (world coordinates) ----
 
