@@ -94,6 +94,15 @@ namespace fmHyperDentExpress
             WizardStepManager.Instance.OnMainWindowReady(this);
         }
 
+        /// <summary>The license, system paths and system settings are checked before the base class checks.</summary>
+        protected override void CheckEnvironment()
+        {
+            CheckLicenseExpiration();
+            CheckSystemPaths();
+            CheckSystemSettings();
+            base.CheckEnvironment();
+        }
+
         public override UIElementCollection GetMainContainer()
         {
             return appWindowGrid.Children;
