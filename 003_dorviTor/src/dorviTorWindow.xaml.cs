@@ -42,6 +42,8 @@ namespace dorviTor {
             mModelViewListener = new ModelViewListener();
 
             ViewModel.PropertyChanged += OnPropertyChanged;
+            // The button beside the message line expands or collapses it.
+            MessageExpandedButton.Command = ViewModel.MessageExpandedCommand;
 
             InitializeUIComponent();
 
