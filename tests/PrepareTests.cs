@@ -4,6 +4,8 @@ using System.Linq;
 using System.Xml.Linq;
 using bridaLia.Commands;
 using fmInterfaceBase.Commands;
+using fmInterfaceBase.Interaction.Base;
+using fmInterfaceBase.Interaction.Events;
 using Sylenix.Dental;
 using Xunit;
 
@@ -46,6 +48,24 @@ namespace Tests {
             Assert.Equal(new object[] { line }, cc.Selection.GetObjects());
             Assert.True(PreplineModifyToInner.CanBeExecuted(cc));
             handler.EndAllCommands();
+        }
+
+        /// <summary>A prep line tool interrupted by a zoom goes on where it was when the zoom ends (its PreExecute is
+        /// not run again in draw mode), so once it ends no handler of it is left in the view.</summary>
+        [Fact]
+        public void ResumedPrepLineToolLeavesNoHandlers() {
+            var model = new BlankModel();
+            NestedPart np = model.AddPart(new Part("a.stl"));
+            CommandContext cc = View.SceneContext(model, np);
+            CommandHandler handler = CommandHandler.GetInstance();
+            handler.EndAllCommands();
+
+            Assert.True(handler.CommandExe(new FindPrepLine_Manual()));
+            Assert.True(handler.CommandExe(new ZoomWindow()));
+            cc.NavigationStack.KeyDown(null, new KeyEventArgs(Keys.Escape, ModifierKeys.None));
+            Assert.IsType<FindPrepLine_Manual>(handler.CurrentCommand);
+            handler.EndAllCommands();
+            Assert.False(cc.NavigationStack.KeyDown(null, new KeyEventArgs(Keys.Escape, ModifierKeys.None)));
         }
 
         /// <summary>Both programs offer the prepare tools; each is a command its toolbar can create, and the licensed

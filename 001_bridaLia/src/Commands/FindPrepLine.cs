@@ -219,6 +219,17 @@ namespace bridaLia.Commands
 		}
 
 		/// <summary>
+		/// Resumed after an interrupt while a line was selected, PreExecute runs again (see mPrepSelectMode).
+		/// </summary>
+		public override bool PreExecuteOnResume
+		{
+			get
+			{
+				return mPrepSelectMode;
+			}
+		}
+
+		/// <summary>
 		/// Implements the PreExecute method.
 		/// Adds the handler for the keyboard, 
 		/// object pick and cavity detection.

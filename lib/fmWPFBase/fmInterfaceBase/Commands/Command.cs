@@ -10,9 +10,9 @@ namespace fmInterfaceBase.Commands {
     /// stops it), Execute, and, once the command calls FireCommandEnded (or is cancelled, or ended by another
     /// command), PostExecute (clean up, pop handlers) and the CommandEnded event. A command that other commands
     /// may interrupt (mCanBeInterrupted; the interrupting one is in its valid list or has mCanInterrupt) is
-    /// cancelled then if mCancelOnInterrupt, else it waits below the interrupting one and gets PreExecute again
-    /// when that one ends; any other new command cancels it. Instant and direct (mDirectExec) commands, and
-    /// those whose static CanAlwaysBeExecuted() is true, run beside it.
+    /// cancelled then if mCancelOnInterrupt, else it waits below the interrupting one and goes on when that one
+    /// ends (PreExecute runs again then only if PreExecuteOnResume); any other new command cancels it. Instant
+    /// and direct (mDirectExec) commands, and those whose static CanAlwaysBeExecuted() is true, run beside it.
     /// </summary>
     public class Command : IDisposable {
         public delegate void CommandEndedHandler(Command cmd);
@@ -73,6 +73,10 @@ namespace fmInterfaceBase.Commands {
         #region Life cycle
         /// <summary>Prepares the command; returning false stops it before Execute.</summary>
         public virtual bool PreExecute(CommandContext cc) { return true; }
+
+        /// <summary>True when PreExecute is to run again as the command resumes after the one that interrupted it ended
+        /// (a command whose PreExecute handles that re-entry says so); otherwise it just goes on.</summary>
+        public virtual bool PreExecuteOnResume => false;
 
         /// <summary>Does the work; a command that is done calls FireCommandEnded.</summary>
         public virtual bool Execute(CommandContext cc) { return false; }

@@ -169,7 +169,7 @@ namespace fmInterfaceBase.Commands {
             if (resumed != null) {
                 mContexts.TryGetValue(resumed, out CommandContext rc);
                 resumed.EndedCallback = OnCommandFired;
-                if (resumed.PreExecute(rc))
+                if (!resumed.PreExecuteOnResume || resumed.PreExecute(rc))
                     rc?.Controller?.SetCursor(resumed.Cursor);
                 else
                     OnCommandFired(resumed);
