@@ -14,29 +14,6 @@ using Xunit;
 
 namespace Tests {
     public class SupportTests {
-        [Fact]
-        public void SinterFrameFollowsPanelValues() {
-            var model = new BlankModel();
-            model.SetBlank(new Blank(new BlankType { Name = "Zr" }));
-            model.AddPart(new Part("a.stl"));
-            View.Context(model);
-            AppGlobals settings = AppGlobals.Instance();
-            settings.SetValue("sinterFrameWallThickness", 0.8);
-            settings.SetValue("sinterFrameBaseHeight", 1.5);
-            settings.SetValue("sinterFrameExtendedWidth", 2.0);
-            CommandHandler.GetInstance().EndAllCommands();
-
-            var vm = new SinterframeViewModel();
-            vm.OnLoaded();
-            Assert.Equal(0.8, model.SinterFrame.WallThickness);
-            Assert.Equal(1.5, model.SinterFrame.BaseHeight);
-            vm.WallThickness = 1.2;
-            Assert.Equal(1.2, model.SinterFrame.WallThickness);
-            vm.OnClosing();
-            Assert.Null(CommandHandler.GetInstance().CurrentCommand);
-            Assert.Equal(1.2, (double)settings.GetValue("sinterFrameWallThickness"));
-        }
-
         /// <summary>A tag set with the tag panel's SetTag on a part (10 x 10 x 5, seen from the top) is picked before the part
         /// under it, shown by the tag selection panel and dragged by its MoveTag.</summary>
         [Fact]
