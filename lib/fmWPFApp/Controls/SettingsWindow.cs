@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -11,7 +12,8 @@ namespace fmWPFApp.Controls
     /// <summary>
     /// Dialog that edits application settings in a property grid; the categories and extra pages
     /// are listed beside it. Choosing a category shows its settings (those without one are under
-    /// Setup_cat_misc); choosing an extra page runs the command that shows that page's dialog.
+    /// Setup_cat_misc); choosing an extra page runs the command that shows that page's dialog, inside the
+    /// settings command.
     /// OK closes with DialogResult true; the caller commits or rolls back.
     /// </summary>
     public class SettingsWindow : fmWPFBase.Window.ExtendedWindow
@@ -86,7 +88,10 @@ namespace fmWPFApp.Controls
             else
             {
                 index.SelectedItem = e.RemovedItems.Count > 0 ? e.RemovedItems[0] : null;
-                WPFCommandUtil.GetAppCommand(CommandEntryBuilder.Instance.FindCommandEntry(command))?.Execute(null);
+                // The page belongs to this window: its command runs inside the settings command (its edits join the
+                // settings transaction) instead of as a new command of the handler, which would end the settings command.
+                Type type = CommandEntryBuilder.Instance.FindCommandEntry(command)?.CmdType;
+                (type != null ? Activator.CreateInstance(type) as fmInterfaceBase.Commands.Command : null)?.Execute(Globals.GetInstance()?.GetCommandContext());
             }
             // Built again, as a page's dialog may have changed settings.
             mGrid.SelectedObject = new CategoryDictionary(mSettings, mCategory);

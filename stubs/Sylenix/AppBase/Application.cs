@@ -1,5 +1,6 @@
 // Stand-in for the CAM kernel's application object (Sylenix.AppBase): settings file and licence warnings (the licence always counts as expired).
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -25,11 +26,13 @@ namespace Sylenix.AppBase {
         private static string SettingsFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
             Path.GetFileNameWithoutExtension(System.Reflection.Assembly.GetEntryAssembly()?.Location ?? "Sylenix"), "settings.xml");
 
-        /// <summary>Writes the settings of simple types (bool, numbers, text, colors) to SettingsFile.</summary>
+        /// <summary>Writes the settings of simple types (bool, numbers, text, colors) to SettingsFile, as confirmed: while a
+        /// transaction is open (a dialog opened from the settings dialog), its values are not written.</summary>
         public void SaveAppSettings() {
             var root = new XElement("settings");
-            foreach (string name in AppSettings.GetProperties()) {
-                object v = AppSettings.GetValue(name, false, false);
+            foreach (KeyValuePair<string, object> pair in AppSettings.CommittedValues) {
+                string name = pair.Key;
+                object v = pair.Value;
                 string text = v is RgbColor c ? $"{c.Red},{c.Green},{c.Blue}" : v is IConvertible cv && !(v is Enum) ? cv.ToString(CultureInfo.InvariantCulture) : null;
                 if (text != null) root.Add(new XElement("value", new XAttribute("name", name), new XAttribute("type", v.GetType().Name), text));
             }

@@ -74,6 +74,8 @@ namespace Sylenix.Dental {
             if (mSaved != null) mOuterSaved.Push(mSaved);
             mSaved = new[] { new Dictionary<string, object>(mValues, StringComparer.OrdinalIgnoreCase), new Dictionary<string, object>(mOverwrites, StringComparer.OrdinalIgnoreCase) };
         }
+        /// <summary>The base values as they stand outside every open transaction: those confirmed so far.</summary>
+        public IReadOnlyDictionary<string, object> CommittedValues => (mOuterSaved.Count > 0 ? mOuterSaved.Last() : mSaved)?[0] ?? mValues;
         public void CommitTransaction() { mSaved = mOuterSaved.Count > 0 ? mOuterSaved.Pop() : null; }
         public void RollbackTransaction() {
             if (mSaved == null) return;
