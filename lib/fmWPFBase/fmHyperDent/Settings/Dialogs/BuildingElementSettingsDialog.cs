@@ -13,8 +13,8 @@ namespace fmHyperDent.Settings.Dialogs {
             SinterPinProfileSet pins = new SinterPinProfileSet();
             SinterFrameProfileSet frames = new SinterFrameProfileSet();
             // Connector profiles are told apart by UseForScrewchannel, as the connector panel lists them.
-            AddPage("Connectors", connectors.GetAll().Where(p => !p.UseForScrewchannel), () => connectors.SaveAll(), () => NewConnector(connectors, false));
-            AddPage("Screw channel connectors", connectors.GetAll().Where(p => p.UseForScrewchannel), null, () => NewConnector(connectors, true));
+            AddPage("Connectors", connectors.GetAll().Where(p => !p.UseForScrewchannel), () => connectors.SaveAll(), () => NewConnector(connectors, false), p => connectors.RemoveConnectorProfile((ConnectorProfile)p));
+            AddPage("Screw channel connectors", connectors.GetAll().Where(p => p.UseForScrewchannel), null, () => NewConnector(connectors, true), p => connectors.RemoveConnectorProfile((ConnectorProfile)p));
             AddPage("Sinter pins", pins.GetAll(), () => pins.SaveAll());
             AddPage("Sinter frames", frames.GetAll(), () => frames.SaveAll());
             AddPage("Part tags", tags.GetAll(), () => tags.SaveAll());
