@@ -56,5 +56,14 @@ namespace bridaLia.Commands
             if (mLabel == null) mLabel = new LocString("Form_Output_CalcToolPathsInBatch", "Send to batch calculation");
             return mLabel;
         }
+
+        /// <summary>
+        /// The batch calculation is the Production Center's: like the check-up, only with its
+        /// licence ("productionCenter").
+        /// </summary>
+        public new static bool CanBeExecuted(CommandContext cc)
+        {
+            return Sylenix.Dental.hyperDENT.cl("productionCenter") && RunCalculateToolpaths.CanBeExecuted(cc);
+        }
     }
 }
