@@ -50,6 +50,12 @@ namespace bridaLia.Controls
             // register events
             bridaLia.Controls.DeletePartItem.PartItemDeletedEvent +=
                 new bridaLia.Controls.DeletePartItem.PartItemDeletedHandler(this.OnPartItemDeleted);
+
+            // item menu: delete the part right-clicked (selected), which DeletePartItem reads from its menu item
+            ContextMenu itemMenu = new ContextMenu();
+            itemMenu.SetBinding(FrameworkElement.DataContextProperty, new System.Windows.Data.Binding("PlacementTarget.SelectedItem") { RelativeSource = System.Windows.Data.RelativeSource.Self });
+            ProjectManagerControl.AddItemCommand(itemMenu, DeletePartItem.GetLabel(null), item => new DeletePartItem { MItem = item });
+            this.partsLV.ContextMenu = itemMenu;
         }
 
         private void OnLoadedFirst(object sender, RoutedEventArgs e)
@@ -987,7 +993,7 @@ namespace bridaLia.Controls
 
             sortNameItems.Add(new fmWPFBase.Controls.CustomControls.SortNameItem("col_name", "PartName", new Sylenix.Utils.LocString("Form_Dialog_NewBlank_Name", "Name")));
             sortNameItems.Add(new fmWPFBase.Controls.CustomControls.SortNameItem("col_material", "Material", new Sylenix.Utils.LocString("General_Material", "Material")));
-            sortNameItems.Add(new fmWPFBase.Controls.CustomControls.SortNameItem("col_height", "Height", new Sylenix.Utils.LocString("Math_Height", "Height")));
+            sortNameItems.Add(new fmWPFBase.Controls.CustomControls.SortNameItem("col_height", "PartHeight", new Sylenix.Utils.LocString("Math_Height", "Height")));
             sortNameItems.Add(new fmWPFBase.Controls.CustomControls.SortNameItem("col_projectName", "ProjectName", new Sylenix.Utils.LocString("General_Project", "Project")));
 
             // dynamic part information items

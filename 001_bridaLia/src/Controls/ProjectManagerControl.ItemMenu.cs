@@ -22,7 +22,7 @@ namespace bridaLia.Controls
             return menu;
         }
 
-        private static void AddItemCommand(ContextMenu menu, LocString label, Func<MenuItem, Command> create)
+        internal static void AddItemCommand(ContextMenu menu, LocString label, Func<MenuItem, Command> create)
         {
             MenuItem item = new MenuItem { Header = label.GetString() };
             item.Click += (s, e) => CommandHandler.GetInstance()?.CommandExe(create(item));

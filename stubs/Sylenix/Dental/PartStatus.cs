@@ -45,9 +45,12 @@ namespace Sylenix.Dental {
             return true;
         }
 
+        /// <summary>Removes the part from the in-queue: its copy there, also when the file given is the one it was added from.</summary>
         public void DeleteFromNew(string partFile) {
-            foreach (string f in new[] { partFile, partFile + ".info.xml" })
-                if (!string.IsNullOrEmpty(f) && File.Exists(f) && string.Equals(Path.GetDirectoryName(Path.GetFullPath(f)), Path.GetFullPath(Folder), StringComparison.OrdinalIgnoreCase)) File.Delete(f);
+            if (string.IsNullOrEmpty(partFile)) return;
+            string queued = Path.Combine(Folder, Path.GetFileName(partFile));
+            foreach (string f in new[] { queued, queued + ".info.xml" })
+                if (File.Exists(f)) File.Delete(f);
         }
 
         public PartStatusManagerItem GetNewItem(string partFile) => File.Exists(partFile) ? new PartStatusManagerItem(partFile) : null;
