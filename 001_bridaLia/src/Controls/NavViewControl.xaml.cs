@@ -157,6 +157,8 @@ namespace bridaLia.Controls
                 this.commandGrid.Children.Add(newViewMenu);
 
                 mViewMenu = newViewMenu;
+                // The buttons to highlight are those of the new menu: looked up again on the next change.
+                topButton = bottomButton = frontButton = backButton = leftButton = rightButton = null;
             }
         }
 

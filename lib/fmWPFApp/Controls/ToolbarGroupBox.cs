@@ -29,6 +29,8 @@ namespace fmWPFApp.Controls
             CommandButton button = new CommandButton
             {
                 CommandName = entry.CmdType.Name,
+                // Looked up by this name (e.g. "SetViewTopButton" by the view toolbar's highlighting).
+                Name = entry.CmdType.Name + "Button",
                 Label = entry.GetLabel(Globals.GetInstance()?.GetCommandContext())?.GetString() ?? entry.ID,
                 Command = WPFCommandUtil.GetAppCommand(entry),
                 UsedInToolbar = true,
