@@ -91,7 +91,7 @@ namespace bridaLia.Controls
         /// <summary>Starts or stops watching the in-queue folder for new parts.</summary>
         public void HandleInqueueWatcher(bool watch)
         {
-            PartInqueueWatcher watcher = mPartManager.ViewModel?.InqueueWatcher;
+            PartInqueueWatcher watcher = watch ? mPartManager.ViewModel?.CreateInqueueWatcher() : mPartManager.ViewModel?.InqueueWatcher;
             if (watch)
                 watcher?.StartWatcher();
             else

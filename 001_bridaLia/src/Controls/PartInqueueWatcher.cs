@@ -44,8 +44,10 @@ namespace bridaLia.Controls
         {
             StopWatcher();
             string folder = PartStatusManager.Folder;
-            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
+            if (string.IsNullOrEmpty(folder))
                 return;
+            // The folder is watched before anything was put into it.
+            Directory.CreateDirectory(folder);
             mWatcher = new FileSystemWatcher(folder) { IncludeSubdirectories = true };
             mWatcher.Created += OnFolderChanged;
             mWatcher.Deleted += OnFolderChanged;

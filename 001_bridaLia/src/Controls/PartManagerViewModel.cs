@@ -81,6 +81,13 @@ namespace bridaLia.Controls
         /// </summary>
         public void OnLoaded()
         {
+            // Watching stops while the list is not shown (OnUnloaded): it goes on here, also when
+            // "fillinqueue" was switched on meanwhile, and reports what changed in between.
+            if (Sylenix.AppBase.Application.Instance?.AppSettings?.GetValue("fillinqueue") is bool _fmiq && _fmiq)
+            {
+                this.CreateInqueueWatcher().StartWatcher();
+                this.InqueueWatcher.OnInqueueManualManipulation();
+            }
         }
 
         /// <summary>
@@ -877,11 +884,28 @@ namespace bridaLia.Controls
         }
 
         /// <summary>
-        /// Assignable only in the constructor. Null when the queue watcher is switched off.
+        /// Null while the queue watcher has not been switched on (setting "fillinqueue").
         /// </summary>
         public PartInqueueWatcher InqueueWatcher
         {
             get;
+            private set;
+        }
+
+        /// <summary>
+        /// Creates the watcher when "fillinqueue" is switched on after this view model was built; it
+        /// reports changes made to the in-queue from now on.
+        /// </summary>
+        public PartInqueueWatcher CreateInqueueWatcher()
+        {
+            if (this.InqueueWatcher == null)
+            {
+                this.InqueueWatcher = new PartInqueueWatcher(this.PartManager);
+                this.InqueueWatcher.PartFilterResultChanged +=
+                                            new PartInqueueWatcher.PartFilterResultChangedHandler(OnPartFilterResultChanged);
+                this.InqueueWatcher.SetPartItems(this.Collection.ToList());
+            }
+            return this.InqueueWatcher;
         }
 
         /// <summary>
