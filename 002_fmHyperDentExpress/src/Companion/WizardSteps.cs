@@ -470,6 +470,9 @@ namespace fmHyperDentExpress.Companion
             HasEnded = false;
             mControl = CreateControl(() => WizardStepManager.Instance.SetToWizardStep(WizardStep_OK.ID));
             (Globals.GetInstance()?.GetMainAppWindow() as bridaLia.bridaLiaWindow)?.ShowTopControl(mControl, true);
+            // While the panel is open the operation panel is disabled (as the environment commands do), so no step
+            // is chosen over it: the step below would be forgotten and OK would not close the panel.
+            EnableOperation(false);
         }
 
         public override void StepEnd()
@@ -478,8 +481,16 @@ namespace fmHyperDentExpress.Companion
             if (mControl == null)
                 return;
             (Globals.GetInstance()?.GetMainAppWindow() as bridaLia.bridaLiaWindow)?.ShowTopControl(mControl, false);
+            EnableOperation(true);
             mControl.Destroy();
             mControl = null;
+        }
+
+        private static void EnableOperation(bool enable)
+        {
+            System.Windows.UIElement operation = (Globals.GetInstance()?.GetMainAppWindow() as bridaLia.bridaLiaWindow)?.GetOperationContainer();
+            if (operation != null)
+                operation.IsEnabled = enable;
         }
     }
 
