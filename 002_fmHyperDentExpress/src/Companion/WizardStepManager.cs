@@ -529,6 +529,9 @@ namespace fmHyperDentExpress.Companion
             }
         }
 
+        /// <summary>Opens a project file as a dropped one is opened: a modified project is offered for saving first.</summary>
+        public bool OpenProjectFile(string file) => OnDropFileProject(this, new List<string> { file }, out _);
+
         /// <summary>
         /// Only the first dropped file is looked at. A shortcut is resolved to its target first,
         /// and the file's extension must be a valid project extension. isProjectExtension is true

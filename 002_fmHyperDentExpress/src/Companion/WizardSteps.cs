@@ -286,7 +286,7 @@ namespace fmHyperDentExpress.Companion
         }
     }
 
-    /// <summary>Overlay step in which a project is chosen and opened; it ends at once, in the check-up after an opened project.</summary>
+    /// <summary>Overlay step in which a project is chosen and opened (a modified one is offered for saving first); it ends at once, in the check-up after an opened project.</summary>
     public sealed class WizardStep_OpenModel : WizardStep
     {
         private static WizardStep_OpenModel mInstance;
@@ -306,7 +306,7 @@ namespace fmHyperDentExpress.Companion
             dlg.Filter = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Filter_ProjectFiles", "Projects") + " (*.hdproj;*.hdprojz)|*.hdproj;*.hdprojz";
             dlg.InitialDirectory = Sylenix.Dental.ModelDatabaseManager.Folder;
             bridaLia.bridaLiaWindow wnd = Globals.GetInstance()?.GetMainAppWindow() as bridaLia.bridaLiaWindow;
-            bool opened = wnd != null && dlg.ShowDialog(wnd) == true && wnd.OpenModel(dlg.FileName);
+            bool opened = wnd != null && dlg.ShowDialog(wnd) == true && WizardStepManager.Instance.OpenProjectFile(dlg.FileName);
             HasEnded = true;
             if (opened)
                 WizardStepManager.Instance.SetToWizardStep(WizardStep_CheckUp.ID);
