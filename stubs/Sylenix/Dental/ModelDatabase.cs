@@ -20,7 +20,8 @@ namespace Sylenix.Dental {
             XElement b = root?.Name == "blank" ? root : root?.Element("blank");
             if (b == null) return;
             LastWriteTime = File.GetLastWriteTime(file);
-            BlankName = (string)b.Attribute("name");
+            // an unnamed blank is known by its file's name
+            BlankName = string.IsNullOrEmpty((string)b.Attribute("name")) ? Path.GetFileNameWithoutExtension(file) : (string)b.Attribute("name");
             BlankCharge = (string)b.Attribute("charge");
             Scaling = (double?)b.Attribute("sz") ?? 1;
             BlankType = BlankTypeSet.All.FirstOrDefault(t => t.Name == (string)b.Attribute("type"));
