@@ -105,17 +105,17 @@ namespace fmInterfaceBase {
             }
         }
 
-        /// <summary>Logs errors to the given file from now on.</summary>
+        /// <summary>Logs errors, and the kernel logger's messages (written to the trace), to the given file from now on.</summary>
         public static void SetLogFile(string fileName) {
             LogFile = string.IsNullOrEmpty(fileName) ? null : fileName;
+            if (LogFile != null) {
+                System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(LogFile));
+                System.Diagnostics.Trace.AutoFlush = true;
+            }
         }
 
         private static void Log(string text) {
-            try {
-                File.AppendAllText(LogFile, DateTime.Now.ToString("s") + " " + text + Environment.NewLine);
-            } catch (IOException) {
-            } catch (UnauthorizedAccessException) {
-            }
+            System.Diagnostics.Trace.WriteLine(DateTime.Now.ToString("s") + " " + text);
         }
 
         /// <summary>
