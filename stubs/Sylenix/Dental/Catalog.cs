@@ -10,11 +10,12 @@ namespace Sylenix.Dental {
     internal static class Catalog {
         private static XElement sRoot;
 
-        /// <summary>catalog.xml in the folder set as "catalogpath", else beside the program; empty when missing.</summary>
+        /// <summary>catalog.xml in the database folder ("configdbpath", e.g. from the command line's -configdbpath:) or the folder
+        /// set as "catalogpath", else beside the program; empty when missing.</summary>
         public static XElement Root {
             get {
                 if (sRoot != null) return sRoot;
-                string dir = AppGlobals.Instance().GetValue("catalogpath") as string ?? AppDomain.CurrentDomain.BaseDirectory;
+                string dir = AppGlobals.Instance().GetValue("configdbpath") as string ?? AppGlobals.Instance().GetValue("catalogpath") as string ?? AppDomain.CurrentDomain.BaseDirectory;
                 string file = Path.Combine(dir, "catalog.xml");
                 sRoot = File.Exists(file) ? XElement.Load(file) : new XElement("catalog");
                 return sRoot;
