@@ -18,8 +18,9 @@ namespace bridaLia.Debugging.Command
             Title = "Command browser";
             Width = 500;
             Height = 600;
+            // The programs name the framework's assembly twice (for fmHyperDent and fmInterfaceBase): each is listed once.
             List<Type> commandTypes = (fmWPFApp.Globals.GetInstance()?.ProjectAssemblies ?? new List<Assembly>())
-                .SelectMany(TypesOf)
+                .Distinct().SelectMany(TypesOf)
                 .Where(t => typeof(fmInterfaceBase.Commands.Command).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
                 .OrderBy(t => t.Name).ToList();
             ListBox list = new ListBox { ItemsSource = commandTypes, DisplayMemberPath = "FullName" };
