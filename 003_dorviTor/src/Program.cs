@@ -14,7 +14,7 @@ namespace dorviTor
         {
             Globals.Create();
             // The command line goes over the settings the kernel has loaded. The overlay named on it
-            // selects the overlay's shortcuts and images; the other flags are the handler's, so the
+            // selects the overlay's shortcuts; the other flags are the handler's, so the
             // overlay is taken whatever else is given.
             AppGlobals settings = hyperDENTApp.Instance.AppSettings;
             CommandLineOptions options = new CommandLineOptions();
