@@ -49,6 +49,8 @@ namespace fmInterfaceBase.Windows.Dialogs {
             };
             add.Click += (s, e) => Assign();
             remove.Click += (s, e) => Remove();
+            // Shown without blocking, the dialog is not closed by its button's dialog result.
+            close.Click += (s, e) => Close();
             Load += (s, e) => Fill();
         }
 
