@@ -1,9 +1,12 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Sylenix.Dental;
+using bridaLia.DataBinding;
+using fmHyperDent.AppLogic;
 using fmWPFBase.Interfaces;
 using MultiLanguageUtil = fmWPFBase.Utilities.MultiLanguageUtil;
 
@@ -152,7 +155,7 @@ namespace bridaLia.Controls
         }
     }
 
-    /// <summary>Environment step: choice of the process, i.e. the fixture type used on the model's machine.</summary>
+    /// <summary>Environment step: choice of the hybrid process, i.e. the laser sintering machine and the fixture used on the model's machine.</summary>
     public class EnvironmentProcessControl : EnvironmentStepControl
     {
         public delegate void CloseStepHandler(bool success, EnvironmentProcessControl control);
@@ -164,16 +167,23 @@ namespace bridaLia.Controls
         public EnvironmentProcessControl()
         {
             mProcesses = AddChoice("LaserSintering_SelectProcess", "Select process");
-            mProcesses.ItemsSource = FixtureTypeSet.GetAllMatching(Model?.GetMachinetool(), null);
-            mProcesses.SelectedItem = Model?.GetFixture()?.Type ?? mProcesses.Items.Cast<object>().FirstOrDefault();
+            List<HybridProcessItem> processes = HybridProcessItem.GetAll(Model?.GetMachinetool());
+            mProcesses.ItemsSource = processes;
+            mProcesses.SelectedItem = processes.FirstOrDefault(p => Equals(p.Process.FixtureType, Model?.GetFixture()?.Type)) ?? processes.FirstOrDefault();
         }
 
+        /// <summary>Applies the process as the compact blank load does: the project becomes a hybrid one, the process's
+        /// sintering machine is set up for it and its fixture is the model's.</summary>
         protected override bool Apply()
         {
-            FixtureType fixtureType = mProcesses.SelectedItem as FixtureType;
-            if (fixtureType == null || Model == null)
+            LSMillHybridProcessType process = (mProcesses.SelectedItem as HybridProcessItem)?.Process;
+            DomainModel model = Model;
+            if (process == null || model == null)
                 return false;
-            Model.SetFixture(new Fixture(fixtureType));
+            model.SetProjectType(ProjectType.SLM);
+            EventResponses.CurrentLSMachine = new LSMachine(process.LSMachineType);
+            EventResponses.InitializeSLM(EventResponses.CurrentLSMachine);
+            model.SetFixture(new Fixture(process.FixtureType));
             return true;
         }
 

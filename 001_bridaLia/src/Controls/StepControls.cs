@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Sylenix.Dental;
-using fmHyperDent.AppLogic;
 using bridaLia.DataBinding;
 using MultiLanguageUtil = fmWPFBase.Utilities.MultiLanguageUtil;
 
@@ -31,7 +30,7 @@ namespace bridaLia.Controls
         public MachineStepControl(Machinetool[] machines) : base(new MachineStepViewModel())
         {
             mProjectTypes = AddChoice("Form_ProjectType", "Project type");
-            mProjectTypes.ItemsSource = new[] { ProjectType.Intraoral, ProjectType.SLM };
+            mProjectTypes.ItemsSource = new[] { MultiLanguageUtil.TranslateStringID("General_Milling", "Milling"), MultiLanguageUtil.TranslateStringID("LaserSintering_Hybrid", "Laser sintering and milling") };
             mProjectTypes.SelectedIndex = 0;
             mMachines = AddChoice("General_Machine", "Machine");
             mMachines.ItemsSource = (machines ?? new Machinetool[0]).Where(m => m != null).Select(m => new MachineItem(m)).ToList();
@@ -44,19 +43,18 @@ namespace bridaLia.Controls
 
         public new MachineStepViewModel ViewModel => DataContext as MachineStepViewModel;
 
-        /// <summary>The hybrid processes of the chosen machine: one per fixture type it holds.</summary>
+        /// <summary>The hybrid processes with the chosen machine: a sintering machine type with a fixture type it holds.</summary>
         private void UpdateProcesses()
         {
             Machinetool machine = (mMachines.SelectedItem as MachineItem)?.Machine;
-            mProcesses.ItemsSource = FixtureTypeSet.GetAllMatching(machine, null)
-                .Select(f => new HybridProcessItem(new LSMillHybridProcessType { LSMachineType = machine, FixtureType = f })).ToList();
+            mProcesses.ItemsSource = HybridProcessItem.GetAll(machine);
             mProcesses.SelectedIndex = mProcesses.Items.Count > 0 ? 0 : -1;
         }
 
         protected override bool Apply()
         {
             MachineStepViewModel vm = ViewModel;
-            vm.ProjType = mProjectTypes.SelectedItem is ProjectType type ? type : ProjectType.Intraoral;
+            vm.ProjType = mProjectTypes.SelectedIndex == 1 ? ProjectType.SLM : ProjectType.Intraoral;
             vm.SelectedMachineItem = mMachines.SelectedItem as MachineItem;
             vm.SelectedProcessItem = mProcesses.SelectedItem as HybridProcessItem;
             return vm.ProjType == ProjectType.SLM ? vm.SelectedProcessItem != null : vm.SelectedMachineItem != null;

@@ -515,7 +515,7 @@ namespace fmHyperDentExpress.Companion
         }
     }
 
-    /// <summary>Selection of the milling process (shown by the EnvProcess command).</summary>
+    /// <summary>Selection of the hybrid (sintering and milling) process (shown by the EnvProcess command).</summary>
     public sealed class WizardStep_EnvProcess : EnvironmentViewStep
     {
         private static WizardStep_EnvProcess mInstance;

@@ -199,7 +199,7 @@ namespace fmHyperDentExpress.Controls
     /// <summary>Check-up panel: the parts in their blanks and the next steps.</summary>
     public sealed class CheckUpOperationControl : ExpressOperationControl
     {
-        /// <summary>The machine and fixture of the model, shown above the parts.</summary>
+        /// <summary>The machine, fixture and sintering machine of the model, shown above the parts.</summary>
         private readonly EnvironmentViewModel mEnvironment = new EnvironmentViewModel();
 
         public CheckUpOperationControl() : base("CheckUp")
@@ -207,6 +207,7 @@ namespace fmHyperDentExpress.Controls
             DataContext = new CheckUpOperationViewModel();
             AddEnvironmentInfo("General_Machine", "Machine", "MachineToolName");
             AddEnvironmentInfo("General_Fixture", "Fixture", "FixtureName");
+            AddEnvironmentInfo("LaserSintering_Machine", "Sintering machine", "LSMachineName");
             AddStepButton("General_Environment", "Environment", WizardStep_EnvMachineFixture.ID);
             AddStepButton("LaserSintering_SelectProcess", "Select process", WizardStep_EnvProcess.ID);
             ListBox parts = new ListBox { DisplayMemberPath = "Name", MinHeight = 100 };

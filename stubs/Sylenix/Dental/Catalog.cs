@@ -6,7 +6,7 @@ using System.Linq;
 using System.Xml.Linq;
 
 namespace Sylenix.Dental {
-    /// <summary>The catalog file: &lt;catalog&gt; with material, blanktype, fixturetype, machinetool, color elements.</summary>
+    /// <summary>The catalog file: &lt;catalog&gt; with material, blanktype, fixturetype, machinetool, lsmachinetype, color elements.</summary>
     internal static class Catalog {
         private static XElement sRoot;
 

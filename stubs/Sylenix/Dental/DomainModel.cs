@@ -8,9 +8,10 @@ using Sylenix.Geo;
 using Sylenix.Utils;
 
 namespace Sylenix.Dental {
-    /// <summary>Kind of project; a milling project (Dental, PT_Milling) is one of blanks (Blank).</summary>
+    /// <summary>Kind of project; a milling project (Dental, PT_Milling, the compact program's Intraoral) is one of blanks (Blank);
+    /// a hybrid one (SLM, PT_Hybrid, PROJECT_SMALGAN) is laser sintered on a sintering machine, then milled; PROJECT_SMALS is sintered only.</summary>
     public enum ProjectType {
-        Dental = 0, PT_Milling = 0, Blank = 0, Intraoral = 2, SLM = 3, PT_Hybrid = 4, PROJECT_SMALGAN = 5, PROJECT_SMALS = 6
+        Dental = 0, PT_Milling = 0, Blank = 0, Intraoral = 0, SLM = 3, PT_Hybrid = 3, PROJECT_SMALGAN = 3, PROJECT_SMALS = 6
     }
 
     /// <summary>A project: the blank models in the slots of a fixture on a machine tool.</summary>
@@ -92,7 +93,7 @@ namespace Sylenix.Dental {
         /// <summary>Empties the project.</summary>
         public void NewProject() {
             foreach (BlankModel bm in mBlankModels.ToArray()) RemoveBlankModel(bm);
-            mFixture = null; mMachinetool = null; ProjectFile = null;
+            mFixture = null; mMachinetool = null; mLSMachine = null; ProjectFile = null;
             FitSlots();
             mUndo.ClearTransactions();
             IsModified = false;

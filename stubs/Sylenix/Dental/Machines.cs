@@ -19,6 +19,11 @@ namespace Sylenix.Dental {
         public string Name => MachineType?.ToString() ?? string.Empty;
     }
 
+    /// <summary>The laser sintering machine types of the catalog (by name).</summary>
+    public static class LSMachineTypeSet {
+        public static string[] GetAll() => Catalog.Items("lsmachinetype").Select(e => Catalog.Str(e, "name")).ToArray();
+    }
+
     /// <summary>A milling machine type.</summary>
     public class Machinetool {
         public string Name { get; set; }
