@@ -36,6 +36,7 @@ namespace Tests {
             string file = Path.Combine(Path.GetTempPath(), "tests_roundtrip.hdproj");
             try {
                 var model = new DomainModel();
+                model.SetLSMachine(new LSMachine("Sinter 100"));
                 BlankModel bm = model.CreateBlankAt(0, new BlankType { Name = "Zr" });
                 bm.SetBlankZRotation(30);
                 bm.SinterFrame = new SinterFrame(bm) { WallThickness = 2.5 };
@@ -51,6 +52,7 @@ namespace Tests {
 
                 var loaded = new DomainModel();
                 loaded.LoadProject(file);
+                Assert.Equal("Sinter 100", loaded.GetLSMachine()?.Name);
                 BlankModel lbm = loaded.GetBlankmodelAt(0);
                 NestedPart lnp = lbm.GetParts().Single();
                 Assert.Equal(30, lbm.GetBlankZRotation());

@@ -131,6 +131,7 @@ namespace Sylenix.Dental {
         public void SaveProject(string file) {
             var root = new XElement("project", new XAttribute("type", mProjectType),
                 new XAttribute("fixture", mFixture?.Type?.ID ?? string.Empty), new XAttribute("machinetool", mMachinetool?.Name ?? string.Empty),
+                new XAttribute("lsmachine", mLSMachine?.Name ?? string.Empty),
                 mBlankModels.Where(b => b.GetBlank() != null || b.GetParts().Length > 0).Select(b => b.ToXml()));
             root.Save(file);
             ProjectFile = file;
@@ -144,6 +145,8 @@ namespace Sylenix.Dental {
             FixtureType ft = FixtureTypeSet.GetAll().FirstOrDefault(f => f.ID == (string)root.Attribute("fixture"));
             if (ft != null) mFixture = new Fixture(ft);
             mMachinetool = MachinetoolSet.GetMachinetools().FirstOrDefault(m => m.Name == (string)root.Attribute("machinetool"));
+            string ls = (string)root.Attribute("lsmachine");
+            if (!string.IsNullOrEmpty(ls)) mLSMachine = new LSMachine(ls) { IsInitialized = true };
             foreach (XElement b in root.Elements("blank")) LoadBlank(b, (int?)b.Attribute("slot") ?? 0, out _);
             FitSlots();
             ProjectFile = file;
