@@ -556,8 +556,8 @@ namespace bridaLia.Commands
                         switch (EditWorkingSurfaceMode)
                         {
                             case EditWorkingSurfaceMode.FeatureCurve:
-                                // An arch curve or alveolar ridge is projected onto the part like a
-                                // projected curve.
+                                // Feature curve types other than Projected and Open are not saved
+                                // here, but the curve is still reset.
                                 switch (FeatureCurveType)
                                 {
                                     case FeatureCurveType.Projected:
@@ -565,9 +565,6 @@ namespace bridaLia.Commands
                                         break;
                                     case FeatureCurveType.Open:
                                         Part.CreateFeatureCurve(v, p, FeatureCurveType.Open);
-                                        break;
-                                    default:
-                                        Part.CreateProjectedFeatureCurve(v, p, FeatureCurveType);
                                         break;
                                 }
                                 break;

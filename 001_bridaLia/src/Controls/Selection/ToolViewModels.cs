@@ -39,7 +39,7 @@ namespace bridaLia.Controls
     /// <summary>View model of the feature curve tool: the curve of the chosen type is drawn on the part and created on Apply.</summary>
     public class FeatureCurveViewModel : PrepareToolViewModel
     {
-        private FeatureCurveType mSelectedFeatureCurveType = FeatureCurveType.ArchCurve;
+        private FeatureCurveType mSelectedFeatureCurveType = FeatureCurveType.Projected;
         private bridaLia.Commands.EditWorkingSurface mCommand;
         private bool mCanAccept;
 
