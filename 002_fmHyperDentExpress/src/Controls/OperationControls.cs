@@ -45,12 +45,14 @@ namespace fmHyperDentExpress.Controls
         /// <summary>
         /// Shows below the toolbars the panel of the direction mode that runs: the occlusal
         /// direction for PrepareCmd_OccDir, the milling direction for PrepareCmd_MainDir. The
-        /// panel runs the mode's command again when it is loaded, which keeps the same panel.
+        /// panel runs the mode's command again when it is loaded, which keeps the same panel; when
+        /// that run ends, the mode and its panel (which locks the selection) end.
         /// </summary>
         protected void HostDirectionPanels()
         {
             ContentControl host = new ContentControl();
             mPanel.Children.Add(host);
+            Command mode = null;
             CommandHandler.CommandRunning onRunning = cmd =>
             {
                 FrameworkElement panel = null;
@@ -58,15 +60,30 @@ namespace fmHyperDentExpress.Controls
                     panel = new OcclusalDirectionControl();
                 else if (cmd is bridaLia.Commands.PrepareCmd_MainDir && !(host.Content is MillingDirectionControl))
                     panel = new MillingDirectionControl();
+                else if (cmd is bridaLia.Commands.PrepareCmd_OccDir || cmd is bridaLia.Commands.PrepareCmd_MainDir)
+                    mode = cmd;
                 if (panel == null)
                     return;
                 fmWPFBase.Interfaces.Destroyable.DestroyElement(host.Content);
                 host.Content = panel;
             };
-            Loaded += (s, e) => CommandHandler.GetInstance().CommandRunningEvent += onRunning;
+            CommandHandler.CommandEnded onEnded = cmd =>
+            {
+                if (cmd != mode)
+                    return;
+                mode = null;
+                fmWPFBase.Interfaces.Destroyable.DestroyElement(host.Content);
+                host.Content = null;
+            };
+            Loaded += (s, e) =>
+            {
+                CommandHandler.GetInstance().CommandRunningEvent += onRunning;
+                CommandHandler.GetInstance().CommandEndedEvent += onEnded;
+            };
             Unloaded += (s, e) =>
             {
                 CommandHandler.GetInstance().CommandRunningEvent -= onRunning;
+                CommandHandler.GetInstance().CommandEndedEvent -= onEnded;
                 fmWPFBase.Interfaces.Destroyable.DestroyElement(host.Content);
                 host.Content = null;
             };
