@@ -68,8 +68,8 @@ namespace Tests {
             Assert.False(cc.NavigationStack.KeyDown(null, new KeyEventArgs(Keys.Escape, ModifierKeys.None)));
         }
 
-        /// <summary>Both programs offer the prepare tools; each is a command its toolbar can create, and the licensed
-        /// ones (holes, screw channels, implant interfaces) are refused at their check.</summary>
+        /// <summary>Both programs offer the prepare tools (the undercut checks too); each is a command its toolbar can
+        /// create, and the licensed ones (holes, screw channels, implant interfaces) are refused at their check.</summary>
         [Fact]
         public void PrepareToolsAreOfferedAndLicensedOnesRefused() {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
@@ -77,7 +77,8 @@ namespace Tests {
                 dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
             Type[] tools = { typeof(FindPrepLine_Automatic), typeof(FindPrepLine_Manual), typeof(FindPrepLine_Surface), typeof(FindPrepLine_Selection),
                 typeof(FindPrepLine_InsertDir), typeof(FindPrepLine_InsertDirFree), typeof(PreplineModifyToInner), typeof(EditWorkingSurface),
-                typeof(FindHole_CreateScrewChannel), typeof(FindInterfaceGeo_CreatePlane), typeof(FindInterfaceGeo_CreateCorner) };
+                typeof(FindHole_CreateScrewChannel), typeof(FindInterfaceGeo_CreatePlane), typeof(FindInterfaceGeo_CreateCorner),
+                typeof(CalcUndercutsInsertDirOneSide), typeof(CalcUndercutsInsertDirTwoSide), typeof(CalcUndercutsMillDir) };
             Type[] licensed = { typeof(FindHole), typeof(FindHole_CreateScrewChannel), typeof(FindInterfaceGeo_CreatePlane), typeof(FindInterfaceGeo_CreateCorner) };
             foreach (string product in new[] { "Compact", "Express" }) {
                 var ids = XDocument.Load(Path.Combine(dir, "config", "UIComponents", product, "fmUserInterface.xml"))

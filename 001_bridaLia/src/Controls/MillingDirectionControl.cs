@@ -61,9 +61,13 @@ namespace bridaLia.Controls
             }
         }
 
-        /// <summary>Runs the main direction mode, which offers the view and undercut commands of the mode.</summary>
+        /// <summary>
+        /// Selects the part to prepare (the undercut check works on the selected parts) and runs the main direction
+        /// mode, which offers the view and undercut commands of the mode.
+        /// </summary>
         public void StartCommand()
         {
+            MakeSurePartSelected(AppLogic.PrepareObjectGlobals.Instance.PartToPrepare);
             CommandHandler.GetInstance()?.CommandExe(new bridaLia.Commands.PrepareCmd_MainDir());
             System.Windows.Input.CommandManager.InvalidateRequerySuggested();
         }
@@ -110,8 +114,8 @@ namespace bridaLia.Controls
     }
 
     /// <summary>
-    /// Prepare mode panel for the preparation line: the tools of its page (find, set, edit lines) and the undercut
-    /// check against the insertion direction.
+    /// Prepare mode panel for the preparation line: the tools of its page (find, set and edit lines, check their
+    /// undercuts along the insertion direction).
     /// </summary>
     public class PreparationLineControl : UserControl, IDestroyable
     {
@@ -121,8 +125,6 @@ namespace bridaLia.Controls
             StackPanel panel = new StackPanel();
             foreach (UIElement toolbar in fmWPFApp.UserInterface.UserInterfaceBuilder.GetInstance()?.GetToolbarsForPage(GetType().Name) ?? new List<UIElement>())
                 panel.Children.Add(toolbar);
-            panel.Children.Add(MillingDirectionControl.NewButton("Form_Operation_FeatureDetect_UndercutsExclOppositeDir", "Calculate undercuts excluding opposite direction", (s, e) => ViewModel?.CalculateUndercuts(false)));
-            panel.Children.Add(MillingDirectionControl.NewButton("Form_Operation_FeatureDetect_UndercutsInclOppositeDir", "Calculate undercuts including opposite direction", (s, e) => ViewModel?.CalculateUndercuts(true)));
             Content = panel;
         }
 
@@ -142,12 +144,21 @@ namespace bridaLia.Controls
         /// <summary>Feature data (parts, lines) the mode was opened for.</summary>
         public List<object> FeatureDataObjects { get; set; }
 
-        /// <summary>Recalculates the undercuts of the selected parts and shows them.</summary>
+        /// <summary>
+        /// Shows the undercuts along the insertion direction of the selected line (and, if asked, against it) on the part
+        /// that the insertion direction tool running on the line draws.
+        /// </summary>
         public void CalculateUndercuts(bool includeOppositeDir)
         {
-            CommandHandler.GetInstance()?.CommandExe(includeOppositeDir
-                ? (Command)new fmHyperDent.Commands.SetPartDrawModeUndercutsGlobalSettings()
-                : new fmHyperDent.Commands.SetPartDrawModeUndercuts());
+            List<Command> running = CommandHandler.GetInstance()?.CurrentCommands ?? new List<Command>();
+            Sylenix.Dental.PartDrawControl drawCtrl = running.OfType<bridaLia.Commands.FindPrepLine_InsertDir>().FirstOrDefault()?.PartDrawCtrl
+                ?? running.OfType<bridaLia.Commands.FindPrepLine_InsertDirFree>().FirstOrDefault()?.PartDrawCtrl;
+            if (drawCtrl == null)
+                return;
+            drawCtrl.RemoveDrawModeFacetVisibility();
+            drawCtrl.RemoveDrawModeColoredFacetVisibility();
+            drawCtrl.AddDrawModeColoredFacetVisibility();
+            drawCtrl.CalculateFacetVisibility(includeOppositeDir);
         }
     }
 }
