@@ -30,6 +30,7 @@ namespace fmWPFApp.Interaction.WPF
         private MouseButtonEventArgs mDownArgs;
         private IPoint mLastPosition;
         private bool mNavigating;
+        private bool mInStackHandler;
         private OffscreenBuffer mFrameBuffer;
         private ISize mSize;
 
@@ -216,7 +217,7 @@ namespace fmWPFApp.Interaction.WPF
                 dragStarted = !WasDragged;
                 WasDragged = true;
             }
-            if (mNavigationStack.MouseMove(sender, e) || e.Handled)
+            if (ToStack(() => mNavigationStack.MouseMove(sender, e)) || e.Handled)
             {
                 return;
             }
@@ -260,7 +261,7 @@ namespace fmWPFApp.Interaction.WPF
             mDownPosition = e.Position;
             mLastPosition = e.Position;
             WasDragged = false;
-            if (mNavigationStack.MouseDown(sender, e) || e.Handled)
+            if (ToStack(() => mNavigationStack.MouseDown(sender, e)) || e.Handled)
             {
                 return;
             }
@@ -270,7 +271,7 @@ namespace fmWPFApp.Interaction.WPF
 
         public void MouseUp(object sender, MouseButtonEventArgs e)
         {
-            bool handled = mNavigationStack.MouseUp(sender, e) || e.Handled;
+            bool handled = ToStack(() => mNavigationStack.MouseUp(sender, e)) || e.Handled;
             if (!handled && !WasDragged && e.ChangedButton == fmInterfaceBase.Interaction.Base.MouseButton.Left && mDownPosition != null)
             {
                 object picked = Pick(e.Position);
@@ -295,7 +296,7 @@ namespace fmWPFApp.Interaction.WPF
 
         public void MouseDblClick(object sender, MouseButtonEventArgs e)
         {
-            if (!mNavigationStack.MouseDoubleClick(sender, e) && !e.Handled && mScene != null && Pick(e.Position) == null)
+            if (!ToStack(() => mNavigationStack.MouseDoubleClick(sender, e)) && !e.Handled && mScene != null && Pick(e.Position) == null)
             {
                 mScene.ZoomOut();
                 SceneInvalid();
@@ -304,12 +305,33 @@ namespace fmWPFApp.Interaction.WPF
 
         public void KeyDown(object sender, KeyEventArgs e)
         {
-            mNavigationStack.KeyDown(sender, e);
+            ToStack(() => mNavigationStack.KeyDown(sender, e));
         }
 
         public void KeyUp(object sender, KeyEventArgs e)
         {
-            mNavigationStack.KeyUp(sender, e);
+            ToStack(() => mNavigationStack.KeyUp(sender, e));
+        }
+
+        /// <summary>
+        /// Hands an event to the top handler of the navigation stack; true when there was one. A handler
+        /// that passes the event back to the controller gets the controller's own handling, not itself again.
+        /// </summary>
+        private bool ToStack(Func<bool> dispatch)
+        {
+            if (mInStackHandler)
+            {
+                return false;
+            }
+            mInStackHandler = true;
+            try
+            {
+                return dispatch();
+            }
+            finally
+            {
+                mInStackHandler = false;
+            }
         }
 
         /// <summary>Pans or rotates the scene by the mouse movement since the last event.</summary>
