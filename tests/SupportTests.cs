@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using bridaLia.Controls;
 using fmHyperDent.Commands;
 using fmInterfaceBase.Commands;
@@ -18,18 +19,9 @@ namespace Tests {
         /// under it, shown by the tag selection panel and dragged by its MoveTag.</summary>
         [Fact]
         public void TagIsSetPickedShownAndMoved() {
-            string file = Path.Combine(Path.GetTempPath(), "tagpart.stl");
-            File.WriteAllText(file, "solid t\nfacet normal 0 0 1\nouter loop\nvertex 0 0 0\nvertex 10 0 5\nvertex 0 10 5\nendloop\nendfacet\nendsolid t\n");
-            var model = new BlankModel();
-            model.SetBlank(new Blank(new BlankType { Name = "Zr" }));
-            NestedPart np = model.AddPart(new Part(file));
-            var view = new View(model);
-            view.Controller = new SceneController(model, view.Selection);
-            var cc = new CommandContext(view);
-            fmInterfaceBase.Globals.CommandContextProvider = () => cc;
+            CommandContext cc = PartInView(out NestedPart np, out Point3d middle);
+            BlankModel model = (BlankModel)cc.Model;
             CommandHandler handler = CommandHandler.GetInstance();
-            handler.EndAllCommands();
-            Point3d middle = cc.Scene.WorldToWinCoord(new Point3d(5, 5, 2.5));
 
             Assert.True(handler.CommandExe(new SetTag()));
             Drag(cc, middle, 0);
@@ -45,6 +37,41 @@ namespace Tests {
             Drag(cc, middle, 40);
             handler.EndAllCommands();
             Assert.True(tag.Position.X > 6 && System.Math.Abs(tag.Position.Y - 5) < 1e-6);
+        }
+
+        /// <summary>The connector panel's automatic mode: SuggestConnectors runs, takes the values the panel gives it meanwhile,
+        /// and a click on a part then replaces the part's connectors with GroupSize ones of those values.</summary>
+        [Fact]
+        public void SuggestedConnectorsTakeTheValuesGivenWhileRunning() {
+            CommandContext cc = PartInView(out NestedPart np, out Point3d middle);
+            np.AddConnector(new Connector(np, new Point3d(0, 0, 2.5), new Vector3d(-1, 0, 0)) { Diameter = 1 });
+            CommandHandler handler = CommandHandler.GetInstance();
+
+            var suggest = new SuggestConnectors(false, new SuggestConnectorsParams(), null) { ForceResetPartSelection = false };
+            Assert.True(handler.CommandExe(suggest));
+            Assert.Same(suggest, handler.CurrentCommand);
+            suggest.Diameter = 1.5;
+            suggest.GroupSize = 3;
+            Assert.Equal(1, Assert.Single(np.GetConnectors()).Diameter);
+            Drag(cc, middle, 0);
+            handler.EndAllCommands();
+            Assert.Equal(new[] { 1.5, 1.5, 1.5 }, np.GetConnectors().Select(c => c.Diameter));
+        }
+
+        /// <summary>A 10 x 10 x 5 part in a blank, in a view from the top (middle: its centre in the view), no command running.</summary>
+        private static CommandContext PartInView(out NestedPart np, out Point3d middle) {
+            string file = Path.Combine(Path.GetTempPath(), "tagpart.stl");
+            File.WriteAllText(file, "solid t\nfacet normal 0 0 1\nouter loop\nvertex 0 0 0\nvertex 10 0 5\nvertex 0 10 5\nendloop\nendfacet\nendsolid t\n");
+            var model = new BlankModel();
+            model.SetBlank(new Blank(new BlankType { Name = "Zr" }));
+            np = model.AddPart(new Part(file));
+            var view = new View(model);
+            view.Controller = new SceneController(model, view.Selection);
+            var cc = new CommandContext(view);
+            fmInterfaceBase.Globals.CommandContextProvider = () => cc;
+            CommandHandler.GetInstance().EndAllCommands();
+            middle = cc.Scene.WorldToWinCoord(new Point3d(5, 5, 2.5));
+            return cc;
         }
 
         /// <summary>Presses the left button at p, moves it dx pixels to the right and releases it.</summary>

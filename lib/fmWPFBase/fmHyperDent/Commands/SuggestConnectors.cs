@@ -39,24 +39,23 @@ namespace fmHyperDent.Commands {
         public double CutSafetyDistToPart { get; set; }
     }
 
-    /// <summary>Generates connectors for the selected parts: GroupSize connectors spread evenly around each part's equator.</summary>
-    public class SuggestConnectors : Command {
-        private readonly SuggestConnectorsParams mParams;
+    /// <summary>Generates connectors for each part clicked while it runs: GroupSize connectors spread evenly around the part's equator,
+    /// with the values it has then (the connector panel updates them while it runs).</summary>
+    public class SuggestConnectors : PlaceElementCommand {
+        protected readonly SuggestConnectorsParams mParams;
 
-        /// <summary>Replaces the connectors of the selected parts with ones of the default connector profile (toolbar).</summary>
+        /// <summary>Replaces the connectors of the clicked parts with ones of the default connector profile (toolbar).</summary>
         public SuggestConnectors() : this(false, new SuggestConnectorsParams(new ConnectorProfileSet().GetDefaultConnectorProfile()), null) {
         }
 
-        public SuggestConnectors(bool keepExisting, SuggestConnectorsParams parameters, List<ConnectorGenerationProfile> profiles) {
+        public SuggestConnectors(bool keepExisting, SuggestConnectorsParams parameters, List<ConnectorGenerationProfile> profiles) : base(false) {
             KeepExisting = keepExisting;
             mParams = parameters ?? new SuggestConnectorsParams();
             ConnectorGenerationProfiles = profiles ?? new List<ConnectorGenerationProfile>();
-            mDirectExec = true;
         }
 
         /// <summary>Keep connectors the parts already have.</summary>
         public bool KeepExisting { get; }
-        public bool ForceResetPartSelection { get; set; } = true;
         public List<ConnectorGenerationProfile> ConnectorGenerationProfiles { get; set; }
         public int ShapeType { get => mParams.ShapeType; set => mParams.ShapeType = value; }
         public double Angle { get => mParams.Angle; set => mParams.Angle = value; }
@@ -69,21 +68,12 @@ namespace fmHyperDent.Commands {
         public int CutDepthPercentage { get => mParams.CutDepthPercentage; set => mParams.CutDepthPercentage = value; }
         public double CutSafetyDistToPart { get => mParams.CutSafetyDistToPart; set => mParams.CutSafetyDistToPart = value; }
 
-        public override bool Execute(CommandContext cc) {
-            List<NestedPart> parts = cc == null ? new List<NestedPart>() : Parts(cc);
-            foreach (NestedPart np in parts) Generate(np, mParams, KeepExisting);
-            cc?.Controller?.SceneInvalid();
-            if (ForceResetPartSelection && cc?.Selection != null && parts.Count > 0) {
-                cc.Selection.Clear();
-                foreach (NestedPart np in parts) cc.Selection.Add(np);
-            }
-            FireCommandEnded();
+        protected override bool Place(NestedPart np, Point3d point, Vector3d outward) {
+            Generate(np, mParams, KeepExisting);
             return true;
         }
 
-        /// <summary>The parts that get connectors: the selected, unlocked ones.</summary>
-        protected virtual List<NestedPart> Parts(CommandContext cc) {
-            return cc.AtLeastOneFreeObjectSelected<NestedPart>().Where(p => !p.GetSystemLocked() && !p.GetUserLocked()).ToList();
+        protected override void MovePlaced(Vector3d move) {
         }
 
         /// <summary>Adds connectors around a part's equator (at mid height unless IgnoreEquator), replacing its old ones unless keepExisting.</summary>
@@ -113,10 +103,25 @@ namespace fmHyperDent.Commands {
         }
 
         public SetAllConnectorsForBlank(SuggestConnectorsParams parameters, List<ConnectorGenerationProfile> profiles) : base(false, parameters, profiles) {
+            mDirectExec = true;
         }
 
-        protected override List<NestedPart> Parts(CommandContext cc) {
-            return (cc.GetBlankModelFromContext(true)?.GetParts() ?? new NestedPart[0]).Where(p => p != null && !p.GetSystemLocked() && !p.GetUserLocked()).ToList();
+        /// <summary>Runs at once: no clicks to wait for.</summary>
+        public override bool PreExecute(CommandContext cc) {
+            mCc = cc;
+            return cc != null;
+        }
+
+        public override bool Execute(CommandContext cc) {
+            List<NestedPart> parts = (cc.GetBlankModelFromContext(true)?.GetParts() ?? new NestedPart[0]).Where(p => p != null && !p.GetSystemLocked() && !p.GetUserLocked()).ToList();
+            foreach (NestedPart np in parts) Generate(np, mParams, KeepExisting);
+            cc.Controller?.SceneInvalid();
+            if (ForceResetPartSelection && cc.Selection != null && parts.Count > 0) {
+                cc.Selection.Clear();
+                foreach (NestedPart np in parts) cc.Selection.Add(np);
+            }
+            FireCommandEnded();
+            return true;
         }
     }
 }
