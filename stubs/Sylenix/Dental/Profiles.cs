@@ -1,4 +1,5 @@
-// Stand-in for the CAM kernel's building element profiles (Sylenix.Dental): named parameter sets per material, with defaults.
+// Stand-in for the CAM kernel's building element profiles (Sylenix.Dental): named parameter sets per material, with defaults;
+// the catalog's connector, sinter pin and tag profiles, then those made in the session.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -30,6 +31,16 @@ namespace Sylenix.Dental {
         protected T GetDefault() => sDefaults.FirstOrDefault() ?? sAll.FirstOrDefault();
         protected T AddProfile(T profile) { sAll.Add(profile); return profile; }
         protected void RemoveProfile(T profile) { sAll.Remove(profile); sDefaults.Remove(profile); }
+        /// <summary>Adds the profiles the catalog holds under the element name (name, material, default="true"), made by create.</summary>
+        protected static void LoadCatalog(string element, System.Func<System.Xml.Linq.XElement, T> create) {
+            foreach (System.Xml.Linq.XElement e in Catalog.Items(element)) {
+                T profile = create(e);
+                profile.Name = Catalog.Str(e, "name");
+                profile.Mat = MaterialSet.Find(Catalog.Str(e, "material", null));
+                sAll.Add(profile);
+                if (Catalog.Flag(e, "default")) sDefaults.Add(profile);
+            }
+        }
         /// <summary>Keeps the profiles for the session (the catalog file is read only).</summary>
         public void SaveAll() { }
         public void Dispose() { }
@@ -75,6 +86,10 @@ namespace Sylenix.Dental {
     }
 
     public class ConnectorProfileSet : ProfileSet<ConnectorProfile> {
+        static ConnectorProfileSet() {
+            LoadCatalog("connectorprofile", e => new ConnectorProfile { ShapeType = (int)Catalog.Num(e, "shape"), Width = Catalog.Num(e, "width"), Size = Catalog.Num(e, "size"),
+                Angle = Catalog.Num(e, "angle"), DistToPrep = Catalog.Num(e, "disttoprep"), GroupSize = (uint)Catalog.Num(e, "groupsize", 1) });
+        }
         public ConnectorProfile GetDefaultConnectorProfile() => GetDefault();
         public ConnectorProfile CreateNewConnectorProfile(string name, Material mat, ConnectorProfileParams p, bool forScrewchannel) => AddProfile(new ConnectorProfile {
             Name = name, Mat = mat, IsUserdefined = true, UseForScrewchannel = forScrewchannel, ShapeType = p.ShapeType, Width = p.Width, Size = p.Diameter,
@@ -96,6 +111,9 @@ namespace Sylenix.Dental {
     }
 
     public class TagProfileSet : ProfileSet<TagProfile> {
+        static TagProfileSet() {
+            LoadCatalog("tagprofile", e => new TagProfile { TextHeight = Catalog.Num(e, "textheight"), FontType = Catalog.Str(e, "font", null) });
+        }
         public TagProfile GetDefaultTagProfile() => GetDefault();
         public TagProfile CreateNewTagProfile(string name, string contentType, string contentPattern, int contentMaxChars, string placeholder,
             string fontType, double textHeight, bool outlineClosed, bool occlusal, bool isLocalOnly, Material mat) => AddProfile(new TagProfile {
@@ -117,6 +135,9 @@ namespace Sylenix.Dental {
     }
 
     public class SinterPinProfileSet : ProfileSet<SinterPinProfile> {
+        static SinterPinProfileSet() {
+            LoadCatalog("sinterpinprofile", e => new SinterPinProfile { Size = Catalog.Num(e, "size"), Angle = Catalog.Num(e, "angle") });
+        }
         public SinterPinProfile GetDefaultSinterPinProfile() => GetDefault();
     }
 
