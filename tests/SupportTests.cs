@@ -24,7 +24,7 @@ namespace Tests {
             CommandHandler handler = CommandHandler.GetInstance();
 
             Assert.True(handler.CommandExe(new SetTag()));
-            Drag(cc, middle, 0);
+            ((SceneController)cc.Controller).Click(middle.X, middle.Y);
             handler.EndAllCommands();
             PartTag tag = Assert.Single(np.GetPartTags());
             object picked = cc.Scene.PickSelect(middle.X, middle.Y, 0);
@@ -34,7 +34,7 @@ namespace Tests {
             cc.Selection.Clear();
             cc.Selection.Add(tag);
             Assert.True(handler.CommandExe(new MoveTag()));
-            Drag(cc, middle, 40);
+            ((SceneController)cc.Controller).Drag(middle.X, middle.Y, middle.X + 40, middle.Y);
             handler.EndAllCommands();
             Assert.True(tag.Position.X > 6 && System.Math.Abs(tag.Position.Y - 5) < 1e-6);
         }
@@ -53,7 +53,7 @@ namespace Tests {
             suggest.Diameter = 1.5;
             suggest.GroupSize = 3;
             Assert.Equal(1, Assert.Single(np.GetConnectors()).Diameter);
-            Drag(cc, middle, 0);
+            ((SceneController)cc.Controller).Click(middle.X, middle.Y);
             handler.EndAllCommands();
             Assert.Equal(new[] { 1.5, 1.5, 1.5 }, np.GetConnectors().Select(c => c.Diameter));
         }
@@ -65,56 +65,12 @@ namespace Tests {
             var model = new BlankModel();
             model.SetBlank(new Blank(new BlankType { Name = "Zr" }));
             np = model.AddPart(new Part(file));
-            var view = new View(model);
-            view.Controller = new SceneController(model, view.Selection);
-            var cc = new CommandContext(view);
-            fmInterfaceBase.Globals.CommandContextProvider = () => cc;
+            CommandContext cc = View.SceneContext(model);
+            ((SceneController)cc.Controller).Scene.Resize(400, 400);
+            ((SceneController)cc.Controller).Scene.ZoomAll();
             CommandHandler.GetInstance().EndAllCommands();
             middle = cc.Scene.WorldToWinCoord(new Point3d(5, 5, 2.5));
             return cc;
-        }
-
-        /// <summary>Presses the left button at p, moves it dx pixels to the right and releases it.</summary>
-        private static void Drag(CommandContext cc, Point3d p, double dx) {
-            var to = new Point(p.X + dx, p.Y);
-            cc.NavigationStack.MouseDown(null, new MouseButtonEventArgs(new Point(p.X, p.Y), MouseButtonStates.Pressed, MouseButtonStates.Released, MouseButtonStates.Released, MouseButtons.Left, 1));
-            cc.NavigationStack.MouseMove(null, new MouseEventArgs(to, MouseButtonStates.Pressed, MouseButtonStates.Released, MouseButtonStates.Released));
-            cc.NavigationStack.MouseUp(null, new MouseButtonEventArgs(to, MouseButtonStates.Released, MouseButtonStates.Released, MouseButtonStates.Released, MouseButtons.Left, 1));
-        }
-
-        /// <summary>A controller without a window: the model's scene in a 400 x 400 view zoomed to it, and the input handler stack.</summary>
-        private class SceneController : IController {
-            public SceneController(DomainModel model, ObjectSelection selection) {
-                Scene = new ModelScene3d(model, selection);
-                Scene.Resize(400, 400);
-                Scene.ZoomAll();
-            }
-
-            public ModelScene3d Scene { get; }
-            public NavigationStack NavigationStack { get; } = new NavigationStack();
-            public INavigationBinding NavigationBinding => null;
-            public ITooltipHandler TooltipHandler => null;
-            public double ControlWidth => 400;
-            public double ControlHeight => 400;
-            public IFrameBuffer FrameBuffer => null;
-            public event SceneReadyHandler SceneReady { add { } remove { } }
-            public event SceneDrawHandler SceneDraw { add { } remove { } }
-            public event ObjectSelectedHandler ObjectSelected { add { } remove { } }
-            public event DropFileObjectHandler DropFileObject { add { } remove { } }
-            public event DropFileProjectHandler DropFileProject { add { } remove { } }
-            public IFrameBuffer CreateFrameBuffer(Size size) => null;
-            public void ResizeOffscreen(Size size) { }
-            public void Resized(Size size) { }
-            public void SceneInvalid() { }
-            public void SelectObject(object obj) { }
-            public void SelectObjects(System.Collections.IEnumerable objects) { }
-            public void SetCursor(Cursors cursor) { }
-            public void MouseMoveInfo(object sender, MouseEventArgs e) { }
-            public void MouseDown(object sender, MouseButtonEventArgs e) { }
-            public void MouseUp(object sender, MouseButtonEventArgs e) { }
-            public void MouseDblClick(object sender, MouseButtonEventArgs e) { }
-            public void KeyDown(object sender, KeyEventArgs e) { }
-            public void KeyUp(object sender, KeyEventArgs e) { }
         }
     }
 }
