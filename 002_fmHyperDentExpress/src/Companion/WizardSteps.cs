@@ -268,10 +268,41 @@ namespace fmHyperDentExpress.Companion
         {
         }
 
+        /// <summary>
+        /// Moves the focused parts (put into the tray for the step) into the blank the user chose, else into the
+        /// first blank that takes them, and nests them there; the step then ends in the check-up.
+        /// </summary>
         public override void StepBegin()
         {
-            HasEnded = false;
-            bridaLia.AppLogic.ModelViewHandler.Instance?.UseBlankView();
+            HasEnded = true;
+            bridaLia.AppLogic.LoadObjectHandler handler = bridaLia.AppLogic.LoadObjectHandler.Instance;
+            Sylenix.Dental.DomainModel model = bridaLia.AppLogic.ModelViewHandler.Instance?.NestingSceneView?.Model;
+            Sylenix.Dental.BlankModel blankModel = handler?.BlankModelUserFocused;
+            for (uint i = 0; handler != null && model != null && !handler.CanLoadIntoExistingBlank(blankModel) && i < model.CountBlankmodels(); i++)
+                blankModel = model.GetBlankmodelAt(i);
+            handler?.ReleaseModel_UserFocused();
+            List<Sylenix.Dental.NestedPart> added = new List<Sylenix.Dental.NestedPart>();
+            List<string> notLoaded = new List<string>();
+            foreach (Sylenix.Dental.NestedPart part in bridaLia.AppLogic.ModelViewHandler.Instance?.TraySceneView?.Model?.GetParts() ?? new Sylenix.Dental.NestedPart[0])
+            {
+                // A single-element blank takes one part.
+                if (handler == null || !handler.CanLoadIntoExistingBlank(blankModel))
+                {
+                    notLoaded.Add(part.Part.Name);
+                    continue;
+                }
+                part.Model?.UnlinkNestedPart(part);
+                added.Add(blankModel.AddPart(part.Part));
+            }
+            bridaLia.AppLogic.ModelViewHandler.Instance?.TraySceneView?.ResetModel();
+            if (added.Count > 0)
+            {
+                fmHyperDent.AppLogic.AutoNester.NestPartsInBlank(blankModel, added, Sylenix.Dental.NestingLocation.PartsInBlank, false, true);
+                model?.GetUndoManager()?.ClearTransactions();
+                fmWPFApp.AppLogic.AppEvents.GetInstance()?.RaiseBlankModelChanged(blankModel);
+            }
+            EvaluatePartsNotLoaded(notLoaded);
+            WizardStepManager.Instance.SetToWizardStep(WizardStep_CheckUp.ID);
         }
 
         /// <summary>Tells the user which parts could not be loaded into the blank.</summary>
