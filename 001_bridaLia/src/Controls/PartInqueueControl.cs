@@ -28,6 +28,8 @@ namespace bridaLia.Controls
         {
             DataContext = new PartInqueueViewModel();
             Content = mPartManager;
+            // Apply and Cancel are those of the part manager step; the load-part panel's own buttons act on the in-queue.
+            ((Panel)mPartManager.applyButton.Parent).Visibility = Visibility.Collapsed;
             mPartManager.ViewModel.PropertyChanged += OnPartManagerPropertyChanged;
             mPartManager.PartItemDoubleClickEvent += OnPartItemDoubleClick;
             mPartManager.partsLV.PreviewMouseLeftButtonDown += (s, e) =>
