@@ -369,6 +369,10 @@ namespace fmHyperDentExpress.Companion
                 return;
             HasEnded = true;
             fmInterfaceBase.Commands.CommandHandler.GetInstance()?.EndAllCommands();
+            // The prepared parts are saved (as the compact prepare panel saves them on closing): the in-queue
+            // hands them on from their files.
+            foreach (Sylenix.Dental.NestedPart part in mParts)
+                new Sylenix.Dental.PartSaver(part).DoAutosave();
         }
 
         private List<Sylenix.Dental.NestedPart> mParts = new List<Sylenix.Dental.NestedPart>();
