@@ -377,17 +377,23 @@ namespace fmHyperDentExpress.Companion
 
         private List<Sylenix.Dental.NestedPart> mParts = new List<Sylenix.Dental.NestedPart>();
 
-        /// <summary>Puts the parts to prepare into the prepare view's collection and hands them to its panel.</summary>
+        /// <summary>Puts the parts to prepare into the prepare view's collection (in place of the ones prepared before) and hands them to its panel.</summary>
         public void SetParts(List<Sylenix.Dental.NestedPart> nParts)
         {
             Sylenix.Dental.BlankModel collection = bridaLia.AppLogic.ModelViewHandler.Instance?.PreparePartSceneView?.Model;
             if (nParts == null || collection == null)
                 return;
             mParts = new List<Sylenix.Dental.NestedPart>();
+            foreach (Sylenix.Dental.NestedPart oldPart in collection.GetParts())
+                collection.UnlinkNestedPart(oldPart);
             foreach (Sylenix.Dental.NestedPart nPart in nParts)
             {
+                // The parts move out of the tray: confirmed, the prepared parts go back there to be loaded on.
                 if (nPart != null && nPart.Part != null)
+                {
+                    nPart.Model?.UnlinkNestedPart(nPart);
                     mParts.Add(collection.AddPart(nPart.Part));
+                }
             }
             HandPartsToPanel();
         }
