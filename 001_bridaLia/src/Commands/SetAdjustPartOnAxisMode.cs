@@ -71,6 +71,10 @@ namespace bridaLia.Commands
 
 			// Only abutment, abutment crown and reduced abutment crown parts, or types derived
 			// from them, have a screw channel axis to fit onto.
+			// A part whose type is not assigned yet is no abutment.
+			if (nP.Part.Type == null)
+				return false;
+
 			if (!nP.Part.Type.IsFromBaseType(PartType.Abutment()) && !nP.Part.Type.IsFromBaseType(PartType.AbutmentCrown()) && !nP.Part.Type.IsFromBaseType(PartType.ReducedAbutmentCrown()))
 				return false;
 
