@@ -212,6 +212,8 @@ namespace fmHyperDentExpress.Controls
             ListBox parts = new ListBox { DisplayMemberPath = "Name", MinHeight = 100 };
             parts.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("PartBlankCollection"));
             PartContextMenu.Attach(parts);
+            // The parts and blanks chosen in the list are selected (a blank can be chosen only here).
+            parts.SelectionChanged += (s, e) => ViewModel?.SynchronizeObjectSelection(parts.SelectedItems);
             mPanel.Children.Add(parts);
             // The messages of the environment and the parts, grouped; choosing one selects its part.
             ListBox messages = new ListBox { DisplayMemberPath = "ItemText", MaxHeight = 200 };
