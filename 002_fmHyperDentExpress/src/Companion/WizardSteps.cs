@@ -268,10 +268,41 @@ namespace fmHyperDentExpress.Companion
         {
         }
 
+        /// <summary>
+        /// Moves the focused parts (put into the tray for the step) into the blank the user chose, else into the
+        /// first blank that takes them, and nests them there; the step then ends in the check-up.
+        /// </summary>
         public override void StepBegin()
         {
-            HasEnded = false;
-            bridaLia.AppLogic.ModelViewHandler.Instance?.UseBlankView();
+            HasEnded = true;
+            bridaLia.AppLogic.LoadObjectHandler handler = bridaLia.AppLogic.LoadObjectHandler.Instance;
+            Sylenix.Dental.DomainModel model = bridaLia.AppLogic.ModelViewHandler.Instance?.NestingSceneView?.Model;
+            Sylenix.Dental.BlankModel blankModel = handler?.BlankModelUserFocused;
+            for (uint i = 0; handler != null && model != null && !handler.CanLoadIntoExistingBlank(blankModel) && i < model.CountBlankmodels(); i++)
+                blankModel = model.GetBlankmodelAt(i);
+            handler?.ReleaseModel_UserFocused();
+            List<Sylenix.Dental.NestedPart> added = new List<Sylenix.Dental.NestedPart>();
+            List<string> notLoaded = new List<string>();
+            foreach (Sylenix.Dental.NestedPart part in bridaLia.AppLogic.ModelViewHandler.Instance?.TraySceneView?.Model?.GetParts() ?? new Sylenix.Dental.NestedPart[0])
+            {
+                // A single-element blank takes one part.
+                if (handler == null || !handler.CanLoadIntoExistingBlank(blankModel))
+                {
+                    notLoaded.Add(part.Part.Name);
+                    continue;
+                }
+                part.Model?.UnlinkNestedPart(part);
+                added.Add(blankModel.AddPart(part.Part));
+            }
+            bridaLia.AppLogic.ModelViewHandler.Instance?.TraySceneView?.ResetModel();
+            if (added.Count > 0)
+            {
+                fmHyperDent.AppLogic.AutoNester.NestPartsInBlank(blankModel, added, Sylenix.Dental.NestingLocation.PartsInBlank, false, true);
+                model?.GetUndoManager()?.ClearTransactions();
+                fmWPFApp.AppLogic.AppEvents.GetInstance()?.RaiseBlankModelChanged(blankModel);
+            }
+            EvaluatePartsNotLoaded(notLoaded);
+            WizardStepManager.Instance.SetToWizardStep(WizardStep_CheckUp.ID);
         }
 
         /// <summary>Tells the user which parts could not be loaded into the blank.</summary>
@@ -338,21 +369,31 @@ namespace fmHyperDentExpress.Companion
                 return;
             HasEnded = true;
             fmInterfaceBase.Commands.CommandHandler.GetInstance()?.EndAllCommands();
+            // The prepared parts are saved (as the compact prepare panel saves them on closing): the in-queue
+            // hands them on from their files.
+            foreach (Sylenix.Dental.NestedPart part in mParts)
+                new Sylenix.Dental.PartSaver(part).DoAutosave();
         }
 
         private List<Sylenix.Dental.NestedPart> mParts = new List<Sylenix.Dental.NestedPart>();
 
-        /// <summary>Puts the parts to prepare into the prepare view's collection and hands them to its panel.</summary>
+        /// <summary>Puts the parts to prepare into the prepare view's collection (in place of the ones prepared before) and hands them to its panel.</summary>
         public void SetParts(List<Sylenix.Dental.NestedPart> nParts)
         {
             Sylenix.Dental.BlankModel collection = bridaLia.AppLogic.ModelViewHandler.Instance?.PreparePartSceneView?.Model;
             if (nParts == null || collection == null)
                 return;
             mParts = new List<Sylenix.Dental.NestedPart>();
+            foreach (Sylenix.Dental.NestedPart oldPart in collection.GetParts())
+                collection.UnlinkNestedPart(oldPart);
             foreach (Sylenix.Dental.NestedPart nPart in nParts)
             {
+                // The parts move out of the tray: confirmed, the prepared parts go back there to be loaded on.
                 if (nPart != null && nPart.Part != null)
+                {
+                    nPart.Model?.UnlinkNestedPart(nPart);
                     mParts.Add(collection.AddPart(nPart.Part));
+                }
             }
             HandPartsToPanel();
         }
