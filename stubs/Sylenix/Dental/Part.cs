@@ -28,14 +28,15 @@ namespace Sylenix.Dental {
         /// <summary>The file beside the model that keeps the part's data.</summary>
         private string InfoFile => string.IsNullOrEmpty(ModelPath) ? null : ModelPath + ".info.xml";
 
-        /// <summary>Writes name, type and intended material, color and machine to the info file.</summary>
+        /// <summary>Writes name, type, intended material, color and machine, and the features to the info file.</summary>
         internal void SaveInfo() {
             if (InfoFile == null || !Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(InfoFile)))) return;
             new XElement("part", new XAttribute("name", mName ?? string.Empty), new XAttribute("type", mType?.IdentifierString ?? string.Empty),
                 new XAttribute("material", IntendedMaterial?.Name ?? string.Empty), new XAttribute("color", IntendedColor ?? string.Empty),
                 new XAttribute("machine", IntendedMachine?.Name ?? string.Empty), new XAttribute("user", User ?? Environment.UserName),
                 new XAttribute("prepared", GetPrepLines().Length > 0), new XAttribute("autofeatures", IsAutoFeatureDetected),
-                UserProperties.GetProperties().Select(p => new XElement("datum", new XAttribute("name", p), UserProperties.GetValue(p)?.ToString() ?? string.Empty)))
+                UserProperties.GetProperties().Select(p => new XElement("datum", new XAttribute("name", p), UserProperties.GetValue(p)?.ToString() ?? string.Empty)),
+                ProjectXml.PartFeatures(this))
                 .Save(InfoFile);
         }
 
@@ -51,6 +52,7 @@ namespace Sylenix.Dental {
             IsPrepared = (bool?)e.Attribute("prepared") ?? false;
             IsAutoFeatureDetected = (bool?)e.Attribute("autofeatures") ?? false;
             foreach (XElement d in e.Elements("datum")) UserProperties.SetValue((string)d.Attribute("name"), d.Value);
+            ProjectXml.LoadPartFeatures(this, e);
         }
 
         public string ModelPath { get; }

@@ -16,8 +16,7 @@ namespace Sylenix.Dental {
 
         /// <summary>The strategy, elements and features of a nested part (its part's occlusal direction as attribute).</summary>
         internal static IEnumerable<object> PartContent(NestedPart np) {
-            Part part = np.Part;
-            yield return new XAttribute("occlusal", Format(part.OcclusalInsertionDirection));
+            foreach (object o in PartFeatures(np.Part)) yield return o;
             MillStrategy s = np.MillStrategy;
             if (s != null && (s.BaseProfile != null || s.Jobs.Count > 0))
                 yield return new XElement("strategy", new XAttribute("profile", s.BaseProfile?.Name ?? string.Empty), s.Jobs.Select(j =>
@@ -26,6 +25,12 @@ namespace Sylenix.Dental {
             foreach (Connector c in np.GetConnectors()) yield return Values("connector", c);
             foreach (SinterPin p in np.GetSinterPins()) yield return Values("sinterpin", p);
             foreach (PartTag t in np.GetPartTags()) yield return Values("tag", t);
+        }
+
+        /// <summary>The features of a part (prep lines, screw channels, pontics, feature curves; its occlusal direction as attribute),
+        /// kept with a project's nested part and in the part's own info file.</summary>
+        internal static IEnumerable<object> PartFeatures(Part part) {
+            yield return new XAttribute("occlusal", Format(part.OcclusalInsertionDirection));
             foreach (PrepLine l in part.GetPrepLines()) yield return Values("prepline", l, Points(l.Curve));
             foreach (ScrewChannel c in part.GetAllScrewChannels())
                 yield return Values("screwchannel", c, new XAttribute("center", Format(c.Center)),
@@ -37,8 +42,7 @@ namespace Sylenix.Dental {
 
         /// <summary>Gives the nested part (and its part) what PartContent wrote.</summary>
         internal static void LoadPartContent(NestedPart np, XElement e) {
-            Part part = np.Part;
-            if (e.Attribute("occlusal") != null) part.OcclusalInsertionDirection = (Vector3d)Parse((string)e.Attribute("occlusal"), typeof(Vector3d));
+            LoadPartFeatures(np.Part, e);
             XElement s = e.Element("strategy");
             if (s != null) {
                 MillStrategyProfile profile = MillStrategyProfileSet.All.FirstOrDefault(p => p.Name == (string)s.Attribute("profile"));
@@ -58,6 +62,13 @@ namespace Sylenix.Dental {
             foreach (XElement c in e.Elements("connector")) np.AddConnector(Restore(new Connector(np, null, null), c));
             foreach (XElement p in e.Elements("sinterpin")) np.AddSinterPin(Restore(new SinterPin(np, null, null), p));
             foreach (XElement t in e.Elements("tag")) np.AddPartTag(Restore(new PartTag(np, null, null), t));
+        }
+
+        /// <summary>Gives the part the features PartFeatures wrote, in place of those it has.</summary>
+        internal static void LoadPartFeatures(Part part, XElement e) {
+            if (e.Attribute("occlusal") != null) part.OcclusalInsertionDirection = (Vector3d)Parse((string)e.Attribute("occlusal"), typeof(Vector3d));
+            foreach (DomainObject f in part.GetPrepLines().Concat<DomainObject>(part.GetAllScrewChannels()).Concat(part.GetPonticPositions()).Concat(part.GetFeatureCurves()))
+                f.SetDeleted();
             foreach (XElement l in e.Elements("prepline")) part.AddPrepLine(Restore(new PrepLine(LoadPoints(l), PrepLineType.None), l));
             foreach (XElement c in e.Elements("screwchannel")) {
                 ScrewChannel sc = part.AddScrewChannel(Restore(new ScrewChannel(ScrewChannelType.Undefined, (Point3d)Parse((string)c.Attribute("center"), typeof(Point3d)), null, 0), c));
