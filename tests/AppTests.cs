@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using bridaLia.Commands;
@@ -67,6 +69,31 @@ namespace Tests {
                 Type type = typeof(CloseApp).Assembly.GetType("bridaLia.Commands." + app);
                 Assert.True(typeof(Command).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null, app);
             }
+        }
+
+        /// <summary>Every command that a program's description names (toolbars, menus, links) is a class of the program's command
+        /// assemblies that the builder can create (not abstract, with a public parameterless constructor); read from the
+        /// assemblies' metadata, since most commands can't be loaded without WPF.</summary>
+        [Theory]
+        [InlineData("Express", "fmHyperDentExpress.exe")]
+        [InlineData("Compact", "dorviTor.exe")]
+        public void EveryDescribedCommandCanBeCreated(string product, string exe) {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            var creatable = new[] { exe, "bridaLia.dll", "fmWPFApp.dll", "fmWPFBase.dll" }.SelectMany(file => {
+                using (var pe = new PEReader(File.OpenRead(Path.Combine(dir, file)))) {
+                    MetadataReader md = pe.GetMetadataReader();
+                    return md.TypeDefinitions.Select(h => md.GetTypeDefinition(h))
+                        .Where(t => (t.Attributes & System.Reflection.TypeAttributes.Abstract) == 0
+                            && t.GetMethods().Select(m => md.GetMethodDefinition(m)).Any(m => md.GetString(m.Name) == ".ctor"
+                                && (m.Attributes & System.Reflection.MethodAttributes.Public) != 0 && m.GetParameters().Count == 0))
+                        .Select(t => md.GetString(t.Name)).ToList();
+                }
+            }).ToList();
+            while (!Directory.Exists(Path.Combine(dir, "config", "UIComponents")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            XElement ui = XElement.Load(Path.Combine(dir, "config", "UIComponents", product, "fmUserInterface.xml"));
+            var named = ui.Descendants("Command").Select(c => (string)c.Attribute("id")).Concat(ui.Elements("Link").Select(l => (string)l.Attribute("command")));
+            Assert.Empty(named.Distinct().Except(creatable, StringComparer.OrdinalIgnoreCase));
         }
     }
 }
