@@ -245,7 +245,7 @@ namespace fmWPFApp.Interaction.WPF
                 return false;
             }
             object picked = Pick(down.Position);
-            if (picked == null || !mSelection.IsSelected(picked) || !MoveObjectRequest(IsPrepareMode) || !mNavigationStack.MouseDown(sender, down))
+            if (picked == null || !mSelection.IsSelected(picked) || !MoveObjectRequest(IsPrepareMode) || !ToStack(() => mNavigationStack.MouseDown(sender, down)))
             {
                 return false;
             }
