@@ -9,6 +9,8 @@ namespace Sylenix.Dental {
         NotCalculated = 0, CalculationOK = 1, Success = 1, WithoutError = 1, CalculationOKWithWarnings = 2, SuccessMixed = 3, Error = 4
     }
 
+    /// <summary>How a surface (working surface, user-defined area) is begun; the undercut panel's names for its modes are the same
+    /// values: PickUndercut and ByUnderCutInsert (its "select from undercut area") are SelectFromUndercutArea, AutomaticByUnderCuts is AutoFromUndercuts.</summary>
     public enum SurfaceInitMode {
         SpanRoughCurve = 0, AutoGenerateFromPrepLine = 1, UseExistingPrepLine = 2, SelectFromUndercutArea = 3,
         PickUndercut = 3, ByUnderCutInsert = 3, AutoFromUndercuts = 5, AutomaticByUnderCuts = 5
