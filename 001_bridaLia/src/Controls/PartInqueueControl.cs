@@ -35,8 +35,6 @@ namespace bridaLia.Controls
             mPartManager.partsLV.PreviewMouseLeftButtonDown += (s, e) =>
                 mDragStart = ItemsControl.ContainerFromElement(mPartManager.partsLV, e.OriginalSource as DependencyObject) is ListViewItem ? e.GetPosition(this) : (Point?)null;
             mPartManager.partsLV.PreviewMouseMove += OnListMouseMove;
-            AllowDrop = true;
-            Drop += OnDrop;
         }
 
         /// <summary>
@@ -61,13 +59,6 @@ namespace bridaLia.Controls
                     BlankModelSelected?.Invoke(select.HotModelIdx, select.CursorPos);
             };
             fmInterfaceBase.Commands.CommandHandler.GetInstance()?.CommandExe(select);
-        }
-
-        /// <summary>Part files dropped on the in-queue are added to it.</summary>
-        private void OnDrop(object sender, DragEventArgs e)
-        {
-            if (e.Data.GetData(DataFormats.FileDrop) is string[] files)
-                AddPartsToInqueue(files.Where(Part.IsModelFile).ToList());
         }
 
         public PartInqueueViewModel ViewModel => DataContext as PartInqueueViewModel;
