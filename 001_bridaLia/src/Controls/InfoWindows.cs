@@ -58,7 +58,7 @@ namespace bridaLia.Controls
 
     /// <summary>
     /// Print settings, edited in place: the two switches the print path reads (project document before the
-    /// calculation, printing after it; off while unset) and the other application settings whose names start with "print".
+    /// calculation, printing after it) and the other application settings whose names start with "print".
     /// </summary>
     public class PrintProjectSettingsWindow : SmallDialogWindow
     {
@@ -82,10 +82,9 @@ namespace bridaLia.Controls
             {
                 string key = name;
                 string label = MultiLanguageUtil.TranslateStringID("Setup_" + key, PrintPathSettings.TryGetValue(key, out string defaultText) ? defaultText : key);
-                object value = settings.GetValue(key);
-                if (value is bool || (value == null && PrintPathSettings.ContainsKey(key)))
+                if (settings.GetValue(key) is bool flag)
                 {
-                    CheckBox box = new CheckBox { Content = label, IsChecked = value as bool? ?? false, Margin = new Thickness(0, 2, 0, 2) };
+                    CheckBox box = new CheckBox { Content = label, IsChecked = flag, Margin = new Thickness(0, 2, 0, 2) };
                     box.Click += (s, e) => settings.SetValue(key, box.IsChecked == true);
                     body.Children.Add(box);
                 }
