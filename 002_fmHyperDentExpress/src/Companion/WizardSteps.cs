@@ -281,10 +281,23 @@ namespace fmHyperDentExpress.Companion
             for (uint i = 0; handler != null && model != null && !handler.CanLoadIntoExistingBlank(blankModel) && i < model.CountBlankmodels(); i++)
                 blankModel = model.GetBlankmodelAt(i);
             handler?.ReleaseModel_UserFocused();
+            MovePartsIntoBlank(model, blankModel, bridaLia.AppLogic.ModelViewHandler.Instance?.TraySceneView?.Model?.GetParts() ?? new Sylenix.Dental.NestedPart[0]);
+            WizardStepManager.Instance.SetToWizardStep(WizardStep_CheckUp.ID);
+        }
+
+        /// <summary>
+        /// Moves the parts out of their models (the tray) into the blank as far as it takes them, nests them there
+        /// and names the parts left out.
+        /// </summary>
+        public static void MovePartsIntoBlank(Sylenix.Dental.DomainModel model, Sylenix.Dental.BlankModel blankModel, IEnumerable<Sylenix.Dental.NestedPart> parts)
+        {
+            bridaLia.AppLogic.LoadObjectHandler handler = bridaLia.AppLogic.LoadObjectHandler.Instance;
             List<Sylenix.Dental.NestedPart> added = new List<Sylenix.Dental.NestedPart>();
             List<string> notLoaded = new List<string>();
-            foreach (Sylenix.Dental.NestedPart part in bridaLia.AppLogic.ModelViewHandler.Instance?.TraySceneView?.Model?.GetParts() ?? new Sylenix.Dental.NestedPart[0])
+            foreach (Sylenix.Dental.NestedPart part in parts)
             {
+                if (part?.Part == null || part.Model == blankModel)
+                    continue;
                 // A single-element blank takes one part.
                 if (handler == null || !handler.CanLoadIntoExistingBlank(blankModel))
                 {
@@ -302,7 +315,6 @@ namespace fmHyperDentExpress.Companion
                 fmWPFApp.AppLogic.AppEvents.GetInstance()?.RaiseBlankModelChanged(blankModel);
             }
             EvaluatePartsNotLoaded(notLoaded);
-            WizardStepManager.Instance.SetToWizardStep(WizardStep_CheckUp.ID);
         }
 
         /// <summary>Tells the user which parts could not be loaded into the blank.</summary>

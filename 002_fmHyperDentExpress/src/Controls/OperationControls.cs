@@ -456,19 +456,7 @@ namespace fmHyperDentExpress.Controls
             BlankModel blankModel = loaded ? cc.Model.GetBlankmodelAt(slot) : null;
             if (blankModel == null)
                 return;
-
-            List<NestedPart> added = new List<NestedPart>();
-            foreach (NestedPart part in WizardStep_LoadBlank.Instance.FocusedParts.Where(p => p?.Part != null && p.Model != blankModel))
-            {
-                part.Model?.UnlinkNestedPart(part);
-                NestedPart nestedPart = blankModel.AddPart(part.Part);
-                if (nestedPart != null)
-                    added.Add(nestedPart);
-            }
-            ModelViewHandler.Instance?.TraySceneView?.ResetModel();
-            fmHyperDent.AppLogic.AutoNester.NestPartsInBlank(blankModel, added, NestingLocation.PartsInBlank, false, true);
-            cc.Model.GetUndoManager()?.ClearTransactions();
-            fmWPFApp.AppLogic.AppEvents.GetInstance()?.RaiseBlankModelChanged(blankModel);
+            WizardStep_LoadPartsIntoBlank.MovePartsIntoBlank(cc.Model, blankModel, WizardStep_LoadBlank.Instance.FocusedParts);
             WizardStep_LoadBlank.Instance.EndStep();
         }
 
