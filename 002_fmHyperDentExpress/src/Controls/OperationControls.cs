@@ -172,13 +172,13 @@ namespace fmHyperDentExpress.Controls
         }
 
         /// <summary>
-        /// Shows above the step buttons the tool panel of the feature command run from the toolbar:
+        /// Shows the tool panel of the feature command run from the toolbar:
         /// the preparation line, pontic or feature curve panel.
         /// </summary>
         protected void HostPrepareToolPanels()
         {
             ContentControl tool = new ContentControl();
-            mPanel.Children.Insert(mPanel.Children.OfType<UIElement>().TakeWhile(c => !(c is Button)).Count(), tool);
+            mPanel.Children.Add(tool);
             CommandHandler.CommandRunning onRunning = cmd =>
             {
                 Type type = cmd.GetType();
@@ -478,9 +478,9 @@ namespace fmHyperDentExpress.Controls
             HostDirectionPanels();
             AddPartToolPanel();
             AddSelectionPanel(true);
+            HostPrepareToolPanels();
             AddStepButton("General_OK", "OK", WizardStep_OK.ID);
             AddStepButton("General_Cancel", "Cancel", WizardStep_Cancel.ID);
-            HostPrepareToolPanels();
         }
     }
 
@@ -493,8 +493,8 @@ namespace fmHyperDentExpress.Controls
             HostDirectionPanels();
             AddPartToolPanel();
             AddSelectionPanel(true);
-            AddStepButton("General_OK", "OK", WizardStep_PreparePartNested_OK.ID);
             HostPrepareToolPanels();
+            AddStepButton("General_OK", "OK", WizardStep_PreparePartNested_OK.ID);
         }
 
         public PrepareNestedViewModel ViewModel => DataContext as PrepareNestedViewModel;
