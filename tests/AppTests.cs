@@ -52,7 +52,7 @@ namespace Tests {
         }
 
         /// <summary>Express offers the application commands in its menu bars, the compact program in its start
-        /// view's context menu: each one named there is a command that the menu can create.</summary>
+        /// view's context menu.</summary>
         [Theory]
         [InlineData("Express", "Toolbar", "MainMenuBar", "CloseMenuBar")]
         [InlineData("Compact", "ContextMenu", "checkupContextMenu")]
@@ -64,11 +64,8 @@ namespace Tests {
                 .Where(e => menus.Contains((string)e.Attribute("id")))
                 .Descendants("Command").Select(c => (string)c.Attribute("id")).ToList();
             foreach (string app in new[] { "CloseApp", "MinimizeApp", "SwitchFullscreen", "ShowAboutInfo", "SettingsDialog",
-                    "ShowCommandBrowser", "ShowModelViewBrowser", "ShowCommandTriggerDialogWPF" }) {
+                    "ShowCommandBrowser", "ShowModelViewBrowser", "ShowCommandTriggerDialogWPF" })
                 Assert.Contains(app, ids);
-                Type type = typeof(CloseApp).Assembly.GetType("bridaLia.Commands." + app);
-                Assert.True(typeof(Command).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null, app);
-            }
         }
 
         /// <summary>Every command that a program's description names (toolbars, menus, links) is a class of the program's command

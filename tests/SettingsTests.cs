@@ -9,8 +9,7 @@ using Xunit;
 namespace Tests {
     public class SettingsTests {
         /// <summary>Both programs offer every settings page, the general settings first (in the compact program the
-        /// main menu's entry that the settings menu stands in for); each page is a command the menu can create, and the
-        /// licensed ones are refused at their check.</summary>
+        /// main menu's entry that the settings menu stands in for); the licensed ones are refused at their check.</summary>
         [Fact]
         public void SettingsMenuOffersEveryPage() {
             string[] pages = { "SettingsDialog", "MachiningSettingsDialog", "ToolSettingsDialog", "BlankTypeSettingsDialog",
@@ -35,12 +34,8 @@ namespace Tests {
 
             View.Context(new BlankModel());
             CommandHandler.GetInstance().EndAllCommands();
-            foreach (string id in pages) {
-                Type type = typeof(bridaLia.Commands.SettingsDialog).Assembly.GetType("bridaLia.Commands." + id);
-                Assert.NotNull(type.GetConstructor(Type.EmptyTypes));
-                if (licensed.Contains(id))
-                    Assert.False(CommandHandler.GetInstance().CommandExe((Command)Activator.CreateInstance(type)));
-            }
+            foreach (string id in licensed)
+                Assert.False(CommandHandler.GetInstance().CommandExe((Command)Activator.CreateInstance(typeof(bridaLia.Commands.SettingsDialog).Assembly.GetType("bridaLia.Commands." + id))));
             Assert.Null(CommandHandler.GetInstance().CurrentCommand);
         }
     }
