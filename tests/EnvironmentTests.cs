@@ -30,5 +30,21 @@ namespace Tests {
                 settings.SetValue("useSetConnectorHighlighting", null);
             }
         }
+
+        [Fact]
+        public void CancelledSettingsRestoreConnectorHighlighting() {
+            AppGlobals settings = AppGlobals.Instance();
+            var vm = new EnvironmentSelectionViewModel(new DomainModel());
+            vm.OnLoaded();
+            try {
+                settings.StartTransaction();
+                settings.SetValue("useSetConnectorHighlighting", false);
+                Assert.False(vm.IsConnectorHighlightingShown);
+                settings.RollbackTransaction();
+                Assert.True(vm.IsConnectorHighlightingShown);
+            } finally {
+                vm.OnUnloaded();
+            }
+        }
     }
 }

@@ -1,3 +1,5 @@
+using System.IO;
+using System.Runtime.CompilerServices;
 using bridaLia.AppLogic;
 using bridaLia.Commands;
 using fmInterfaceBase.Commands;
@@ -54,6 +56,26 @@ namespace Tests {
             Assert.False(SetPartName.CanBeExecuted(View.Context(model, a, b)));
             a.SetUserLocked(true);
             Assert.False(SetPartName.CanBeExecuted(View.Context(model, a)));
+        }
+
+        private static string PartFile(string ext, [CallerFilePath] string source = "") =>
+            Path.Combine(Path.GetDirectoryName(source), "Parts", "tetra." + ext);
+
+        [Fact]
+        public void PartsOfEachFormatLandInTheBlankOfTheirSlot() {
+            var model = new DomainModel();
+            model.SetFixture(new Fixture(new FixtureType { ID = "two", NrOfSlots = 2 }));
+            var handler = new CompactLoadObjectHandler();
+            BlankModel slot = model.GetBlankmodelAt(1);
+            Assert.Equal(1, slot.FixtureSlotIdx);
+            Assert.False(handler.CanLoadIntoExistingBlank(slot));
+            slot = model.CreateBlankAt(1, new BlankType { Name = "Zr", Geom = new BlankGeometry() });
+            Assert.True(handler.CanLoadIntoExistingBlank(slot));
+            foreach (string ext in new[] { "stl", "ply", "obj", "off" })
+                Assert.Equal(2, slot.AddPart(new Part(PartFile(ext))).RequiredHeight, 6);
+            Assert.Same(slot, model.GetBlankmodelAt(1));
+            Assert.Equal(4, model.GetParts().Length);
+            Assert.Null(model.GetBlankmodelAt(0).GetBlank());
         }
 
         [Fact]

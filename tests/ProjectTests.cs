@@ -6,6 +6,7 @@ using bridaLia.DataBinding;
 using bridaLia.Commands;
 using fmInterfaceBase.Commands;
 using Sylenix.Dental;
+using Sylenix.Geo;
 using Xunit;
 
 namespace Tests {
@@ -25,6 +26,45 @@ namespace Tests {
                 var loaded = new DomainModel();
                 loaded.LoadProject(file);
                 Assert.Equal(2, loaded.GetParts().Length);
+            } finally {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void SavedProjectOpensWithElementsFeaturesStrategyFrameAndRotation() {
+            string file = Path.Combine(Path.GetTempPath(), "tests_roundtrip.hdproj");
+            try {
+                var model = new DomainModel();
+                model.SetLSMachine(new LSMachine("Sinter 100"));
+                BlankModel bm = model.CreateBlankAt(0, new BlankType { Name = "Zr" });
+                bm.SetBlankZRotation(30);
+                bm.SinterFrame = new SinterFrame(bm) { WallThickness = 2.5 };
+                NestedPart np = bm.AddPart(new Part("a.stl"));
+                np.AddConnector(new Connector(np, new Point3d(1, 2, 3), new Vector3d(1, 0, 0)) { Diameter = 1.5 });
+                np.MillStrategy.Jobs.Add(new MillStrategyJob { Name = "Finish" });
+                np.MillStrategy.Jobs[0].SetCalculate(false, false, false);
+                np.Part.AddPrepLine(new PrepLine(new Polyline3d(new[] { new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(0, 1, 0) }), PrepLineType.MarginLine));
+                np.Part.AddScrewChannel(new ScrewChannel(ScrewChannelType.ScrewChannel, new Point3d(0, 0, 1), new Vector3d(0, 0, 1), 1.2)).AddCorner(new Point3d(1, 1, 1));
+                model.ProjectFile = file;
+                View.Context(model);
+                Assert.True(CommandHandler.GetInstance().CommandExe(new ProjectSave()));
+
+                var loaded = new DomainModel();
+                loaded.LoadProject(file);
+                Assert.Equal("Sinter 100", loaded.GetLSMachine()?.Name);
+                BlankModel lbm = loaded.GetBlankmodelAt(0);
+                NestedPart lnp = lbm.GetParts().Single();
+                Assert.Equal(30, lbm.GetBlankZRotation());
+                Assert.Equal(2.5, lbm.SinterFrame.WallThickness);
+                Connector c = lnp.GetConnectors().Single();
+                Assert.Equal(new[] { 1.5, 2 }, new[] { c.Diameter, c.Position.Y });
+                Assert.False(lnp.MillStrategy.Jobs.Single().GetCalculate(true, false));
+                Assert.Equal(PrepLineType.MarginLine, lnp.Part.GetPrepLines().Single().Type);
+                Assert.Equal(3, lnp.Part.GetPrepLines()[0].Curve.Points.Count);
+                ScrewChannel sc = lnp.Part.GetAllScrewChannels().Single();
+                Assert.Equal(new[] { 1.2, 1 }, new[] { sc.MaxRadius, sc.Center.Z });
+                Assert.Single(sc.GetAllCorners());
             } finally {
                 File.Delete(file);
             }
