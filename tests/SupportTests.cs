@@ -58,6 +58,25 @@ namespace Tests {
             Assert.Equal(new[] { 1.5, 1.5, 1.5 }, np.GetConnectors().Select(c => c.Diameter));
         }
 
+        /// <summary>The connector panel's traverse mode (ConnectorSetViewModel itself can't load here: its PreviewImage is a WPF
+        /// ImageSource): SetTraverse started as the panel starts it, and a click on a part sets a connector of the panel's values
+        /// from it towards its neighbour in the blank (20 mm along x).</summary>
+        [Fact]
+        public void TraverseIsSetTowardsTheNeighbour() {
+            CommandContext cc = PartInView(out NestedPart np, out Point3d middle);
+            NestedPart neighbour = ((BlankModel)cc.Model).AddPart(new Part(np.Part.ModelPath));
+            neighbour.NestedPartToWorldTransformation = Matrix3d.Translation(new Vector3d(20, 0, 0));
+            CommandHandler handler = CommandHandler.GetInstance();
+
+            Assert.True(handler.CommandExe(new SetTraverse(false, 0, 0, 1.5, 0, 0, 0, 0) { ForceResetPartSelection = false }));
+            ((SceneController)cc.Controller).Click(middle.X, middle.Y);
+            handler.EndAllCommands();
+            Connector traverse = Assert.Single(np.GetConnectors());
+            Assert.Equal(1.5, traverse.Diameter);
+            Assert.True(traverse.Direction.X > 0.99);
+            Assert.Empty(neighbour.GetConnectors());
+        }
+
         /// <summary>A 10 x 10 x 5 part in a blank, in a view from the top (middle: its centre in the view), no command running.</summary>
         private static CommandContext PartInView(out NestedPart np, out Point3d middle) {
             string file = Path.Combine(Path.GetTempPath(), "tagpart.stl");

@@ -66,6 +66,7 @@ namespace bridaLia
         public override void OnLoad()
         {
             base.OnLoad();
+            AddMachineProcessControl();
             try
             {
                 // The task info has already been set true in app.xaml by default.
@@ -1256,15 +1257,19 @@ namespace bridaLia
         private bridaLia.Controls.MachineConnect.MachineProcessControl mMachineProcessControl;
 
         /// <summary>
-        /// Opens Machine Connect for the calculation; once it is open, the machine's process is
-        /// shown at the bottom of the views.
+        /// Opens Machine Connect for the calculation.
         /// </summary>
         private void OnMachineConnectRequired(bridaLia.Calculation.CalculationConnect calcConnect)
         {
-            if (!CalculationHandler.Instance.ShowMachineConnect(calcConnect, this) || mMachineProcessControl != null)
-            {
-                return;
-            }
+            CalculationHandler.Instance.ShowMachineConnect(calcConnect, this);
+        }
+
+        /// <summary>
+        /// The machine's process is shown at the bottom of the views once the window has loaded; the
+        /// panel also answers whether VPanel can be opened after a calculation (OpenVPanel).
+        /// </summary>
+        private void AddMachineProcessControl()
+        {
             mMachineProcessControl = new bridaLia.Controls.MachineConnect.MachineProcessControl()
             {
                 VerticalAlignment = VerticalAlignment.Bottom,

@@ -18,7 +18,7 @@ namespace bridaLia.Commands
       /// <summary>
       /// Defines the motion control type.
       /// </summary>
-      SinterframeSetControl mSinterframeSetControl = null;
+      SinterframeControl mSinterframeSetControl = null;
 
       /// <summary>
       /// Defines the key down handler.
@@ -173,7 +173,7 @@ namespace bridaLia.Commands
             return false;
 
          // A fresh control each time; PostExecute releases it and takes it out of the panel.
-         mSinterframeSetControl = new SinterframeSetControl();
+         mSinterframeSetControl = new SinterframeControl();
 
          SetModeOperationManager.Instance.InsertSetModeControl(mSinterframeSetControl, GetLabel(cc), GetIconName(cc));
 

@@ -36,6 +36,9 @@ namespace bridaLia.Controls
                 .FromProperty(ButtonBase.IsPressedProperty, typeof(Button))
                 .AddValueChanged(returnToSetButton, IsMouseOverPressedChanged);
 
+            // The return button confirms the panel, so the set mode ends through its OKClose handler.
+            returnToSetButton.Click += (s, e) => ViewModel?.OnOK();
+
             Loaded += this.OnLoadedFirst;
         }
 

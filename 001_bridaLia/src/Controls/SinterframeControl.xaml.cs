@@ -89,6 +89,29 @@ namespace bridaLia.Controls
             }
         }
 
+        void OnOKClick(object sender, RoutedEventArgs e)
+        {
+            if (ViewModel != null)
+            {
+                ViewModel.OnOK();
+            }
+        }
+
+        /// <summary>
+        /// Called by the sinter frame set mode when it ends; closes as Destroy does.
+        /// </summary>
+        public void OnClosing()
+        {
+            Destroy();
+        }
+
+        /// <summary>
+        /// Called by the sinter frame set mode after OnClosing; the mode has already let go of OKClose.
+        /// </summary>
+        public void OnRelease()
+        {
+        }
+
         /// <summary>
         /// Closing the view model saves the frame settings and ends all running commands.
         /// </summary>

@@ -197,6 +197,17 @@ namespace bridaLia.Controls
             }
         }
 
+        public delegate void OKCloseHandler(object sender);
+        public event OKCloseHandler OKClose;
+
+        /// <summary>
+        /// Raises OKClose; the sinter frame set mode ends on it.
+        /// </summary>
+        public void OnOK()
+        {
+            OKClose?.Invoke(this);
+        }
+
         // events
         private void NotifyPropertyChanged(string propertyName)
         {

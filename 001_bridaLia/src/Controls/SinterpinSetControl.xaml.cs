@@ -38,6 +38,8 @@ namespace bridaLia.Controls
             // AddValueChanged keeps a strong reference to this control until RemoveValueChanged is
             // called, so OnClosing must remove both handlers or the control stays in memory.
             DependencyPropertyDescriptor.FromProperty(ButtonBase.IsPressedProperty, typeof(Button)).AddValueChanged(returnToSetButton, IsMouseOverPressedChanged);
+            // The return button confirms the panel, so the set mode ends through its OKClose handler.
+            returnToSetButton.Click += (s, e) => ViewModel?.OnOK();
    
             Loaded += OnLoadedFirst;
 

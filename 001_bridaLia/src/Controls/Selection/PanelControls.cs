@@ -65,11 +65,6 @@ namespace bridaLia.Controls
         public AdjustPartOnAxisControl() : base(new AdjustPartOnAxisViewModel(), "Form_Operation_AdjustPartOnAxis", "Adjust part on axis", true) { }
     }
 
-    public class SinterframeSetControl : PanelControl<SinterframeSetViewModel>
-    {
-        public SinterframeSetControl() : base(new SinterframeSetViewModel(), "Form_Operation_SetSinterframe", "Set sinter frame", true) { }
-    }
-
     public class HoleControl : PanelControl<PrepareToolViewModel>
     {
         public HoleControl() : base(new PrepareToolViewModel(), "Form_Operation_Hole", "Holes", false) { }

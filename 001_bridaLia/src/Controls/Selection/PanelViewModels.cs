@@ -67,7 +67,6 @@ namespace bridaLia.Controls
     public class PartTagSetViewModel : SetModeViewModel { }
     public class MovePartViewModel : SetModeViewModel { }
     public class AdjustPartOnAxisViewModel : SetModeViewModel { }
-    public class SinterframeSetViewModel : SetModeViewModel { }
 
     /// <summary>Selection panel view model for connectors.</summary>
     public class ConnectorSelectionViewModel : SelectionViewModel
