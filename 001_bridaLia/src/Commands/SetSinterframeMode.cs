@@ -228,6 +228,9 @@ namespace bridaLia.Commands
       /// <returns>Returns true in all cases.</returns>
       public override bool Execute(CommandContext cc)
       {
+         // The frame is set inside this mode, so the panel's view model finds its SetSinterFrame
+         // running when it loads and keeps it in step instead of ending the mode.
+         CommandHandler.GetInstance().CommandExe(new SetSinterFrame());
          return true;
       }
 
