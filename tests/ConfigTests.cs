@@ -66,7 +66,7 @@ namespace Tests {
 
         private static void ReadShippedCatalog() {
             AppDomain domain = AppDomain.CurrentDomain;
-            AppGlobals.Instance().SetValue("catalogpath", (string)domain.GetData("catalogpath"));
+            AppGlobals.Instance().SetValue("configdbpath", (string)domain.GetData("catalogpath"));
             var vm = new NewProjectViewModel();
             vm.OnLoaded();
             domain.SetData("newProjectItems", vm.Collection.Select(i => i.Name).ToArray());

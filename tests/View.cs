@@ -24,7 +24,7 @@ namespace Tests {
                 "<fixturetype id='disc' name='Disc' machinetools='M5;K5'/>" +
                 "<fixturetype id='block' name='Block' machinetools='K5'/>" +
                 "<fixturetype id='any' name='Any'/><millstrategy name='Standard'><job name='Roughing'/></millstrategy></catalog>");
-            AppGlobals.Instance().SetValue("catalogpath", dir);
+            AppGlobals.Instance().SetValue("configdbpath", dir);
             FixtureTypeSet.GetAll();   // the kernel reads and keeps the catalog now
             Directory.Delete(dir, true);
         }

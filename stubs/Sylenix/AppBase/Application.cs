@@ -22,9 +22,19 @@ namespace Sylenix.AppBase {
 
         public AppGlobals AppSettings => AppGlobals.Instance();
 
+        /// <summary>%APPDATA%\&lt;program&gt;: the program's data folder.</summary>
+        private static string DataFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+            Path.GetFileNameWithoutExtension(System.Reflection.Assembly.GetEntryAssembly()?.Location ?? "Sylenix"));
+
         /// <summary>%APPDATA%\&lt;program&gt;\settings.xml</summary>
-        private static string SettingsFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-            Path.GetFileNameWithoutExtension(System.Reflection.Assembly.GetEntryAssembly()?.Location ?? "Sylenix"), "settings.xml");
+        private static string SettingsFile => Path.Combine(DataFolder, "settings.xml");
+
+        /// <summary>The folder settings the application checks at start, and the folder of the data folder each gets when the user has none.</summary>
+        private static readonly Dictionary<string, string> sFolders = new Dictionary<string, string> {
+            { "fixturespath", "Fixtures" }, { "cyclelocalizationdirectory", "CycleLocalization" }, { "calculationpath", "Calculations" } };
+
+        /// <summary>The names of the settings a default defines: those of defaultsettings.xml and the folders.</summary>
+        private static readonly HashSet<string> sDefaultNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "configdbpath" };
 
         /// <summary>Writes the settings of simple types (bool, numbers, text, colors) to SettingsFile, as confirmed: while a
         /// transaction is open (a dialog opened from the settings dialog), its values are not written.</summary>
@@ -44,7 +54,20 @@ namespace Sylenix.AppBase {
         /// over them; AppGlobals calls it when the settings are first used, so no setting is read before.</summary>
         internal static void LoadAppSettings(AppGlobals settings) {
             LoadAppSettings(settings, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "defaultsettings.xml"));
+            sDefaultNames.UnionWith(settings.GetProperties().Concat(sFolders.Keys));
             LoadAppSettings(settings, SettingsFile);
+            // The folders, where the user has none: the catalog's folder (see Catalog) and folders of the data folder.
+            if (settings.GetValue("configdbpath", false, false) == null)
+                settings.SetValue("configdbpath", settings.GetValue("catalogpath") as string ?? AppDomain.CurrentDomain.BaseDirectory);
+            foreach (KeyValuePair<string, string> folder in sFolders.Where(f => settings.GetValue(f.Key, false, false) == null))
+                settings.SetValue(folder.Key, Directory.CreateDirectory(Path.Combine(DataFolder, folder.Value)).FullName);
+        }
+
+        /// <summary>Clears the settings that no default defines and saves the others.</summary>
+        public void ClearUndefinedProperties() {
+            foreach (string name in AppSettings.GetProperties().Where(n => !sDefaultNames.Contains(n)))
+                AppSettings.ClearValue(name);
+            SaveAppSettings();
         }
 
         private static void LoadAppSettings(AppGlobals settings, string file) {

@@ -1,6 +1,7 @@
 // Stand-in for the CAM kernel's property sets (Sylenix.Dental): named values with an overwrite layer and transactions.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 
 namespace Sylenix.Dental {
@@ -54,10 +55,20 @@ namespace Sylenix.Dental {
 
         public bool SetValue(string name, object value, bool overwrite, bool inherit) {
             if (name == null || (mInfos.TryGetValue(name, out PropertyInfo info) && info.IsConstant)) return false;
+            // A text set over a value of another type (a command line's -s:name:value) is converted to that type; one that doesn't convert is refused.
+            object old = GetValue(name, overwrite, inherit);
+            if (value is string text && old != null && !(old is string)) {
+                try { value = TypeDescriptor.GetConverter(old.GetType()).ConvertFromInvariantString(text); } catch (Exception) { return false; }
+            }
             (overwrite ? mOverwrites : mValues)[name] = value;
             // Names are matched in any case and reported in lower case, as the listeners compare them.
             RaiseFieldChanged(name.ToLowerInvariant());
             return true;
+        }
+
+        /// <summary>Removes the value and its overwrite.</summary>
+        public void ClearValue(string name) {
+            if (name != null && mValues.Remove(name) | mOverwrites.Remove(name)) RaiseFieldChanged(name.ToLowerInvariant());
         }
 
         /// <summary>Sets the value only when it isn't set yet.</summary>
@@ -76,7 +87,11 @@ namespace Sylenix.Dental {
         }
         /// <summary>The base values as they stand outside every open transaction: those confirmed so far.</summary>
         public IReadOnlyDictionary<string, object> CommittedValues => (mOuterSaved.Count > 0 ? mOuterSaved.Last() : mSaved)?[0] ?? mValues;
-        public void CommitTransaction() { mSaved = mOuterSaved.Count > 0 ? mOuterSaved.Pop() : null; }
+        /// <summary>Confirms the transaction's values; the outermost commit of the application's settings saves them.</summary>
+        public void CommitTransaction() {
+            mSaved = mOuterSaved.Count > 0 ? mOuterSaved.Pop() : null;
+            if (mSaved == null && this is AppGlobals) Sylenix.AppBase.Application.Instance.SaveAppSettings();
+        }
         public void RollbackTransaction() {
             if (mSaved == null) return;
             Dictionary<string, object>[] before = { mValues, mOverwrites };

@@ -214,8 +214,14 @@ namespace fmInterfaceBase.Commands {
         }
     }
 
-    /// <summary>Named in the command trigger dialog by its label; it does no work of its own in the framework.</summary>
+    /// <summary>Clears the application's settings that no default defines (named in the command trigger dialog by its label).</summary>
     public class ClearUndefinedProperties : InstantCommand {
         public static new LocString GetLabel(CommandContext cc) { return new LocString("Command_ClearUndefinedProperties_Label", "Clear undefined properties"); }
+
+        public override bool Execute(CommandContext cc) {
+            Sylenix.AppBase.Application.Instance.ClearUndefinedProperties();
+            FireCommandEnded();
+            return true;
+        }
     }
 }
