@@ -60,6 +60,9 @@ namespace fmHyperDentExpress
             // The menu bars offer the application commands of the description's toolbars of the same names.
             mainMenuBar.Content = fmWPFApp.UserInterface.UserInterfaceBuilder.GetInstance().GetBasicToolbar("MainMenuBar");
             closeMenuBar.Content = fmWPFApp.UserInterface.UserInterfaceBuilder.GetInstance().GetBasicToolbar("CloseMenuBar");
+            // The shortcuts of the description and the shortcut files become the window's key bindings, as in the compact program.
+            foreach (string command in fmWPFApp.UserInterface.UserInterfaceBuilder.GetInstance().GetShortcutCommands())
+                fmWPFApp.Commands.WPFCommandUtil.AddInputBinding(fmWPFApp.Commands.CommandEntryBuilder.Instance.FindCommandEntry(command));
             WizardStepManager.Instance.OnMainWindowLoad(this);
         }
 

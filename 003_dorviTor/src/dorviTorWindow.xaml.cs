@@ -302,6 +302,14 @@ namespace dorviTor {
         }
 
         /// <summary>
+        /// Loads the part file a macro (or the command line) opens into the tray and hands the tray's parts on.
+        /// </summary>
+        protected override void MacroHandler_OpenObject(string file, string name) {
+            ModelViewHandler.Instance?.TraySceneView?.ModelView?.LoadObject(file, name);
+            MacroHandler_HandlePartsInTray();
+        }
+
+        /// <summary>
         /// This function handles the partsInTray.
         /// </summary>
         protected override void MacroHandler_HandlePartsInTray() {

@@ -52,6 +52,9 @@ namespace bridaLia.Controls
                     continue;
                 }
                 tabs.Items.Add(tab);
+                // Opened from an entry of the settings window, the window shows that entry's page.
+                if (idText[0] == fmWPFApp.Controls.SettingsWindow.OpenedPage)
+                    tabs.SelectedItem = tab;
             }
 
             StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };

@@ -29,6 +29,9 @@ namespace fmWPFApp.Controls
             { "Form_Settings_BlankAdmin_SavedBlanks", "BlankAdminDialog" },
         };
 
+        /// <summary>The string id of the extra page whose command runs now (its dialog shows that page first); null otherwise.</summary>
+        public static string OpenedPage { get; private set; }
+
         private readonly DentalPropertyGrid mGrid = new DentalPropertyGrid();
         private readonly Properties mSettings;
         private string mCategory;
@@ -91,7 +94,15 @@ namespace fmWPFApp.Controls
                 // The page belongs to this window: its command runs inside the settings command (its edits join the
                 // settings transaction) instead of as a new command of the handler, which would end the settings command.
                 Type type = CommandEntryBuilder.Instance.FindCommandEntry(command)?.CmdType;
-                (type != null ? Activator.CreateInstance(type) as fmInterfaceBase.Commands.Command : null)?.Execute(Globals.GetInstance()?.GetCommandContext());
+                OpenedPage = id;
+                try
+                {
+                    (type != null ? Activator.CreateInstance(type) as fmInterfaceBase.Commands.Command : null)?.Execute(Globals.GetInstance()?.GetCommandContext());
+                }
+                finally
+                {
+                    OpenedPage = null;
+                }
             }
             // Built again, as a page's dialog may have changed settings.
             mGrid.SelectedObject = new CategoryDictionary(mSettings, mCategory);

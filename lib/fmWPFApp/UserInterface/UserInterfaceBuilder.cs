@@ -157,6 +157,12 @@ namespace fmWPFApp.UserInterface
             }
         }
 
+        /// <summary>The commands that the description and the shortcut files give a shortcut, each once.</summary>
+        public IEnumerable<string> GetShortcutCommands()
+        {
+            return mRoot.Elements("Shortcut").Select(e => (string)e.Attribute("command")).Distinct(StringComparer.OrdinalIgnoreCase);
+        }
+
         /// <summary>The shortcut text shown beside the command (e.g. "Ctrl+S"), or an empty string.</summary>
         public string GetShortcutText(AppCommand appCmd)
         {

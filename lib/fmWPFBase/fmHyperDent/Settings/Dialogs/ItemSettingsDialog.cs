@@ -39,7 +39,7 @@ namespace fmHyperDent.Settings.Dialogs {
         protected TabPage AddPage(string title, IEnumerable items, Action save, Func<object> create = null, Action<object> discard = null) {
             TabPage page = new TabPage(title);
             PropertyGrid grid = new PropertyGrid { Dock = DockStyle.Fill, Enabled = !mReadOnly };
-            ListBox list = new ListBox { Dock = DockStyle.Left, Width = 240 };
+            ListBox list = new ListBox { Dock = DockStyle.Left, Width = 240, DisplayMember = "Name" };
             if (items != null) foreach (object item in items) if (item != null) { list.Items.Add(item); mUndo += Restorer(item); }
             list.SelectedIndexChanged += (s, e) => grid.SelectedObject = list.SelectedItem;
             if (list.Items.Count > 0) list.SelectedIndex = 0;
