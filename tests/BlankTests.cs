@@ -5,6 +5,8 @@ using bridaLia.Controls;
 using bridaLia.DataBinding;
 using ComboBoxTree;
 using fmHyperDent.AppLogic;
+using fmHyperDent.Commands;
+using fmInterfaceBase.Commands;
 using Sylenix.Dental;
 using Xunit;
 
@@ -65,6 +67,27 @@ namespace Tests {
             Assert.True(nested[0].BoundingBox.Maximum.X <= nested[1].BoundingBox.Minimum.X || nested[1].BoundingBox.Maximum.X <= nested[0].BoundingBox.Minimum.X
                 || nested[0].BoundingBox.Maximum.Y <= nested[1].BoundingBox.Minimum.Y || nested[1].BoundingBox.Maximum.Y <= nested[0].BoundingBox.Minimum.Y);
             Assert.All(parts, p => Assert.Equal(0, p.BoundingBox.Minimum.X));
+        }
+
+        [Fact]
+        public void MovePanelToolsRunWhileMovePartRuns() {
+            var model = new DomainModel();
+            NestedPart np = model.CreateBlankAt(0, new BlankType { Name = "Zr", Height = 20 }).AddPart(BoxPart("m1"));
+            View.SceneContext(model, np);
+            CommandHandler handler = CommandHandler.GetInstance();
+            var move = new MovePart();
+            Assert.True(handler.CommandExe(move));
+            handler.EndCommandsAllowed = false;   // as both programs do while the move panel is open
+            try {
+                Assert.True(handler.CommandExe(new MovePartToBlankTop()));
+                Assert.Equal(10, np.BoundingBox.Maximum.Z, 6);
+                Assert.True(handler.CommandExe(new CenterPart()));
+                Assert.Equal(-2, np.BoundingBox.Minimum.Z, 6);
+                Assert.Same(move, handler.CurrentCommand);
+            } finally {
+                handler.EndCommandsAllowed = true;
+                handler.EndAllCommands();
+            }
         }
 
         [Fact]

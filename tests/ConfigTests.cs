@@ -28,8 +28,8 @@ namespace Tests {
             try {
                 domain.SetData("catalogpath", Path.Combine(dir, "config"));
                 domain.DoCallBack(ReadShippedCatalog);
-                Assert.Equal(new[] { "Mill 5X - Disc holder" }, (string[])domain.GetData("newProjectItems"));
-                Assert.Equal(new[] { "Zirconia 98 x 14 (Zirconia)" }, (string[])domain.GetData("blankTypes"));
+                Assert.Equal(new[] { "Mill 5X - Disc holder", "Mill 5X - Three-slot holder" }, (string[])domain.GetData("newProjectItems"));
+                Assert.Equal(new[] { "Zirconia 98 x 14 (Zirconia)", "Titanium abutment 14 (Titanium)" }, (string[])domain.GetData("blankTypes"));
             } finally {
                 AppDomain.Unload(domain);
             }

@@ -229,7 +229,7 @@ namespace Sylenix.Dental {
 
     public enum BlankModelChooseMode { Color, Empty, DisplayBlankModels }
 
-    /// <summary>Lets the user pick a blank model (fixture slot) in the scene by hovering over its parts.</summary>
+    /// <summary>Lets the user pick a blank model (fixture slot) in the scene by hovering over its parts, its blank or its empty slot, as Mode allows.</summary>
     public class BlankModelSelectControl : IDisposable {
         private readonly DomainModel mModel;
         private readonly Scene mScene;
@@ -251,11 +251,34 @@ namespace Sylenix.Dental {
         public void Hover(uint x, uint y, uint range) {
             HotModelIdx = -1;
             if (mScene == null) return;
-            mScene.GetViewRayAt(x, y, out Point3d near, out _);
+            mScene.GetViewRayAt(x, y, out Point3d near, out Vector3d dir);
             CursorPos = near;
             object hit = mScene.PickSelect(x, y, 0);
             BlankModel bm = (hit as NestedPart)?.Model ?? hit as BlankModel;
-            if (bm != null && (mModel == null || mModel == bm || bm.DomainParent == mModel)) HotModelIdx = bm.FixtureSlotIdx;
+            if (bm != null && (mModel == null || mModel == bm || bm.DomainParent == mModel) && Fits(bm)) { HotModelIdx = bm.FixtureSlotIdx; return; }
+            // else the slot (its blank, or the empty slot) under the cursor
+            for (long i = 0; mModel != null && i < mModel.CountBlankmodels(); i++) {
+                bm = mModel.GetBlankmodelAt(i);
+                if (bm != null && Fits(bm) && DentalGeometry.RayBox(near, dir, SlotBox(bm)) != null) { HotModelIdx = bm.FixtureSlotIdx; return; }
+            }
+        }
+
+        /// <summary>Empty: a slot without a blank; Color: one with a blank; DisplayBlankModels: any.</summary>
+        private bool Fits(BlankModel bm) =>
+            Mode == BlankModelChooseMode.DisplayBlankModels || (bm.GetBlank() == null) == (Mode == BlankModelChooseMode.Empty);
+
+        /// <summary>Space between the fixture's slots, mm.</summary>
+        private const double SlotPitch = 110;
+
+        /// <summary>Where a slot is in the view: the fixture's slots lie side by side along x, SlotPitch apart, slot 0 on the origin;
+        /// the blank's size (diameter, height), that of a 98 x 20 mm disc for an empty slot.</summary>
+        private static BoundingBox3d SlotBox(BlankModel bm) {
+            BlankType t = bm.GetBlank()?.Type;
+            double r = (t?.Geom?.Diameter > 0 ? t.Geom.Diameter : 98) / 2, h = (t?.Height > 0 ? t.Height : 20) / 2, cx = bm.FixtureSlotIdx * SlotPitch;
+            var box = new BoundingBox3d();
+            box.Add(new Point3d(cx - r, -r, -h));
+            box.Add(new Point3d(cx + r, r, h));
+            return box;
         }
 
         public void Dispose() { DetachFromScene(); }

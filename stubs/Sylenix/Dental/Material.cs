@@ -91,7 +91,8 @@ namespace Sylenix.Dental {
         internal static List<BlankType> All => sAll ?? (sAll = Catalog.Items("blanktype").Select(e => new BlankType {
             ID = Catalog.Str(e, "id", Catalog.Str(e, "name")), Name = Catalog.Str(e, "name"), Mat = MaterialSet.Find(Catalog.Str(e, "material")),
             Height = Catalog.Num(e, "height"), UsableHeight = Catalog.Num(e, "usableheight", Catalog.Num(e, "height")),
-            Geom = new BlankGeometry { Name = Catalog.Str(e, "geometry"), Diameter = Catalog.Num(e, "diameter"), Height = Catalog.Num(e, "height"), IsSingleElementBlank = Catalog.Flag(e, "singleelement") },
+            Geom = new BlankGeometry { Name = Catalog.Str(e, "geometry"), Diameter = Catalog.Num(e, "diameter"), Height = Catalog.Num(e, "height"), IsSingleElementBlank = Catalog.Flag(e, "singleelement"),
+                IsPrefabAbutmentBlank = Catalog.Flag(e, "prefababutment"), ImplantPositionDataValid = Catalog.Flag(e, "implantpositions") },
             ColorScheme = new BlankColorScheme { ID = Catalog.Str(e, "colorscheme") }
         }).ToList());
         public BlankType[] GetAll() => All.ToArray();

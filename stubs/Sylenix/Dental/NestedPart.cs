@@ -35,8 +35,15 @@ namespace Sylenix.Dental {
         public Blank Blank => Model?.GetBlank();
         public ObjectMessages Messages => Part.Messages;
 
-        /// <summary>Placement of the nested part in the world.</summary>
-        public Matrix3d NestedPartToWorldTransformation { get => mTrafo; set => Set(mTrafo, value ?? new Matrix3d(), v => mTrafo = v, "Transformation"); }
+        /// <summary>Placement of the nested part in the world; the part's connectors, sinter pins and tags move with it.</summary>
+        public Matrix3d NestedPartToWorldTransformation {
+            get => mTrafo;
+            set {
+                Matrix3d m = (value ?? new Matrix3d()) * mTrafo.Inverse();
+                foreach (PartElement e in GetConnectors().Concat<PartElement>(GetSinterPins()).Concat(GetPartTags())) { e.Position = m * e.Position; e.Direction = m * e.Direction; }
+                Set(mTrafo, value ?? new Matrix3d(), v => mTrafo = v, "Transformation");
+            }
+        }
         /// <summary>Part coordinates to world: the placement after the part's base transformation.</summary>
         public Matrix3d PartToWorldTransformation => mTrafo * Part.BaseTransformation;
         public BoundingBox3d BoundingBox => DentalGeometry.Transform(Part.LocalBox, PartToWorldTransformation);

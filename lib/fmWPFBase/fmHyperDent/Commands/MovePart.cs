@@ -60,6 +60,13 @@ namespace fmHyperDent.Commands {
             return cc.AtLeastOneFreeObjectSelected<NestedPart>().Where(p => p != null && p.MoveAllowed && !p.GetSystemLocked() && !p.GetUserLocked() && !p.GetToolPathsExist()).ToList();
         }
 
+        /// <summary>The move panel's placement tools (centre, to top, to bottom, reset tilting) run while the parts are moved.</summary>
+        public override List<Type> GetValidCommandsInContext(CommandContext cc) {
+            List<Type> list = base.GetValidCommandsInContext(cc);
+            list.Add(typeof(PartPlacementCommand));
+            return list;
+        }
+
         protected override bool Init(CommandContext cc) {
             Parts = MovableParts(cc);
             return Parts.Count > 0;
