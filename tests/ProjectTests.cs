@@ -71,6 +71,28 @@ namespace Tests {
         }
 
         [Fact]
+        public void SavedProjectKeepsPlacementLocks() {
+            string file = Path.Combine(Path.GetTempPath(), "tests_locks.hdproj");
+            try {
+                var model = new DomainModel();
+                NestedPart np = model.CreateBlankAt(0, new BlankType { Name = "Zr" }).AddPart(new Part("a.stl"));
+                model.ProjectFile = file;
+                var tilt = new TiltPartInBlankViewModel();
+                tilt.SetCommandContext(View.SceneContext(model, np));
+                tilt.LockPlacementRotation = true;
+                tilt.LockPlacementZPosition = true;
+                Assert.True(CommandHandler.GetInstance().CommandExe(new ProjectSave()));
+
+                var loaded = new DomainModel();
+                loaded.LoadProject(file);
+                NestedPart lnp = loaded.GetParts().Single();
+                Assert.Equal(new[] { true, false, true }, new[] { lnp.RotationUserLock, lnp.XYPositionUserLock, lnp.ZPositionUserLock });
+            } finally {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void ProjectSaveRefusedWithoutBlankOrUnderSystemLock() {
             Assert.False(ProjectSave.CanBeExecuted(View.Context(new DomainModel())));
             var model = new DomainModel();

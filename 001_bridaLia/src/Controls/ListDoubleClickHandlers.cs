@@ -21,4 +21,14 @@ namespace bridaLia.Controls
                 ProjectItemDoubleClickEvent?.Invoke(ViewModel.SelectedItem);
         }
     }
+
+    public partial class RelocateControl
+    {
+        /// <summary>A double-clicked slot is chosen at once.</summary>
+        private void slotItemsControl_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            if (ViewModel?.SelectedItem != null)
+                ProjectItemDoubleClickEvent?.Invoke(ViewModel.SelectedItem);
+        }
+    }
 }

@@ -123,7 +123,8 @@ namespace bridaLia.Controls
     /// <summary>View model of a new blank: its name, external id and charge (batch) number.</summary>
     public class NewBlankViewModel : EnvironmentStepViewModel
     {
-        public string NameIdentification { get; set; } = string.Empty;
+        /// <summary>Starts from the automatic naming: with indexing, the index after savedBlank_LastIndex (sequential) or a random one.</summary>
+        public string NameIdentification { get; set; } = AutoName();
         public string ExternalID { get; set; } = string.Empty;
         public string Charge { get; set; } = string.Empty;
         public bool ForceExternalIDInput => Sylenix.AppBase.Application.Instance?.AppSettings?.GetValue("forceExternalIDInput") as bool? ?? false;
@@ -131,5 +132,23 @@ namespace bridaLia.Controls
 
         /// <summary>True while the panel fills its fields; validation is skipped then.</summary>
         public bool IsInitializing { get; set; }
+
+        private static string AutoName()
+        {
+            Sylenix.Dental.AppGlobals settings = Sylenix.Dental.AppGlobals.Instance();
+            if (!(bool)settings.GetValue("savedBlanks_AutoNamingParams_Indexing"))
+                return string.Empty;
+            if (!(bool)settings.GetValue("savedBlanks_AutoNamingParams_Indexing_Sequential"))
+                return new System.Random().Next(1, 100000).ToString();
+            return ((int)settings.GetValue("savedBlank_LastIndex") + 1).ToString();
+        }
+
+        /// <summary>A new blank was loaded with the name: sequential indexed naming moves savedBlank_LastIndex on, as the compact load-blank step does.</summary>
+        public static void NameUsed()
+        {
+            Sylenix.Dental.AppGlobals settings = Sylenix.Dental.AppGlobals.Instance();
+            if ((bool)settings.GetValue("savedBlanks_AutoNamingParams_Indexing") && (bool)settings.GetValue("savedBlanks_AutoNamingParams_Indexing_Sequential"))
+                settings.SetValue("savedBlank_LastIndex", (int)settings.GetValue("savedBlank_LastIndex") + 1);
+        }
     }
 }

@@ -448,6 +448,8 @@ namespace fmHyperDentExpress.Controls
                 NewBlankViewModel vm = mManager.BlankViewModel;
                 loaded = CommandHandler.GetInstance().CommandExe(new fmHyperDent.Commands.LoadBlank((double)(type.ScalingX ?? 1), (double)(type.ScalingY ?? 1), (double)(type.ScalingZ ?? 1),
                     type.BlankType, vm.NameIdentification, vm.ExternalID, vm.Charge, (uint)slot) { ZoomOut = false });
+                if (loaded)
+                    NewBlankViewModel.NameUsed();
             }
             else if (mManager.SelectedProject != null)
             {

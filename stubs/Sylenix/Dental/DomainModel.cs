@@ -93,7 +93,7 @@ namespace Sylenix.Dental {
         /// <summary>Empties the project.</summary>
         public void NewProject() {
             foreach (BlankModel bm in mBlankModels.ToArray()) RemoveBlankModel(bm);
-            mFixture = null; mMachinetool = null; mLSMachine = null; ProjectFile = null;
+            SetFixture(null); SetMachinetool(null); SetLSMachine(null); ProjectFile = null;
             FitSlots();
             mUndo.ClearTransactions();
             IsModified = false;
@@ -141,12 +141,12 @@ namespace Sylenix.Dental {
         public void LoadProject(string file) {
             XElement root = XElement.Load(file);
             NewProject();
-            if (Enum.TryParse((string)root.Attribute("type"), out ProjectType pt)) mProjectType = pt;
+            if (Enum.TryParse((string)root.Attribute("type"), out ProjectType pt)) SetProjectType(pt);
             FixtureType ft = FixtureTypeSet.GetAll().FirstOrDefault(f => f.ID == (string)root.Attribute("fixture"));
-            if (ft != null) mFixture = new Fixture(ft);
-            mMachinetool = MachinetoolSet.GetMachinetools().FirstOrDefault(m => m.Name == (string)root.Attribute("machinetool"));
+            if (ft != null) SetFixture(new Fixture(ft));
+            SetMachinetool(MachinetoolSet.GetMachinetools().FirstOrDefault(m => m.Name == (string)root.Attribute("machinetool")));
             string ls = (string)root.Attribute("lsmachine");
-            if (!string.IsNullOrEmpty(ls)) mLSMachine = new LSMachine(ls) { IsInitialized = true };
+            if (!string.IsNullOrEmpty(ls)) SetLSMachine(new LSMachine(ls) { IsInitialized = true });
             foreach (XElement b in root.Elements("blank")) LoadBlank(b, (int?)b.Attribute("slot") ?? 0, out _);
             FitSlots();
             ProjectFile = file;

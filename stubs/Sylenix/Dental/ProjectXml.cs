@@ -14,7 +14,7 @@ namespace Sylenix.Dental {
 
         internal static SinterFrame LoadFrame(BlankModel bm, XElement e) => e == null ? null : Restore(new SinterFrame(bm), e);
 
-        /// <summary>The strategy, elements and features of a nested part (its part's occlusal direction as attribute).</summary>
+        /// <summary>The strategy, elements, placement locks and features of a nested part (its part's occlusal direction as attribute).</summary>
         internal static IEnumerable<object> PartContent(NestedPart np) {
             foreach (object o in PartFeatures(np.Part)) yield return o;
             MillStrategy s = np.MillStrategy;
@@ -25,6 +25,9 @@ namespace Sylenix.Dental {
             foreach (Connector c in np.GetConnectors()) yield return Values("connector", c);
             foreach (SinterPin p in np.GetSinterPins()) yield return Values("sinterpin", p);
             foreach (PartTag t in np.GetPartTags()) yield return Values("tag", t);
+            yield return new XAttribute("rotlock", np.RotationUserLock);
+            yield return new XAttribute("xylock", np.XYPositionUserLock);
+            yield return new XAttribute("zlock", np.ZPositionUserLock);
         }
 
         /// <summary>The features of a part (prep lines, screw channels, pontics, feature curves; its occlusal direction as attribute),
@@ -40,7 +43,7 @@ namespace Sylenix.Dental {
                 yield return new XElement("featurecurve", new XAttribute("type", f.Type), new XAttribute("direction", Format(f.Direction)), Points(f.Curve));
         }
 
-        /// <summary>Gives the nested part (and its part) what PartContent wrote.</summary>
+        /// <summary>Gives the nested part (and its part) what PartContent wrote: features, strategy, elements and placement locks.</summary>
         internal static void LoadPartContent(NestedPart np, XElement e) {
             LoadPartFeatures(np.Part, e);
             XElement s = e.Element("strategy");
@@ -62,6 +65,9 @@ namespace Sylenix.Dental {
             foreach (XElement c in e.Elements("connector")) np.AddConnector(Restore(new Connector(np, null, null), c));
             foreach (XElement p in e.Elements("sinterpin")) np.AddSinterPin(Restore(new SinterPin(np, null, null), p));
             foreach (XElement t in e.Elements("tag")) np.AddPartTag(Restore(new PartTag(np, null, null), t));
+            np.RotationUserLock = (bool?)e.Attribute("rotlock") ?? false;
+            np.XYPositionUserLock = (bool?)e.Attribute("xylock") ?? false;
+            np.ZPositionUserLock = (bool?)e.Attribute("zlock") ?? false;
         }
 
         /// <summary>Gives the part the features PartFeatures wrote, in place of those it has.</summary>
