@@ -93,6 +93,34 @@ namespace Tests {
                 Assert.False(CommandHandler.GetInstance().CommandExe((Command)Activator.CreateInstance(tool)), tool.Name);
         }
 
+        /// <summary>A part already in a blank is prepared as the compact program offers it: the part selection toolbar
+        /// offers the prepare modes, which can start for the one part selected in the blank; the nested prepare view works
+        /// on a copy holding the same part (PrepareNestedSceneView.HandlePartsToPrepareModel), so the prep line set there
+        /// is the part's in the blank.</summary>
+        [Fact]
+        public void PartInABlankIsPrepared() {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(dir, "config", "UIComponents")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            XElement partSelection = XDocument.Load(Path.Combine(dir, "config", "UIComponents", "Compact", "fmUserInterface.xml"))
+                .Descendants("Toolbar").Single(t => (string)t.Attribute("id") == "PartSelection");
+            Assert.Contains(partSelection.Descendants("Command"), c => (string)c.Attribute("id") == nameof(dorviTor.Commands.SetPrepareMode_Prepline));
+            string stl = Path.Combine(Path.GetTempPath(), "nested.stl");
+            File.WriteAllText(stl, "solid p\nvertex 0 -10 0\nvertex 10 -10 0\nvertex 0 0 8\nendsolid p\n");
+            NestedPart inBlank = new BlankModel().AddPart(new Part(stl));
+            Assert.True(dorviTor.Commands.SetPrepareMode.CanBeExecuted(View.Context(inBlank.Model, inBlank)));
+
+            var prepareView = new BlankModel(bSceneLight: true);
+            CommandContext cc = View.SceneContext(prepareView, prepareView.AddPart(inBlank.Part));
+            CommandHandler handler = CommandHandler.GetInstance();
+            handler.EndAllCommands();
+            Assert.True(handler.CommandExe(new FindPrepLine_Manual()));
+            foreach (int[] p in new[] { new[] { 20, 20 }, new[] { 80, 20 }, new[] { 50, 80 }, new[] { 20, 20 } })
+                ((SceneController)cc.Controller).Click(p[0], p[1]);
+            handler.EndAllCommands();
+            Assert.Single(inBlank.Part.GetPrepLines());
+        }
+
         [Fact]
         public void ScrewChannelCategoryChangeRefreshesItsItem() {
             var channel = new ScrewChannel(ScrewChannelType.ScrewChannel, null, null, 1.0);

@@ -13,7 +13,7 @@ namespace bridaLia
         private Border mDeactivationMask;
 
         /// <summary>Covers the window's controls with a dark mask that blocks input, or removes it.</summary>
-        public void ShowDeactivationMask(bool show)
+        public override void ShowDeactivationMask(bool show)
         {
             Panel container = GetBaseControlContainer() as Panel;
             if (container == null)

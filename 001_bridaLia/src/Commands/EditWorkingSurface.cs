@@ -556,8 +556,8 @@ namespace bridaLia.Commands
                         switch (EditWorkingSurfaceMode)
                         {
                             case EditWorkingSurfaceMode.FeatureCurve:
-                                // Feature curve types other than Projected and Open are not saved
-                                // here, but the curve is still reset.
+                                // An arch curve or alveolar ridge is created with its type like an
+                                // open curve; the curve is reset in any case.
                                 switch (FeatureCurveType)
                                 {
                                     case FeatureCurveType.Projected:
@@ -565,6 +565,10 @@ namespace bridaLia.Commands
                                         break;
                                     case FeatureCurveType.Open:
                                         Part.CreateFeatureCurve(v, p, FeatureCurveType.Open);
+                                        break;
+                                    case FeatureCurveType.ArchCurve:
+                                    case FeatureCurveType.AlveolarRidge:
+                                        Part.CreateFeatureCurve(v, p, FeatureCurveType);
                                         break;
                                 }
                                 break;

@@ -74,7 +74,8 @@ namespace bridaLia.Controls
 
         /// <summary>
         /// Tilts the part being prepared so that the current view direction becomes its milling
-        /// direction, the direction RotateToMillDir views along.
+        /// direction, the direction RotateToMillDir views along. The tilt goes into the part's base
+        /// transformation, which the prepare view's copy shares with the part in the blank or tray.
         /// </summary>
         public void SetMillDirFromView()
         {
@@ -90,7 +91,8 @@ namespace bridaLia.Controls
                 axis = new Sylenix.Geo.Vector3d(1, 0, 0);   // view ray along the tool axis: nothing or a half turn
             Sylenix.Geo.BoundingBox3d box = part.BoundingBox;
             Sylenix.Geo.Point3d center = box.IsEmpty ? point : new Sylenix.Geo.Point3d((box.Minimum.X + box.Maximum.X) / 2, (box.Minimum.Y + box.Maximum.Y) / 2, (box.Minimum.Z + box.Maximum.Z) / 2);
-            part.NestedPartToWorldTransformation = Sylenix.Geo.Matrix3d.Rotation(angle, axis, center) * part.NestedPartToWorldTransformation;
+            Sylenix.Geo.Matrix3d placement = part.NestedPartToWorldTransformation;
+            part.Part.BaseTransformation = placement.Inverse() * Sylenix.Geo.Matrix3d.Rotation(angle, axis, center) * placement * part.Part.BaseTransformation;
             scene.raise_ScenePaint();
             RequiredHeightChanged?.Invoke(RequiredHeight);
         }

@@ -372,6 +372,7 @@ namespace fmHyperDentExpress.Companion
         public override void StepBegin()
         {
             HasEnded = false;
+            HandleContentWasLoaded();
             bridaLia.AppLogic.ModelViewHandler.Instance?.UsePreparePartView();
         }
 
@@ -380,6 +381,8 @@ namespace fmHyperDentExpress.Companion
             if (HasEnded)
                 return;
             HasEnded = true;
+            // The mask a cancel without loaded content leaves goes when the next step begins.
+            (Globals.GetInstance()?.GetMainAppWindow() as fmWPFBase.Window.ExtendedWindow)?.ShowDeactivationMask(false);
             fmInterfaceBase.Commands.CommandHandler.GetInstance()?.EndAllCommands();
             // The prepared parts are saved (as the compact prepare panel saves them on closing): the in-queue
             // hands them on from their files.
@@ -408,6 +411,19 @@ namespace fmHyperDentExpress.Companion
                 }
             }
             HandPartsToPanel();
+        }
+
+        /// <summary>
+        /// Puts the prepared parts back into the tray when they go on into a blank (as the compact prepare panel does
+        /// on closing); the step that loads them takes the tray's parts.
+        /// </summary>
+        public void PutPartsIntoTray()
+        {
+            Sylenix.Dental.BlankModel trayBlank = bridaLia.AppLogic.ModelViewHandler.Instance?.TraySceneView?.Model?.GetBlankmodelAt(0);
+            if (trayBlank == null || !WizardStep_PreparePartInqueue_OK.Instance.PartsLoadIntoBlank)
+                return;
+            foreach (Sylenix.Dental.NestedPart nPart in mParts)
+                trayBlank.AddPart(nPart.Part);
         }
 
         /// <summary>Hands the parts put into the collection last to the view model of the prepare view's panel.</summary>

@@ -35,11 +35,17 @@ namespace fmHyperDentExpress.Controls
             Content = new ScrollViewer { Content = mPanel, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
         }
 
-        protected void AddStepButton(string textID, string text, string stepID)
+        /// <summary>Adds a button that sets the step (after running before, when given).</summary>
+        protected Button AddStepButton(string textID, string text, string stepID, Action before = null)
         {
             Button button = new Button { Content = MultiLanguageUtil.TranslateStringID(textID, text), Margin = new Thickness(2) };
-            button.Click += (s, e) => WizardStepManager.Instance.SetToWizardStep(stepID);
+            button.Click += (s, e) =>
+            {
+                before?.Invoke();
+                WizardStepManager.Instance.SetToWizardStep(stepID);
+            };
             mPanel.Children.Add(button);
+            return button;
         }
 
         /// <summary>
@@ -245,6 +251,8 @@ namespace fmHyperDentExpress.Controls
             AddStepButton("Form_Output_CalcToolPaths", "Calculate toolpaths", WizardStep_CheckUp_CalculateToolpaths.ID);
             AddStepButton("Form_Output_CalcToolPathsInBatch", "Send to batch calculation", WizardStep_CheckUp_SendToBatch.ID);
             AddStepButton("Form_Output_CalcSlicing", "Calculate slicing", WizardStep_CheckUp_CalculateSlicing.ID);
+            // A part already in a blank is prepared in the nested prepare step, offered while it can begin.
+            AddStepButton("Form_Workflow_EditPart", "Edit part", WizardStep_PreparePartNested.ID).SetBinding(IsEnabledProperty, new Binding("IsEditPartAvailable"));
             Loaded += OnLoadedFirst;
             Loaded += (s, e) => ViewModel?.OnLoaded();
             Loaded += (s, e) => ViewModel?.OnMessagesUpdate();
@@ -363,6 +371,9 @@ namespace fmHyperDentExpress.Controls
         private bool OnGetFocusedPartsInStep(bool onlyValidParts, out List<NestedPart> focusedParts)
         {
             focusedParts = new List<NestedPart>();
+            // The panel stays attached until WPF unloads it; only the load-parts step takes its parts from the queue.
+            if (WizardStepManager.Instance.WizardStep_Current != WizardStep_LoadParts.Instance)
+                return true;
             TraySceneView tray = ModelViewHandler.Instance?.TraySceneView;
             IModelView modelView = tray?.ModelView;
             if (modelView == null)
@@ -479,7 +490,8 @@ namespace fmHyperDentExpress.Controls
             AddPartToolPanel();
             AddSelectionPanel(true);
             HostPrepareToolPanels();
-            AddStepButton("General_OK", "OK", WizardStep_OK.ID);
+            // The prepared parts go back into the tray before the step ends, so the step loading them into a blank finds them.
+            AddStepButton("General_OK", "OK", WizardStep_OK.ID, WizardStep_PrepareInqueue.Instance.PutPartsIntoTray);
             AddStepButton("General_Cancel", "Cancel", WizardStep_Cancel.ID);
         }
     }

@@ -72,5 +72,25 @@ namespace fmHyperDentExpress.Operation
         {
             return Get(Prepare_PreparationLineID, () => new PreparationLineSelectionPrepareControl(model, selectedObjects), c => c.UpdateFromModel(model, selectedObjects));
         }
+
+        protected override FrameworkElement GetPrepare_FeatureCurveControl(BlankModel model, List<object> selectedObjects)
+        {
+            return Get(Prepare_FeatureCurveID, () => new FeatureCurveSelectionPrepareControl(model, selectedObjects), c => c.UpdateFromModel(model, selectedObjects));
+        }
+
+        /// <summary>An implant interface has its panel, any other hole or screw channel the hole panel (as in the compact program).</summary>
+        protected override FrameworkElement GetPrepare_ImplantInterfaceControl(BlankModel model, List<object> selectedObjects)
+        {
+            if (!((selectedObjects?.Count > 0 ? selectedObjects[0] : null) is ScrewChannel channel))
+                return null;
+            if (channel.Type == ScrewChannelType.ImplantHole)
+                return Get(Prepare_ImplantInterfaceID, () => new ImplantInterfaceSelectionPrepareControl(model, selectedObjects), c => c.UpdateFromModel(model, selectedObjects));
+            return Get(Prepare_AnyHoleID, () => new HoleSelectionPrepareControl(model, selectedObjects), c => c.UpdateFromModel(model, selectedObjects));
+        }
+
+        protected override FrameworkElement GetPrepare_PonticControl(BlankModel model, List<object> selectedObjects)
+        {
+            return Get(Prepare_PonticID, () => new PonticSelectionPrepareControl(model, selectedObjects), c => c.UpdateFromModel(model, selectedObjects));
+        }
     }
 }

@@ -113,6 +113,9 @@ namespace dorviTor.Controls
             ObservableRangeCollection<PartItem> selectedItems = partInqueueControl?.ViewModel?.SelectedItems;
             // Sized to the selection count, or 0 with no selection.
             focusedParts = new List<NestedPart>(selectedItems?.Count ?? 0);
+            // The panel stays attached until WPF unloads it; only the load-parts step takes its parts from the queue.
+            if (WizardStepManager.Instance.WizardStep_Current != WizardStep_LoadParts.Instance)
+                return true;
             try
             {
                 TraySceneView traySceneView = ModelViewHandler.Instance?.TraySceneView;

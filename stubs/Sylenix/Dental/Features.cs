@@ -155,12 +155,12 @@ namespace Sylenix.Dental {
         public Point3d PlanePoint { get; set; }
         public Vector3d PlaneNormal { get; set; } = new Vector3d(0, 0, 1);
 
-        /// <summary>The outline as polyline, points closer than tolerance merged; closed repeats the first point.</summary>
-        public Polyline3d ToPolyline(bool closed, double tolerance) {
+        /// <summary>The outline as polyline, points closer than tolerance merged; unless open, it repeats the first point.</summary>
+        public Polyline3d ToPolyline(bool open, double tolerance) {
             var pts = new List<Point3d>();
             foreach (Point3d p in Spline)
                 if (pts.Count == 0 || pts[pts.Count - 1].DistanceTo(p) > tolerance) pts.Add(new Point3d(p));
-            if (closed && pts.Count > 2) pts.Add(new Point3d(pts[0]));
+            if (!open && pts.Count > 2) pts.Add(new Point3d(pts[0]));
             return new Polyline3d(pts);
         }
     }

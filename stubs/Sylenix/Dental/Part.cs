@@ -69,7 +69,9 @@ namespace Sylenix.Dental {
         public bool IsPrepared { get; private set; }
         public Properties UserProperties { get; } = new Properties();
         public ObjectMessages Messages { get; } = new ObjectMessages();
-        public Matrix3d BaseTransformation { get; set; } = new Matrix3d();
+        private Matrix3d mBaseTransformation = new Matrix3d();
+        /// <summary>Part coordinates to those the part is placed in (its milling direction along -z); kept in the info file.</summary>
+        public Matrix3d BaseTransformation { get => mBaseTransformation; set => Set(mBaseTransformation, value ?? new Matrix3d(), v => mBaseTransformation = v, "BaseTransformation"); }
         public Material IntendedMaterial { get; set; }
         public string IntendedColor { get; set; }
         public Machinetool IntendedMachine { get; set; }

@@ -27,10 +27,11 @@ namespace Sylenix.Dental {
             foreach (PartTag t in np.GetPartTags()) yield return Values("tag", t);
         }
 
-        /// <summary>The features of a part (prep lines, screw channels, pontics, feature curves; its occlusal direction as attribute),
-        /// kept with a project's nested part and in the part's own info file.</summary>
+        /// <summary>The features of a part (prep lines, screw channels, pontics, feature curves; its occlusal direction and
+        /// base transformation as attributes), kept with a project's nested part and in the part's own info file.</summary>
         internal static IEnumerable<object> PartFeatures(Part part) {
             yield return new XAttribute("occlusal", Format(part.OcclusalInsertionDirection));
+            yield return new XAttribute("base", DomainModel.FormatMatrix(part.BaseTransformation));
             foreach (PrepLine l in part.GetPrepLines()) yield return Values("prepline", l, Points(l.Curve));
             foreach (ScrewChannel c in part.GetAllScrewChannels())
                 yield return Values("screwchannel", c, new XAttribute("center", Format(c.Center)),
@@ -67,6 +68,7 @@ namespace Sylenix.Dental {
         /// <summary>Gives the part the features PartFeatures wrote, in place of those it has.</summary>
         internal static void LoadPartFeatures(Part part, XElement e) {
             if (e.Attribute("occlusal") != null) part.OcclusalInsertionDirection = (Vector3d)Parse((string)e.Attribute("occlusal"), typeof(Vector3d));
+            if (e.Attribute("base") != null) part.BaseTransformation = DomainModel.ParseMatrix((string)e.Attribute("base"));
             foreach (DomainObject f in part.GetPrepLines().Concat<DomainObject>(part.GetAllScrewChannels()).Concat(part.GetPonticPositions()).Concat(part.GetFeatureCurves()))
                 f.SetDeleted();
             foreach (XElement l in e.Elements("prepline")) part.AddPrepLine(Restore(new PrepLine(LoadPoints(l), PrepLineType.None), l));

@@ -57,7 +57,7 @@ namespace fmWPFBase.Window
         }
 
         /// <summary>Covers the window's content with a dark, input-blocking mask while show is true.</summary>
-        public void ShowDeactivationMask(bool show) {
+        public virtual void ShowDeactivationMask(bool show) {
             if (!(Content is UIElement content))
                 return;
             AdornerLayer layer = AdornerLayer.GetAdornerLayer(content);
