@@ -12,10 +12,13 @@ namespace bridaLia
     {
         private Border mDeactivationMask;
 
-        /// <summary>Covers the window's controls with a dark mask that blocks input, or removes it.</summary>
+        /// <summary>
+        /// Covers the window's views with a dark mask that blocks their input, or removes it; the operation panel
+        /// stays usable, so the next step can begin (a cancel that leaves no content deactivates the empty view).
+        /// </summary>
         public override void ShowDeactivationMask(bool show)
         {
-            Panel container = GetBaseControlContainer() as Panel;
+            Panel container = GetViewContainer() as Panel;
             if (container == null)
                 return;
             if (mDeactivationMask == null)

@@ -385,9 +385,10 @@ namespace fmHyperDentExpress.Companion
             (Globals.GetInstance()?.GetMainAppWindow() as fmWPFBase.Window.ExtendedWindow)?.ShowDeactivationMask(false);
             fmInterfaceBase.Commands.CommandHandler.GetInstance()?.EndAllCommands();
             // The prepared parts are saved (as the compact prepare panel saves them on closing): the in-queue
-            // hands them on from their files.
+            // hands them on from their files. Parts a cancel deleted keep their files as they were.
             foreach (Sylenix.Dental.NestedPart part in mParts)
-                new Sylenix.Dental.PartSaver(part).DoAutosave();
+                if (!part.IsDeleted())
+                    new Sylenix.Dental.PartSaver(part).DoAutosave();
         }
 
         private List<Sylenix.Dental.NestedPart> mParts = new List<Sylenix.Dental.NestedPart>();
