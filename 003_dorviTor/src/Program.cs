@@ -25,6 +25,8 @@ namespace dorviTor
             }
             CommandLineHandler.EvaluateCommandLineParameters(settings);
             new fmWPFApp.UserInterface.ApplicationWPF().Run(new dorviTorWindow());
+            // The settings set while the program ran (e.g. the blank naming index, the filter states) are kept for the next start.
+            hyperDENTApp.Instance.SaveAppSettings();
             Globals.GetInstance()?.Destroy();
             // A bad command line (see CommandLineHandler) ends the program with its exit code.
             return Sylenix.Utils.ExitCode.LastErrorCode;
