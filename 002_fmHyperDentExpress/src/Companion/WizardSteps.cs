@@ -425,6 +425,7 @@ namespace fmHyperDentExpress.Companion
                 return;
             foreach (Sylenix.Dental.NestedPart nPart in mParts)
                 trayBlank.AddPart(nPart.Part);
+            WizardStep_PreparePartInqueue_OK.Instance.PartsInTray = true;
         }
 
         /// <summary>Hands the parts put into the collection last to the view model of the prepare view's panel.</summary>
@@ -454,10 +455,14 @@ namespace fmHyperDentExpress.Companion
         /// <summary>Step that loads them (LoadBlank or LoadPartsIntoBlank).</summary>
         public string NextStepID { get; private set; }
 
+        /// <summary>Whether the prepared parts were put back into the tray, from where they go on (dropped parts are not in the in-queue).</summary>
+        public bool PartsInTray { get; set; }
+
         public void SetPartsLoadIntoBlank(bool loadIntoBlank, string nextStepID = null)
         {
             PartsLoadIntoBlank = loadIntoBlank;
             NextStepID = loadIntoBlank ? nextStepID : null;
+            PartsInTray = false;
         }
     }
 

@@ -375,6 +375,12 @@ namespace fmHyperDentExpress.Controls
             if (WizardStepManager.Instance.WizardStep_Current != WizardStep_LoadParts.Instance)
                 return true;
             TraySceneView tray = ModelViewHandler.Instance?.TraySceneView;
+            // Prepared parts put back into the tray (a drop's parts among them) go on from there.
+            if (WizardStep_PreparePartInqueue_OK.Instance.PartsInTray)
+            {
+                focusedParts.AddRange(tray?.Model?.GetParts() ?? new NestedPart[0]);
+                return true;
+            }
             IModelView modelView = tray?.ModelView;
             if (modelView == null)
                 return false;
