@@ -154,6 +154,9 @@ namespace fmInterfaceBase.Commands {
             if (!mContexts.ContainsKey(cmd))
                 return;   // already cleaned up
             cmd.MarkEnded();
+            // The commands that interrupted it end with it, the top one first, so each takes its own input handlers off.
+            while (mStack.Contains(cmd) && CurrentCommand != cmd)
+                Cancel(CurrentCommand);
             cmd.EndedCallback = null;
             bool wasCurrent = cmd == CurrentCommand;
             mStack.Remove(cmd);
@@ -166,7 +169,7 @@ namespace fmInterfaceBase.Commands {
             CommandEndedEvent?.Invoke(cmd);
 
             Command resumed = wasCurrent ? CurrentCommand : null;
-            if (resumed != null) {
+            if (resumed != null && !resumed.HasEnded) {
                 mContexts.TryGetValue(resumed, out CommandContext rc);
                 resumed.EndedCallback = OnCommandFired;
                 if (!resumed.PreExecuteOnResume || resumed.PreExecute(rc))
