@@ -1257,21 +1257,27 @@ namespace bridaLia
         private bridaLia.Controls.MachineConnect.MachineProcessControl mMachineProcessControl;
 
         /// <summary>
-        /// Opens Machine Connect for the calculation.
+        /// Opens Machine Connect for the calculation; once it is open, the machine's process is
+        /// shown at the bottom of the views.
         /// </summary>
         private void OnMachineConnectRequired(bridaLia.Calculation.CalculationConnect calcConnect)
         {
-            CalculationHandler.Instance.ShowMachineConnect(calcConnect, this);
+            if (CalculationHandler.Instance.ShowMachineConnect(calcConnect, this) && mMachineProcessControl != null)
+            {
+                mMachineProcessControl.Visibility = Visibility.Visible;
+            }
         }
 
         /// <summary>
-        /// The machine's process is shown at the bottom of the views once the window has loaded; the
-        /// panel also answers whether VPanel can be opened after a calculation (OpenVPanel).
+        /// The machine process panel is there, hidden, once the window has loaded, so it answers
+        /// whether VPanel can be opened after a calculation (OpenVPanel); it covers the bottom of
+        /// the views only once Machine Connect is open.
         /// </summary>
         private void AddMachineProcessControl()
         {
             mMachineProcessControl = new bridaLia.Controls.MachineConnect.MachineProcessControl()
             {
+                Visibility = Visibility.Collapsed,
                 VerticalAlignment = VerticalAlignment.Bottom,
                 Margin = new Thickness(5)
             };
