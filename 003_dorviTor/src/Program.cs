@@ -14,14 +14,15 @@ namespace dorviTor
         {
             Globals.Create();
             // The command line goes over the settings the kernel has loaded. The overlay named on it
-            // selects the overlay's shortcuts; the other flags are the handler's, so the
+            // selects the overlay's shortcuts for this start only: it is set in the overwrite layer,
+            // which is read but not saved; the other flags are the handler's, so the
             // overlay is taken whatever else is given.
             AppGlobals settings = hyperDENTApp.Instance.AppSettings;
             CommandLineOptions options = new CommandLineOptions();
             options.Parse(args);
             if (options.Overlay != null)
             {
-                settings.SetValue("overlayid", options.Overlay);
+                settings.SetValue("overlayid", options.Overlay, true, false);
             }
             CommandLineHandler.EvaluateCommandLineParameters(settings);
             new fmWPFApp.UserInterface.ApplicationWPF().Run(new dorviTorWindow());
