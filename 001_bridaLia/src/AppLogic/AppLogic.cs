@@ -774,6 +774,8 @@ namespace bridaLia.AppLogic
 							OpenObject(mLoadFile, System.IO.Path.GetFileNameWithoutExtension(mLoadFile));
 					}
 
+					if (!StringUtil.EqualsNonCaseSensitive(extension, @".hdmacro") && mResultSync != null)
+						lock (mResultSync) { Monitor.PulseAll(mResultSync); }
 					mResultSync = null;
 					mLoadFile = null;
 				}
