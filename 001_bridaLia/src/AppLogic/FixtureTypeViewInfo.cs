@@ -108,6 +108,11 @@ namespace bridaLia.AppLogic
                 return;
             }
 
+            if (!System.IO.Directory.Exists(sFixturesPath))
+            {
+                return;
+            }
+
             string[] filenames = System.IO.Directory.GetFiles(sFixturesPath, "*." + "view");
             if ((filenames == null) || (filenames.Length == 0))
             {
@@ -178,9 +183,8 @@ namespace bridaLia.AppLogic
                         }
                         if (fixtureNode == null)
                         {
-                            // This leaves the whole read, not just this file. Files after one
-                            // without a matching fixture are never loaded.
-                            return;
+                            // This skips only this file; the remaining files are still read.
+                            continue;
                         }
 
                         string sImagesDir = string.Empty;
@@ -210,9 +214,8 @@ namespace bridaLia.AppLogic
                         }
                         if (slotposNode == null)
                         {
-                            // Here too, a missing slotpos stops the reading of all the remaining
-                            // files.
-                            return;
+                            // Here too, this skips only this file.
+                            continue;
                         }
 
                         List<List<int>> rows = new List<List<int>>();
