@@ -112,8 +112,8 @@ namespace bridaLia.AppLogic
                 UIElement uiElement = null;
                 if (mCmdToUIElement.TryGetValue(which, out uiElement))
                 {
-                    // The map entry is not removed here, so the command and its control stay
-                    // referenced.
+                    // The map entry is removed as well, so the command and its control are released.
+                    mCmdToUIElement.Remove(which);
                     mainContainer.Remove(uiElement);
                 }
             }
