@@ -426,7 +426,7 @@ namespace bridaLia.AppLogic
 
 			if (!string.IsNullOrEmpty(customImage)
 			    && File.Exists(customImage)
-			    && (File.GetCreationTime(partFile) < File.GetCreationTime(customImage)))
+			    && (File.GetLastWriteTime(partFile) < File.GetLastWriteTime(customImage)))
 			{
 				// file is still up to date
 
