@@ -16,6 +16,8 @@ namespace bridaLia.AppLogic
 
         private bool disposed;
 
+        private readonly System.Collections.Generic.List<Sylenix.Dental.NestedPart> mDisabledParts = new System.Collections.Generic.List<Sylenix.Dental.NestedPart>();
+
         public override string ID => SceneID;
 
         public override Sylenix.Utils.LocString Label
@@ -173,8 +175,9 @@ namespace bridaLia.AppLogic
                     Sylenix.Dental.NestedPart lastPart = blankModel.AddPart(part.Part);
                     mObjectSelection.Add(lastPart);
                     // Dependent updates stay off on the nesting part while it is being prepared;
-                    // Unload turns them back on for parts still selected in the nesting scene.
+                    // Unload turns them back on for every part sent to the tray.
                     part.UpdateDependents = false;
+                    mDisabledParts.Add(part);
                     selection?.Add(part);
                 }
             }
@@ -245,9 +248,14 @@ namespace bridaLia.AppLogic
                 }
             }
             
-            // Re-enables dependent updates that HandlePartsToPrepareModel turned off, but only for
-            // parts still selected in nesting; a part deselected in between keeps updates
-            // disabled.
+            // Re-enables dependent updates that HandlePartsToPrepareModel turned off.
+            foreach (Sylenix.Dental.NestedPart disabledPart in mDisabledParts)
+            {
+                disabledPart.UpdateDependents = true;
+            }
+            mDisabledParts.Clear();
+
+            // Also re-enables dependent updates on parts still selected in nesting.
             Sylenix.Dental.ObjectSelection objectSelection = ModelViewHandler.Instance?.NestingSceneView?.ObjectSelection;
             if (objectSelection != null)
             {
