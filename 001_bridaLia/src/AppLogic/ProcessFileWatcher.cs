@@ -44,6 +44,10 @@ namespace bridaLia.AppLogic
 
         private FileSystemWatcher mFileWatcher = null;
 
+        // Context and thread of the creator; watcher events are handed back to it.
+        private System.Threading.SynchronizationContext mSyncContext = System.Threading.SynchronizationContext.Current;
+        private int mSyncThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
+
         private List<Timer> mFileReadyTimers = new List<Timer>();
         private Timer mProcessTimer = null;
 
@@ -157,6 +161,13 @@ namespace bridaLia.AppLogic
         /// <param name="e"></param>
         private void OnFileChanged(object sender, FileSystemEventArgs e)
         {
+            // run on the creator thread so timers and the map are used from one thread only
+            if (this.mSyncContext != null && System.Threading.Thread.CurrentThread.ManagedThreadId != this.mSyncThreadId)
+            {
+                this.mSyncContext.Post(state => { if (!this.disposed) this.OnFileChanged(sender, e); }, null);
+                return;
+            }
+
             // check exist
             if (!File.Exists(e.FullPath))
             {
