@@ -503,7 +503,7 @@ namespace bridaLia.Calculation
                                 // Otherwise the loaded name must appear inside the required name,
                                 // case-sensitively. Required "Ball 2.0 mm" with loaded "Ball 2.0"
                                 // passes; loaded "Ball 2.5" does not. Two empty names pass.
-                                if (isAvailable && !toolCalc.Name.Contains(curToolStock.Name))
+                                if (isAvailable && !string.IsNullOrEmpty(toolCalc.Name) && !toolCalc.Name.Contains(curToolStock.Name))
                                 {
                                     isAvailable = false;
                                     desiredName = toolCalc.Name;
