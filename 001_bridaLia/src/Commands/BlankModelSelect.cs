@@ -239,7 +239,7 @@ namespace bridaLia.Commands
 			// selection-changed event is off until then.
 			mSelectionChangesDisabled = cc.Selection.DisableChanges;
 			mCc.Selection.EnableSelectionChangedEvent = false;
-			mCc.Selection.DisableChanges = false;
+			mCc.Selection.DisableChanges = true;
 
 			SetHoverCursor(new MouseEventArgs(new Point(), MouseButtonStates.None, MouseButtonStates.None, MouseButtonStates.None));
 
