@@ -158,6 +158,8 @@ namespace bridaLia.Commands
 			}
 			mWorkingSurfaceEditControl = null;
 
+			EnableRotating(true);
+
 			if (mMouseMoveHandler != null)
 			{
 				cc.NavigationStack.PopMouseMoveHandler();
