@@ -281,7 +281,7 @@ namespace bridaLia.Commands
         {
             bool restoreDefaultCursor = false;
             //If Rough curve is empty
-            if (mSurface.Spline != null && mSurface.Spline.Count == 0)
+            if (mSurface != null && mSurface.Spline != null && mSurface.Spline.Count == 0)
             {
                 var prepLine = ((Sylenix.Graphics.Scene)mCc.Scene).PickSelect((uint)e.Position.X, (uint)e.Position.Y, 4) as PrepLine;
                 if (prepLine != null && prepLine.Type == PrepLineType.MARGINLINE)
@@ -396,7 +396,7 @@ namespace bridaLia.Commands
             mMouseLMouseUpHandler = null;
 
             //If Rough curve is empty
-            if (mSurface.Spline != null && mSurface.Spline.Count == 0)
+            if (mSurface != null && mSurface.Spline != null && mSurface.Spline.Count == 0)
             {
                 var prepLine = ((Sylenix.Graphics.Scene)mCc.Scene).PickSelect((uint)e.Position.X, (uint)e.Position.Y, 4) as PrepLine;
                 if (prepLine != null && prepLine.Type == PrepLineType.MARGINLINE)
