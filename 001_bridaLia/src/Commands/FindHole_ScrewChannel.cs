@@ -258,7 +258,8 @@ namespace bridaLia.Commands
                                 mMinCylinderLength);
                             mCc.Model.GetUndoManager().CommitTransaction();
                         }
-                        mCc.Model.GetUndoManager().RollbackTransaction();
+                        else
+                            mCc.Model.GetUndoManager().RollbackTransaction();
                     }
                 }
                 catch
