@@ -181,6 +181,7 @@ namespace bridaLia.Commands
         public override void PostExecute(CommandContext cc)
         {
             ResetCornerSelection();
+            cc.Selection.DisableChanges = mSelectionChangesDisabled;
             DisposeScrewChannelSelectionChangedEvent();
             if (CornerSelectionChangedEvent != null)
             {
