@@ -183,7 +183,7 @@ namespace bridaLia.Commands
 
 						if (pp != null)
 						{
-							mPart.FindPrepLineNear(pp, (double)mAngle, mPrepType);
+							pickObject.FindPrepLineNear(pp, (double)mAngle, mPrepType);
 						}
 					}
 				}
