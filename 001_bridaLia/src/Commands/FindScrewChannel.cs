@@ -170,7 +170,12 @@ namespace bridaLia.Commands
             if (mMouseLMouseUpHandler != null) cc.NavigationStack.PopMouseUpHandler();
             mMouseLMouseUpHandler = null;
 
-            if (mKeyDownHandler != null) cc.NavigationStack.PopKeyDownHandler();
+            if (mKeyDownHandler != null)
+            {
+                cc.NavigationStack.PopKeyDownHandler();
+                cc.Selection.DisableChanges = mSelectionChangesDisabled;
+                cc.Selection.EnableSelectionChangedEvent = true;
+            }
             mKeyDownHandler = null;
 
             if (mKeyUpHandler != null) cc.NavigationStack.PopKeyUpHandler();
