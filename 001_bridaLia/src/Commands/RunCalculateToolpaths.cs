@@ -568,6 +568,7 @@ namespace bridaLia.Commands
                     if (!mRunSynchron)
                     {
                         FireCommandEnded();
+                        return true;
                     }
                 }
                 catch (Exception ex)
@@ -576,6 +577,7 @@ namespace bridaLia.Commands
                     LocString titleLoc = new LocString("Msg_Title_Error", "Error");
                     CustomMessageBox.ShowMessageBox(ex.Message, titleLoc.GetString(), InformationBoxButtons.OK, InformationBoxIcon.Error);
                     FireCommandEnded();
+                    return true;
                 }
                 logger.Log_Trace("End of method");
             }
@@ -584,8 +586,8 @@ namespace bridaLia.Commands
                 LocString titleLoc = new LocString("Msg_Title_Error", "Error");
                 CustomMessageBox.ShowMessageBox(ex.Message, titleLoc.GetString(), InformationBoxButtons.OK, InformationBoxIcon.Error);
             }
-            // Reached after both success and caught errors, so FireCommandEnded can run twice on
-            // some paths.
+            // Reached after synchronous runs and outer caught errors; paths that already fired
+            // FireCommandEnded return earlier.
             FireCommandEnded();
             return true;
         }
