@@ -91,7 +91,7 @@ namespace bridaLia.Controls
                                 toolbarContainer.Visibility = Visibility.Visible;
                                 toolbarContainer.Children.Add(toolbarGroupBox);
                             }
-                            else
+                            else if (toolbarContainer.Children.Count == 0)
                             {
                                 toolbarContainer.Visibility = Visibility.Collapsed;
                             }
