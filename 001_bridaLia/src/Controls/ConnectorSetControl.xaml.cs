@@ -48,8 +48,8 @@ namespace bridaLia.Controls
             if (builder != null)
             {
                 // Only ToolbarGroupBox elements are used; other element types are skipped. A group
-                // with no visible element is not added and collapses the container. A null builder
-                // or list leaves the container empty.
+                // with no visible element is not added and collapses the container while it is still
+                // empty. A null builder or list leaves the container empty.
                 List<UIElement> elementList = builder.GetToolbarsForPage(SEL_ID);
                 if (elementList != null)
                 {
@@ -64,7 +64,7 @@ namespace bridaLia.Controls
                                 this.toolbarContainer.Visibility = Visibility.Visible;
                                 this.toolbarContainer.Children.Add(el);
                             }
-                            else
+                            else if (this.toolbarContainer.Children.Count == 0)
                             {
                                 this.toolbarContainer.Visibility = Visibility.Collapsed;
                             }
