@@ -2327,7 +2327,7 @@ namespace bridaLia.Controls
                                 ShapeType = (int)this.ShapeType
                             };
 
-                            ConnectorProfile dummyDeletedProfile = connectorProfileSet.CreateNewConnectorProfile(formProfile.ProfileName, materials[0], p, isScrewchannelMode);
+                            ConnectorProfile dummyDeletedProfile = connectorProfileSet.CreateNewConnectorProfile(formProfile.ProfileName, newProfileMaterial, p, isScrewchannelMode);
 
                             try
                             {
@@ -2594,12 +2594,12 @@ namespace bridaLia.Controls
                 // found and is a default; the first match by name decides.
                 mCheckBoxDefault.Checked = false;
 
-                SinterFrameProfileSet profileSet = new SinterFrameProfileSet();
-                SinterFrameProfile[] allProfiles = profileSet.GetAll();
+                ConnectorProfileSet profileSet = new ConnectorProfileSet();
+                ConnectorProfile[] allProfiles = profileSet.GetAll();
 
                 if (allProfiles != null)
                 {
-                    foreach (SinterFrameProfile cp in allProfiles)
+                    foreach (ConnectorProfile cp in allProfiles)
                     {
                         if (cp != null)
                         {
