@@ -130,7 +130,7 @@ namespace bridaLia.Controls
                 if (toolbars != null)
                 {
                     // Only ToolbarGroupBox entries are used. Empty groups are not added. The
-                    // container's visibility follows the last group checked.
+                    // container stays visible once a group has been added.
                     foreach (UIElement toolbar in toolbars)
                     {
                         ToolbarGroupBox toolbarGroupBox = toolbar as ToolbarGroupBox;
@@ -141,7 +141,7 @@ namespace bridaLia.Controls
                                 toolbarContainer.Visibility = Visibility.Visible;
                                 this.toolbarContainer.Children.Add(toolbar);
                             }
-                            else
+                            else if (this.toolbarContainer.Children.Count == 0)
                             {
                                 toolbarContainer.Visibility = Visibility.Collapsed;
                             }
