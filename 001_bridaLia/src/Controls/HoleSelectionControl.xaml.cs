@@ -220,6 +220,7 @@ namespace bridaLia.Controls
             this.Loaded -= OnLoadedFirst;
             this.Loaded -= OnLoaded;
             this.Unloaded -= OnUnloaded;
+            OnUnloaded(this, null);
 
             ViewModel?.OnClosing();
         }
