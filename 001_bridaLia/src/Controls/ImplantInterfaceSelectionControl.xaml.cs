@@ -111,9 +111,8 @@ public partial class ImplantInterfaceSelectionControl : UserControl, IToolbarPro
 #region privates
   /// <summary>
   /// Rebuilds the top toolbar strip from the page's configured toolbars; only ToolbarGroupBox
-  /// elements are considered, and only those with visible items are added. Visibility follows the
-  /// last group checked, so a trailing group with no visible items collapses the strip even if
-  /// earlier groups were added.
+  /// elements are considered, and only those with visible items are added. The strip is collapsed
+  /// only while no group has been added.
   /// </summary>
   private void InitializeToolbars()
   {
@@ -132,7 +131,7 @@ public partial class ImplantInterfaceSelectionControl : UserControl, IToolbarPro
               this.toolbarContainer.Visibility = Visibility.Visible;
               this.toolbarContainer.Children.Add(element);
             }
-            else
+            else if (this.toolbarContainer.Children.Count == 0)
             {
               this.toolbarContainer.Visibility = Visibility.Collapsed;
             }
@@ -205,6 +204,7 @@ public partial class ImplantInterfaceSelectionControl : UserControl, IToolbarPro
     this.Loaded -= this.OnLoadedFirst;
     this.Loaded -= this.OnLoaded;
     this.Unloaded -= this.OnUnloaded;
+    this.OnUnloaded(this, null);
 
     this.ViewModel?.OnClosing();
   }
