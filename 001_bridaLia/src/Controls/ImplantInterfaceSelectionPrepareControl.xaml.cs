@@ -139,10 +139,9 @@ namespace bridaLia.Controls
                             }
                             else
                             {
-                                // Container visibility follows the last group box in the list, so
-                                // a trailing group box with no visible elements collapses the
-                                // container even when earlier ones were added.
-                                this.toolbarContainer.Visibility = Visibility.Collapsed;
+                                // The container is collapsed only while no group box has been added.
+                                if (this.toolbarContainer.Children.Count == 0)
+                                    this.toolbarContainer.Visibility = Visibility.Collapsed;
                             }
                         }
                     }
@@ -262,6 +261,7 @@ namespace bridaLia.Controls
             this.Loaded -= OnLoadedFirst;
             this.Loaded -= OnLoaded;
             this.Unloaded -= OnUnloaded;
+            OnUnloaded(this, new RoutedEventArgs());
 
             this.ViewModel?.OnClosing();
         }
