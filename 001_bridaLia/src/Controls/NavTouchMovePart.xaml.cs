@@ -69,6 +69,8 @@ namespace bridaLia.Controls
 
                     activeScene.SceneInvalid +=
                         new Sylenix.Graphics.SceneInvalidHandler(OnScenePaint);
+
+                    mSubscribedScene = activeScene;
                 }
             }
 
@@ -92,24 +94,19 @@ namespace bridaLia.Controls
             // Remove this method as an event listener.
             Unloaded -= OnUnloaded;
 
-            MovePart cmd = MoveCommand;
+            // The scene subscribed at load is used, since the current command may have changed.
+            Sylenix.Graphics.Scene activeScene = mSubscribedScene;
+            mSubscribedScene = null;
 
-            if (cmd != null)
+            if (activeScene != null)
             {
-                if (cmd.CommandContext != null &&
-                    cmd.CommandContext.Scene != null)
-                {
-                    Sylenix.Graphics.Scene activeScene =
-                        (Sylenix.Graphics.Scene)cmd.CommandContext.Scene;
+                // Removing through a new delegate instance works because delegates compare
+                // equal when they have the same target and method.
+                activeScene.ScenePaint -=
+                    new Sylenix.Graphics.ScenePaintHandler(OnScenePaint);
 
-                    // Removing through a new delegate instance works because delegates compare
-                    // equal when they have the same target and method.
-                    activeScene.ScenePaint -=
-                        new Sylenix.Graphics.ScenePaintHandler(OnScenePaint);
-
-                    activeScene.SceneInvalid -=
-                        new Sylenix.Graphics.SceneInvalidHandler(OnScenePaint);
-                }
+                activeScene.SceneInvalid -=
+                    new Sylenix.Graphics.SceneInvalidHandler(OnScenePaint);
             }
 
             return;
@@ -709,6 +706,8 @@ namespace bridaLia.Controls
         }
 
         private Point mLastPtModelView;
+
+        private Sylenix.Graphics.Scene mSubscribedScene;
 
         #endregion Private Members
     }
