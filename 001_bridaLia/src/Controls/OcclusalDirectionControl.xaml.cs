@@ -45,12 +45,15 @@ namespace bridaLia.Controls
     /// </summary>
     private void OnLoaded(object sender, RoutedEventArgs e)
     {
+      Unloaded -= OnUnloaded;
+      Unloaded += OnUnloaded;
+
       if (ViewModel != null)
         ViewModel.OnLoaded();
     }
 
     /// <summary>
-    /// Detaches itself, so the view model's OnUnloaded runs on the first unload only.
+    /// Detaches itself; OnLoaded attaches it again, so the view model's OnUnloaded runs on every unload.
     /// </summary>
     private void OnUnloaded(object sender, RoutedEventArgs e)
     {
@@ -88,6 +91,10 @@ namespace bridaLia.Controls
     {
       Loaded -= OnLoadedFirst;
       Loaded -= OnLoaded;
+      Unloaded -= OnUnloaded;
+
+      if (ViewModel != null && IsLoaded)
+        ViewModel.OnUnloaded();
 
       if (ViewModel != null)
         ViewModel.OnClosing();
