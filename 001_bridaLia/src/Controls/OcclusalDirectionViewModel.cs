@@ -138,15 +138,13 @@ namespace bridaLia.Controls
       Sylenix.Dental.ModelScene modelScene = mCc?.Scene;
       try
       {
-        Presentation objectPresentation = modelScene.GetPresentation(mPart);
         Vector3d partOccDir = mPart.Part.OcclusalInsertionDirection;
         // A zero-length direction counts as unset and is replaced by the -Z axis of the part's
         // base reference.
         if (partOccDir.Length == 0)
         {
           // baseRef relativ
-          partOccDir = objectPresentation.ObjectToWorldTransformation *
-                                    mPart.Part.BaseTransformation.Inverse() *
+          partOccDir = mPart.Part.BaseTransformation.Inverse() *
                                     new Vector3d(0, 0, -1);
         }
         Vector3d worldDir = mPart.PartToWorldTransformation * partOccDir;
