@@ -109,7 +109,7 @@ namespace bridaLia.Controls
 		}
 	}
 
-	public class PartFileViewModel : DependencyObject
+	public class PartFileViewModel : DependencyObject, INotifyPropertyChanged
 	{
 		private string mHeader;
 		private string mSelectedFile;
