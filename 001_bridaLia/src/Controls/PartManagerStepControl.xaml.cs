@@ -82,6 +82,7 @@ namespace bridaLia.Controls
             this.Loaded -= new RoutedEventHandler(OnLoadedFirst);
             this.Loaded -= new RoutedEventHandler(OnLoaded);
             this.Unloaded -= new RoutedEventHandler(OnUnloaded);
+            fmWPFApp.Interaction.WPF.AppNavigations.Instance.DeregisterKeyDown(AppKeyDown);
 
             Logger logger = new Logger("bridaLia.Controls.PartManagerStepControl_Closing");
 
