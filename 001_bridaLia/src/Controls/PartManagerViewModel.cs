@@ -212,6 +212,7 @@ namespace bridaLia.Controls
 
             // Clearing the selection first keeps it from pointing at an item outside the new list.
             this.SelectedItem = null;
+            ObservableCollection<PartItem> _oldCollection = this.mCollection;
             // A new instance always differs by reference, so the Collection notification always
             // fires.
             this.Collection = new ObservableCollection<PartItem>(_filteredPartItems);
@@ -224,6 +225,17 @@ namespace bridaLia.Controls
                 this.InqueueWatcher.SetFilterValues(filterParams);
                 this.InqueueWatcher.SetPartItems(_filteredPartItems);
                 this.InqueueWatcher.StartWatcher();
+            }
+
+            if (_oldCollection != null)
+            {
+                foreach (PartItem _oldItem in _oldCollection)
+                {
+                    if (_oldItem != null)
+                    {
+                        _oldItem.Destroy();
+                    }
+                }
             }
 
             // reload finished successfully(or the target items are set to the source collection)
