@@ -59,7 +59,7 @@ namespace bridaLia.Controls
 				partMsgControl.ViewModel.NestedPart = pbi.Part;
 			
 			var partPropGrid = VisualUtil.FindChild<DentalPropertyGrid>(DropDownContent as DependencyObject, string.Empty);;
-			if (partPropGrid != null && partMsgControl.ViewModel != null)
+			if (partPropGrid != null && partMsgControl?.ViewModel != null)
 				partPropGrid.SelectedObject = new PartPropertyDictionary(pbi.Part, PartHiddenProps);
 		}
 
