@@ -39,7 +39,7 @@ namespace bridaLia.Controls
 		public void OnClosed()
 		{
 			InvalidatePartMessages -= OnInvalidatePartMessages;
-			if (NestedPart != null)
+			if (NestedPart != null && NestedPart.Messages != null)
 			{
 				NestedPart.Messages.MessagesChanged -= OnMessagesChanged;
 			}
@@ -95,7 +95,7 @@ namespace bridaLia.Controls
 		{
 			// Unsubscribing first keeps a rebuild for the same part from subscribing twice. The
 			// handler is added back at the end.
-			if (nestedPartOld != null)
+			if (nestedPartOld != null && nestedPartOld.Messages != null)
 				nestedPartOld.Messages.MessagesChanged -= OnMessagesChanged;
 
 			if (MessageCollection == null)
