@@ -107,7 +107,7 @@ namespace bridaLia.Controls
                                 toolbarContainer.Visibility = Visibility.Visible;
                                 toolbarContainer.Children.Add(toolbar);
                             }
-                            else
+                            else if (toolbarContainer.Children.Count == 0)
                             {
                                 toolbarContainer.Visibility = Visibility.Collapsed;
                             }
