@@ -456,17 +456,16 @@ namespace bridaLia.Controls
 
         return result;
       }
-      // Unlike the other setters, this writes to every non-null tag, including tags Model.CanEdit
-      // rejects.
+      // Like the other setters, this writes only to tags Model.CanEdit accepts.
       set
       {
         if (mIsUpdateFromModelActive == true)
           return;
 
-        if (AllPartTags == null)
+        if (AllEditablePartTags == null)
           return;
 
-        foreach (PartTag o in AllPartTags)
+        foreach (PartTag o in AllEditablePartTags)
         {
           o.Text = value;
         }
@@ -668,6 +667,9 @@ namespace bridaLia.Controls
 
           removeDummyProfile = true;
         }
+
+        if (dummyProfile == null)
+          return false;
 
         // get all user defined parameter profiles
         mAllProfileNames = GetUserDefinedTagProfiles(removeDummyProfile ? dummyProfile : null);
@@ -945,7 +947,7 @@ namespace bridaLia.Controls
 
     /// <summary>
     /// selectedIndex must lie within mAllProfileNames, otherwise the indexer throws. The check box
-    /// ends up checked only when a SinterFrameProfile with the same name is a default.
+    /// ends up checked only when a TagProfile with the same name is a default.
     /// </summary>
     private void OnComboBoxProfileNameSelected(int selectedIndex)
     {
@@ -958,18 +960,18 @@ namespace bridaLia.Controls
         mCheckBoxDefault.Checked = false;
 
         // find the default profile
-        var allSFPProfiles = new SinterFrameProfileSet();
-        SinterFrameProfile[] allSFPs = allSFPProfiles.GetAll();
-        if (allSFPs != null)
+        var allTagProfiles = new TagProfileSet();
+        TagProfile[] allTPs = allTagProfiles.GetAll();
+        if (allTPs != null)
         {
-          foreach (SinterFrameProfile sfp in allSFPs)
+          foreach (TagProfile tp in allTPs)
           {
-            if (sfp == null)
+            if (tp == null)
               continue;
 
-            if (sfp.Name == item)
+            if (tp.Name == item)
             {
-              if (allSFPProfiles.IsADefault(sfp) == false)
+              if (allTagProfiles.IsADefault(tp) == false)
                 break;
 
               mCheckBoxDefault.Checked = true;
