@@ -83,10 +83,11 @@ namespace bridaLia.Controls
                     }
                     else
                     {
-                        // Any group without visible items collapses the whole strip, even if an
-                        // earlier group showed it, so the last group decides. This only changes
-                        // visibility; items already added stay in the container.
-                        toolbarContainer.Visibility = Visibility.Collapsed;
+                        // A group without visible items collapses the strip only while no earlier
+                        // group has been added to it. This only changes visibility; items already
+                        // added stay in the container.
+                        if (toolbarContainer.Children.Count == 0)
+                            toolbarContainer.Visibility = Visibility.Collapsed;
                     }
                 }
             }
