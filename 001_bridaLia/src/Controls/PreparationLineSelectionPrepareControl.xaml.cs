@@ -115,15 +115,13 @@ namespace bridaLia.Controls
                         // page are ignored.
                         if (element is fmWPFApp.Controls.ToolbarGroupBox box)
                         {
-                            // The container's visibility follows the last group box visited, so a
-                            // trailing group with no visible elements collapses the whole
-                            // container even when earlier groups were added.
+                            // The container is collapsed only while no group box has been added.
                             if (box.CheckHasVisibleElements())
                             {
                                 toolbarContainer.Visibility = Visibility.Visible;
                                 toolbarContainer.Children.Add(element);
                             }
-                            else
+                            else if (toolbarContainer.Children.Count == 0)
                             {
                                 toolbarContainer.Visibility = Visibility.Collapsed;
                             }
@@ -152,7 +150,7 @@ namespace bridaLia.Controls
         {
             // The buttons are collected only once, while mCommandButtons is still null. With
             // several group boxes, the last one wins as mToolbarGroupBox, and mCommandButtons
-            // keeps the last non-empty button list.
+            // gathers the buttons of all of them.
             if (mCommandButtons == null && toolbarContainer != null && toolbarContainer.Children != null)
             {
                 foreach (object child in toolbarContainer.Children)
@@ -162,7 +160,11 @@ namespace bridaLia.Controls
                         List<fmWPFBase.Controls.UserControls.CommandButton> lMoreButtons = groupbox.GetAllButtons();
                         if (lMoreButtons != null && lMoreButtons.Count > 0)
                         {
-                            mCommandButtons = lMoreButtons;
+                            if (mCommandButtons == null)
+                            {
+                                mCommandButtons = new List<fmWPFBase.Controls.UserControls.CommandButton>();
+                            }
+                            mCommandButtons.AddRange(lMoreButtons);
                         }
 
                         mToolbarGroupBox = groupbox;
