@@ -815,13 +815,13 @@ namespace bridaLia.Controls
 					mSelectedCategoryMapping		= value;
 					NotifyPropertyChanged("SelectedCategoryMapping");
 
-					// A user selection writes cm.Number or the raw int into every non-null line. A
-					// null selection writes nothing.
+					// A user selection writes cm.Number or the raw int into every non-null line the
+					// model lets it edit. A null selection writes nothing.
 					if ( ! mIsUpdateFromModelActive && mSelectedCategoryMapping != null && PrepLines != null )
 					{
 						foreach ( PrepLine prepLine in PrepLines )
 						{
-							if ( prepLine != null )
+							if ( prepLine != null && Model.CanEdit ( prepLine ) )
 							{
 								if ( mSelectedCategoryMapping is CategoryMapping cm )
 								{
