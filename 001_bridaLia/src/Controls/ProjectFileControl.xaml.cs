@@ -8,7 +8,7 @@ using Sylenix.Dental;
 using Color = System.Windows.Media.Color;
 namespace bridaLia.Controls
 {
-    public class ProjectFileViewModel : DependencyObject
+    public class ProjectFileViewModel : DependencyObject, System.ComponentModel.INotifyPropertyChanged
     {
         public ProjectFileViewModel()
         {
