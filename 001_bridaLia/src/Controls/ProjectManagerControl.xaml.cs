@@ -218,6 +218,7 @@ namespace bridaLia.Controls
             }
 
             // also deregister all handler methods related to the control's loaded and unloaded event
+            fmWPFApp.Interaction.WPF.AppNavigations.Instance.DeregisterKeyDown(this.AppKeyDown);
             this.Loaded -= OnLoadedFirst;
             this.Loaded -= OnLoaded;
             this.Unloaded -= OnUnloaded;
@@ -299,7 +300,7 @@ namespace bridaLia.Controls
                             // Material groupings use the non-virtualizing tile template; the same
                             // choice is repeated when the grouping mode changes.
                             this.projectsLV.Style = Globals.GetInstance().GetResource(isMaterialGrouping ? "ListViewTileNotVirtualTemplate" : "ListViewTileTemplate") as Style;
-                            this.projectsLV.View = this.mTilePlainView;
+                            this.projectsLV.View = this.mSymbolPlainView;
                             this.projectsLV.ItemContainerStyle = Globals.GetInstance().GetResource("ListViewItemTileContainerTemplate") as Style;
                             ScrollViewer.SetHorizontalScrollBarVisibility(this.projectsLV, ScrollBarVisibility.Disabled);
 
@@ -1249,9 +1250,8 @@ namespace bridaLia.Controls
                     if (lcv != null)
                     {
                         // update custom sorting
-                        if (lcv.CustomSort == null)
                         {
-                            var sortComp = new ProjectItemSortComparer();
+                            var sortComp = lcv.CustomSort as ProjectItemSortComparer ?? new ProjectItemSortComparer();
                             sortComp.Column = sortColumn;
                             sortComp.Direction = sortDirection;
                             lcv.CustomSort = sortComp;
