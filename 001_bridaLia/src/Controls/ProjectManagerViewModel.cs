@@ -241,12 +241,13 @@ namespace bridaLia.Controls
                         materials.Add(managerItem.MaterialName);
                         // A null colour scheme name counts as an empty string, so all items
                         // without a scheme share one colour entry.
-                        colorsInMaterial.Add(managerItem.MaterialName, new List<string>{ GetColorString(managerItem) });
+                        if (managerItem.MaterialName != null)
+                            colorsInMaterial.Add(managerItem.MaterialName, new List<string>{ GetColorString(managerItem) });
                     }
                     else
                     {
                         string currentColor = GetColorString(managerItem);
-                        if(colorsInMaterial.TryGetValue(managerItem.MaterialName, out var currentColorsInMaterial))
+                        if(managerItem.MaterialName != null && colorsInMaterial.TryGetValue(managerItem.MaterialName, out var currentColorsInMaterial))
                         {
                             if (currentColorsInMaterial != null && !currentColorsInMaterial.Contains(currentColor))
                                 currentColorsInMaterial.Add(currentColor);
