@@ -140,12 +140,14 @@ namespace bridaLia.Controls
             }
         }
 
+        private bool mRevertingSelection;
+
         /// <summary>
         /// Warns before a blank is overwritten and undoes the selection if the user declines.
         /// </summary>
         private void OnSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            if (ViewModel == null || e == null)
+            if (ViewModel == null || e == null || mRevertingSelection)
             {
                 return;
             }
@@ -200,9 +202,17 @@ namespace bridaLia.Controls
                 if (!applySelectedChange)
                 {
                     // Setting the old item back raises another SelectionChanged;
-                    // oldSelectedSlotItem may be null, which clears the selection, and the early
-                    // return above stops a second prompt when the same item comes back.
-                    ViewModel.SelectedItem = oldSelectedSlotItem;
+                    // oldSelectedSlotItem may be null, which clears the selection, and the
+                    // reverting flag stops a second prompt while the old item comes back.
+                    mRevertingSelection = true;
+                    try
+                    {
+                        ViewModel.SelectedItem = oldSelectedSlotItem;
+                    }
+                    finally
+                    {
+                        mRevertingSelection = false;
+                    }
                 }
             }
             catch (Exception excep)
