@@ -299,6 +299,14 @@ namespace bridaLia.Controls
                 if (mSlotMode != value)
                 {
                     mSlotMode = value;
+                    if (mCollection != null)
+                    {
+                        // items carry the slot mode, so rebuild them and keep the chosen slot
+                        int selectedSlotIdx = SelectedSlotIdx;
+                        mCollection = null;
+                        NotifyPropertyChanged("Collection");
+                        SelectedSlotIdx = selectedSlotIdx;
+                    }
                     NotifyPropertyChanged("SlotMode");
                 }
             }
