@@ -220,7 +220,7 @@ namespace bridaLia.Controls
 
     /// <summary>
     /// Preselects a base profile only when every eligible part with a strategy uses the same base
-    /// profile. On the first mismatch the loop stops without clearing the profile found so far.
+    /// profile. On the first mismatch the loop stops and no profile is preselected.
     /// </summary>
     private void FindCommonProfile(DomainModel model, List<NestedPart> nParts)
     {
@@ -248,6 +248,7 @@ namespace bridaLia.Controls
               }
               else if (commonProfile != singleStrategy.BaseProfile)
               {
+                commonProfile = null;
                 singleStrategy = null;
                 break;
               }
@@ -301,8 +302,8 @@ namespace bridaLia.Controls
     }
 
     /// <summary>
-    /// A user pick applies the template to every non-null part in Parts, not only the eligible
-    /// ones, inside one undo transaction so that a single undo reverts them all.
+    /// A user pick applies the template to every eligible part in Parts that has a mill strategy,
+    /// inside one undo transaction so that a single undo reverts them all.
     /// </summary>
     private void OnSelectedProfileChanged(MillStrategyProfile newValue, MillStrategyProfile oldValue)
     {
@@ -312,7 +313,7 @@ namespace bridaLia.Controls
         if (Parts != null && newValue != null && model != null)
         {
           model.GetUndoManager().StartTransaction();
-          foreach (var p in Parts.Where(n => n != null))
+          foreach (var p in Parts.Where(n => n != null && n.Part != null && model.CanEdit(n) && n.SetTemplateAllowed && n.MillStrategy != null))
           {
             var bVal = p.UpdateDependents;
             try
