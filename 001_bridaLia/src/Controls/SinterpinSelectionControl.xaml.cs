@@ -111,7 +111,7 @@ namespace bridaLia.Controls
                                 toolbarContainer.Visibility = Visibility.Visible;
                                 toolbarContainer.Children.Add(item);
                             }
-                            else
+                            else if (toolbarContainer.Children.Count == 0)
                             {
                                 toolbarContainer.Visibility = Visibility.Collapsed;
                             }
