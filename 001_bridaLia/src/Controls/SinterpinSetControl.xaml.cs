@@ -94,15 +94,14 @@ namespace bridaLia.Controls
                         ToolbarGroupBox groupBox = el as ToolbarGroupBox;
                         if (groupBox != null)
                         {
-                            // Only ToolbarGroupBox elements are added. The container's visibility
-                            // is set again for each group, so after the loop it matches the last
-                            // group checked.
+                            // Only ToolbarGroupBox elements are added. The container stays visible
+                            // once any group with visible elements has been added.
                             if (groupBox.CheckHasVisibleElements())
                             {
                                 toolbarContainer.Visibility = Visibility.Visible;
                                 toolbarContainer.Children.Add(el);
                             }
-                            else
+                            else if (toolbarContainer.Children.Count == 0)
                             {
                                 toolbarContainer.Visibility = Visibility.Collapsed;
                             }
