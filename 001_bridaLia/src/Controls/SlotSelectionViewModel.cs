@@ -225,7 +225,7 @@ namespace bridaLia.Controls
             set
             {
                 // An index at or beyond Count is ignored.
-                if (Collection != null && Collection.Count > value)
+                if (Collection != null && value >= 0 && Collection.Count > value)
                 {
                     this.SelectedItem = Collection[value];
                 }
@@ -238,7 +238,7 @@ namespace bridaLia.Controls
         /// </summary>
         public void ForceSetSelectedSlotIdx( int idx )
         {
-            if (Collection != null && Collection.Count > idx)
+            if (Collection != null && idx >= 0 && Collection.Count > idx)
             {
                 mSelectedItem = Collection[idx];
                 this.NotifyPropertyChanged("SelectedItem");
