@@ -64,6 +64,7 @@ namespace bridaLia.Controls
             Loaded -= OnLoadedFirst;
             Loaded -= OnLoaded;
             Unloaded -= OnUnloaded;
+            AppNavigations.Instance.DeregisterKeyDown(new KeyDownHandler(AppKeyDown));
 
             if (RelocatePagePanel != null)
             {
