@@ -146,8 +146,8 @@ namespace bridaLia.Controls
                 if (toolbars != null)
                 {
                     // Only ToolbarGroupBox entries are used. Groups with no visible elements are
-                    // never added. The container's visibility is set by whichever group was
-                    // checked last.
+                    // never added. The container is collapsed only while no group has been
+                    // added.
                     foreach(UIElement toolbar in toolbars)
                     {
                         ToolbarGroupBox toolbarGroupBox = toolbar as ToolbarGroupBox;
@@ -158,7 +158,7 @@ namespace bridaLia.Controls
                                 toolbarContainer.Visibility = Visibility.Visible;
                                 this.toolbarContainer.Children.Add(toolbar);
                             }
-                            else
+                            else if (this.toolbarContainer.Children.Count == 0)
                             {
                                 toolbarContainer.Visibility = Visibility.Collapsed;
                             }
