@@ -83,6 +83,12 @@ namespace bridaLia.Converter
                     }
             }
 
+            // A missing or non-colour settings entry gives black.
+            if (tColor == null)
+            {
+                return Colors.Black;
+            }
+
             // Returns an opaque Color struct, not a Brush, so the binding target has to accept a
             // Color.
             return Color.FromRgb(tColor.Red, tColor.Green, tColor.Blue);
