@@ -66,11 +66,12 @@ namespace bridaLia.DataBinding
     public void ReinitFromInfo(BlankType blankType)
     {
       BlankType = blankType;
+      mThumbnail = null;
 
       // Update scale factors.
       if (BlankType != null && BlankType.Mat != null)
       {
-        // The fields are written directly, so no ScalingX/Y/Z notification is raised here.
+        // The fields are written directly; the ScalingX/Y/Z notifications are raised below.
         // Convert.ToDecimal throws OverflowException for NaN, infinity or doubles outside the
         // decimal range.
         mScalingX = Convert.ToDecimal(BlankType.Mat.DefaultScaleX);
@@ -95,6 +96,11 @@ namespace bridaLia.DataBinding
       NotifyPropertyChanged("IsLocalOnly");
       NotifyPropertyChanged("IsUserdefined");
       NotifyPropertyChanged("Thumbnail");
+      NotifyPropertyChanged("ScalingX");
+      NotifyPropertyChanged("ScalingY");
+      NotifyPropertyChanged("ScalingZ");
+      NotifyPropertyChanged("ScalingRequired");
+      NotifyPropertyChanged("IsReadyToCreate");
     }
 
     /// <summary>
