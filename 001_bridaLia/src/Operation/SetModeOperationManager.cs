@@ -178,9 +178,10 @@ namespace bridaLia.Operation
                 {
                     this.mLabelMap.TryGetValue(thatElement, out lastLabel);
                     this.mImageNameMap.TryGetValue(thatElement, out lastName);
-                    // Re-inserting also caches the current selection, so ResetToFormerSelection
-                    // below pops the entry pushed by this call.
+                    // Re-inserting also caches the current selection. That entry is dropped, so
+                    // ResetToFormerSelection below restores the selection cached for the removed panel.
                     InsertSetModeControl(thatElement, lastLabel, lastName);
+                    this.mFormerSelection.Pop();
                 }
 
                 ResetToFormerSelection();
