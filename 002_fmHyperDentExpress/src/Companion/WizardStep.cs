@@ -862,6 +862,7 @@ namespace fmHyperDentExpress.Companion
                 for (uint i = 0; i < model.CountBlankmodels(); ++i)
                 {
                     Sylenix.Dental.BlankModel blankModel = model.GetBlankmodelAt(i);
+                    mComparablesBefore.Add(null);
                     if (blankModel != null)
                     {
                         // First pass only counts the matches so the array below can be sized
@@ -902,7 +903,7 @@ namespace fmHyperDentExpress.Companion
                                 }
                             }
 
-                            mComparablesBefore.Add(Sylenix.Dental.BlankModelComparable.CreateComparableFromBlankModel(blankModel, partsSelectedInBlank));
+                            mComparablesBefore[mComparablesBefore.Count - 1] = Sylenix.Dental.BlankModelComparable.CreateComparableFromBlankModel(blankModel, partsSelectedInBlank);
                         }
                     }
                 }
@@ -935,6 +936,7 @@ namespace fmHyperDentExpress.Companion
                 for (uint i = 0; i < model.CountBlankmodels(); ++i)
                 {
                     Sylenix.Dental.BlankModel blankModel = model.GetBlankmodelAt(i);
+                    afterComparables.Add(null);
                     if (blankModel != null)
                     {
                         int partsInBlankCount = 0;
@@ -970,16 +972,15 @@ namespace fmHyperDentExpress.Companion
                                 }
                             }
 
-                            afterComparables.Add(Sylenix.Dental.BlankModelComparable.CreateComparableFromBlankModel(blankModel, partsSelectedInBlank));
+                            afterComparables[afterComparables.Count - 1] = Sylenix.Dental.BlankModelComparable.CreateComparableFromBlankModel(blankModel, partsSelectedInBlank);
                         }
                     }
                 }
 
                 for (uint i = 0; i < model.CountBlankmodels(); ++i)
                 {
-                    // Before and after lists are indexed by position, not by blank, so a pair only
-                    // lines up when the same blanks held mode parts at both times; blanks without
-                    // such parts add no entry and shift later indices.
+                    // Before and after lists hold one entry per blank, null for blanks without
+                    // mode parts, so index i pairs the comparables of blank i.
                     Sylenix.Dental.BlankModelComparable beforeComparable = i < mComparablesBefore.Count ? mComparablesBefore[(int)i] : null;
                     Sylenix.Dental.BlankModelComparable afterComparable = i < afterComparables.Count ? afterComparables[(int)i] : null;
                     if ((beforeComparable != null) && (afterComparable != null))
