@@ -1135,8 +1135,8 @@ namespace fmHyperDentExpress.Companion
                 WizardStep_OpenBlank.Instance.StepBegin();
             }
 
-            WizardStepChangedEvent?.Invoke(WizardStep_LoadBlank.Instance, null, null);
-            WizardStep_CurrentInclusive = WizardStep_LoadBlank.Instance;
+            WizardStepChangedEvent?.Invoke(WizardStep_OpenBlank.Instance, null, null);
+            WizardStep_CurrentInclusive = WizardStep_OpenBlank.Instance;
         }
 
         private void SetStep_Prepare()
