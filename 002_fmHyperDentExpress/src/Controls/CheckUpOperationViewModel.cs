@@ -510,7 +510,7 @@ namespace fmHyperDentExpress.Controls
                             {
                                 PartBlankItem pBI = selItem as PartBlankItem;
                                 if (pBI == null)
-                                    return;
+                                    continue;
                                 if (pBI.IsEmpty)
                                 {
                                     if (pBI.Model != null)
@@ -1005,7 +1005,7 @@ namespace fmHyperDentExpress.Controls
         {
             get
             {
-                var projectType = mInitialModel.GetProjectType();
+                var projectType = mInitialModel?.GetProjectType();
                 if (projectType != ProjectType.PROJECT_SMALGAN && projectType != ProjectType.PROJECT_SMALS)
                     return false;
                 return true;
