@@ -9,8 +9,8 @@ using InfoBox;
 namespace dorviTor.Commands
 {
     /// <summary>
-    /// Command that shows the process-selection panel on top of the main window and ends only when
-    /// that panel raises its close event.
+    /// Command that shows the process-selection panel on top of the main window and ends when
+    /// that panel raises its close event, or at once where there is no such window.
     /// </summary>
     public sealed class EnvProcess : Command
     {
@@ -108,7 +108,7 @@ namespace dorviTor.Commands
             try
             {
                 // The cast gives null for any window type other than the compact window, and then
-                // nothing is shown while Execute still returns true.
+                // nothing is shown and the command ends at once.
                 var
                 mainApp = Globals.GetInstance().GetMainAppWindow() as dorviTorWindow;
 
@@ -142,6 +142,11 @@ namespace dorviTor.Commands
                     // pending layout and render work, so the panel is drawn before Execute
                     // returns.
                     System.Windows.Application.Current.Dispatcher.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.ContextIdle, null);
+                }
+                else
+                {
+                    // No panel is shown, so no close event will come to end the command.
+                    FireCommandEnded();
                 }
 
                 return true;
