@@ -927,6 +927,7 @@ namespace dorviTor.Commands
                                 if (!bOk)
                                 {
                                     // Dont close the step dialog, otherwise we run into an endless exception loop
+                                    mBlankStepControl.EnableInteraction(true);
                                     return;
                                 }
                             }
@@ -1182,7 +1183,10 @@ namespace dorviTor.Commands
                     mSlotStepControl = null;
                 }
                 if (mBlankStepControl != null)
+                {
                     mainWin.ShowTopControl(mBlankStepControl, true);
+                    mBlankStepControl.EnableInteraction(true);
+                }
             }
         }
 
