@@ -223,7 +223,7 @@ namespace dorviTor.Controls {
 		}
 
 		private void OnWizardStepChanged(WizardStep currentStep, List<WizardStep> prevSteps, List<WizardStep> nextSteps) {
-			UpdateOperationFromSelection(new List<object>(Globals.GetInstance().GetCommandContext()?.Selection?.GetObjects()));
+			UpdateOperationFromSelection(new List<object>(Globals.GetInstance().GetCommandContext()?.Selection?.GetObjects() ?? Array.Empty<object>()));
 		}
 		
 		private void OnSelectionChanged(object pSender) {
