@@ -163,6 +163,11 @@ namespace dorviTor.Controls
         vCompactWindow.RemoveVolatileToolbar(Toolbar);
       }
 
+      if (vCompactWindow != null && CurrentControl is IToolbarProvider vOpToolbarProvider)
+      {
+        vCompactWindow.RemoveVolatileToolbar(vOpToolbarProvider.Toolbar);
+      }
+
       Destroy();
     }
 
@@ -587,6 +592,11 @@ namespace dorviTor.Controls
             {
               (CurrentControl as FeatureCurveControl).ViewModel.IsApplyEnabled -= OnIsApplyEnabled;
             }
+          }
+
+          if (CurrentControl is IToolbarProvider vOldToolbarProvider)
+          {
+            (Globals.GetInstance()?.GetMainAppWindow() as dorviTorWindow)?.RemoveVolatileToolbar(vOldToolbarProvider.Toolbar);
           }
 
           operationGrid.Children.Remove(CurrentControl);
