@@ -157,7 +157,7 @@ namespace dorviTor.Controls
 
     /// <summary>
     /// This is the teardown path for the panel's owner. It removes the toolbar added in OnLoaded
-    /// before Destroy, because Destroy does not touch the main window's toolbars.
+    /// before Destroy, because Destroy removes only the current tool's toolbar.
     /// </summary>
     public void Unload()
     {
@@ -586,6 +586,11 @@ namespace dorviTor.Controls
         if (CurrentControl != null)
         {
           CurrentControl.LayoutUpdated -= OnControl_LayoutUpdated;
+
+          if (CurrentControl is IToolbarProvider lToolToolbarProvider)
+          {
+            (Globals.GetInstance()?.GetMainAppWindow() as dorviTorWindow)?.RemoveVolatileToolbar(lToolToolbarProvider.Toolbar);
+          }
 
           if (CurrentControl is MillingDirectionControl lMillDirectionControl)
           {
@@ -1054,6 +1059,11 @@ namespace dorviTor.Controls
       if (CurrentControl != null)
       {
         CurrentControl.LayoutUpdated -= OnControl_LayoutUpdated;
+
+        if (CurrentControl is IToolbarProvider lToolToolbarProvider)
+        {
+          (Globals.GetInstance()?.GetMainAppWindow() as dorviTorWindow)?.RemoveVolatileToolbar(lToolToolbarProvider.Toolbar);
+        }
 
         if (CurrentControl is MillingDirectionControl lMillDirectionControl)
         {
