@@ -238,6 +238,7 @@ namespace bridaLia.Commands
             // Resetting first lets current listeners see the null selection before they are
             // detached below.
             ResetPlaneSelection();
+            cc.Selection.DisableChanges = mSelectionChangesDisabled;
 
             DisposeScrewChannelSelectionChangedEvent();
 
