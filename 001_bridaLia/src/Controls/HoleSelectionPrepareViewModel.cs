@@ -441,7 +441,7 @@ namespace bridaLia.Controls
           {
             foreach (ScrewChannel screwChannel in this.ScrewChannels)
             {
-              if (screwChannel != null)
+              if (screwChannel != null && this.Model.CanEdit(screwChannel))
               {
                 // Entries are either CategoryMapping objects or plain int category numbers
                 // appended during synchronization.
