@@ -1258,6 +1258,7 @@ namespace bridaLia.Controls
             this.Loaded -= this.OnLoadedFirst;
             this.Loaded -= this.OnLoaded;
             this.Unloaded -= this.OnUnloaded;
+            fmWPFApp.Interaction.WPF.AppNavigations.Instance.DeregisterKeyDown(new fmWPFApp.Interaction.WPF.KeyDownHandler(this.AppKeyDown));
 
             bridaLia.Controls.DeletePartItem.PartItemDeletedEvent -=
                 new bridaLia.Controls.DeletePartItem.PartItemDeletedHandler(this.OnPartItemDeleted);
