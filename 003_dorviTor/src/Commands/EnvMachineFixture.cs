@@ -9,8 +9,8 @@ using InfoBox;
 namespace dorviTor.Commands
 {
     /// <summary>
-    /// Command that shows the machine-fixture panel on top of the main window and ends only when
-    /// that panel raises its close event.
+    /// Command that shows the machine-fixture panel on top of the main window and ends when
+    /// that panel raises its close event, or at once where there is no such window.
     /// </summary>
     public sealed class EnvMachineFixture : Command
     {
@@ -105,8 +105,8 @@ namespace dorviTor.Commands
         {
             try
             {
-                // The cast gives null for any other window type, and then nothing is shown while
-                // Execute still returns true.
+                // The cast gives null for any other window type, and then nothing is shown and the
+                // command ends at once.
                 var
                 mainApp = Globals.GetInstance().GetMainAppWindow() as dorviTorWindow;
 
@@ -156,6 +156,11 @@ namespace dorviTor.Commands
                     // This empty invoke at ContextIdle waits for pending layout and render work,
                     // so the panel is on screen before Execute returns.
                     System.Windows.Application.Current.Dispatcher.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.ContextIdle, null);
+                }
+                else
+                {
+                    // No panel is shown, so no close event will come to end the command.
+                    FireCommandEnded();
                 }
 
                 return true;
