@@ -179,11 +179,15 @@ namespace bridaLia.Controls
                             var buttons = toolbar.GetAllButtons();
                             if (buttons != null && buttons.Count > 0)
                             {
-                                this.mCommandButtons = buttons;
+                                if (this.mCommandButtons == null)
+                                {
+                                    this.mCommandButtons = new List<CommandButton>();
+                                }
+                                this.mCommandButtons.AddRange(buttons);
                             }
 
                             // With several group boxes, the last one found is kept, while the
-                            // buttons come from the last group box that had any.
+                            // buttons of all of them are gathered.
                             this.mToolbarGroupBox = toolbar;
                         }
                     }
