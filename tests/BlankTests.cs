@@ -36,21 +36,30 @@ namespace Tests {
             return new Part(file);
         }
 
+        /// <summary>The chosen profile goes to the selected parts that may take it, not to a locked one; parts with
+        /// different profiles have none preselected.</summary>
         [Fact]
         public void TemplatePanelGivesChosenProfileToParts() {
             var model = new BlankModel();
             model.SetBlank(new Blank(new BlankType { Name = "Zr" }));
             NestedPart a = model.AddPart(new Part("a.stl") { Type = PartType.Crown() });
             NestedPart b = model.AddPart(new Part("b.stl") { Type = PartType.Crown() });
+            NestedPart locked = model.AddPart(new Part("c.stl") { Type = PartType.Crown() });
+            locked.SetUserLocked(true);
             var vm = new SetTemplateViewModel();
-            vm.SetCommandContext(View.Context(model, a, b));
-            vm.SetParts(new List<NestedPart> { a, b });
+            vm.SetCommandContext(View.Context(model, a, b, locked));
+            vm.SetParts(new List<NestedPart> { a, b, locked });
 
             MillStrategyProfile profile = Assert.Single(vm.Profiles);
             Assert.Null(a.MillStrategy.BaseProfile);
             vm.SelectedProfile = profile;
             Assert.All(new[] { a, b }, p => Assert.Same(profile, p.MillStrategy.BaseProfile));
             Assert.Equal(new[] { "Roughing" }, b.MillStrategy.Jobs.Select(j => j.Name));
+            Assert.Null(locked.MillStrategy.BaseProfile);
+
+            b.MillStrategy.Assign(new MillStrategyProfile { Name = "Other" });
+            vm.SetParts(new List<NestedPart> { a, b });
+            Assert.Null(vm.SelectedProfile);
         }
 
         [Fact]

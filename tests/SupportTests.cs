@@ -39,6 +39,19 @@ namespace Tests {
             Assert.True(tag.Position.X > 6 && System.Math.Abs(tag.Position.Y - 5) < 1e-6);
         }
 
+        /// <summary>Text typed in the tag panel goes to the selected tags whose part may be changed, not to a locked part's tag.</summary>
+        [Fact]
+        public void TagTextGoesOnlyToTagsThatMayChange() {
+            var model = new BlankModel();
+            NestedPart free = model.AddPart(new Part("a.stl"));
+            NestedPart locked = model.AddPart(new Part("b.stl"));
+            PartTag freeTag = free.AddPartTag(new PartTag(free, new Point3d(0, 0, 0), new Vector3d(0, 0, 1)) { Text = "a" });
+            PartTag lockedTag = locked.AddPartTag(new PartTag(locked, new Point3d(0, 0, 0), new Vector3d(0, 0, 1)) { Text = "b" });
+            locked.SetUserLocked(true);
+            new PartTagSelectionViewModel(model, new List<object> { freeTag, lockedTag }).TextContent = "X";
+            Assert.Equal(new[] { "X", "b" }, new[] { freeTag.Text, lockedTag.Text });
+        }
+
         /// <summary>The connector panel's automatic mode: SuggestConnectors runs, takes the values the panel gives it meanwhile,
         /// and a click on a part then replaces the part's connectors with GroupSize ones of those values.</summary>
         [Fact]
