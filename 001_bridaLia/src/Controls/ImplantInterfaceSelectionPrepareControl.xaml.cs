@@ -139,10 +139,9 @@ namespace bridaLia.Controls
                             }
                             else
                             {
-                                // Container visibility follows the last group box in the list, so
-                                // a trailing group box with no visible elements collapses the
-                                // container even when earlier ones were added.
-                                this.toolbarContainer.Visibility = Visibility.Collapsed;
+                                // The container is collapsed only while no group box has been added.
+                                if (this.toolbarContainer.Children.Count == 0)
+                                    this.toolbarContainer.Visibility = Visibility.Collapsed;
                             }
                         }
                     }
@@ -180,11 +179,15 @@ namespace bridaLia.Controls
                             var buttons = toolbar.GetAllButtons();
                             if (buttons != null && buttons.Count > 0)
                             {
-                                this.mCommandButtons = buttons;
+                                if (this.mCommandButtons == null)
+                                {
+                                    this.mCommandButtons = new List<CommandButton>();
+                                }
+                                this.mCommandButtons.AddRange(buttons);
                             }
 
                             // With several group boxes, the last one found is kept, while the
-                            // buttons come from the last group box that had any.
+                            // buttons of all of them are gathered.
                             this.mToolbarGroupBox = toolbar;
                         }
                     }
@@ -262,6 +265,7 @@ namespace bridaLia.Controls
             this.Loaded -= OnLoadedFirst;
             this.Loaded -= OnLoaded;
             this.Unloaded -= OnUnloaded;
+            OnUnloaded(this, new RoutedEventArgs());
 
             this.ViewModel?.OnClosing();
         }
