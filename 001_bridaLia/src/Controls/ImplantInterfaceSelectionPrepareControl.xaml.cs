@@ -265,7 +265,7 @@ namespace bridaLia.Controls
             this.Loaded -= OnLoadedFirst;
             this.Loaded -= OnLoaded;
             this.Unloaded -= OnUnloaded;
-            OnUnloaded(this, new RoutedEventArgs());
+            OnUnloaded(this, null);
 
             this.ViewModel?.OnClosing();
         }
