@@ -42,6 +42,7 @@ namespace Tests {
         /// <summary>Text typed in the tag panel goes to the selected tags whose part may be changed, not to a locked part's tag.</summary>
         [Fact]
         public void TagTextGoesOnlyToTagsThatMayChange() {
+            View.UseCatalog();
             var model = new BlankModel();
             NestedPart free = model.AddPart(new Part("a.stl"));
             NestedPart locked = model.AddPart(new Part("b.stl"));
