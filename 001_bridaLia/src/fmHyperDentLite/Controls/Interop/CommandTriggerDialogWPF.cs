@@ -125,22 +125,21 @@ namespace fmHyperDentLite.Controls.Interop
                 return MultiLanguageUtil.TranslateStringID("Command_SetPartScaleCorrection", "Set scale correction from part");
             }
 
-            // A missing label gives an empty string here, while AddDefaultItems shows EmptyLabel
-            // for the same case. An entry picked from the list can therefore fail to match on the
-            // way back.
+            // A missing label gives the command name itself, which GetTranslatedCommand passes
+            // through unchanged, so the binding keeps its command.
             if (cmdName == "SaveProjectCopy")
             {
-                return SaveProjectCopy.GetLabel(c)?.GetString() ?? String.Empty;
+                return SaveProjectCopy.GetLabel(c)?.GetString() ?? cmdName;
             }
 
             if (cmdName == "SaveBlankCopy")
             {
-                return SaveBlankCopy.GetLabel(c)?.GetString() ?? String.Empty;
+                return SaveBlankCopy.GetLabel(c)?.GetString() ?? cmdName;
             }
 
             if (cmdName == "ClearUndefinedProperties")
             {
-                return fmInterfaceBase.Commands.ClearUndefinedProperties.GetLabel(c)?.GetString() ?? String.Empty;
+                return fmInterfaceBase.Commands.ClearUndefinedProperties.GetLabel(c)?.GetString() ?? cmdName;
             }
             return cmdName;
         }
